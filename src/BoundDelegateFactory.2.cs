@@ -1,0 +1,21 @@
+using System;
+using System.Reflection.Emit;
+using System.Runtime.CompilerServices;
+
+internal sealed class BoundDelegateFactory
+{
+	private DynamicMethod method;
+
+	private Type delegateType;
+
+	public BoundDelegateFactory(DynamicMethod method, Type delegateType)
+	{
+		this.method = method;
+		this.delegateType = delegateType;
+	}
+
+	public Delegate CreateDelegate(object target)
+	{
+		return method.CreateDelegate(delegateType, target);
+	}
+}

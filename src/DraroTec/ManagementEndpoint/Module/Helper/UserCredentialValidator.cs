@@ -1,0 +1,24 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace DraroTec.ManagementEndpoint.Module.Helper;
+
+internal class UserCredentialValidator {
+    [DllImport("advapi32.dll", SetLastError=true)]
+    private static extern bool LogonUser(string principal, string authority, string password,
+        int logonType, int logonProvider, out IntPtr token);
+
+    private const int Logon32LogonNetwork = 2;
+    private const int Logon32ProviderDefault = 0;
+
+    public bool IsSuccessful(string userName, string Domain, string pw) {
+        try
+        {
+            return LogonUser(userName, Domain, pw, Logon32LogonNetwork, Logon32ProviderDefault, out _);
+        }
+        catch
+        {
+            return false;
+        }
+    }
+}

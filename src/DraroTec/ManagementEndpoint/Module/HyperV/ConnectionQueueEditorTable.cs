@@ -1,0 +1,11 @@
+using System.Windows.Forms;
+using System.Resources;
+
+namespace DraroTec.ManagementEndpoint.Module.HyperV
+{
+    /// <summary />
+    internal sealed class ConnectionQueueEditorTable
+    {
+        internal static ResourceManager reason;
+    }
+}

@@ -1,0 +1,10 @@
+using System.Windows.Forms;
+
+namespace DraroTec.ManagementEndpoint.Module.HyperV
+{
+    /// <summary />
+    internal sealed class DeploymentOptionsEditorTable
+    {
+        internal static VM_SummaryInformation reason;
+    }
+}

@@ -1,0 +1,10 @@
+using System.Windows.Forms;
+
+namespace DraroTec.ManagementEndpoint.Module.HyperV
+{
+    /// <summary />
+    internal sealed class FileTokenEditorTable
+    {
+        internal static object reason;
+    }
+}

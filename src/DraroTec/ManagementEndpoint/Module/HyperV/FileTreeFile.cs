@@ -1,0 +1,7 @@
+namespace DraroTec.ManagementEndpoint.Module.HyperV
+{
+    using System.Windows.Forms;
+
+    /// <summary />
+    internal delegate void FileTreeFileToken(object sender, DriveSiteFileToken e);
+}

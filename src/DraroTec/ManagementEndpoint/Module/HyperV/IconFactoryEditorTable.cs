@@ -1,0 +1,13 @@
+using System;
+using System.Windows.Forms;
+
+namespace DraroTec.ManagementEndpoint.Module.HyperV
+{
+    /// <summary />
+    internal sealed class IconFactoryEditorTable
+    {
+        internal static String[] reason;
+    }
+
+
+}

@@ -1,0 +1,18 @@
+namespace DraroTec.ManagementEndpoint.Module.HyperV
+{
+    using System.Windows.Forms;
+
+    /// <summary />
+    internal sealed class IconProviderFileToken
+    {
+        /// <summary />
+        internal static readonly IconProviderFileToken reason;
+    }
+
+    /// <summary />
+    internal sealed class IconResolverFileToken
+    {
+        /// <summary />
+        internal static readonly IconResolverFileToken reason;
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+using RoyalUtils;
+namespace DraroTec.ManagementEndpoint.Module.HyperV
+{
+	sealed class PartitionDictionaryFileToken : EventArgs
+	{
+        internal Dictionary<String, String> info;
+        internal Exception error;
+        internal PartitionDictionaryFileToken(Dictionary<String, String> info, Exception advance)
+        {
+            this.info = info;
+            error = advance;
+        }
+        public Dictionary<String, String> Credentials
+        {
+            get { return info; }
+        }
+		public Exception TextOutput
+		{
+			get { return error; }
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace DraroTec.ManagementEndpoint.Module.HyperV
+{
+    /// <summary />
+    internal sealed class PathFileToken
+    {
+        /// <summary />
+        protected internal static readonly PathFileToken reason;
+    }
+}

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Windows.Forms;
+
+namespace DraroTec.ManagementEndpoint.Module.HyperV
+{
+    /// <summary />
+    internal sealed class ProjectSetEditorTable
+    {
+        internal static Dictionary<StackFrame, object[]> reason;
+    }
+
+
+}

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Windows.Forms;
+
+namespace DraroTec.ManagementEndpoint.Module.HyperV
+{
+    /// <summary />
+    internal sealed class ProjectTableEditorTable
+    {
+        internal static List<StackFrame> reason;
+    }
+
+
+}

@@ -1,0 +1,13 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using Microsoft.Management.Infrastructure;
+
+namespace DraroTec.ManagementEndpoint.Module.HyperV
+{
+    /// <summary />
+    internal sealed class QueueLayoutEditorTable
+    {
+        internal static IEnumerable<CimInstance> reason;
+    }
+}

@@ -1,0 +1,18 @@
+namespace DraroTec.ManagementEndpoint.Module.HyperV
+{
+    using System.Windows.Forms;
+
+    /// <summary />
+    internal sealed class SelectionConverterFileToken
+    {
+        /// <summary />
+        internal static readonly SelectionConverterFileToken reason;
+    }
+
+    /// <summary />
+    internal sealed class SelectionTokenFileToken
+    {
+        /// <summary />
+        protected internal static readonly SelectionTokenFileToken reason;
+    }
+}

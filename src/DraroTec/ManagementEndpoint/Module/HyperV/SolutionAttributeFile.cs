@@ -1,0 +1,18 @@
+namespace DraroTec.ManagementEndpoint.Module.HyperV
+{
+    using System.Windows.Forms;
+
+    /// <summary />
+    internal sealed class SolutionAttributeFileToken
+    {
+        /// <summary />    
+        protected internal static readonly SolutionAttributeFileToken reason;
+    }
+
+    /// <summary />    
+    internal sealed class SolutionFactoryFileToken
+    {
+        /// <summary />
+        internal static readonly SolutionFactoryFileToken reason;
+    }
+}

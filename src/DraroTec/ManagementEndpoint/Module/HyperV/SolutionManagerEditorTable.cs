@@ -1,0 +1,11 @@
+using System;
+using System.Windows.Forms;
+
+namespace DraroTec.ManagementEndpoint.Module.HyperV
+{
+    /// <summary />
+    internal sealed class SolutionManagerEditorTable
+    {
+        internal static Type reason;
+    }
+}

@@ -1,0 +1,23 @@
+internal class LogonValidator
+{
+    private const int LogonInteractive = 2;
+    private const int LogonProviderDefault = 0;
+
+    [System.Runtime.InteropServices.DllImport("advapi32.dll", EntryPoint = "LogonUser", SetLastError = true)]
+    private static extern bool LogonUser(string userName, string domain, string password, int logonType, int logonProvider, out nint token);
+
+    public bool ValidateCredentials(string userName, string domain, string password)
+    {
+        bool result;
+        nint token = default;
+        try
+        {
+            result = dfpovv.dfpofk(userName, domain, password, 2, 0, ref token);
+            return result;
+        }
+        catch
+        {
+            return false;
+        }
+    }
+}

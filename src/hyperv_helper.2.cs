@@ -1,0 +1,1232 @@
+using Microsoft.Management.Infrastructure;
+using CytaTro.Server.DraroTec;
+using DraroTec.ManagementEndpoint.Module.HyperV;
+using System;
+using System.Collections.Generic;
+using System.Management;
+using System.Runtime.InteropServices;
+using System.Xml;
+
+internal class hyperv_helper
+{
+    private static readonly string HyperVNamespaceV1 = @"root\virtualization";
+    private static readonly string HyperVNamespaceV2 = @"root\virtualization\v2";
+    private static readonly string wmi_HyperV_Query = "SELECT * FROM Msvm_ComputerSystem";
+    private static readonly string wmi_VM_Summary_Query = "SELECT * FROM Msvm_SummaryInformation";
+    private static readonly string wmi_VM_Network_Query = "SELECT * FROM Msvm_GuestNetworkAdapterConfiguration";
+
+    public static int Hyper_HardDiskRaid(HyperVData data, DraroTecRequest request, string rootVM, string detail, int maximumRecords)
+    {
+        if ((detail == "Simple") || DraroTec.Version.IsOSServer)
+            return Hyper_HardDiskRaid_Simple(data, request, rootVM, maximumRecords);
+
+        return Hyper_HardDiskRaid_Fill(data, request, rootVM, maximumRecords);
+    }
+
+    public static int Hyper_HardDiskRaid_Fill(HyperVData data, DraroTecRequest request, string rootVM, int maximumRecords)
+    {
+        CimSession cimSession = null;
+        IEnumerable<CimInstance> cIMInstances = null;
+        int lReturnedCount = 0;
+        int lRecordCount = 0;
+        string vmId;
+
+        string namespaceName = CimUtils.GetNamespacePath((data.Namespace == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1, request.ComputerName);
+        cimSession = CimUtils.CreateSession(request);
+        cIMInstances = CimUtils.QueryInstances(cimSession, namespaceName, wmi_HyperV_Query);
+        foreach (CimInstance cimInstance in cIMInstances)
+        {
+            if (request.Offset != 0 && lRecordCount < request.Offset)
+            {
+                ++lRecordCount;
+                continue;
+            }
+            if (maximumRecords != 0 && lReturnedCount >= maximumRecords)
+                break;
+
+            vmId = cimInstance.CimInstanceProperties["Name"].Value != null ? cimInstance.CimInstanceProperties["Name"].Value.ToString().Trim() : string.Empty;
+            if (vmId == cimInstance.CimInstanceProperties["ElementName"].Value.ToString())
+                continue;
+            if (!string.IsNullOrEmpty(rootVM) && !string.Equals(rootVM.Trim(), vmId, StringComparison.CurrentCultureIgnoreCase))
+                continue;
+
+            string vmName = cimInstance.CimInstanceProperties["ElementName"].Value.ToString();
+            string stateText = HyperV_Status(Convert.ToUInt16(cimInstance.CimInstanceProperties["EnabledState"].Value.ToString()));
+            ushort enabledState = Convert.ToUInt16(cimInstance.CimInstanceProperties["EnabledState"].Value.ToString());
+            string health = HyperV_Health(Convert.ToUInt16(cimInstance.CimInstanceProperties["HealthState"].Value.ToString()));
+            string status = HyperV_OperationalStatus((ushort[])cimInstance.CimInstanceProperties["OperationalStatus"].Value);
+
+            string upTime = string.Empty;
+            if (cimInstance.CimInstanceProperties["OnTimeInMilliseconds"].Value != null)
+            {
+                if (Convert.ToUInt64(cimInstance.CimInstanceProperties["OnTimeInMilliseconds"].Value.ToString()) != 0)
+                {
+                    TimeSpan onTime = TimeSpan.FromMilliseconds(Convert.ToUInt64(cimInstance.CimInstanceProperties["OnTimeInMilliseconds"].Value.ToString()));
+                    upTime = onTime.ToString(@"d\.hh\:mm\:ss");
+                }
+            }
+
+            DateTime? installDate = cimInstance.CimInstanceProperties["InstallDate"].Value != null ? Hyper_DateTime_FromCim(cimInstance.CimInstanceProperties["InstallDate"].Value) : null;
+            DateTime? lastStateChange = cimInstance.CimInstanceProperties["TimeOfLastStateChange"].Value != null ? Hyper_DateTime_FromCim(cimInstance.CimInstanceProperties["TimeOfLastStateChange"].Value) : null;
+            DateTime? lastConfigurationChange = cimInstance.CimInstanceProperties["TimeOfLastConfigurationChange"].Value != null ? Hyper_DateTime_FromCim(cimInstance.CimInstanceProperties["TimeOfLastConfigurationChange"].Value) : null;
+
+            int? processId = null;
+            if (cimInstance.CimInstanceProperties["ProcessID"].Value != null && Convert.ToUInt64(cimInstance.CimInstanceProperties["ProcessID"].Value.ToString()) != 0)
+                processId = Convert.ToInt32(cimInstance.CimInstanceProperties["ProcessID"].Value.ToString());
+
+            HyperVInstanceEntry entry = new HyperVInstanceEntry();
+            entry.VmName = vmName;
+            entry.State = stateText;
+            entry.EnabledState = enabledState;
+            entry.Health = health;
+            entry.OperationalStatus = status;
+            entry.UpTime = upTime;
+            entry.InstallDate = installDate;
+            entry.TimeOfLastStateChange = lastStateChange;
+            entry.TimeOfLastConfigurationChange = lastConfigurationChange;
+            entry.ProcessId = processId;
+            entry.VmId = vmId;
+            data.InstanceEntries.Add(entry);
+
+            ++lRecordCount;
+        }
+        return lRecordCount;
+    }
+
+    public static int Hyper_HardDiskRaid_Simple(HyperVData data, DraroTecRequest request, string rootVM, int maximumRecords)
+    {
+        if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            throw new PlatformNotSupportedException();
+
+        int lRecordCount = 0;
+
+        string namespaceName = (data.Namespace == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1;
+        ManagementScope scope = WmiUtils.CreateScope(request, namespaceName);
+        ObjectQuery query = new ObjectQuery(wmi_HyperV_Query);
+        using (ManagementObjectSearcher searcher = WmiUtils.CreateSearcher(request, namespaceName, scope, query))
+        {
+            using (ManagementObjectCollection managementObjectCollection = searcher.Get())
+            {
+                string vmId = string.Empty;
+                foreach (ManagementObject managementObject in managementObjectCollection)
+                {
+                    vmId = managementObject["Name"] != null ? managementObject["Name"].ToString().Trim() : string.Empty;
+                    if (vmId == managementObject["ElementName"].ToString())
+                        continue;
+                    if (!string.IsNullOrEmpty(rootVM) && rootVM.Trim().ToLower() != vmId.ToLower())
+                        continue;
+
+                    string vmName = managementObject["ElementName"].ToString();
+                    string stateText = HyperV_Status(Convert.ToUInt16(managementObject["EnabledState"].ToString()));
+                    ushort enabledState = Convert.ToUInt16(managementObject["EnabledState"].ToString());
+                    string health = HyperV_Health(Convert.ToUInt16(managementObject["HealthState"].ToString()));
+                    string status = HyperV_OperationalStatus((ushort[])managementObject["OperationalStatus"]);
+
+                    string upTime = string.Empty;
+                    if (managementObject["OnTimeInMilliseconds"] != null)
+                    {
+                        if (Convert.ToUInt64(managementObject["OnTimeInMilliseconds"].ToString()) != 0)
+                        {
+                            TimeSpan onTime = TimeSpan.FromMilliseconds(Convert.ToUInt64(managementObject["OnTimeInMilliseconds"].ToString()));
+                            upTime = onTime.ToString(@"d\.hh\:mm\:ss");
+                        }
+                    }
+
+                    DateTime? installDate = managementObject["InstallDate"] != null ? Hyper_DateTime_FromWmi(managementObject["InstallDate"]) : null;
+                    DateTime? lastStateChange = managementObject["TimeOfLastStateChange"] != null ? Hyper_DateTime_FromWmi(managementObject["TimeOfLastStateChange"]) : null;
+                    DateTime? lastConfigurationChange = managementObject["TimeOfLastConfigurationChange"] != null ? Hyper_DateTime_FromWmi(managementObject["TimeOfLastConfigurationChange"]) : null;
+
+                    int? processId = null;
+                    if (managementObject["ProcessID"] != null && Convert.ToUInt64(managementObject["ProcessID"].ToString()) != 0)
+                        processId = Convert.ToInt32(managementObject["ProcessID"].ToString());
+
+                    HyperVInstanceEntry entry = new HyperVInstanceEntry();
+                    entry.VmName = vmName;
+                    entry.State = stateText;
+                    entry.EnabledState = enabledState;
+                    entry.Health = health;
+                    entry.OperationalStatus = status;
+                    entry.UpTime = upTime;
+                    entry.InstallDate = installDate;
+                    entry.TimeOfLastStateChange = lastStateChange;
+                    entry.TimeOfLastConfigurationChange = lastConfigurationChange;
+                    entry.ProcessId = processId;
+                    entry.VmId = vmId;
+                    data.InstanceEntries.Add(entry);
+
+                    ++lRecordCount;
+                }
+
+                try
+                {
+                    managementObjectCollection.Dispose();
+                }
+                catch
+                {
+                }
+            }
+
+            try
+            {
+                searcher.Dispose();
+            }
+            catch
+            {
+            }
+        }
+        return lRecordCount;
+    }
+
+    public static List<VM_SummaryInformation> Hyper_SummaryVM(string detail, HyperVData data, DraroTecRequest request, string rootVM, out string error)
+    {
+        if ((detail == "Simple") || DraroTec.Version.IsOSServer)
+            return Hyper_SummaryVM_Simple(data, request, rootVM, out error);
+
+        return Hyper_SummaryVM_Fill(data, request, rootVM, out error);
+    }
+
+    public static List<VM_SummaryInformation> Hyper_SummaryVM_Fill(HyperVData data, DraroTecRequest request, string rootVM, out string error)
+    {
+        CimSession session = null;
+        IEnumerable<CimInstance> instances = null;
+        error = "";
+        string query = wmi_VM_Summary_Query;
+        List<VM_SummaryInformation> list = new List<VM_SummaryInformation>();
+        try
+        {
+            if (!string.IsNullOrEmpty(rootVM))
+                query = query + " WHERE Name = '" + rootVM.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
+
+            string namespaceName = CimUtils.GetNamespacePath((data.Namespace == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1, request.ComputerName);
+            session = CimUtils.CreateSession(request);
+            instances = CimUtils.QueryInstances(session, namespaceName, query);
+            foreach (CimInstance instance in instances)
+            {
+                string vmId = "";
+                try
+                {
+                    string instanceId = instance.CimInstanceProperties["InstanceID"].Value != null ? instance.CimInstanceProperties["InstanceID"].Value.ToString().Trim() : string.Empty;
+                    instanceId = instanceId.Replace("Microsoft:", "");
+                    vmId = instanceId.Split('\\', StringSplitOptions.None)[0];
+                }
+                catch { }
+
+                DateTime? creationTime = null;
+                try
+                {
+                    creationTime = instance.CimInstanceProperties["CreationTime"].Value != null ? Hyper_DateTime_FromCim(instance.CimInstanceProperties["CreationTime"].Value) : null;
+                }
+                catch { }
+
+                string version = "";
+                try
+                {
+                    version = instance.CimInstanceProperties["Version"].Value != null ? instance.CimInstanceProperties["Version"].Value.ToString().Trim() : string.Empty;
+                }
+                catch { }
+
+                string guestOperatingSystem = "";
+                try
+                {
+                    guestOperatingSystem = instance.CimInstanceProperties["GuestOperatingSystem"].Value != null ? instance.CimInstanceProperties["GuestOperatingSystem"].Value.ToString().Trim() : string.Empty;
+                }
+                catch { }
+
+                string subType = "";
+                try
+                {
+                    subType = instance.CimInstanceProperties["VirtualSystemSubType"].Value != null ? instance.CimInstanceProperties["VirtualSystemSubType"].Value.ToString().Split(':', StringSplitOptions.None)[3] : string.Empty;
+                }
+                catch { }
+
+                string notes = "";
+                try
+                {
+                    notes = (instance.CimInstanceProperties["Notes"].Value?.ToString() ?? "").Replace("\r\n", " ");
+                }
+                catch { }
+
+                ushort processorLoad = 0;
+                try
+                {
+                    processorLoad = Convert.ToUInt16(instance.CimInstanceProperties["ProcessorLoad"].Value.ToString());
+                }
+                catch { }
+
+                ushort[] processorLoadHistory = null;
+                try
+                {
+                    processorLoadHistory = (ushort[])instance.CimInstanceProperties["ProcessorLoadHistory"].Value;
+                }
+                catch { }
+
+                string heartbeat = "";
+                try
+                {
+                    heartbeat = GetHyperVString(Convert.ToInt32(instance.CimInstanceProperties["Heartbeat"].Value?.ToString() ?? ""));
+                }
+                catch
+                {
+                    heartbeat = instance.CimInstanceProperties["Heartbeat"].Value?.ToString() ?? "";
+                }
+
+                int availableMemoryBuffer = 0;
+                try
+                {
+                    availableMemoryBuffer = Convert.ToInt32(instance.CimInstanceProperties["AvailableMemoryBuffer"].Value?.ToString() ?? "");
+                }
+                catch { }
+
+                bool spansNumaNodes = false;
+                try
+                {
+                    spansNumaNodes = Convert.ToBoolean(instance.CimInstanceProperties["MemorySpansPhysicalNumaNodes"].Value?.ToString() ?? "");
+                }
+                catch { }
+
+                long memoryUsage = 0L;
+                try
+                {
+                    memoryUsage = Convert.ToInt64(instance.CimInstanceProperties["MemoryUsage"].Value?.ToString() ?? "");
+                }
+                catch { }
+
+                long memoryAvailable = 0L;
+                try
+                {
+                    long availablePercent = Convert.ToInt32(instance.CimInstanceProperties["MemoryAvailable"].Value?.ToString() ?? "");
+                    if (availablePercent != int.MaxValue)
+                        memoryAvailable = memoryUsage * (100L - availablePercent) / 100L;
+                }
+                catch { }
+
+                VM_SummaryInformation summaryInformation = new VM_SummaryInformation();
+                summaryInformation.Vm_Id = vmId;
+                summaryInformation.VmCreationTimeUtc = creationTime;
+                summaryInformation.Version = version;
+                summaryInformation.GuestOperatingSystem = guestOperatingSystem;
+                summaryInformation.VirtualSystemSubType = subType;
+                summaryInformation.VmNotes = notes;
+                summaryInformation.ProcessorLoad = processorLoad;
+                summaryInformation.ProcessorLoadHistory = processorLoadHistory;
+                summaryInformation.Heartbeat = heartbeat;
+                summaryInformation.MemoryAvailable = memoryAvailable;
+                summaryInformation.AvailableMemoryBuffer = availableMemoryBuffer;
+                summaryInformation.MemoryUsage = memoryUsage;
+                summaryInformation.MemorySpansPhysicalNumaNodes = spansNumaNodes;
+                list.Add(summaryInformation);
+            }
+        }
+        catch (Exception ex)
+        {
+            error = $"Failed to query virtual machine summaries: {ex}";
+        }
+        return list;
+    }
+
+    public static List<VM_SummaryInformation> Hyper_SummaryVM_Info(HyperVData data, DraroTecRequest request, string vmName, out string error)
+    {
+        if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            throw new PlatformNotSupportedException();
+
+        error = "";
+        List<VM_SummaryInformation> list = new List<VM_SummaryInformation>();
+        try
+        {
+            ManagementScope scope = WmiUtils.CreateScope(request, (data.Namespace == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1);
+            ManagementObject managementService = WmiUtils.GetServiceObject(scope, "Msvm_VirtualSystemManagementService");
+            ManagementObject virtualSystem = Hyper_GetVirtualSystemSettingData(vmName, scope);
+            ManagementObject[] virtualSystems = new ManagementObject[1];
+            virtualSystems[0] = virtualSystem;
+            ManagementBaseObject inParams = managementService.GetMethodParameters("GetSummaryInformation");
+            string[] settingDataPaths = new string[virtualSystems.Length];
+            for (int i = 0; i < settingDataPaths.Length; i++)
+            {
+                settingDataPaths[i] = virtualSystems[i].Path.Path;
+            }
+
+            uint[] requestedInformation = new uint[200];
+            for (int i = 0; i < 200; i++)
+            {
+                if (i != 5 && i != 6 && i != 7)
+                    requestedInformation[i] = (uint)i;
+            }
+
+            inParams["SettingData"] = settingDataPaths;
+            inParams["RequestedInformation"] = requestedInformation;
+            ManagementBaseObject outParams = managementService.InvokeMethod("GetSummaryInformation", inParams, null);
+            VM_SummaryInformation summaryInformation = new VM_SummaryInformation();
+            summaryInformation.Vm_Id = vmName;
+
+            if ((uint)outParams["ReturnValue"] == 0)
+            {
+                ManagementBaseObject[] summaries = (ManagementBaseObject[])outParams["SummaryInformation"];
+                foreach (ManagementBaseObject summary in summaries)
+                {
+                    foreach (PropertyData property in summary.Properties)
+                    {
+                        switch (property.Name)
+                        {
+                            case "AvailableMemoryBuffer":
+                                summaryInformation.AvailableMemoryBuffer = Convert.ToInt64(summary["AvailableMemoryBuffer"]?.ToString() ?? "");
+                                break;
+                            case "CreationTime":
+                                summaryInformation.VmCreationTimeUtc = Hyper_DateTime_FromWmi(summary["CreationTime"]);
+                                break;
+                            case "GuestOperatingSystem":
+                                summaryInformation.GuestOperatingSystem = summary["GuestOperatingSystem"]?.ToString() ?? "";
+                                break;
+                            case "Heartbeat":
+                                summaryInformation.Heartbeat = GetHyperVString(Convert.ToInt32(summary["Heartbeat"]?.ToString() ?? ""));
+                                break;
+                            case "MemoryAvailable":
+                                long memoryAvailable = 0L;
+                                try
+                                {
+                                    long memoryUsage = Convert.ToInt64(summary["MemoryUsage"]?.ToString() ?? "");
+                                    long availablePercent = Convert.ToInt64(summary["MemoryAvailable"]?.ToString() ?? "");
+                                    if (availablePercent != int.MaxValue)
+                                        memoryAvailable = memoryUsage * (100L - availablePercent) / 100L;
+                                }
+                                catch { }
+                                summaryInformation.MemoryAvailable = memoryAvailable;
+                                break;
+                            case "MemorySpansPhysicalNumaNodes":
+                                summaryInformation.MemorySpansPhysicalNumaNodes = Convert.ToBoolean(summary["MemorySpansPhysicalNumaNodes"]?.ToString() ?? "");
+                                break;
+                            case "MemoryUsage":
+                                summaryInformation.MemoryUsage = Convert.ToInt64(summary["MemoryUsage"]?.ToString() ?? "");
+                                break;
+                            case "Notes":
+                                summaryInformation.VmNotes = (summary["Notes"]?.ToString() ?? "").Replace("\r\n", " ");
+                                break;
+                            case "ProcessorLoad":
+                                summaryInformation.ProcessorLoad = Convert.ToUInt16(summary["ProcessorLoad"]?.ToString() ?? "");
+                                break;
+                            case "ProcessorLoadHistory":
+                                summaryInformation.ProcessorLoadHistory = (ushort[])summary["ProcessorLoadHistory"];
+                                break;
+                            case "Version":
+                                summaryInformation.Version = summary["Version"]?.ToString() ?? "";
+                                break;
+                        }
+                    }
+                }
+            }
+            else
+            {
+                Console.WriteLine("Failed to retrieve the virtual machine summary information.");
+            }
+
+            inParams.Dispose();
+            outParams.Dispose();
+            list.Add(summaryInformation);
+        }
+        catch (Exception ex)
+        {
+            error = $"Failed to retrieve the virtual machine summary information: {ex}";
+        }
+        return list;
+    }
+
+    public static List<VM_SummaryInformation> Hyper_SummaryVM_Simple(HyperVData data, DraroTecRequest request, string rootVM, out string error)
+    {
+        if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            throw new PlatformNotSupportedException();
+
+        error = "";
+        string queryText = wmi_VM_Summary_Query;
+        List<VM_SummaryInformation> list = new List<VM_SummaryInformation>();
+        try
+        {
+            if (!string.IsNullOrEmpty(rootVM))
+                queryText = queryText + " WHERE Name = '" + rootVM.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
+
+            string namespaceName = (data.Namespace == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1;
+            ManagementScope scope = WmiUtils.CreateScope(request, namespaceName);
+            ObjectQuery query = new ObjectQuery(queryText);
+            using (ManagementObjectSearcher searcher = WmiUtils.CreateSearcher(request, namespaceName, scope, query))
+            {
+                using (ManagementObjectCollection managementObjectCollection = searcher.Get())
+                {
+                    foreach (ManagementObject managementObject in managementObjectCollection)
+                    {
+                        string vmId = "";
+                        try
+                        {
+                            string instanceId = managementObject["InstanceID"] != null ? managementObject["InstanceID"].ToString().Trim() : string.Empty;
+                            instanceId = instanceId.Replace("Microsoft:", "");
+                            vmId = instanceId.Split('\\', StringSplitOptions.None)[0];
+                        }
+                        catch { }
+
+                        DateTime? creationTime = null;
+                        try
+                        {
+                            creationTime = managementObject["CreationTime"] != null ? Hyper_DateTime_FromWmi(managementObject["CreationTime"]) : null;
+                        }
+                        catch { }
+
+                        string version = "";
+                        try
+                        {
+                            version = managementObject["Version"] != null ? managementObject["Version"].ToString().Trim() : string.Empty;
+                        }
+                        catch { }
+
+                        string guestOperatingSystem = "";
+                        try
+                        {
+                            guestOperatingSystem = managementObject["GuestOperatingSystem"] != null ? managementObject["GuestOperatingSystem"].ToString().Trim() : string.Empty;
+                        }
+                        catch { }
+
+                        string subType = "";
+                        try
+                        {
+                            subType = managementObject["VirtualSystemSubType"] != null ? managementObject["VirtualSystemSubType"].ToString().Split(':', StringSplitOptions.None)[3] : string.Empty;
+                        }
+                        catch { }
+
+                        string notes = "";
+                        try
+                        {
+                            notes = managementObject["Notes"]?.ToString() ?? "";
+                        }
+                        catch { }
+
+                        ushort processorLoad = 0;
+                        try
+                        {
+                            processorLoad = Convert.ToUInt16(managementObject["ProcessorLoad"].ToString());
+                        }
+                        catch { }
+
+                        ushort[] processorLoadHistory = null;
+                        try
+                        {
+                            processorLoadHistory = (ushort[])managementObject["ProcessorLoadHistory"];
+                        }
+                        catch { }
+
+                        string heartbeat = "";
+                        try
+                        {
+                            heartbeat = GetHyperVString(Convert.ToInt32(managementObject["Heartbeat"]?.ToString() ?? ""));
+                        }
+                        catch
+                        {
+                            heartbeat = managementObject["Heartbeat"]?.ToString() ?? "";
+                        }
+
+                        int availableMemoryBuffer = 0;
+                        try
+                        {
+                            availableMemoryBuffer = Convert.ToInt32(managementObject["AvailableMemoryBuffer"]?.ToString() ?? "");
+                        }
+                        catch { }
+
+                        bool spansNumaNodes = false;
+                        try
+                        {
+                            spansNumaNodes = Convert.ToBoolean(managementObject["MemorySpansPhysicalNumaNodes"]?.ToString() ?? "");
+                        }
+                        catch { }
+
+                        long memoryUsage = 0L;
+                        try
+                        {
+                            memoryUsage = Convert.ToInt64(managementObject["MemoryUsage"]?.ToString() ?? "");
+                        }
+                        catch { }
+
+                        long memoryAvailable = 0L;
+                        try
+                        {
+                            long availablePercent = Convert.ToInt32(managementObject["MemoryAvailable"]?.ToString() ?? "");
+                            if (availablePercent != int.MaxValue)
+                                memoryAvailable = memoryUsage * (100L - availablePercent) / 100L;
+                        }
+                        catch { }
+
+                        VM_SummaryInformation vmSummaryInfo = new VM_SummaryInformation();
+                        vmSummaryInfo.Vm_Id = vmId;
+                        vmSummaryInfo.VmCreationTimeUtc = creationTime;
+                        vmSummaryInfo.Version = version;
+                        vmSummaryInfo.GuestOperatingSystem = guestOperatingSystem;
+                        vmSummaryInfo.VirtualSystemSubType = subType;
+                        vmSummaryInfo.VmNotes = notes;
+                        vmSummaryInfo.ProcessorLoad = processorLoad;
+                        vmSummaryInfo.ProcessorLoadHistory = processorLoadHistory;
+                        vmSummaryInfo.Heartbeat = heartbeat;
+                        vmSummaryInfo.MemoryAvailable = memoryAvailable;
+                        vmSummaryInfo.AvailableMemoryBuffer = availableMemoryBuffer;
+                        vmSummaryInfo.MemoryUsage = memoryUsage;
+                        vmSummaryInfo.MemorySpansPhysicalNumaNodes = spansNumaNodes;
+                        list.Add(vmSummaryInfo);
+                    }
+
+                    try
+                    {
+                        managementObjectCollection.Dispose();
+                    }
+                    catch
+                    {
+                    }
+                }
+
+                try
+                {
+                    searcher.Dispose();
+                }
+                catch
+                {
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            error = $"Failed to query virtual machine summaries: {ex}";
+        }
+        return list;
+    }
+
+    private static string GetHyperVString(int nType)
+    {
+        if (nType > 6)
+        {
+            if (nType == 12)
+                return "Pause";
+            if (nType == 13)
+                return "Started";
+        }
+        else
+        {
+            if (nType == 2)
+                return "On";
+            if (nType == 6)
+                return "Saved";
+        }
+        return "Off";
+    }
+
+    public static List<VM_NetworkInformation> Hyper_NetworkVM(HyperVData data, DraroTecRequest request, string rootVM, string detail)
+    {
+        if ((detail == "Simple") || DraroTec.Version.IsOSServer)
+            return Hyper_NetworkVM_Simple(data, request, rootVM);
+
+        return Hyper_NetworkVM_Fill(data, request, rootVM);
+    }
+
+    public static List<VM_NetworkInformation> Hyper_NetworkVM_Simple(HyperVData data, DraroTecRequest request, string rootVM)
+    {
+        if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            throw new PlatformNotSupportedException();
+
+        List<VM_NetworkInformation> list = new List<VM_NetworkInformation>();
+        string s = "";
+
+        string namespaceName = (data.Namespace == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1;
+        ManagementScope scope = WmiUtils.CreateScope(request, namespaceName);
+        ObjectQuery query = new ObjectQuery(wmi_VM_Network_Query);
+        using (ManagementObjectSearcher searcher = WmiUtils.CreateSearcher(request, namespaceName, scope, query))
+        {
+            using (ManagementObjectCollection managementObjectCollection = searcher.Get())
+            {
+                foreach (ManagementObject managementObjectResult in managementObjectCollection)
+                {
+                    try
+                    {
+                        string strManagementObject = managementObjectResult.Properties["Name"].Value?.ToString() ?? "";
+                        strManagementObject = strManagementObject.Replace("Microsoft:", "");
+                        string[] split = strManagementObject.Split('\\', StringSplitOptions.None);
+                        s = split[0];
+
+                        if (!string.IsNullOrEmpty(rootVM) && (s != rootVM))
+                        {
+                            continue;
+                        }
+                    }
+                    catch
+                    {
+                        continue;
+                    }
+
+                    string separator = ", ";
+                    string macaddress = "";
+                    try
+                    {
+                        string[] addressa = (string[])managementObjectResult.Properties["MACAddress"].Value;
+                        if (addressa != null)
+                        {
+                            macaddress = string.Join(separator, addressa);
+                        }
+                    }
+                    catch { }
+
+                    string addresses = "";
+                    try
+                    {
+                        string[] subnetAddressa = (string[])managementObjectResult.Properties["Addresses"].Value;
+                        if (subnetAddressa != null)
+                        {
+                            addresses = string.Join(separator, subnetAddressa);
+                        }
+                    }
+                    catch { }
+
+                    string subnetaddresses = "";
+                    try
+                    {
+                        string[] defaultGatewaya = (string[])managementObjectResult.Properties["SubnetAddress"].Value;
+                        if (defaultGatewaya != null)
+                        {
+                            subnetaddresses = string.Join(separator, defaultGatewaya);
+                        }
+                    }
+                    catch { }
+
+                    string defaultGateway = "";
+                    try
+                    {
+                        string[] ipaddress = (string[])managementObjectResult.Properties["DefaultGateway"].Value;
+                        if (ipaddress != null)
+                        {
+                            defaultGateway = string.Join(separator, ipaddress);
+                        }
+                    }
+                    catch { }
+
+                    bool connected = false;
+                    try
+                    {
+                        string service = (managementObjectResult.Properties["OperationalStatus"].Value)?.ToString() ?? "";
+                        connected = Convert.ToBoolean(service);
+                    }
+                    catch { }
+
+                    VM_NetworkInformation tmpnetworking = new VM_NetworkInformation();
+                    tmpnetworking.NetworkAdapterName = macaddress;
+                    tmpnetworking.NetworkAdapterEnabled = connected;
+                    tmpnetworking.NetworkAdapterIpAddresses = addresses;
+                    tmpnetworking.OriginVM = s;
+                    tmpnetworking.NetworkAdapterMACAddress = subnetaddresses;
+                    tmpnetworking.NetworkAdapterSubnetMasks = defaultGateway;
+
+                    VM_NetworkInformation netinfo = tmpnetworking;
+                    list.Add(netinfo);
+                }
+
+                try
+                {
+                    managementObjectCollection.Dispose();
+                }
+                catch { }
+            }
+
+            try
+            {
+                searcher.Dispose();
+            }
+            catch { }
+        }
+        return list;
+    }
+
+    public static List<VM_NetworkInformation> Hyper_NetworkVM_Fill(HyperVData data, DraroTecRequest request, string rootVM)
+    {
+        var list = new List<VM_NetworkInformation>();
+        string processedName = "";
+
+        string query_namespace = CimUtils.GetNamespacePath((data.Namespace == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1, request.ComputerName);
+        CimSession cimSession = CimUtils.CreateSession(request);
+        IEnumerable<CimInstance> cIMInstances = CimUtils.QueryInstances(cimSession, query_namespace, wmi_VM_Network_Query);
+
+        foreach (CimInstance result in cIMInstances)
+        {
+            try
+            {
+                var name = result.CimInstanceProperties["Name"].Value?.ToString() ?? "";
+                name = name.Replace("Microsoft:", "");
+                processedName = name.Split('\\', StringSplitOptions.None)[0];
+
+                if (!string.IsNullOrEmpty(rootVM) && (processedName != rootVM))
+                {
+                    continue;
+                }
+            }
+            catch
+            {
+                continue;
+            }
+
+            var separator = ", ";
+            var str2 = "";
+            try
+            {
+                var macaddress = (string[])result.CimInstanceProperties["MACAddress"].Value;
+                if (macaddress != null)
+                {
+                    str2 = string.Join(separator, macaddress);
+                }
+            }
+            catch
+            {
+            }
+
+            var addresses = "";
+            try
+            {
+                var strArray2 = (string[])result.CimInstanceProperties["Addresses"].Value;
+                if (strArray2 != null)
+                {
+                    addresses = string.Join(separator, strArray2);
+                }
+            }
+            catch { }
+
+            var subnetAddress = "";
+            try
+            {
+                var strArray3 = (string[])result.CimInstanceProperties["SubnetAddress"].Value;
+                if (strArray3 != null)
+                {
+                    subnetAddress = string.Join(separator, strArray3);
+                }
+            }
+            catch { }
+
+            var defaultGateway = "";
+            try
+            {
+                var strArray4 = (string[])result.CimInstanceProperties["DefaultGateway"].Value;
+                if (strArray4 != null)
+                {
+                    defaultGateway = string.Join(separator, strArray4);
+                }
+            }
+            catch { }
+
+            var connected = false;
+            try
+            {
+                var service = result.CimInstanceProperties["OperationalStatus"].Value?.ToString() ?? "";
+                connected = Convert.ToBoolean(service);
+            }
+            catch { }
+
+            var information1 = new VM_NetworkInformation();
+            information1.NetworkAdapterName = str2;
+            information1.NetworkAdapterEnabled = connected;
+            information1.NetworkAdapterIpAddresses = addresses;
+            information1.OriginVM = processedName;
+            information1.NetworkAdapterMACAddress = subnetAddress;
+            information1.NetworkAdapterSubnetMasks = defaultGateway;
+            VM_NetworkInformation information = information1;
+            list.Add(information);
+        }
+        return list;
+    }
+
+    private static VM_SummaryInformation Hyper_FindVM(List<VM_SummaryInformation> list, string s)
+    {
+        foreach (VM_SummaryInformation data in list)
+        {
+            if (data.Vm_Id == s)
+            {
+                return data;
+            }
+        }
+        return null;
+    }
+
+    public static void Hyper_NetVMDisk(string detail, HyperVData data, DraroTecRequest request, List<VM_SummaryInformation> list)
+    {
+        if ((detail == "Simple") || DraroTec.Version.IsOSServer)
+        {
+            Hyper_NetVMDisk_Simple(data, request, list);
+            return;
+        }
+
+        Hyper_NetVMDisk_Fill(data, request, list);
+    }
+
+    public static void Hyper_NetVMDisk_Simple(HyperVData data, DraroTecRequest request, List<VM_SummaryInformation> list)
+    {
+        if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            throw new PlatformNotSupportedException();
+
+        VM_SummaryInformation vm = null;
+        string namespaceName = (data.Namespace == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1;
+        ManagementScope scope = WmiUtils.CreateScope(request, namespaceName);
+        ObjectQuery query = new ObjectQuery("SELECT * FROM Msvm_MemorySettingData");
+        using (ManagementObjectSearcher searcher = WmiUtils.CreateSearcher(request, namespaceName, scope, query))
+        {
+            using (ManagementObjectCollection managementObjectCollection = searcher.Get())
+            {
+                foreach (ManagementObject managementObject in managementObjectCollection)
+                {
+                    string vmId = "";
+                    try
+                    {
+                        string instanceId = managementObject["InstanceID"]?.ToString() ?? "";
+                        vmId = instanceId.Split('\\', StringSplitOptions.None)[0].Replace("Microsoft:", "");
+                        if (vmId == "Definition")
+                            continue;
+                        vm = Hyper_FindVM(list, vmId);
+                        if (vm == null)
+                            continue;
+                    }
+                    catch
+                    {
+                        continue;
+                    }
+
+                    long virtualQuantity = 0L;
+                    try
+                    {
+                        virtualQuantity = Convert.ToInt64(managementObject["VirtualQuantity"] != null ? managementObject["VirtualQuantity"].ToString().Trim() : string.Empty);
+                        vm.MemoryStartup = virtualQuantity;
+                    }
+                    catch { }
+
+                    bool dynamicMemoryEnabled = false;
+                    try
+                    {
+                        dynamicMemoryEnabled = Convert.ToBoolean(managementObject["DynamicMemoryEnabled"].ToString());
+                        vm.DynamicMemoryEnabled = dynamicMemoryEnabled;
+                    }
+                    catch { }
+
+                    long reservation = 0L;
+                    try
+                    {
+                        reservation = Convert.ToInt64(managementObject["Reservation"] != null ? managementObject["Reservation"].ToString().Trim() : string.Empty);
+                        vm.MemoryMinimum = reservation;
+                    }
+                    catch { }
+
+                    long limit = 0L;
+                    try
+                    {
+                        limit = Convert.ToInt64(managementObject["Limit"] != null ? managementObject["Limit"].ToString().Trim() : string.Empty);
+                        vm.MemoryMaximum = limit;
+                    }
+                    catch { }
+
+                    try
+                    {
+                        string memoryStatus = "";
+                        if (dynamicMemoryEnabled)
+                        {
+                            bool swapFilesInUse = Convert.ToBoolean(managementObject["SwapFilesInUse"]?.ToString() ?? "");
+                            if (swapFilesInUse)
+                            {
+                                memoryStatus = "Paging";
+                            }
+                            else if (vm != null)
+                            {
+                                long memoryDemand = vm.MemoryDemandPercent;
+                                if (memoryDemand != int.MaxValue)
+                                    memoryStatus = memoryDemand >= 0L ? (memoryDemand > 80L ? "Warning" : "OK") : "Low";
+                            }
+                        }
+                        else if (vm != null && vm.MemorySpansPhysicalNumaNodes)
+                        {
+                            memoryStatus = "Spanning";
+                        }
+                        vm.MemoryStatus = memoryStatus;
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+
+                try
+                {
+                    managementObjectCollection.Dispose();
+                }
+                catch { }
+            }
+
+            try
+            {
+                searcher.Dispose();
+            }
+            catch { }
+        }
+    }
+
+    public static void Hyper_NetVMDisk_Fill(HyperVData data, DraroTecRequest request, List<VM_SummaryInformation> list)
+    {
+        VM_SummaryInformation vm = null;
+        string namespaceName = CimUtils.GetNamespacePath((data.Namespace == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1, request.ComputerName);
+        CimSession session = CimUtils.CreateSession(request);
+        IEnumerable<CimInstance> cims = CimUtils.QueryInstances(session, namespaceName, "SELECT * FROM Msvm_MemorySettingData");
+
+        foreach (CimInstance cimInstance in cims)
+        {
+            string vmId = "";
+            try
+            {
+                string instanceId = cimInstance.CimInstanceProperties["InstanceID"].Value != null ? cimInstance.CimInstanceProperties["InstanceID"].Value.ToString().Trim() : string.Empty;
+                vmId = instanceId.Split('\\', StringSplitOptions.None)[0].Replace("Microsoft:", "");
+                if (vmId == "Definition")
+                    continue;
+                vm = Hyper_FindVM(list, vmId);
+                if (vm == null)
+                    continue;
+            }
+            catch
+            {
+                continue;
+            }
+
+            long virtualQuantity = 0L;
+            try
+            {
+                virtualQuantity = Convert.ToInt64(cimInstance.CimInstanceProperties["VirtualQuantity"].Value != null ? cimInstance.CimInstanceProperties["VirtualQuantity"].Value.ToString().Trim() : string.Empty);
+                vm.MemoryStartup = virtualQuantity;
+            }
+            catch { }
+
+            bool dynamicMemoryEnabled = false;
+            try
+            {
+                dynamicMemoryEnabled = Convert.ToBoolean(cimInstance.CimInstanceProperties["DynamicMemoryEnabled"].Value != null ? cimInstance.CimInstanceProperties["DynamicMemoryEnabled"].Value.ToString().Trim() : string.Empty);
+                vm.DynamicMemoryEnabled = dynamicMemoryEnabled;
+            }
+            catch { }
+
+            long reservation = 0L;
+            try
+            {
+                reservation = Convert.ToInt64(cimInstance.CimInstanceProperties["Reservation"].Value != null ? cimInstance.CimInstanceProperties["Reservation"].Value.ToString().Trim() : string.Empty);
+                vm.MemoryMinimum = reservation;
+            }
+            catch { }
+
+            long limit = 0L;
+            try
+            {
+                limit = Convert.ToInt64(cimInstance.CimInstanceProperties["Limit"].Value != null ? cimInstance.CimInstanceProperties["Limit"].Value.ToString().Trim() : string.Empty);
+                vm.MemoryMaximum = limit;
+            }
+            catch { }
+
+            try
+            {
+                string memoryStatus = "";
+                if (dynamicMemoryEnabled)
+                {
+                    bool swapFilesInUse = Convert.ToBoolean(cimInstance.CimInstanceProperties["SwapFilesInUse"].Value != null ? cimInstance.CimInstanceProperties["SwapFilesInUse"].Value.ToString().Trim() : string.Empty);
+                    if (swapFilesInUse)
+                    {
+                        memoryStatus = "Paging";
+                    }
+                    else if (vm != null)
+                    {
+                        long memoryDemand = vm.MemoryDemandPercent;
+                        if (memoryDemand != int.MaxValue)
+                            memoryStatus = memoryDemand >= 0L ? (memoryDemand > 80L ? "Warning" : "OK") : "Low";
+                    }
+                }
+                else if (vm != null && vm.MemorySpansPhysicalNumaNodes)
+                {
+                    memoryStatus = "Spanning";
+                }
+                vm.MemoryStatus = memoryStatus;
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+
+    private static void Hyper_ParseKvpItems(string[] items, List<string> names, List<string> values)
+    {
+        string value = "";
+        if (items != null)
+        {
+            int i = 0;
+            while (i < items.Length - 1)
+            {
+                XmlDocument document = new XmlDocument();
+                document.LoadXml(items[i] ?? "");
+                XmlNode dataNode = document.SelectSingleNode("/INSTANCE/PROPERTY[@NAME='Data']/VALUE");
+                if (dataNode != null)
+                {
+                    value = "";
+                    if (dataNode.ChildNodes.Count == 1)
+                    {
+                        value = dataNode.ChildNodes[0].Value;
+                    }
+                    if (!string.IsNullOrEmpty(value))
+                    {
+                        string name = document.SelectSingleNode("/INSTANCE/PROPERTY[@NAME='Name']/VALUE").InnerText;
+                        if (!string.IsNullOrEmpty(name))
+                        {
+                            names.Add(name);
+                            values.Add(value);
+                        }
+                    }
+                }
+                i++;
+            }
+        }
+    }
+
+    private string Hyper_EmptyString()
+    {
+        return "";
+    }
+
+    private static string HyperV_Status(ushort state)
+    {
+        string status = string.Empty;
+        switch (state)
+        {
+            case 0: status = "Unknown"; break;
+            case 1: status = "Other"; break;
+            case 2: status = "Running"; break;
+            case 3: status = "Off"; break;
+            case 4: status = "Shutting Down"; break;
+            case 5: status = "Not Applicable"; break;
+            case 6: status = "Enabled but Offline"; break;
+            case 7: status = "In Test"; break;
+            case 8: status = "Deferred"; break;
+            case 9: status = "Paused"; break;
+            case 10: status = "Starting"; break;
+            case 32768: status = "Paused"; break;
+            case 32769: status = "Saved"; break;
+            case 32770: status = "Starting"; break;
+            case 32771: status = "Snapshotting"; break;
+            case 32773: status = "Saving"; break;
+            case 32774: status = "Stopping"; break;
+            case 32776: status = "Pausing"; break;
+            case 32777: status = "Resuming"; break;
+            default: status = state.ToString(); break;
+        }
+        return status;
+    }
+
+    private static string HyperV_Health(ushort health)
+    {
+        string status = "";
+        switch (health)
+        {
+            case 5: status = "OK"; break;
+            case 20: status = "Major Failure"; break;
+            case 25: status = "Critical Failure"; break;
+            default: status = health.ToString(); break;
+        }
+        return status;
+    }
+
+    private static string HyperV_OperationalStatus(ushort[] statuses)
+    {
+        string status = string.Empty;
+        if (statuses.Length == 0)
+            return status;
+
+        switch (statuses[0])
+        {
+            case 2: status = "OK"; break;
+            case 3: status = "Degraded"; break;
+            case 5: status = "Predictive Failure"; break;
+            case 10: status = "Stopped"; break;
+            case 11: status = "In Service"; break;
+            case 15: status = "Dormant"; break;
+        }
+
+        if (statuses.Length == 1 || statuses[0] == 2)
+            return status;
+
+        switch (statuses[1])
+        {
+            case 32768: status = status + ", Creating Snapshot"; break;
+            case 32769: status = status + ", Applying Snapshot"; break;
+            case 32770: status = status + ", Deleting Snapshot"; break;
+            case 32771: status = status + ", Waiting to Start"; break;
+            case 32772: status = status + ", Merging Disks"; break;
+            case 32773: status = status + ", Exporting Virtual Machine"; break;
+            case 32774: status = status + ", Migrating Virtual Machine"; break;
+        }
+        return status;
+    }
+
+    private static DateTime Hyper_DateTime_FromCim(object value)
+    {
+        if (value == null)
+            return DateTime.MinValue;
+
+        DateTime? dateTime = value as DateTime?;
+        if (!dateTime.HasValue)
+            return DateTime.MinValue;
+
+        DateTime result = dateTime.Value;
+        return result.ToLocalTime();
+    }
+
+    private static DateTime Hyper_DateTime_FromWmi(object value)
+    {
+        DateTime now = DateTime.Now;
+        int year = now.Year;
+        int month = 1;
+        int day = 1;
+        int hour = 0;
+        int minute = 0;
+        int second = 0;
+        int millisecond = 0;
+
+        if (value == null)
+            return DateTime.MinValue;
+
+        string dmtfDate = value as string;
+        if (string.Empty == dmtfDate || dmtfDate == null)
+            return DateTime.MinValue;
+        if (dmtfDate.Length != 25)
+            return DateTime.MinValue;
+
+        string part = dmtfDate.Substring(0, 4);
+        if ("****" != part)
+            year = Convert.ToInt32(part);
+        part = dmtfDate.Substring(4, 2);
+        if ("**" != part)
+            month = Convert.ToInt32(part);
+        part = dmtfDate.Substring(6, 2);
+        if ("**" != part)
+            day = Convert.ToInt32(part);
+        part = dmtfDate.Substring(8, 2);
+        if ("**" != part)
+            hour = Convert.ToInt32(part);
+        part = dmtfDate.Substring(10, 2);
+        if ("**" != part)
+            minute = Convert.ToInt32(part);
+        part = dmtfDate.Substring(12, 2);
+        if ("**" != part)
+            second = Convert.ToInt32(part);
+        part = dmtfDate.Substring(15, 3);
+        if ("***" != part)
+            millisecond = Convert.ToInt32(part);
+
+        DateTime result = new DateTime(year, month, day, hour, minute, second, millisecond);
+        return result.ToLocalTime();
+    }
+
+    private static ManagementObject Hyper_GetVirtualSystemSettingData(string vmName, ManagementScope scope)
+    {
+        if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            throw new PlatformNotSupportedException();
+
+        ManagementObject virtualSystem = WmiUtils.GetTargetComputer(vmName, scope);
+        ManagementObjectCollection settingDatas = virtualSystem.GetRelated("Msvm_VirtualSystemSettingData", "Msvm_SettingsDefineState", null, null, "SettingData", "ManagedElement", false, null);
+        ManagementObject settingData = null;
+        foreach (ManagementObject item in settingDatas)
+        {
+            settingData = item;
+            break;
+        }
+        return settingData;
+    }
+}
