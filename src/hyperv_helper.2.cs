@@ -1,5 +1,6 @@
 using Microsoft.Management.Infrastructure;
 using CytaTro.Server.DraroTec;
+using DraroTec.ManagementEndpoint.Module.Helper;
 using DraroTec.ManagementEndpoint.Module.HyperV;
 using System;
 using System.Collections.Generic;
@@ -31,9 +32,9 @@ internal class hyperv_helper
         int lRecordCount = 0;
         string vmId;
 
-        string namespaceName = CimUtils.GetNamespacePath((data.Namespace == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1, request.ComputerName);
-        cimSession = CimUtils.CreateSession(request);
-        cIMInstances = CimUtils.QueryInstances(cimSession, namespaceName, wmi_HyperV_Query);
+        string namespaceName = CimManager.GetNamespacePath((data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1, request.ComputerName);
+        cimSession = CimManager.CreateCimSession(request);
+        cIMInstances = CimManager.QueryInstanceSync(cimSession, namespaceName, wmi_HyperV_Query);
         foreach (CimInstance cimInstance in cIMInstances)
         {
             if (request.Offset != 0 && lRecordCount < request.Offset)
@@ -100,10 +101,10 @@ internal class hyperv_helper
 
         int lRecordCount = 0;
 
-        string namespaceName = (data.Namespace == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1;
-        ManagementScope scope = WmiUtils.CreateScope(request, namespaceName);
+        string namespaceName = (data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1;
+        ManagementScope scope = ManagementObjectFactory.CreateScope(request, namespaceName);
         ObjectQuery query = new ObjectQuery(wmi_HyperV_Query);
-        using (ManagementObjectSearcher searcher = WmiUtils.CreateSearcher(request, namespaceName, scope, query))
+        using (ManagementObjectSearcher searcher = ManagementObjectSearcherCache.GetSearcher(request, namespaceName, scope, query))
         {
             using (ManagementObjectCollection managementObjectCollection = searcher.Get())
             {
@@ -197,9 +198,9 @@ internal class hyperv_helper
             if (!string.IsNullOrEmpty(rootVM))
                 query = query + " WHERE Name = '" + rootVM.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
 
-            string namespaceName = CimUtils.GetNamespacePath((data.Namespace == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1, request.ComputerName);
-            session = CimUtils.CreateSession(request);
-            instances = CimUtils.QueryInstances(session, namespaceName, query);
+            string namespaceName = CimManager.GetNamespacePath((data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1, request.ComputerName);
+            session = CimManager.CreateCimSession(request);
+            instances = CimManager.QueryInstanceSync(session, namespaceName, query);
             foreach (CimInstance instance in instances)
             {
                 string vmId = "";
@@ -301,18 +302,18 @@ internal class hyperv_helper
                 catch { }
 
                 VM_SummaryInformation summaryInformation = new VM_SummaryInformation();
-                summaryInformation.Vm_Id = vmId;
-                summaryInformation.VmCreationTimeUtc = creationTime;
+                summaryInformation.InstanceID = vmId;
+                summaryInformation.CreationTime = creationTime;
                 summaryInformation.Version = version;
                 summaryInformation.GuestOperatingSystem = guestOperatingSystem;
-                summaryInformation.VirtualSystemSubType = subType;
-                summaryInformation.VmNotes = notes;
+                summaryInformation.Generation = subType;
+                summaryInformation.Notes = notes;
                 summaryInformation.ProcessorLoad = processorLoad;
                 summaryInformation.ProcessorLoadHistory = processorLoadHistory;
                 summaryInformation.Heartbeat = heartbeat;
-                summaryInformation.MemoryAvailable = memoryAvailable;
+                summaryInformation.MemoryDemand = memoryAvailable;
                 summaryInformation.AvailableMemoryBuffer = availableMemoryBuffer;
-                summaryInformation.MemoryUsage = memoryUsage;
+                summaryInformation.AssignedMemory = memoryUsage;
                 summaryInformation.MemorySpansPhysicalNumaNodes = spansNumaNodes;
                 list.Add(summaryInformation);
             }
@@ -333,8 +334,8 @@ internal class hyperv_helper
         List<VM_SummaryInformation> list = new List<VM_SummaryInformation>();
         try
         {
-            ManagementScope scope = WmiUtils.CreateScope(request, (data.Namespace == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1);
-            ManagementObject managementService = WmiUtils.GetServiceObject(scope, "Msvm_VirtualSystemManagementService");
+            ManagementScope scope = ManagementObjectFactory.CreateScope(request, (data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1);
+            ManagementObject managementService = ManagementHelper.GetServiceObject(scope, "Msvm_VirtualSystemManagementService");
             ManagementObject virtualSystem = Hyper_GetVirtualSystemSettingData(vmName, scope);
             ManagementObject[] virtualSystems = new ManagementObject[1];
             virtualSystems[0] = virtualSystem;
@@ -356,7 +357,7 @@ internal class hyperv_helper
             inParams["RequestedInformation"] = requestedInformation;
             ManagementBaseObject outParams = managementService.InvokeMethod("GetSummaryInformation", inParams, null);
             VM_SummaryInformation summaryInformation = new VM_SummaryInformation();
-            summaryInformation.Vm_Id = vmName;
+            summaryInformation.InstanceID = vmName;
 
             if ((uint)outParams["ReturnValue"] == 0)
             {
@@ -371,7 +372,7 @@ internal class hyperv_helper
                                 summaryInformation.AvailableMemoryBuffer = Convert.ToInt64(summary["AvailableMemoryBuffer"]?.ToString() ?? "");
                                 break;
                             case "CreationTime":
-                                summaryInformation.VmCreationTimeUtc = Hyper_DateTime_FromWmi(summary["CreationTime"]);
+                                summaryInformation.CreationTime = Hyper_DateTime_FromWmi(summary["CreationTime"]);
                                 break;
                             case "GuestOperatingSystem":
                                 summaryInformation.GuestOperatingSystem = summary["GuestOperatingSystem"]?.ToString() ?? "";
@@ -389,16 +390,16 @@ internal class hyperv_helper
                                         memoryAvailable = memoryUsage * (100L - availablePercent) / 100L;
                                 }
                                 catch { }
-                                summaryInformation.MemoryAvailable = memoryAvailable;
+                                summaryInformation.MemoryDemand = memoryAvailable;
                                 break;
                             case "MemorySpansPhysicalNumaNodes":
                                 summaryInformation.MemorySpansPhysicalNumaNodes = Convert.ToBoolean(summary["MemorySpansPhysicalNumaNodes"]?.ToString() ?? "");
                                 break;
                             case "MemoryUsage":
-                                summaryInformation.MemoryUsage = Convert.ToInt64(summary["MemoryUsage"]?.ToString() ?? "");
+                                summaryInformation.AssignedMemory = Convert.ToInt64(summary["MemoryUsage"]?.ToString() ?? "");
                                 break;
                             case "Notes":
-                                summaryInformation.VmNotes = (summary["Notes"]?.ToString() ?? "").Replace("\r\n", " ");
+                                summaryInformation.Notes = (summary["Notes"]?.ToString() ?? "").Replace("\r\n", " ");
                                 break;
                             case "ProcessorLoad":
                                 summaryInformation.ProcessorLoad = Convert.ToUInt16(summary["ProcessorLoad"]?.ToString() ?? "");
@@ -442,10 +443,10 @@ internal class hyperv_helper
             if (!string.IsNullOrEmpty(rootVM))
                 queryText = queryText + " WHERE Name = '" + rootVM.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
 
-            string namespaceName = (data.Namespace == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1;
-            ManagementScope scope = WmiUtils.CreateScope(request, namespaceName);
+            string namespaceName = (data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1;
+            ManagementScope scope = ManagementObjectFactory.CreateScope(request, namespaceName);
             ObjectQuery query = new ObjectQuery(queryText);
-            using (ManagementObjectSearcher searcher = WmiUtils.CreateSearcher(request, namespaceName, scope, query))
+            using (ManagementObjectSearcher searcher = ManagementObjectSearcherCache.GetSearcher(request, namespaceName, scope, query))
             {
                 using (ManagementObjectCollection managementObjectCollection = searcher.Get())
                 {
@@ -550,18 +551,18 @@ internal class hyperv_helper
                         catch { }
 
                         VM_SummaryInformation vmSummaryInfo = new VM_SummaryInformation();
-                        vmSummaryInfo.Vm_Id = vmId;
-                        vmSummaryInfo.VmCreationTimeUtc = creationTime;
+                        vmSummaryInfo.InstanceID = vmId;
+                        vmSummaryInfo.CreationTime = creationTime;
                         vmSummaryInfo.Version = version;
                         vmSummaryInfo.GuestOperatingSystem = guestOperatingSystem;
-                        vmSummaryInfo.VirtualSystemSubType = subType;
-                        vmSummaryInfo.VmNotes = notes;
+                        vmSummaryInfo.Generation = subType;
+                        vmSummaryInfo.Notes = notes;
                         vmSummaryInfo.ProcessorLoad = processorLoad;
                         vmSummaryInfo.ProcessorLoadHistory = processorLoadHistory;
                         vmSummaryInfo.Heartbeat = heartbeat;
-                        vmSummaryInfo.MemoryAvailable = memoryAvailable;
+                        vmSummaryInfo.MemoryDemand = memoryAvailable;
                         vmSummaryInfo.AvailableMemoryBuffer = availableMemoryBuffer;
-                        vmSummaryInfo.MemoryUsage = memoryUsage;
+                        vmSummaryInfo.AssignedMemory = memoryUsage;
                         vmSummaryInfo.MemorySpansPhysicalNumaNodes = spansNumaNodes;
                         list.Add(vmSummaryInfo);
                     }
@@ -626,10 +627,10 @@ internal class hyperv_helper
         List<VM_NetworkInformation> list = new List<VM_NetworkInformation>();
         string s = "";
 
-        string namespaceName = (data.Namespace == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1;
-        ManagementScope scope = WmiUtils.CreateScope(request, namespaceName);
+        string namespaceName = (data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1;
+        ManagementScope scope = ManagementObjectFactory.CreateScope(request, namespaceName);
         ObjectQuery query = new ObjectQuery(wmi_VM_Network_Query);
-        using (ManagementObjectSearcher searcher = WmiUtils.CreateSearcher(request, namespaceName, scope, query))
+        using (ManagementObjectSearcher searcher = ManagementObjectSearcherCache.GetSearcher(request, namespaceName, scope, query))
         {
             using (ManagementObjectCollection managementObjectCollection = searcher.Get())
             {
@@ -637,7 +638,7 @@ internal class hyperv_helper
                 {
                     try
                     {
-                        string strManagementObject = managementObjectResult.Properties["Name"].Value?.ToString() ?? "";
+                        string strManagementObject = managementObjectResult.Properties["InstanceID"].Value?.ToString() ?? "";
                         strManagementObject = strManagementObject.Replace("Microsoft:", "");
                         string[] split = strManagementObject.Split('\\', StringSplitOptions.None);
                         s = split[0];
@@ -656,7 +657,7 @@ internal class hyperv_helper
                     string macaddress = "";
                     try
                     {
-                        string[] addressa = (string[])managementObjectResult.Properties["MACAddress"].Value;
+                        string[] addressa = (string[])managementObjectResult.Properties["DNSServers"].Value;
                         if (addressa != null)
                         {
                             macaddress = string.Join(separator, addressa);
@@ -667,7 +668,7 @@ internal class hyperv_helper
                     string addresses = "";
                     try
                     {
-                        string[] subnetAddressa = (string[])managementObjectResult.Properties["Addresses"].Value;
+                        string[] subnetAddressa = (string[])managementObjectResult.Properties["IPAddresses"].Value;
                         if (subnetAddressa != null)
                         {
                             addresses = string.Join(separator, subnetAddressa);
@@ -678,7 +679,7 @@ internal class hyperv_helper
                     string subnetaddresses = "";
                     try
                     {
-                        string[] defaultGatewaya = (string[])managementObjectResult.Properties["SubnetAddress"].Value;
+                        string[] defaultGatewaya = (string[])managementObjectResult.Properties["Subnets"].Value;
                         if (defaultGatewaya != null)
                         {
                             subnetaddresses = string.Join(separator, defaultGatewaya);
@@ -689,7 +690,7 @@ internal class hyperv_helper
                     string defaultGateway = "";
                     try
                     {
-                        string[] ipaddress = (string[])managementObjectResult.Properties["DefaultGateway"].Value;
+                        string[] ipaddress = (string[])managementObjectResult.Properties["DefaultGateways"].Value;
                         if (ipaddress != null)
                         {
                             defaultGateway = string.Join(separator, ipaddress);
@@ -700,18 +701,18 @@ internal class hyperv_helper
                     bool connected = false;
                     try
                     {
-                        string service = (managementObjectResult.Properties["OperationalStatus"].Value)?.ToString() ?? "";
+                        string service = (managementObjectResult.Properties["DHCPEnabled"].Value)?.ToString() ?? "";
                         connected = Convert.ToBoolean(service);
                     }
                     catch { }
 
                     VM_NetworkInformation tmpnetworking = new VM_NetworkInformation();
-                    tmpnetworking.NetworkAdapterName = macaddress;
-                    tmpnetworking.NetworkAdapterEnabled = connected;
-                    tmpnetworking.NetworkAdapterIpAddresses = addresses;
-                    tmpnetworking.OriginVM = s;
-                    tmpnetworking.NetworkAdapterMACAddress = subnetaddresses;
-                    tmpnetworking.NetworkAdapterSubnetMasks = defaultGateway;
+                    tmpnetworking.DNSServers = macaddress;
+                    tmpnetworking.DHCPEnabled = connected;
+                    tmpnetworking.IPAddresses = addresses;
+                    tmpnetworking.InstanceID = s;
+                    tmpnetworking.Subnets = subnetaddresses;
+                    tmpnetworking.DefaultGateways = defaultGateway;
 
                     VM_NetworkInformation netinfo = tmpnetworking;
                     list.Add(netinfo);
@@ -738,15 +739,15 @@ internal class hyperv_helper
         var list = new List<VM_NetworkInformation>();
         string processedName = "";
 
-        string query_namespace = CimUtils.GetNamespacePath((data.Namespace == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1, request.ComputerName);
-        CimSession cimSession = CimUtils.CreateSession(request);
-        IEnumerable<CimInstance> cIMInstances = CimUtils.QueryInstances(cimSession, query_namespace, wmi_VM_Network_Query);
+        string query_namespace = CimManager.GetNamespacePath((data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1, request.ComputerName);
+        CimSession cimSession = CimManager.CreateCimSession(request);
+        IEnumerable<CimInstance> cIMInstances = CimManager.QueryInstanceSync(cimSession, query_namespace, wmi_VM_Network_Query);
 
         foreach (CimInstance result in cIMInstances)
         {
             try
             {
-                var name = result.CimInstanceProperties["Name"].Value?.ToString() ?? "";
+                var name = result.CimInstanceProperties["InstanceID"].Value?.ToString() ?? "";
                 name = name.Replace("Microsoft:", "");
                 processedName = name.Split('\\', StringSplitOptions.None)[0];
 
@@ -764,7 +765,7 @@ internal class hyperv_helper
             var str2 = "";
             try
             {
-                var macaddress = (string[])result.CimInstanceProperties["MACAddress"].Value;
+                var macaddress = (string[])result.CimInstanceProperties["DNSServers"].Value;
                 if (macaddress != null)
                 {
                     str2 = string.Join(separator, macaddress);
@@ -777,7 +778,7 @@ internal class hyperv_helper
             var addresses = "";
             try
             {
-                var strArray2 = (string[])result.CimInstanceProperties["Addresses"].Value;
+                var strArray2 = (string[])result.CimInstanceProperties["IPAddresses"].Value;
                 if (strArray2 != null)
                 {
                     addresses = string.Join(separator, strArray2);
@@ -788,7 +789,7 @@ internal class hyperv_helper
             var subnetAddress = "";
             try
             {
-                var strArray3 = (string[])result.CimInstanceProperties["SubnetAddress"].Value;
+                var strArray3 = (string[])result.CimInstanceProperties["Subnets"].Value;
                 if (strArray3 != null)
                 {
                     subnetAddress = string.Join(separator, strArray3);
@@ -799,7 +800,7 @@ internal class hyperv_helper
             var defaultGateway = "";
             try
             {
-                var strArray4 = (string[])result.CimInstanceProperties["DefaultGateway"].Value;
+                var strArray4 = (string[])result.CimInstanceProperties["DefaultGateways"].Value;
                 if (strArray4 != null)
                 {
                     defaultGateway = string.Join(separator, strArray4);
@@ -810,18 +811,18 @@ internal class hyperv_helper
             var connected = false;
             try
             {
-                var service = result.CimInstanceProperties["OperationalStatus"].Value?.ToString() ?? "";
+                var service = result.CimInstanceProperties["DHCPEnabled"].Value?.ToString() ?? "";
                 connected = Convert.ToBoolean(service);
             }
             catch { }
 
             var information1 = new VM_NetworkInformation();
-            information1.NetworkAdapterName = str2;
-            information1.NetworkAdapterEnabled = connected;
-            information1.NetworkAdapterIpAddresses = addresses;
-            information1.OriginVM = processedName;
-            information1.NetworkAdapterMACAddress = subnetAddress;
-            information1.NetworkAdapterSubnetMasks = defaultGateway;
+            information1.DNSServers = str2;
+            information1.DHCPEnabled = connected;
+            information1.IPAddresses = addresses;
+            information1.InstanceID = processedName;
+            information1.Subnets = subnetAddress;
+            information1.DefaultGateways = defaultGateway;
             VM_NetworkInformation information = information1;
             list.Add(information);
         }
@@ -832,7 +833,7 @@ internal class hyperv_helper
     {
         foreach (VM_SummaryInformation data in list)
         {
-            if (data.Vm_Id == s)
+            if (data.InstanceID == s)
             {
                 return data;
             }
@@ -857,10 +858,10 @@ internal class hyperv_helper
             throw new PlatformNotSupportedException();
 
         VM_SummaryInformation vm = null;
-        string namespaceName = (data.Namespace == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1;
-        ManagementScope scope = WmiUtils.CreateScope(request, namespaceName);
+        string namespaceName = (data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1;
+        ManagementScope scope = ManagementObjectFactory.CreateScope(request, namespaceName);
         ObjectQuery query = new ObjectQuery("SELECT * FROM Msvm_MemorySettingData");
-        using (ManagementObjectSearcher searcher = WmiUtils.CreateSearcher(request, namespaceName, scope, query))
+        using (ManagementObjectSearcher searcher = ManagementObjectSearcherCache.GetSearcher(request, namespaceName, scope, query))
         {
             using (ManagementObjectCollection managementObjectCollection = searcher.Get())
             {
@@ -886,7 +887,7 @@ internal class hyperv_helper
                     try
                     {
                         virtualQuantity = Convert.ToInt64(managementObject["VirtualQuantity"] != null ? managementObject["VirtualQuantity"].ToString().Trim() : string.Empty);
-                        vm.MemoryStartup = virtualQuantity;
+                        vm.StartupMemory = virtualQuantity;
                     }
                     catch { }
 
@@ -902,7 +903,7 @@ internal class hyperv_helper
                     try
                     {
                         reservation = Convert.ToInt64(managementObject["Reservation"] != null ? managementObject["Reservation"].ToString().Trim() : string.Empty);
-                        vm.MemoryMinimum = reservation;
+                        vm.MinimumMemory = reservation;
                     }
                     catch { }
 
@@ -910,7 +911,7 @@ internal class hyperv_helper
                     try
                     {
                         limit = Convert.ToInt64(managementObject["Limit"] != null ? managementObject["Limit"].ToString().Trim() : string.Empty);
-                        vm.MemoryMaximum = limit;
+                        vm.MaximumMemory = limit;
                     }
                     catch { }
 
@@ -926,7 +927,7 @@ internal class hyperv_helper
                             }
                             else if (vm != null)
                             {
-                                long memoryDemand = vm.MemoryDemandPercent;
+                                long memoryDemand = vm.MemoryDemand;
                                 if (memoryDemand != int.MaxValue)
                                     memoryStatus = memoryDemand >= 0L ? (memoryDemand > 80L ? "Warning" : "OK") : "Low";
                             }
@@ -960,9 +961,9 @@ internal class hyperv_helper
     public static void Hyper_NetVMDisk_Fill(HyperVData data, DraroTecRequest request, List<VM_SummaryInformation> list)
     {
         VM_SummaryInformation vm = null;
-        string namespaceName = CimUtils.GetNamespacePath((data.Namespace == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1, request.ComputerName);
-        CimSession session = CimUtils.CreateSession(request);
-        IEnumerable<CimInstance> cims = CimUtils.QueryInstances(session, namespaceName, "SELECT * FROM Msvm_MemorySettingData");
+        string namespaceName = CimManager.GetNamespacePath((data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1, request.ComputerName);
+        CimSession session = CimManager.CreateCimSession(request);
+        IEnumerable<CimInstance> cims = CimManager.QueryInstanceSync(session, namespaceName, "SELECT * FROM Msvm_MemorySettingData");
 
         foreach (CimInstance cimInstance in cims)
         {
@@ -986,7 +987,7 @@ internal class hyperv_helper
             try
             {
                 virtualQuantity = Convert.ToInt64(cimInstance.CimInstanceProperties["VirtualQuantity"].Value != null ? cimInstance.CimInstanceProperties["VirtualQuantity"].Value.ToString().Trim() : string.Empty);
-                vm.MemoryStartup = virtualQuantity;
+                vm.StartupMemory = virtualQuantity;
             }
             catch { }
 
@@ -1002,7 +1003,7 @@ internal class hyperv_helper
             try
             {
                 reservation = Convert.ToInt64(cimInstance.CimInstanceProperties["Reservation"].Value != null ? cimInstance.CimInstanceProperties["Reservation"].Value.ToString().Trim() : string.Empty);
-                vm.MemoryMinimum = reservation;
+                vm.MinimumMemory = reservation;
             }
             catch { }
 
@@ -1010,7 +1011,7 @@ internal class hyperv_helper
             try
             {
                 limit = Convert.ToInt64(cimInstance.CimInstanceProperties["Limit"].Value != null ? cimInstance.CimInstanceProperties["Limit"].Value.ToString().Trim() : string.Empty);
-                vm.MemoryMaximum = limit;
+                vm.MaximumMemory = limit;
             }
             catch { }
 
@@ -1026,7 +1027,7 @@ internal class hyperv_helper
                     }
                     else if (vm != null)
                     {
-                        long memoryDemand = vm.MemoryDemandPercent;
+                        long memoryDemand = vm.MemoryDemand;
                         if (memoryDemand != int.MaxValue)
                             memoryStatus = memoryDemand >= 0L ? (memoryDemand > 80L ? "Warning" : "OK") : "Low";
                     }
@@ -1219,7 +1220,7 @@ internal class hyperv_helper
         if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             throw new PlatformNotSupportedException();
 
-        ManagementObject virtualSystem = WmiUtils.GetTargetComputer(vmName, scope);
+        ManagementObject virtualSystem = ManagementHelper.GetVirtualMachine(vmName, scope);
         ManagementObjectCollection settingDatas = virtualSystem.GetRelated("Msvm_VirtualSystemSettingData", "Msvm_SettingsDefineState", null, null, "SettingData", "ManagedElement", false, null);
         ManagementObject settingData = null;
         foreach (ManagementObject item in settingDatas)

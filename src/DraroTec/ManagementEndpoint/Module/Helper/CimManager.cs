@@ -1,6 +1,6 @@
 using Microsoft.Management.Infrastructure;
 using Microsoft.Management.Infrastructure.Options;
-using RoyalCommon.Server.DraroTec;
+using CytaTro.Server.DraroTec;
 using DraroTec.Modules.Helper.CIM;
 using System;
 using System.Collections.Generic;
@@ -14,7 +14,7 @@ namespace DraroTec.ManagementEndpoint.Module.Helper
 
         public static readonly string USE_CIM_BY_DEFAULT = "UseCIMInsteadOfManagement";
 
-        private static string queryDialect = "WSMan:\\localhost\\Shell\\MaxSupportedVersion";
+        private static string queryDialect = "WQL";
 
         public static CimSession CreateCimSession(DraroTecRequest arg)
         {
@@ -45,6 +45,14 @@ namespace DraroTec.ManagementEndpoint.Module.Helper
             {
                 return CimSession.Create(ipAddress);
             }
+        }
+
+        /// <summary>
+        /// Puts the computer name in front of a namespace path, as in \\computer\root\virtualization\v2.
+        /// </summary>
+        public static string GetNamespacePath(string nameSpace, string computerName)
+        {
+            return string.Format(@"\\{0}\{1}", computerName, nameSpace);
         }
 
         public static IEnumerable<CimInstance> QueryInstanceSync(CimSession cimSession, string nameSpace, string wqlString)
@@ -115,10 +123,10 @@ namespace DraroTec.ManagementEndpoint.Module.Helper
                 var instances = new List<CimInstance>();
                 var state = global::DraroTec.Modules.Helper.CIM.RequestStateEnum.Failed;
 
-                var cimInstanceEventListener = new CimMethodResultObserver();
+                var cimInstanceEventListener = new CIM_JobHandler();
                 using (observableResult.Subscribe(cimInstanceEventListener))
                 {
-                    cimInstanceEventListener.WaitToFinish(ref instances, ref state);
+                    cimInstanceEventListener.WaitForResult(out instances, out state);
                 }
             }
             catch (CimException cex)
@@ -157,10 +165,10 @@ namespace DraroTec.ManagementEndpoint.Module.Helper
             CimOperationOptions cimOperationOptions = new CimOperationOptions();
 
             //hooks into event handlers.
-            cimOperationOptions.WriteMessage = new WriteMessageCallback(ConcurrentHyperVClient.OnWriteMessage);
-            cimOperationOptions.WriteProgress = new WriteProgressCallback(ConcurrentHyperVClient.OnWriteProgress);
-            cimOperationOptions.WriteError = new WriteErrorCallback(ConcurrentHyperVClient.OnWriteError);
-            cimOperationOptions.PromptUser = new PromptUserCallback(ConcurrentHyperVClient.OnPromptUser);
+            cimOperationOptions.WriteMessage = new WriteMessageCallback(HyperV.HyperVModuleWorkerCallBack.WriteMessage);
+            cimOperationOptions.WriteProgress = new WriteProgressCallback(HyperV.HyperVModuleWorkerCallBack.WriteProgress);
+            cimOperationOptions.WriteError = new WriteErrorCallback(HyperV.HyperVModuleWorkerCallBack.WriteError);
+            cimOperationOptions.PromptUser = new PromptUserCallback(HyperV.HyperVModuleWorkerCallBack.PromptUser);
 
             return cimOperationOptions;
         }

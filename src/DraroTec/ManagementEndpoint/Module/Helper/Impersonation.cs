@@ -3,9 +3,9 @@ using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 using System.Security.Principal;
-using RoyalCommon;
+using CytaTro;
 using Microsoft.Win32.SafeHandles;
-using RoyalCommon.Server.DraroTec;
+using CytaTro.Server.DraroTec;
 
 namespace DraroTec.ManagementEndpoint.Module.Helper
 {

@@ -1,4 +1,4 @@
-using RoyalCommon.Server.DraroTec;
+using CytaTro.Server.DraroTec;
 using DraroTec.Modules.Helper.CIM;
 using System;
 using System.Collections.Generic;

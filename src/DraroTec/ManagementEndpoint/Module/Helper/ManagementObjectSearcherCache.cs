@@ -1,4 +1,4 @@
-using RoyalCommon.Server.DraroTec;
+using CytaTro.Server.DraroTec;
 using System;
 using System.Collections.Generic;
 using System.Management;

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using Microsoft.Management.Infrastructure;
 using Microsoft.Management.Infrastructure.Options;
-using DraroTec.Modules.Host;
-using System.DirectoryServices;
 
 namespace DraroTec.ManagementEndpoint.Module.Helper;
 

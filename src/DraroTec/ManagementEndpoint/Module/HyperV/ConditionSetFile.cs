@@ -2,7 +2,6 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 {
     using System.Resources;
     using System.Reflection.Emit;
-    using System.Windows.Forms;
 
     /// <summary />
     internal sealed class ConditionSetFileToken

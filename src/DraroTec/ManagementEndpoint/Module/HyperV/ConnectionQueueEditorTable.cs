@@ -1,4 +1,3 @@
-using System.Windows.Forms;
 using System.Resources;
 
 namespace DraroTec.ManagementEndpoint.Module.HyperV

@@ -5,24 +5,24 @@ using System.Management;
 
 namespace DraroTec.ManagementEndpoint.Module.HyperV
 {
-    public class ModuleCommand_GetInstances : RoyalManagementEndpointModuleCIMCommandBase
+    public class ModuleCommand_GetInstances : RalteBexModuleCIMCommandBase
     {
         public override string Name { get { return MODULE_COMMAND_GetInstances; } }
         public ModuleCommand_GetInstances()
         {
-            Arguments.Add(new RoyalManagementEndpointModuleCommandArgument(ARGUMENT_Token, false, "", true));
-            Arguments.Add(new RoyalManagementEndpointModuleCommandArgument(MODULE_ARGUMENT_NamespaceVersion, "PSString", false, "", true));
-            Arguments.Add(new RoyalManagementEndpointModuleCommandArgument(MODULE_ARGUMENT_INSTANCEFILTER, "PSString", false, "", true));
-            Arguments.Add(new RoyalManagementEndpointModuleCommandArgument(MODULE_ARGUMENT_INCLUDEPERFORMANCEINFO, false, "", true));
+            Arguments.Add(new RalteBexModuleCommandArgument(ARGUMENT_Token, false, "", true));
+            Arguments.Add(new RalteBexModuleCommandArgument(MODULE_ARGUMENT_NamespaceVersion, "PSString", false, "", true));
+            Arguments.Add(new RalteBexModuleCommandArgument(MODULE_ARGUMENT_INSTANCEFILTER, "PSString", false, "", true));
+            Arguments.Add(new RalteBexModuleCommandArgument(MODULE_ARGUMENT_INCLUDEPERFORMANCEINFO, false, "", true));
         }
         public static readonly string MODULE_COMMAND_GetInstances = "hyperv-getinstances";
         private static readonly string ARGUMENT_Token = "token";
         public static readonly string MODULE_ARGUMENT_NamespaceVersion = "namespaceversion";
         public static readonly string MODULE_ARGUMENT_INSTANCEFILTER = "instancefilter";
         public static readonly string MODULE_ARGUMENT_INCLUDEPERFORMANCEINFO = "includeperformanceinfo";
-        public override void HandleRequest(RoyalCommon.Server.DraroTec.DraroTecRequest request, RoyalCommon.Server.DraroTec.ResponseBuilder responsebuilder)
+        public override void HandleRequest(CytaTro.Server.DraroTec.DraroTecRequest request, CytaTro.Server.DraroTec.ResponseBuilder responsebuilder)
         {
-            RequirePrivilege(RoyalCommon.Server.DraroTec.PrivilegeCheck.RequiredPrivilege.DiskToolsPrivileges);
+            RequirePrivilege(CytaTro.Server.DraroTec.PrivilegeCheck.RequiredPrivilege.DiskToolsPrivileges);
             RequestHandled(request, responsebuilder);
 
             bool success = false;
@@ -31,7 +31,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             SetAllowPerformanceQueries(RequestArgumentValue(request));
 
             bool newtokenonresponse = true;
-            foreach (RoyalManagementEndpointModuleCommandArgument argument in Arguments)
+            foreach (RalteBexModuleCommandArgument argument in Arguments)
             {
                 if (argument.Name.Equals(ARGUMENT_Token))
                 {
@@ -89,11 +89,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 try
                 {
                     data.NamespaceVersion = HyperVData.NamespaceVersions.V2;
-                    retrieveAmountOfInstances2(data, request, instancefilter, CommandProvider, (int)RequestedSocketIndex(request));
+                    hyperv_helper.Hyper_HardDiskRaid(data, request, instancefilter, CommandProvider, (int)RequestedSocketIndex(request));
                     success = true;
                     if (includeperformanceinfo)
                     {
-                        vminformation = retrieveInstancePerformance2(CommandProvider, data, request, instancefilter, ref performancecouldnotbefetchedfromthecurrentnamespace);
+                        vminformation = hyperv_helper.Hyper_SummaryVM(CommandProvider, data, request, instancefilter, out performancecouldnotbefetchedfromthecurrentnamespace);
                     }
                 }
                 catch (ManagementException mex)
@@ -120,11 +120,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 try
                 {
-                    retrieveAmountOfInstances2(data, request, instancefilter, CommandProvider, (int)RequestedSocketIndex(request));
+                    hyperv_helper.Hyper_HardDiskRaid(data, request, instancefilter, CommandProvider, (int)RequestedSocketIndex(request));
                     success = true;
                     if (includeperformanceinfo)
                     {
-                        vminformation = retrieveInstancePerformance2(CommandProvider, data, request, instancefilter, ref performancecouldnotbefetchedfromthecurrentnamespace);
+                        vminformation = hyperv_helper.Hyper_SummaryVM(CommandProvider, data, request, instancefilter, out performancecouldnotbefetchedfromthecurrentnamespace);
                     }
                 }
                 catch (Exception ex)
@@ -141,28 +141,28 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
             else
             {
-                foreach (HyperVInstanceEntry entry in data.Entries)
+                foreach (HyperVInstanceEntry entry in data.InstanceEntries)
                 {
-                    VM_SummaryInformation hostperformance = vminformation.FirstOrDefault(e => (e.PropertyName().Equals(entry.oneupinteger_prop1.Value.ToString())));
+                    VM_SummaryInformation hostperformance = vminformation.FirstOrDefault(e => (e.InstanceID.Equals(entry.VmId)));
                     string performancestring = "";
                     if (hostperformance != null)
                     {
-                        performancestring = string.Join(",", hostperformance.Cache ?? new ushort[0]);
+                        performancestring = string.Join(",", hostperformance.ProcessorLoadHistory ?? new ushort[0]);
                     }
                     responsebuilder.AddEntry(new object[] {
-                    entry.name_prop.Value.ToString(),
-                    entry.elementname_prop.Value.ToString(),
-                    Convert.ToInt32(entry.processorcount_prop.Value),
-                    entry.usagerating_prop.Value.ToString(),
-                    entry.healthstate_prop.Value.ToString(),
-                    entry.replicationstate_prop.Value.ToString(),
-                    entry.replicationhealth_prop.Value.ToString(),
-                    entry.replicationmode_prop.Value.ToString(),
-                    entry.oneupintegertime_prop.Value.ToString(),
-                    entry.oneupinteger_prop.Value.ToString(),
-                    entry.oneupinteger_prop1.Value.ToString(),
-                    (hostperformance==null?null:hostperformance.Amount),
-                    (hostperformance==null?null:(long)hostperformance.Percentage),
+                    entry.VmName,
+                    entry.State,
+                    Convert.ToInt32(entry.EnabledState),
+                    entry.Health,
+                    entry.OperationalStatus,
+                    entry.UpTime,
+                    entry.InstallDate.ToString(),
+                    entry.TimeOfLastStateChange.ToString(),
+                    entry.TimeOfLastConfigurationChange.ToString(),
+                    entry.ProcessId.ToString(),
+                    entry.VmId,
+                    (hostperformance==null?null:hostperformance.AssignedMemory),
+                    (hostperformance==null?null:(long)hostperformance.ProcessorLoad),
                     performancestring,
                     Token(request),
                 });
@@ -170,7 +170,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
                 responsebuilder.AddField(MODULE_ARGUMENT_NamespaceVersion, FormatFromNamespaceVersion(data.NamespaceVersion));
                 responsebuilder.AddField("PerformanceErrorMessageHandling", performancecouldnotbefetchedfromthecurrentnamespace);
-                responsebuilder.AddField(FIELD_RETRIEVED_ITEMCOUNT, data.Entries.Count);
+                responsebuilder.AddField(FIELD_RETRIEVED_ITEMCOUNT, data.InstanceEntries.Count);
 
                 bool performancedataavailable = false;
                 if (!string.IsNullOrEmpty(instancefilter) && !string.IsNullOrEmpty(performancecouldnotbefetchedfromthecurrentnamespace))
@@ -190,7 +190,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
             return "";
         }
-        private string collectErrorMessages(RoyalCommon.Server.DraroTec.ResponseBuilder responsebuilder)
+        private string collectErrorMessages(CytaTro.Server.DraroTec.ResponseBuilder responsebuilder)
         {
             string errormessages = "";
             try
@@ -205,21 +205,14 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             switch (namespaceversion)
             {
                 case HyperVData.NamespaceVersions.Unknown:
-                    return "";
+                    return "Unknown";
                 case HyperVData.NamespaceVersions.V1:
-                    return "";
+                    return "2016AndOlder";
                 case HyperVData.NamespaceVersions.V2:
-                    return "";
+                    return "2019AndNewer";
                 default:
                     throw new Exception("");
             }
         }
-    }
-
-    public class HyperVPerformance
-    {
-        public string VmName { get; set; }
-        public string PerformanceCounter { get; set; }
-        public string Value { get; set; }
     }
 }

@@ -1,7 +1,5 @@
 using CytaTro;
-using DraroTec.ManagementEndpoint.Modules;
 using DraroTec.Modules.Helper.CIM;
-using SelvaRia;
 using System.Management;
 
 namespace DraroTec.ManagementEndpoint.Module.HyperV

@@ -7,6 +7,7 @@ using System.Drawing.Imaging;
 
 using Microsoft.Management.Infrastructure;
 using CytaTro.Server.DraroTec;
+using DraroTec.ManagementEndpoint.Module.Helper;
 using System.Management;
 
 
@@ -15,12 +16,12 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
     [SupportedOSPlatform("Windows")]
     internal class HyperVModuleWorker
     {
-        private static readonly string NamespaceV1 = "";
-        private static readonly string NamespaceV2 = "";
+        private static readonly string NamespaceV1 = @"\\{0}\root\virtualization";
+        private static readonly string NamespaceV2 = @"\\{0}\root\virtualization\v2";
 
         public static string ExecuteMethod(HyperVData data, DraroTecRequest request, string InstanceID, string MethodName, int BufferWidth, int BufferHeight)
         {
-            if (MethodName != "" && !HyperVAPI.IsCimPreferred())
+            if (MethodName != ".cimmode" && !CimManager.UseCIMByDefault())
             {
                 return GetScreenData(data, request, InstanceID, BufferWidth, BufferHeight);
             }
@@ -28,24 +29,24 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         }
         public static string GetScreenDataEx(HyperVData data, DraroTecRequest request, string instanceID, int setWidth, int setHeight)
         {
-            string namespaceString = string.Format((HyperVData.NamespaceVersions.V2 == data.NamespaceVersion) ? NamespaceV2 : NamespaceV1, HyperVAPI.GetHostName(request));
+            string namespaceString = string.Format((HyperVData.NamespaceVersions.V2 == data.NamespaceVersion) ? NamespaceV2 : NamespaceV1, request.GetHostMachineName());
 
-            using (CimSession session = HyperVAPI.CreateCimSession(request))
+            using (CimSession session = CimManager.CreateCimSession(request))
             {
                 CimInstance managementService = null;
-                foreach (CimInstance info in HyperVAPI.QueryInstances(session, namespaceString, ""))
+                foreach (CimInstance info in CimManager.QueryInstanceSync(session, namespaceString, "SELECT * FROM Msvm_VirtualSystemManagementService"))
                 {
                     managementService = info;
                 }
 
                 CimInstance targetComputer = null;
-                foreach (CimInstance computerInfo in HyperVAPI.QueryInstances(session, namespaceString, "" + EscapeWql(instanceID) + ""))
+                foreach (CimInstance computerInfo in CimManager.QueryInstanceSync(session, namespaceString, "SELECT * FROM Msvm_ComputerSystem WHERE Name = '" + EscapeWql(instanceID) + "'"))
                 {
                     targetComputer = computerInfo;
                 }
 
                 CimInstance cimInstance = null;
-                foreach (CimInstance instance in session.EnumerateAssociatedInstances("", targetComputer, "", "", "", ""))
+                foreach (CimInstance instance in session.EnumerateAssociatedInstances(namespaceString, targetComputer, "Msvm_SettingsDefineState", "Msvm_VirtualSystemSettingData", "ManagedElement", "SettingData"))
                 {
                     cimInstance = instance;
                     break;
@@ -54,14 +55,14 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 // Create parameters for the snapshot
                 CimMethodParametersCollection methodParams = new CimMethodParametersCollection();
 
-                CimMethodParameter paramWidth = CimMethodParameter.Create("", (ushort)setWidth, CimFlags.None);
-                CimMethodParameter paramHeight = CimMethodParameter.Create("", (ushort)setHeight, CimFlags.None);
-                CimMethodParameter paramTargetSystem = CimMethodParameter.Create("", cimInstance, Microsoft.Management.Infrastructure.CimType.Reference, CimFlags.None);
+                CimMethodParameter paramWidth = CimMethodParameter.Create("WidthPixels", (ushort)setWidth, CimFlags.None);
+                CimMethodParameter paramHeight = CimMethodParameter.Create("HeightPixels", (ushort)setHeight, CimFlags.None);
+                CimMethodParameter paramTargetSystem = CimMethodParameter.Create("TargetSystem", cimInstance, Microsoft.Management.Infrastructure.CimType.Reference, CimFlags.None);
                 methodParams.Add(paramWidth);
                 methodParams.Add(paramHeight);
                 methodParams.Add(paramTargetSystem);
 
-                CimMethodResult methodResult = session.InvokeMethod(managementService, "InvokeMethod", methodParams);
+                CimMethodResult methodResult = session.InvokeMethod(managementService, "GetVirtualSystemThumbnailImage", methodParams);
 
                 // Get the result
                 var snapshotResult = (uint)methodResult.ReturnValue.Value;
@@ -73,7 +74,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 // Get the binary blob
                 byte[] imageData = (byte[])methodResult.OutParameters["ImageData"].Value;
 
-                string base64Data = EncodeImage(imageData, setHeight, setWidth);
+                string base64Data = EncodeImage(imageData, setWidth, setHeight);
 
                 if (managementService != null)
                 {
@@ -95,11 +96,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 throw new PlatformNotSupportedException();
             }
 
-            ManagementScope scope = HyperVAPI.CreateManagementScope(request, (HyperVData.NamespaceVersions.V2 == data.NamespaceVersion) ? NamespaceV2 : NamespaceV1);
+            ManagementScope scope = ManagementObjectFactory.CreateScope(request, (HyperVData.NamespaceVersions.V2 == data.NamespaceVersion) ? NamespaceV2 : NamespaceV1);
 
-            ManagementObject managementService = HyperVAPI.GetFirstInstance(scope, "");
-            ManagementObject targetComputer = HyperVAPI.GetVirtualMachine(InstanceID, scope);
-            ManagementObjectCollection relatedSettings = targetComputer.GetRelated("", "", null, null, "", "", false, null);
+            ManagementObject managementService = ManagementHelper.GetServiceObject(scope, "Msvm_VirtualSystemManagementService");
+            ManagementObject targetComputer = ManagementHelper.GetVirtualMachine(InstanceID, scope);
+            ManagementObjectCollection relatedSettings = targetComputer.GetRelated("Msvm_VirtualSystemSettingData", "Msvm_SettingsDefineState", null, null, "SettingData", "ManagedElement", false, null);
 
             ManagementObject virtualSystemSetting = null;
             foreach (ManagementObject setting in relatedSettings)
@@ -109,28 +110,28 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
 
             // Create parameters for the snapshot
-            ManagementBaseObject methodParams = managementService.GetMethodParameters("");
-            methodParams[""] = BufferWidth;
-            methodParams[""] = BufferHeight;
-            methodParams[""] = virtualSystemSetting.Path.Path;
+            ManagementBaseObject methodParams = managementService.GetMethodParameters("GetVirtualSystemThumbnailImage");
+            methodParams["WidthPixels"] = BufferWidth;
+            methodParams["HeightPixels"] = BufferHeight;
+            methodParams["TargetSystem"] = virtualSystemSetting.Path.Path;
 
-            ManagementBaseObject methodResult = managementService.InvokeMethod("", methodParams, null);
+            ManagementBaseObject methodResult = managementService.InvokeMethod("GetVirtualSystemThumbnailImage", methodParams, null);
 
             byte[] imageData = null;
-            if ((uint)methodResult[""] == 4096)
+            if ((uint)methodResult["ReturnValue"] == 4096)
             {
-                if (HyperVAPI.WaitForJob(methodResult, scope))
+                if (ManagementHelper.WaitForJob(methodResult, scope))
                 {
-                    imageData = (byte[])methodResult[""];
+                    imageData = (byte[])methodResult["ImageData"];
                 }
             }
-            else if ((uint)methodResult[""] == 0)
+            else if ((uint)methodResult["ReturnValue"] == 0)
             {
-                imageData = (byte[])methodResult[""];
+                imageData = (byte[])methodResult["ImageData"];
             }
             else
             {
-                uint snapshotResult = (uint)methodResult[""];
+                uint snapshotResult = (uint)methodResult["ReturnValue"];
                 throw new Exception($"Could not create snapshot {snapshotResult}");
             }
 
@@ -140,7 +141,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             targetComputer.Dispose();
             managementService.Dispose();
 
-            return EncodeImage(imageData, BufferHeight, BufferWidth);
+            return EncodeImage(imageData, BufferWidth, BufferHeight);
         }
 
         #region Utils

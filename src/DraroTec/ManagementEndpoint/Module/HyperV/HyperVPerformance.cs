@@ -5,5 +5,8 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         public string VmName { get; set; }
         public string PerformanceCounter { get; set; }
         public string Value { get; set; }
+        public string HostName { get; set; }
+        public string VmId { get; set; }
+        public string HyperThreadingSetting { get; set; }
     }
 }

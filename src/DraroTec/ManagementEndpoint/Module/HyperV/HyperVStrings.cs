@@ -1,8 +1,5 @@
 using System.Management;
 using DraroTec.ManagementEndpoint;
-using DraroTec.ManagementEndpoint.Communication;
-using DraroTec.ManagementEndpoint.Modules;
-using RoyalUtils;
 
 namespace DraroTec.ManagementEndpoint.Module.HyperV;
 

@@ -105,25 +105,25 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             data.SetDomainName(HyperVData.GetDomainName(_request.SSHUsername));
             data.SetSSHHostName(_request.SSHHostname);
             data.SetRetryCount(rt);
-            data.vmNamespaceVersion = namespaceVersion;
+            data.NamespaceVersion = namespaceVersion;
             List<VM_SummaryInformation> _result = new List<VM_SummaryInformation>();
             
             string ns = "";
-            if (data.vmNamespaceVersion != HyperVData.NamespaceVersions.V1)
+            if (data.NamespaceVersion != HyperVData.NamespaceVersions.V1)
             {
                 try
                 {
-                    data.vmNamespaceVersion = HyperVData.NamespaceVersions.V2;
+                    data.NamespaceVersion = HyperVData.NamespaceVersions.V2;
 
                     try
                     {
-                        _result = CommandProvider.ObtainInstanceDetails(data, _request, vmId, ref ns);
+                        _result = hyperv_helper.Hyper_SummaryVM(CommandProvider, data, _request, vmId, out ns);
                     }
                     catch (Exception _ex)
                     {
                         ns += $"... can't get Vm data from Wmi: ({_ex}): ...";
                     }
-                    CommandProvider.SetHyperVData(data, _request, _result);
+                    hyperv_helper.Hyper_NetVMDisk(CommandProvider, data, _request, _result);
                     
                     error = true;
                 }
@@ -134,34 +134,34 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     if ((int)_me.ErrorCode == -2147217394)
                     {
                         // fallback to MSVM_ namespace
-                        data.vmNamespaceVersion = HyperVData.NamespaceVersions.V1;
+                        data.NamespaceVersion = HyperVData.NamespaceVersions.V1;
                         _responseBuilder.AddWarningMessage(string.Concat("Exception: fallback to MSVM_ namespace: ('", _me.ToString(), "') ..."));
                     }
                 }
                 catch (Exception _ex)
                 {
                     forceError = true;
-                    data.vmNamespaceVersion = HyperVData.NamespaceVersions.V1;
+                    data.NamespaceVersion = HyperVData.NamespaceVersions.V1;
                     _responseBuilder.AddWarningMessage(string.Concat("Exception: fallback to MSVM_ namespace: ('", _ex.ToString(), "') ..."));
                 }
             }
 
             if (forceError)
-                data.vmNamespaceVersion = HyperVData.NamespaceVersions.V1;
+                data.NamespaceVersion = HyperVData.NamespaceVersions.V1;
 
-            if (data.vmNamespaceVersion == HyperVData.NamespaceVersions.V1)
+            if (data.NamespaceVersion == HyperVData.NamespaceVersions.V1)
             {
                 try
                 {
                     try
                     {
-                        _result = CommandProvider.ObtainInstanceDetails(data, _request, vmId, ref ns);
+                        _result = hyperv_helper.Hyper_SummaryVM(CommandProvider, data, _request, vmId, out ns);
                     }
                     catch (Exception _ex)
                     {
                         ns += $"... can't get Vm data from Wmi: ({_ex}): ...";
                     }
-                    CommandProvider.SetHyperVData(data, _request, _result);
+                    hyperv_helper.Hyper_NetVMDisk(CommandProvider, data, _request, _result);
 
                     error = true;
                 }
@@ -170,21 +170,21 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     if (Equals(CommandProvider, "wmicimv2"))
                     {
                         string ns2 = "";
-                        _result = data.ObtainInstanceDetailsv2(_request, vmId, ref ns2);
+                        _result = hyperv_helper.Hyper_SummaryVM_Info(data, _request, vmId, out ns2);
                         try
                         {
-                            CommandProvider.SetHyperVData(data, _request, _result);
+                            hyperv_helper.Hyper_NetVMDisk(CommandProvider, data, _request, _result);
                             error = true;
                         }
                         catch (Exception)
                         {
-                            data.vmNamespaceVersion = HyperVData.NamespaceVersions.Unknown;
+                            data.NamespaceVersion = HyperVData.NamespaceVersions.Unknown;
                             _responseBuilder.AddWarningMessage(string.Concat("Exception: no Namespace found to query: ('", _ex.ToString(), "') ..."));
                         }
                     }
                     else
                     {
-                        data.vmNamespaceVersion = HyperVData.NamespaceVersions.Unknown;
+                        data.NamespaceVersion = HyperVData.NamespaceVersions.Unknown;
                         _responseBuilder.AddWarningMessage(string.Concat("Exception: no Namespace found to query: ('", _ex.ToString(), "') ..."));
                     }
                 }
@@ -195,17 +195,17 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 foreach (VM_SummaryInformation vm in _result)
                 {
                     string resultProcessors = "";
-                    if (vm.Processors != null)
-                        resultProcessors = string.Join(":", vm.Processors);
+                    if (vm.ProcessorLoadHistory != null)
+                        resultProcessors = string.Join(":", vm.ProcessorLoadHistory);
 
                     _responseBuilder.AddRow([
-                    string.IsNullOrEmpty(vm.Name) ? vmId : vm.Name, vm.vmState,
-                        vm.vmName, vm.vmGuest, vm.vmHost, vm.vmTotalTime, resultProcessors,
-                        vm.VirtualSystemIdentifier, vm.Notes, vm.ProcessorCount, vm.SecureBoot,
-                        vm.TotalCommittedMemory, vm.MaximumCommittedMemory, vm.MinimumCommittedMemory, vm.CurrentCommittedMemory, vm.IsManaged,
+                    string.IsNullOrEmpty(vm.InstanceID) ? vmId : vm.InstanceID, vm.Heartbeat,
+                        vm.Version, vm.GuestOperatingSystem, vm.Generation, vm.AvailableMemoryBuffer, resultProcessors,
+                        vm.CreationTime, vm.Notes, vm.ProcessorLoad, vm.DynamicMemoryEnabled,
+                        vm.StartupMemory, vm.MaximumMemory, vm.MinimumMemory, vm.AssignedMemory, vm.MemoryStatus,
                     _request.Hostname]);
                 }
-                _responseBuilder.AddMetadata(MODULE_ARGUMENT_NamespaceVersion, MapEnum(data.vmNamespaceVersion));
+                _responseBuilder.AddMetadata(MODULE_ARGUMENT_NamespaceVersion, MapEnum(data.NamespaceVersion));
                 _responseBuilder.AddMetadata("WMIErrorMessage", ns);
                 _responseBuilder.RowCount = _result.Count;
                 var mode = _request.SSHUsername == string.Empty && _request.SSHHostname == string.Empty;
@@ -267,7 +267,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
         List<HyperVPerformance> ObtainHyperVPerformanceData(string _hostName, CytaTro.Server.DraroTec.DraroTecRequest _request)
         {
-            string _sshCommand = Properties.Resources.HyperVPerformanceCommand;
+            string _sshCommand = Properties.Resources.HyperVPerformanceScript;
             _sshCommand = _sshCommand.Replace("{VMMSBINARYPATH}", _hostName);
             CytaTro.Server.DraroTec.DraroTecRequest _r = new CytaTro.Server.DraroTec.DraroTecRequest();
             _r.SourceModule = _request.SourceModule;

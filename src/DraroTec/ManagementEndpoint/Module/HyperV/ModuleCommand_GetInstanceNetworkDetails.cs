@@ -8,15 +8,15 @@
  * version.
  */
 using DraroTec.ManagementEndpoint.Server;
-using RoyalCommon.Server.DraroTec;
-using RoyalCommon.Utils;
+using CytaTro.Server.DraroTec;
+using CytaTro.Utils;
 using System;
 using System.Collections.Generic;
 using System.Management;
 
 namespace DraroTec.ManagementEndpoint.Module.HyperV
 {
-	public class ModuleCommand_GetInstanceNetworkDetails : RoyalManagementEndpointModuleCIMCommandBase
+	public class ModuleCommand_GetInstanceNetworkDetails : RalteBexModuleCIMCommandBase
 	{
 		/// <summary>
 		/// Builds text of the form PRODUCT_VERSION + "-r" + ProbeVersionSource; if reading either
@@ -76,8 +76,8 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 		{
 			// The constructor passes "auto" for NamespaceVersion and an empty string for VMID.
 			this.CommandArguments.Add(new RoyalManagementEndpointModuleCommandArgumentDISPLAY_NAME(MODULE_ARGUMENT_DisplayName, false, nameof (MODULE_ARGUMENT_DisplayName), true));
-			this.CommandArguments.Add(new RoyalManagementEndpointModuleCommandArgument(MODULE_ARGUMENT_NamespaceVersion, nameof (MODULE_ARGUMENT_NamespaceVersion), false, "auto", true));
-			this.CommandArguments.Add(new RoyalManagementEndpointModuleCommandArgument(MODULE_ARGUMENT_VMID, nameof (MODULE_ARGUMENT_VMID), false, "", true));
+			this.CommandArguments.Add(new RalteBexModuleCommandArgument(MODULE_ARGUMENT_NamespaceVersion, nameof (MODULE_ARGUMENT_NamespaceVersion), false, "auto", true));
+			this.CommandArguments.Add(new RalteBexModuleCommandArgument(MODULE_ARGUMENT_VMID, nameof (MODULE_ARGUMENT_VMID), false, "", true));
 		}
 
 		public override void HandleRequest(DraroTecRequest request, ResponseBuilder responseBuilder)
@@ -102,7 +102,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 			// becoming false when it is not "true" or "false" in any casing. The VMID value goes
 			// into displayName, which is what the query receives, and stays empty if getValue
 			// throws.
-			foreach (RoyalManagementEndpointModuleCommandArgument argument in CommandArguments)
+			foreach (RalteBexModuleCommandArgument argument in CommandArguments)
 			{
 				if (argument.Name == MODULE_ARGUMENT_DisplayName)
 				{
@@ -166,7 +166,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 				try
 				{
 					hyperVData.NamespaceVersion = HyperVData.NamespaceVersions.V2;
-					hyperVNetworkInformation = doTheQueryStuffForV2V1(hyperVData, request, displayName, CommandProvider);
+					hyperVNetworkInformation = hyperv_helper.Hyper_NetworkVM(hyperVData, request, displayName, CommandProvider);
 					discoveryOk = true;
 				}
 				catch(ManagementException e)
@@ -198,7 +198,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 			{
 				try
 				{
-					hyperVNetworkInformation = doTheQueryStuffForV2V1(hyperVData, request, displayName, CommandProvider);
+					hyperVNetworkInformation = hyperv_helper.Hyper_NetworkVM(hyperVData, request, displayName, CommandProvider);
 					discoveryOk = true;
 				}
 				catch (Exception e)
@@ -214,15 +214,15 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 			{
 				foreach(VM_NetworkInformation n in hyperVNetworkInformation)
 				{
-					// Target and Peer stay blank, and the last column carries the proxy agent id.
+					// The last column carries the proxy agent id.
 					responseBuilder.AddRow(new object[]
 					{
-						n.MGTarget,
-						"",
-						"",
-						n.Link_Speed,
-						n.Bits_Received,
-						n.Bits_Sent,
+						n.InstanceID,
+						n.IPAddresses,
+						n.Subnets,
+						n.DefaultGateways,
+						n.DNSServers,
+						n.DHCPEnabled,
 						request.ProxyAgentId
 					});
 				}

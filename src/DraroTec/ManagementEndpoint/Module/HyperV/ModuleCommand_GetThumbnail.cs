@@ -3,7 +3,7 @@ using System.Management;
 
 namespace DraroTec.ManagementEndpoint.Module.HyperV
 {
-    public class ModuleCommand_GetThumbnail : RoyalManagementEndpointModuleCIMCommandBase
+    public class ModuleCommand_GetThumbnail : RalteBexModuleCIMCommandBase
     {
         public override string Name { get { return "hyperv-getthumbnail"; } }
 
@@ -15,15 +15,15 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
         public ModuleCommand_GetThumbnail()
         {
-            Arguments.Add(new RoyalManagementEndpointModuleCommandArgument(MODULE_ARGUMENT_TOKEN, false, "", true));
-            Arguments.Add(new RoyalManagementEndpointModuleCommandArgument(MODULE_HYPERV_GETINSTANCETHUMBNAIL_ARGUMENT_NAME, "PSString", true, "", true));
-            Arguments.Add(new RoyalManagementEndpointModuleCommandArgument(MODULE_HYPERV_GETINSTANCETHUMBNAIL_ARGUMENT_WIDTH, "PSInt", false, "240", true));
-            Arguments.Add(new RoyalManagementEndpointModuleCommandArgument(MODULE_HYPERV_GETINSTANCETHUMBNAIL_ARGUMENT_HEIGHT, "PSInt", false, "320", true));
-            Arguments.Add(new RoyalManagementEndpointModuleCommandArgument(MODULE_HYPERV_GETINSTANCETHUMBNAIL_ARGUMENT_NamespaceVersion, "PSString", true, "", true));
+            Arguments.Add(new RalteBexModuleCommandArgument(MODULE_ARGUMENT_TOKEN, false, "", true));
+            Arguments.Add(new RalteBexModuleCommandArgument(MODULE_HYPERV_GETINSTANCETHUMBNAIL_ARGUMENT_NAME, "PSString", true, "", true));
+            Arguments.Add(new RalteBexModuleCommandArgument(MODULE_HYPERV_GETINSTANCETHUMBNAIL_ARGUMENT_WIDTH, "PSInt", false, "240", true));
+            Arguments.Add(new RalteBexModuleCommandArgument(MODULE_HYPERV_GETINSTANCETHUMBNAIL_ARGUMENT_HEIGHT, "PSInt", false, "320", true));
+            Arguments.Add(new RalteBexModuleCommandArgument(MODULE_HYPERV_GETINSTANCETHUMBNAIL_ARGUMENT_NamespaceVersion, "PSString", true, "", true));
         }
-        public override void HandleRequest(RoyalCommon.Server.DraroTec.DraroTecRequest request, RoyalCommon.Server.DraroTec.ResponseBuilder responsebuilder)
+        public override void HandleRequest(CytaTro.Server.DraroTec.DraroTecRequest request, CytaTro.Server.DraroTec.ResponseBuilder responsebuilder)
         {
-            RequirePrivilege(RoyalCommon.Server.DraroTec.PrivilegeCheck.RequiredPrivilege.DiskToolsPrivileges);
+            RequirePrivilege(CytaTro.Server.DraroTec.PrivilegeCheck.RequiredPrivilege.DiskToolsPrivileges);
             RequestHandled(request, responsebuilder);
 
             bool performerror = false;
@@ -34,7 +34,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             int width = 240;
             int height = 320;
             bool newtokenonresponse = true;
-            foreach (RoyalManagementEndpointModuleCommandArgument argument in Arguments)
+            foreach (RalteBexModuleCommandArgument argument in Arguments)
             {
                 if (argument.Name.Equals(MODULE_ARGUMENT_TOKEN))
                 {
@@ -91,7 +91,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 try
                 {
                     data.NamespaceVersion = HyperVData.NamespaceVersions.V2;
-                    thumbnail = retrieveInstanceThumnail2(data, request, requestedname, CommandProvider, width, height);
+                    thumbnail = HyperVModuleWorker.ExecuteMethod(data, request, requestedname, CommandProvider, width, height);
                 }
                 catch (ManagementException mex)
                 {
@@ -117,7 +117,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 try
                 {
-                    thumbnail = retrieveInstanceThumnail2(data, request, requestedname, CommandProvider, width, height);
+                    thumbnail = HyperVModuleWorker.ExecuteMethod(data, request, requestedname, CommandProvider, width, height);
                 }
                 catch (Exception ex)
                 {

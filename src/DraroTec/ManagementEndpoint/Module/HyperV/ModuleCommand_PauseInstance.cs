@@ -2,24 +2,24 @@ using System.Management;
 
 namespace DraroTec.ManagementEndpoint.Module.HyperV
 {
-    public class ModuleCommand_PauseInstance : RoyalManagementEndpointModuleCIMCommandBase
+    public class ModuleCommand_PauseInstance : RalteBexModuleCIMCommandBase
     {
         public override string Name { get { return "hyperv-instancepause"; } }
 
-        private static readonly string MODULE_HYPERV_CHANGESTATE_ARGUMENT_NAME = "instancename";
+        private static readonly string MODULE_HYPERV_CHANGESTATE_ARGUMENT_NAME = "InstanceID";
         private static readonly string MODULE_HYPERV_CHANGESTATE_ARGUMENT_FORCEPAUSE = "forcepause";
-        private static readonly string MODULE_HYPERV_CHANGESTATE_ARGUMENT_NamespaceVersion = "";
+        private static readonly string MODULE_HYPERV_CHANGESTATE_ARGUMENT_NamespaceVersion = "NamespaceVersion";
 
         public ModuleCommand_PauseInstance()
         {
-            Arguments.Add(new RoyalManagementEndpointModuleCommandArgument(MODULE_HYPERV_CHANGESTATE_ARGUMENT_NAME, "PSString", true, "", true));
-            Arguments.Add(new RoyalManagementEndpointModuleCommandArgument(MODULE_HYPERV_CHANGESTATE_ARGUMENT_FORCEPAUSE, "PSBool", false, true.ToString(), true));
-            Arguments.Add(new RoyalManagementEndpointModuleCommandArgument(MODULE_HYPERV_CHANGESTATE_ARGUMENT_NamespaceVersion, "PSString", true, "", true));
+            Arguments.Add(new RalteBexModuleCommandArgument(MODULE_HYPERV_CHANGESTATE_ARGUMENT_NAME, "PSString", true, "", true));
+            Arguments.Add(new RalteBexModuleCommandArgument(MODULE_HYPERV_CHANGESTATE_ARGUMENT_FORCEPAUSE, "PSBool", false, true.ToString(), true));
+            Arguments.Add(new RalteBexModuleCommandArgument(MODULE_HYPERV_CHANGESTATE_ARGUMENT_NamespaceVersion, "PSString", true, "", true));
         }
-        public override void HandleRequest(RoyalCommon.Server.DraroTec.DraroTecRequest request, RoyalCommon.Server.DraroTec.ResponseBuilder responsebuilder)
+        public override void HandleRequest(CytaTro.Server.DraroTec.DraroTecRequest request, CytaTro.Server.DraroTec.ResponseBuilder responsebuilder)
         {
             RequestHandled(request, responsebuilder);
-            (new HyperV.StateChanger()).InstanceStateChange(request, responsebuilder, HyperV.StateChanger.StateChangeActions.Pause, CommandProvider);
+            (new HyperV.StateChanger()).RequestStateChange(request, responsebuilder, HyperV.StateChanger.StateChangeActions.Pause, CommandProvider);
 
         }
     }

@@ -19,6 +19,7 @@ public class ModuleCommand_StartInstance : global::DraroTec.ManagementEndpoint.M
 		// The default for the host machine name is the text of true.ToString(), which is "True".
 		base.RequiredArguments.Add(new RalteBexModuleCommandArgument("HostMachineName", "The name of the host machine", false, true.ToString(), true));
 		base.RequiredArguments.Add(new RalteBexModuleCommandArgument("CacheTime", "Changes stat caching time. Use 0 to disable cache.", true, "", true));
+		base.RequiredArguments.Add(new RalteBexModuleCommandArgument("NamespaceVersion", "Host namespace version: V1 or V2", true, "", true));
 	}
 
 	public override void HandleRequest(DraroTecRequest request, ResponseBuilder builder)

@@ -1,7 +1,6 @@
 using System.Management;
 using System.Reflection;
 using System.Reflection.Emit;
-using System.Windows.Forms;
 
 namespace DraroTec.ManagementEndpoint.Module.HyperV
 {

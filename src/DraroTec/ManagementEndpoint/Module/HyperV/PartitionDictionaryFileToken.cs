@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RoyalUtils;
 namespace DraroTec.ManagementEndpoint.Module.HyperV
 {
 	sealed class PartitionDictionaryFileToken : EventArgs

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Windows.Forms;
 
 namespace DraroTec.ManagementEndpoint.Module.HyperV
 {

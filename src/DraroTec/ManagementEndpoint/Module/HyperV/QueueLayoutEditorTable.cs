@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.Windows.Forms;
 using Microsoft.Management.Infrastructure;
 
 namespace DraroTec.ManagementEndpoint.Module.HyperV

@@ -1,6 +1,5 @@
 namespace DraroTec.ManagementEndpoint.Module.HyperV
 {
-    using System.Windows.Forms;
 
     /// <summary />
     internal sealed class SelectionConverterFileToken

@@ -1,9 +1,7 @@
 namespace DraroTec.ManagementEndpoint.Module.HyperV
 {
-    using System.Windows.Forms;
 
     /// <summary />
-    internal delegate void ServerConverterFileToken(object sender, AssemblyHelperFileToken e);
 
     /// <summary />
     internal sealed class ServerEventArgsFileToken

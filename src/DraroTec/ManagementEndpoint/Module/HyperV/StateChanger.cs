@@ -39,9 +39,9 @@ public class StateChanger
 	/// The CIM path uses the namespace as a format string filled with the host machine name, and
 	/// the WMI path hands it to GetManagementScope.
 	/// </summary>
-	private static readonly string NamespaceV1 = "";
+	private static readonly string NamespaceV1 = @"\\{0}\root\virtualization";
 
-	private static readonly string NamespaceV2 = "";
+	private static readonly string NamespaceV2 = @"\\{0}\root\virtualization\v2";
 
 	public enum StateChangeActions
 	{
@@ -55,7 +55,7 @@ public class StateChanger
 	{
 		// CIM is used for the command provider value tested here and always on Linux, where
 		// System.Management cannot run; every other case goes through WMI.
-		if (commandProvider == "" || OperatingSystem.IsLinux())
+		if (commandProvider == ".cimmode" || OperatingSystem.IsLinux())
 		{
 			RequestStateChangeCIM(request, builder, action);
 			return;
@@ -66,9 +66,9 @@ public class StateChanger
 	public void RequestStateChangeCIM(DraroTecRequest request, ResponseBuilder builder, StateChangeActions action)
 	{
 		string instanceId = string.Empty;
-		if (request.Arguments.ContainsKey(""))
+		if (request.Arguments.ContainsKey("InstanceID"))
 		{
-			instanceId = request.Arguments[""];
+			instanceId = request.Arguments["InstanceID"];
 		}
 		// An absent or empty instance id is rejected before any session is opened.
 		if (instanceId == string.Empty)
@@ -76,9 +76,9 @@ public class StateChanger
 			throw new ArgumentException("");
 		}
 		string hostVersion = "";
-		if (request.Arguments.ContainsKey("") && request.Arguments[""] != "")
+		if (request.Arguments.ContainsKey("NamespaceVersion") && request.Arguments["NamespaceVersion"] != "")
 		{
-			hostVersion = request.Arguments[""];
+			hostVersion = request.Arguments["NamespaceVersion"];
 		}
 		if (hostVersion == string.Empty)
 		{
@@ -90,7 +90,7 @@ public class StateChanger
 		switch (action)
 		{
 		case StateChangeActions.SaveState:
-			requestedState = hostVersion == "" ? StateSavedV2 : StateSavedV1;
+			requestedState = hostVersion == "V2" ? StateSavedV2 : StateSavedV1;
 			break;
 		case StateChangeActions.Start:
 			requestedState = StateRunning;
@@ -99,7 +99,7 @@ public class StateChanger
 			requestedState = StateOff;
 			break;
 		case StateChangeActions.Pause:
-			requestedState = hostVersion == "" ? StatePausedV2 : StatePausedV1;
+			requestedState = hostVersion == "V2" ? StatePausedV2 : StatePausedV1;
 			break;
 		default:
 			throw new ArgumentException("");
@@ -107,17 +107,17 @@ public class StateChanger
 		CimMethodParametersCollection parameters = new CimMethodParametersCollection();
 		// The target state is sent as a ushort flagged as a key; every constant fits, the largest
 		// being 32769.
-		parameters.Add(CimMethodParameter.Create("", (ushort)requestedState, CimFlags.Key));
-		CimSession session = request.GetCimSession();
-		string namespaceName = string.Format(hostVersion == "" ? NamespaceV2 : NamespaceV1, request.GetHostMachineName());
-		IEnumerable<CimInstance> instances = session.QueryInstances(namespaceName, string.Format("", instanceId));
+		parameters.Add(CimMethodParameter.Create("RequestedState", (ushort)requestedState, CimFlags.Key));
+		CimSession session = CimManager.CreateCimSession(request);
+		string namespaceName = string.Format(hostVersion == "V2" ? NamespaceV2 : NamespaceV1, request.GetHostMachineName());
+		IEnumerable<CimInstance> instances = session.QueryInstances(namespaceName, "WQL", string.Format("SELECT * FROM Msvm_ComputerSystem WHERE Name = '{0}'", instanceId));
 		if (instances != null)
 		{
 			// Only the first machine the query returns is acted on.
 			CimInstance virtualMachine = instances.FirstOrDefault();
 			if (virtualMachine != null)
 			{
-				CimMethodResult methodResult = session.InvokeMethod(virtualMachine, "", parameters);
+				CimMethodResult methodResult = session.InvokeMethod(virtualMachine, "RequestStateChange", parameters);
 				object returnValue = methodResult.ReturnValue.Value;
 				string returnText = returnValue?.ToString() ?? "";
 				// The return value is parsed from its text, so any integer CIM type works here.
@@ -148,18 +148,18 @@ public class StateChanger
 			throw new PlatformNotSupportedException();
 		}
 		string instanceId = string.Empty;
-		if (request.Arguments.ContainsKey(""))
+		if (request.Arguments.ContainsKey("InstanceID"))
 		{
-			instanceId = request.Arguments[""];
+			instanceId = request.Arguments["InstanceID"];
 		}
 		if (instanceId == string.Empty)
 		{
 			throw new ArgumentException("");
 		}
 		string hostVersion = "";
-		if (request.Arguments.ContainsKey("") && request.Arguments[""] != "")
+		if (request.Arguments.ContainsKey("NamespaceVersion") && request.Arguments["NamespaceVersion"] != "")
 		{
-			hostVersion = request.Arguments[""];
+			hostVersion = request.Arguments["NamespaceVersion"];
 		}
 		if (hostVersion == string.Empty)
 		{
@@ -169,7 +169,7 @@ public class StateChanger
 		switch (action)
 		{
 		case StateChangeActions.SaveState:
-			requestedState = hostVersion == "" ? StateSavedV2 : StateSavedV1;
+			requestedState = hostVersion == "V2" ? StateSavedV2 : StateSavedV1;
 			break;
 		case StateChangeActions.Start:
 			requestedState = StateRunning;
@@ -178,12 +178,12 @@ public class StateChanger
 			requestedState = StateOff;
 			break;
 		case StateChangeActions.Pause:
-			requestedState = hostVersion == "" ? StatePausedV2 : StatePausedV1;
+			requestedState = hostVersion == "V2" ? StatePausedV2 : StatePausedV1;
 			break;
 		default:
 			throw new ArgumentException("");
 		}
-		ManagementScope scope = request.GetManagementScope(hostVersion == "" ? NamespaceV2 : NamespaceV1);
+		ManagementScope scope = ManagementObjectFactory.CreateScope(request, hostVersion == "V2" ? NamespaceV2 : NamespaceV1);
 		// ManagementHelper returns null when no machine matches, and that null becomes an
 		// ArgumentException naming both the instance and the host.
 		ManagementObject virtualMachine = ManagementHelper.GetVirtualMachine(instanceId, scope);
@@ -191,15 +191,15 @@ public class StateChanger
 		{
 			throw new ArgumentException(string.Format("", instanceId, request.GetHostMachineName()));
 		}
-		ManagementBaseObject inParams = virtualMachine.GetMethodParameters("");
-		inParams[""] = requestedState;
-		ManagementBaseObject outParams = virtualMachine.InvokeMethod("", inParams, null);
+		ManagementBaseObject inParams = virtualMachine.GetMethodParameters("RequestStateChange");
+		inParams["RequestedState"] = requestedState;
+		ManagementBaseObject outParams = virtualMachine.InvokeMethod("RequestStateChange", inParams, null);
 		// The out parameter is unboxed directly to uint, so it must come back as a UInt32. Unlike
 		// the CIM path, this path does not copy the code to builder.ReturnValue.
-		bool succeeded = (uint)outParams[""] == 0u || (uint)outParams[""] == 4096u;
+		bool succeeded = (uint)outParams["ReturnValue"] == 0u || (uint)outParams["ReturnValue"] == 4096u;
 		if (!succeeded)
 		{
-			throw new ArgumentException(string.Format("", outParams[""].ToString(), Environment.NewLine, GetReturnCodeDescription((uint)outParams[""])));
+			throw new ArgumentException(string.Format("", outParams["ReturnValue"].ToString(), Environment.NewLine, GetReturnCodeDescription((uint)outParams["ReturnValue"])));
 		}
 	}
 

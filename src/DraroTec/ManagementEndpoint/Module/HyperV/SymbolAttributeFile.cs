@@ -1,7 +1,6 @@
 namespace DraroTec.ManagementEndpoint.Module.HyperV
 {
     using System.Runtime.CompilerServices;
-    using System.Windows.Forms;
 
     /// <summary />
     internal sealed class SymbolAttributeFileToken
