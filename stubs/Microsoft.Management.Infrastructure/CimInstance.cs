@@ -57,48 +57,33 @@ public class CimSystemProperties
 	public string ServerName { get; }
 }
 
-public abstract class CimProperty
+public class CimProperty
 {
-	public abstract string Name { get; }
+	private CimProperty(string name, object value, CimType type, CimFlags flags)
+	{
+		Name = name ?? throw new ArgumentNullException(nameof(name));
+		Value = value;
+		CimType = type;
+		Flags = flags;
+	}
 
-	public abstract object Value { get; set; }
+	public string Name { get; }
 
-	public abstract CimType CimType { get; }
+	public object Value { get; set; }
 
-	public abstract CimFlags Flags { get; }
+	public CimType CimType { get; }
+
+	public CimFlags Flags { get; }
 
 	public static CimProperty Create(string name, object value, CimFlags flags)
 	{
-		return new SimpleCimProperty(name, value, CimTypes.Of(value), flags);
+		return new CimProperty(name, value, CimTypes.Of(value), flags);
 	}
 
 	public static CimProperty Create(string name, object value, CimType type, CimFlags flags)
 	{
-		return new SimpleCimProperty(name, value, type, flags);
+		return new CimProperty(name, value, type, flags);
 	}
-}
-
-internal sealed class SimpleCimProperty : CimProperty
-{
-	readonly string name;
-	readonly CimType type;
-	readonly CimFlags flags;
-
-	public SimpleCimProperty(string name, object value, CimType type, CimFlags flags)
-	{
-		this.name = name ?? throw new ArgumentNullException(nameof(name));
-		this.type = type;
-		this.flags = flags;
-		Value = value;
-	}
-
-	public override string Name => name;
-
-	public override object Value { get; set; }
-
-	public override CimType CimType => type;
-
-	public override CimFlags Flags => flags;
 }
 
 public class CimKeyedCollection<T> : IEnumerable<T> where T : class

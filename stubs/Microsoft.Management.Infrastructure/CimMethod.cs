@@ -14,48 +14,33 @@ public class CimMethodParametersCollection : CimKeyedCollection<CimMethodParamet
 	}
 }
 
-public abstract class CimMethodParameter
+public class CimMethodParameter
 {
-	public abstract string Name { get; }
+	private CimMethodParameter(string name, object value, CimType type, CimFlags flags)
+	{
+		Name = name ?? throw new ArgumentNullException(nameof(name));
+		Value = value;
+		CimType = type;
+		Flags = flags;
+	}
 
-	public abstract object Value { get; set; }
+	public string Name { get; }
 
-	public abstract CimType CimType { get; }
+	public object Value { get; set; }
 
-	public abstract CimFlags Flags { get; }
+	public CimType CimType { get; }
+
+	public CimFlags Flags { get; }
 
 	public static CimMethodParameter Create(string name, object value, CimFlags flags)
 	{
-		return new SimpleCimMethodParameter(name, value, CimTypes.Of(value), flags);
+		return new CimMethodParameter(name, value, CimTypes.Of(value), flags);
 	}
 
 	public static CimMethodParameter Create(string name, object value, CimType type, CimFlags flags)
 	{
-		return new SimpleCimMethodParameter(name, value, type, flags);
+		return new CimMethodParameter(name, value, type, flags);
 	}
-}
-
-internal sealed class SimpleCimMethodParameter : CimMethodParameter
-{
-	readonly string name;
-	readonly CimType type;
-	readonly CimFlags flags;
-
-	public SimpleCimMethodParameter(string name, object value, CimType type, CimFlags flags)
-	{
-		this.name = name ?? throw new ArgumentNullException(nameof(name));
-		this.type = type;
-		this.flags = flags;
-		Value = value;
-	}
-
-	public override string Name => name;
-
-	public override object Value { get; set; }
-
-	public override CimType CimType => type;
-
-	public override CimFlags Flags => flags;
 }
 
 public abstract class CimMethodResultBase
