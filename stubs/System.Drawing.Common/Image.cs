@@ -19,7 +19,7 @@ public abstract class Image : IDisposable
 	{
 		ArgumentNullException.ThrowIfNull(stream);
 		ArgumentNullException.ThrowIfNull(format);
-		if (!format.Equals(ImageFormat.Png))
+		if (format.Guid != ImageFormat.Png.Guid)
 		{
 			throw new NotSupportedException("This System.Drawing.Common stand-in encodes PNG only, not " + format + ".");
 		}

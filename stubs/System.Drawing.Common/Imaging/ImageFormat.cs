@@ -9,28 +9,12 @@ namespace System.Drawing.Imaging;
 /// <summary>A file format, told apart by its GDI+ GUID; only PNG is offered.</summary>
 public sealed class ImageFormat
 {
-	private static readonly ImageFormat png = new ImageFormat(new Guid("b96b3caf-0728-11d3-9d7b-0000f81ef32e"), "Png");
-
-	private readonly string name;
-
-	public ImageFormat(Guid guid)
-		: this(guid, null)
-	{
-	}
-
-	private ImageFormat(Guid guid, string name)
+	private ImageFormat(Guid guid)
 	{
 		Guid = guid;
-		this.name = name;
 	}
 
-	public static ImageFormat Png => png;
+	public static ImageFormat Png { get; } = new ImageFormat(new Guid("b96b3caf-0728-11d3-9d7b-0000f81ef32e"));
 
 	public Guid Guid { get; }
-
-	public override bool Equals(object obj) => obj is ImageFormat other && other.Guid == Guid;
-
-	public override int GetHashCode() => Guid.GetHashCode();
-
-	public override string ToString() => name ?? "[ImageFormat: " + Guid + "]";
 }
