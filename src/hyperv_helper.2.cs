@@ -89,9 +89,9 @@ internal class hyperv_helper
             entry.VmId = vmId;
             data.InstanceEntries.Add(entry);
 
-            ++lRecordCount;
+            ++lReturnedCount;
         }
-        return lRecordCount;
+        return lReturnedCount;
     }
 
     public static int Hyper_HardDiskRaid_Simple(HyperVData data, DraroTecRequest request, string rootVM, int maximumRecords)
@@ -99,6 +99,7 @@ internal class hyperv_helper
         if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             throw new PlatformNotSupportedException();
 
+        int lReturnedCount = 0;
         int lRecordCount = 0;
 
         string namespaceName = (data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1;
@@ -111,6 +112,14 @@ internal class hyperv_helper
                 string vmId = string.Empty;
                 foreach (ManagementObject managementObject in managementObjectCollection)
                 {
+                    if (request.Offset != 0 && lRecordCount < request.Offset)
+                    {
+                        ++lRecordCount;
+                        continue;
+                    }
+                    if (maximumRecords != 0 && lReturnedCount >= maximumRecords)
+                        break;
+
                     vmId = managementObject["Name"] != null ? managementObject["Name"].ToString().Trim() : string.Empty;
                     if (vmId == managementObject["ElementName"].ToString())
                         continue;
@@ -155,7 +164,7 @@ internal class hyperv_helper
                     entry.VmId = vmId;
                     data.InstanceEntries.Add(entry);
 
-                    ++lRecordCount;
+                    ++lReturnedCount;
                 }
 
                 try
@@ -175,7 +184,7 @@ internal class hyperv_helper
             {
             }
         }
-        return lRecordCount;
+        return lReturnedCount;
     }
 
     public static List<VM_SummaryInformation> Hyper_SummaryVM(string detail, HyperVData data, DraroTecRequest request, string rootVM, out string error)
@@ -369,7 +378,7 @@ internal class hyperv_helper
                         switch (property.Name)
                         {
                             case "AvailableMemoryBuffer":
-                                summaryInformation.AvailableMemoryBuffer = Convert.ToInt64(summary["AvailableMemoryBuffer"]?.ToString() ?? "");
+                                summaryInformation.AvailableMemoryBuffer = Convert.ToInt64(summary["AvailableMemoryBuffer"]);
                                 break;
                             case "CreationTime":
                                 summaryInformation.CreationTime = Hyper_DateTime_FromWmi(summary["CreationTime"]);
@@ -378,7 +387,7 @@ internal class hyperv_helper
                                 summaryInformation.GuestOperatingSystem = summary["GuestOperatingSystem"]?.ToString() ?? "";
                                 break;
                             case "Heartbeat":
-                                summaryInformation.Heartbeat = GetHyperVString(Convert.ToInt32(summary["Heartbeat"]?.ToString() ?? ""));
+                                summaryInformation.Heartbeat = GetHyperVString(Convert.ToInt32(summary["Heartbeat"]));
                                 break;
                             case "MemoryAvailable":
                                 long memoryAvailable = 0L;
@@ -393,16 +402,16 @@ internal class hyperv_helper
                                 summaryInformation.MemoryDemand = memoryAvailable;
                                 break;
                             case "MemorySpansPhysicalNumaNodes":
-                                summaryInformation.MemorySpansPhysicalNumaNodes = Convert.ToBoolean(summary["MemorySpansPhysicalNumaNodes"]?.ToString() ?? "");
+                                summaryInformation.MemorySpansPhysicalNumaNodes = Convert.ToBoolean(summary["MemorySpansPhysicalNumaNodes"]);
                                 break;
                             case "MemoryUsage":
-                                summaryInformation.AssignedMemory = Convert.ToInt64(summary["MemoryUsage"]?.ToString() ?? "");
+                                summaryInformation.AssignedMemory = Convert.ToInt64(summary["MemoryUsage"]);
                                 break;
                             case "Notes":
                                 summaryInformation.Notes = (summary["Notes"]?.ToString() ?? "").Replace("\r\n", " ");
                                 break;
                             case "ProcessorLoad":
-                                summaryInformation.ProcessorLoad = Convert.ToUInt16(summary["ProcessorLoad"]?.ToString() ?? "");
+                                summaryInformation.ProcessorLoad = Convert.ToUInt16(summary["ProcessorLoad"]);
                                 break;
                             case "ProcessorLoadHistory":
                                 summaryInformation.ProcessorLoadHistory = (ushort[])summary["ProcessorLoadHistory"];
@@ -1050,7 +1059,7 @@ internal class hyperv_helper
         if (items != null)
         {
             int i = 0;
-            while (i < items.Length - 1)
+            while (i < items.Length)
             {
                 XmlDocument document = new XmlDocument();
                 document.LoadXml(items[i] ?? "");

@@ -21,6 +21,20 @@ public class GetInstancesTests
 		Assert.Equal(new[] { TestHost.Web, TestHost.Build, TestHost.Sql }, builder.Rows.Select(row => row[10]));
 		Assert.Equal(3, builder.Fields["RetrievedItemCount"]);
 		Assert.Equal("2019AndNewer", builder.Fields["namespaceversion"]);
+		// Each value is of the type its column declares: the dates as dates, the process id as a number.
+		Assert.All(builder.Rows, row => Assert.All(row.Zip(builder.Columns), cell => Assert.True(cell.First == null || cell.Second.Type.IsInstanceOfType(cell.First), cell.Second.Name)));
+		Assert.Equal(1234, builder.Rows[0][9]);
+	}
+
+	[Fact]
+	public void SocketIndexLimitsTheNumberOfVmsReturned()
+	{
+		TestHost.Write(TestHost.Vm(TestHost.Web, "web", 2), TestHost.Vm(TestHost.Build, "build", 3), TestHost.Vm(TestHost.Sql, "sql", 6));
+
+		var (builder, _) = TestHost.Run("hyperv-getinstances", TestHost.HostName, "socketindex=2");
+
+		Assert.Equal(new object[] { "web", "build" }, builder.Rows.Select(row => row[0]));
+		Assert.Equal(2, builder.Fields["RetrievedItemCount"]);
 	}
 
 	[Fact]
@@ -34,6 +48,7 @@ public class GetInstancesTests
 		object[] row = Assert.Single(builder.Rows);
 		Assert.Equal("build", row[0]);
 		Assert.Equal("5,7,9", row[13]);
+		Assert.Equal("True", builder.Fields["PerformanceDataAvailable"]);
 	}
 
 	[Fact]
@@ -66,6 +81,6 @@ public class GetInstancesTests
 		Assert.Equal("2016AndOlder", builder.Fields["namespaceversion"]);
 		Assert.Equal(new[] { "Paused|Major Failure|Degraded, Deleting Snapshot", "Saved|Critical Failure|OK" }, builder.Rows.Select(row => row[1] + "|" + row[3] + "|" + row[4]));
 		Assert.Equal(new object[] { 32768, 32769 }, builder.Rows.Select(row => row[2]));
-		Assert.Equal(new DateTime(2024, 1, 5, 10, 30, 0, DateTimeKind.Utc).ToLocalTime().ToString(), builder.Rows[0][6]);
+		Assert.Equal(new DateTime(2024, 1, 5, 10, 30, 0, DateTimeKind.Utc).ToLocalTime(), builder.Rows[0][6]);
 	}
 }

@@ -62,13 +62,13 @@ public class StateChangeTests
 	}
 
 	[Fact]
-	public void UnknownVmIdChangesNoVm()
+	public void UnknownVmIdIsRefusedAndChangesNoVm()
 	{
 		string path = TestHost.Write(TestHost.Vm(TestHost.Web, "web", 2));
 
 		var (_, error) = TestHost.Run("StopInstance", TestHost.HostName, "InstanceID=" + TestHost.Sql, "NamespaceVersion=V2");
 
-		Assert.Null(error);
+		Assert.IsType<ArgumentException>(error);
 		Assert.Equal(2, TestHost.StateOf(path, TestHost.Web));
 	}
 

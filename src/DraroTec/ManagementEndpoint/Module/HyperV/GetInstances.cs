@@ -47,7 +47,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     {
                         includeperformanceinfo = Convert.ToBoolean(argument.ArgumentValue(RequestArgumentValue(request)));
                     }
-                    catch (Exception) { newtokenonresponse = false; continue; }
+                    catch (Exception) { includeperformanceinfo = false; continue; }
                 }
             }
             HyperVData.NamespaceVersions desiredNamespaceVersion = HyperVData.NamespaceVersions.Unknown;
@@ -80,7 +80,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             data.Token = Token(request);
             data.Pages = RequestPages(request);
             data.Page = RequestPage(request);
-            data.IncludePerfInfo = newtokenonresponse;
+            data.IncludePerfInfo = includeperformanceinfo;
             data.NamespaceVersion = desiredNamespaceVersion;
             List<VM_SummaryInformation> vminformation = new List<VM_SummaryInformation>();
             string performancecouldnotbefetchedfromthecurrentnamespace = "";
@@ -156,10 +156,10 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     entry.Health,
                     entry.OperationalStatus,
                     entry.UpTime,
-                    entry.InstallDate.ToString(),
-                    entry.TimeOfLastStateChange.ToString(),
-                    entry.TimeOfLastConfigurationChange.ToString(),
-                    entry.ProcessId.ToString(),
+                    entry.InstallDate,
+                    entry.TimeOfLastStateChange,
+                    entry.TimeOfLastConfigurationChange,
+                    entry.ProcessId,
                     entry.VmId,
                     (hostperformance==null?null:hostperformance.AssignedMemory),
                     (hostperformance==null?null:(long)hostperformance.ProcessorLoad),
@@ -173,7 +173,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 responsebuilder.AddField(FIELD_RETRIEVED_ITEMCOUNT, data.InstanceEntries.Count);
 
                 bool performancedataavailable = false;
-                if (!string.IsNullOrEmpty(instancefilter) && !string.IsNullOrEmpty(performancecouldnotbefetchedfromthecurrentnamespace))
+                if (includeperformanceinfo && string.IsNullOrEmpty(performancecouldnotbefetchedfromthecurrentnamespace))
                 {
                     performancedataavailable = true;
                 }

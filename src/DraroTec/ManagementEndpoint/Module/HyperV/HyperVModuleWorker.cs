@@ -118,12 +118,9 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             ManagementBaseObject methodResult = managementService.InvokeMethod("GetVirtualSystemThumbnailImage", methodParams, null);
 
             byte[] imageData = null;
-            if ((uint)methodResult["ReturnValue"] == 4096)
+            if ((uint)methodResult["ReturnValue"] == 4096 && ManagementHelper.WaitForJob(methodResult, scope))
             {
-                if (ManagementHelper.WaitForJob(methodResult, scope))
-                {
-                    imageData = (byte[])methodResult["ImageData"];
-                }
+                imageData = (byte[])methodResult["ImageData"];
             }
             else if ((uint)methodResult["ReturnValue"] == 0)
             {
@@ -153,7 +150,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
         static string EncodeImage(byte[] bytes, int expectedWidth, int expectedHeight)
         {
-            var bitmapData = new Bitmap(expectedWidth, expectedHeight, PixelFormat.Format16bppRgb565);
+            using var bitmapData = new Bitmap(expectedWidth, expectedHeight, PixelFormat.Format16bppRgb565);
             var rect = new Rectangle(0, 0, expectedWidth, expectedHeight);
             var data = bitmapData.LockBits(rect, ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
 

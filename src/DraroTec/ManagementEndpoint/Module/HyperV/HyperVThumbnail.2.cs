@@ -183,12 +183,9 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             dfpojw.dfpofk(inParameters, jwewg.odepi(20739), dfpojv.dfpofk(dfpoju.dfpofk(settingData)));
             outParameters = dfpojx.dfpofk(managementService, jwewg.odepi(20731), inParameters, null);
             imageData = null;
-            if ((uint)dfpoga.dfpofk(outParameters, jwewg.odepi(20790)) == 4096u)
+            if ((uint)dfpoga.dfpofk(outParameters, jwewg.odepi(20790)) == 4096u && dfpomo.dfpofk(outParameters, scope))
             {
-                if (dfpomo.dfpofk(outParameters, scope))
-                {
-                    imageData = (byte[])dfpoga.dfpofk(outParameters, jwewg.odepi(20778));
-                }
+                imageData = (byte[])dfpoga.dfpofk(outParameters, jwewg.odepi(20778));
             }
             else if ((uint)dfpoga.dfpofk(outParameters, jwewg.odepi(20790)) == 0u)
             {
@@ -213,7 +210,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
         private static string ConvertToImageString(byte[] imageData, int width, int height)
         {
-            System.Drawing.Bitmap bitmap = dfpomq.dfpofk(width, height, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+            using System.Drawing.Bitmap bitmap = dfpomq.dfpofk(width, height, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
             System.Drawing.Rectangle bounds = new System.Drawing.Rectangle(0, 0, width, height);
             System.Drawing.Imaging.BitmapData bitmapData = dfpomr.dfpofk(bitmap, bounds, System.Drawing.Imaging.ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
             dfpomt.dfpofk(imageData, 0, dfpoms.dfpofk(bitmapData), width * height * 2);

@@ -107,10 +107,10 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV{
             var outParameters = qqaohu.qqaodg(service, irfkn.txexq(18742), inParameters, null);
             byte[] imageData = null;
             // On code 4096, the image bytes are read only if qqaokm.qqaodg accepts the outputs
-            // against the scope; otherwise imageData stays null and is passed on as null. Code 0
-            // reads them directly, and any other code throws.
-            if((uint)qqaodw.qqaodg(outParameters, irfkn.txexq(19149)) == 4096){
-                if(qqaokm.qqaodg(outParameters, scope)) imageData = (byte[])qqaodw.qqaodg(outParameters, irfkn.txexq(19137));
+            // against the scope. Code 0 reads them directly, and any other code, or a 4096 whose
+            // job is not accepted, throws.
+            if((uint)qqaodw.qqaodg(outParameters, irfkn.txexq(19149)) == 4096 && qqaokm.qqaodg(outParameters, scope)){
+                imageData = (byte[])qqaodw.qqaodg(outParameters, irfkn.txexq(19137));
             }else if((uint)qqaodw.qqaodg(outParameters, irfkn.txexq(19149)) == 0){
                 imageData = (byte[])qqaodw.qqaodg(outParameters, irfkn.txexq(19137));
             }else{
@@ -138,7 +138,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV{
             // This format stores two bytes per pixel, which is why the copy below moves
             // width*height*2 bytes; an 80 by 60 image needs 9600, and pixels must hold at least
             // that many.
-            var bitmap = qqaoko.qqaodg(width, height, PixelFormat.Format16bppRgb565);
+            using var bitmap = qqaoko.qqaodg(width, height, PixelFormat.Format16bppRgb565);
             var area = new Rectangle(0, 0, width, height);
             var bitmapData = qqaokp.qqaodg(bitmap, area, ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
             qqaokr.qqaodg(pixels, 0, qqaokq.qqaodg(bitmapData), width * height * 2);

@@ -19,7 +19,7 @@ internal class HyperV_VMScreenshot
 
     public static string GetVMScreenshot(HyperVData HyperVData, DraroTecRequest SReq, string VMUUID, string ScreenshotMethod, int PreferedDisplayHeight, int PreferedDisplayWidth)
     {
-        if (ScreenshotMethod == StringTable.Get(29347) || OperatingSystem.IsWindows())
+        if (ScreenshotMethod == StringTable.Get(29347) && OperatingSystem.IsWindows())
         {
             return GetVMScreenshotWmi(HyperVData, SReq, VMUUID, PreferedDisplayHeight, PreferedDisplayWidth);
         }

@@ -99,9 +99,9 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             builder.DefineOption("Enabled", "Enabled", typeof(string), allowWildcardSearch: true);
             builder.DefineOption("Description", "Description", typeof(string), allowWildcardSearch: true);
             builder.DefineOption("VMName", "VMName", typeof(string), allowWildcardSearch: true);
-            builder.DefineOption("ReplicaServerName", "ReplicaServerName", typeof(string), allowWildcardSearch: true);
-            builder.DefineOption("ReplicaState", "ReplicaState", typeof(string), allowWildcardSearch: true);
-            builder.DefineOption("Payload", "Payload", typeof(string), allowWildcardSearch: true);
+            builder.DefineOption("NicName", "NicName", typeof(string), allowWildcardSearch: true);
+            builder.DefineOption("MACAddress", "MACAddress", typeof(string), allowWildcardSearch: true);
+            builder.DefineOption("NicGuid", "NicGuid", typeof(string), allowWildcardSearch: true);
 
             builder.DefineOption("StorageLocation", "StorageLocation", typeof(string), allowWildcardSearch: true);
 
@@ -169,7 +169,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 foreach (VM_NetworkInformation i in t)
                 {
-                    builder.AddCacheLine(i.VMName, "", "", i.NicName, i.MACAddress, i.NicGuid, request.RequestingUser);
+                    builder.AddCacheLine("", "", i.VMName, i.NicName, i.MACAddress, i.NicGuid, request.RequestingUser);
                 }
 
                 builder.AppendCacheItem(MODULE_ARGUMENT_NamespaceVersion, GetRunAsIdentifier(data.NamespaceVersion));

@@ -83,7 +83,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     }
                     catch
                     {
-                        default_casesensitive = false;
+                        perfInfo = false;
                         continue;
                     }
                 }

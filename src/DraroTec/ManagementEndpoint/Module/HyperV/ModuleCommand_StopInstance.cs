@@ -16,8 +16,7 @@ public class ModuleCommand_StopInstance : global::DraroTec.ManagementEndpoint.Mo
 	public ModuleCommand_StopInstance()
 	{
 		base.RequiredArguments.Add(new RalteBexModuleCommandArgument("InstanceID", "VM instance id (Hex)", true, "", true));
-		// The default for this argument is the text produced by true.ToString(), which is "True".
-		base.RequiredArguments.Add(new RalteBexModuleCommandArgument("HostMachineName", "The name of the host machine", false, true.ToString(), true));
+		base.RequiredArguments.Add(new RalteBexModuleCommandArgument("HostMachineName", "The name of the host machine", false, "", true));
 		base.RequiredArguments.Add(new RalteBexModuleCommandArgument("CacheTime", "Changes stat caching time. Use 0 to disable cache.", true, "", true));
 		base.RequiredArguments.Add(new RalteBexModuleCommandArgument("NamespaceVersion", "Host namespace version: V1 or V2", true, "", true));
 	}

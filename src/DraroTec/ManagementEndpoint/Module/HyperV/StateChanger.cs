@@ -111,7 +111,7 @@ public class StateChanger
 		CimSession session = CimManager.CreateCimSession(request);
 		string namespaceName = string.Format(hostVersion == "V2" ? NamespaceV2 : NamespaceV1, request.GetHostMachineName());
 		IEnumerable<CimInstance> instances = session.QueryInstances(namespaceName, "WQL", string.Format("SELECT * FROM Msvm_ComputerSystem WHERE Name = '{0}'", instanceId));
-		if (instances != null)
+		if (instances != null && instances.Any())
 		{
 			// Only the first machine the query returns is acted on.
 			CimInstance virtualMachine = instances.FirstOrDefault();
