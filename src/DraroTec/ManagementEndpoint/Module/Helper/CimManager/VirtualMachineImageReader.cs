@@ -65,7 +65,7 @@ internal class VirtualMachineImageReader
             parameters.Add(sizeParameter);
             parameters.Add(outMethodParameter);
 
-            CimMethodResult methodResult = mSession.InvokeMethod(namespaceString, sys, "CreateRequestGuid", parameters);
+            CimMethodResult methodResult = mSession.InvokeMethod(namespaceString, cSys, "CreateRequestGuid", parameters);
             uint status = (uint)methodResult.ReturnValue.Value;
             if (status != 0)
             {
