@@ -75,7 +75,7 @@ public class ManagementObjectFactory
             serverNames = SharedUtils.Deserialize<List<string>>(remoteAccessLimitation);
         }
         doImpersonation = serverNames.Contains(request.TargetDevice);
-        request.TargetDevice = doImpersonation ? @"\root\virtualization\v2" : request.TargetDevice;
+        request.TargetDevice = doImpersonation ? "." : request.TargetDevice;
 
         var computerName = string.Format(managementNamespace, request.TargetDevice);
 
