@@ -23,6 +23,9 @@ namespace DraroTec.ManagementEndpoint.Module.Helper
             int logonProvider,
             out IntPtr token);
 
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr handle);
+
         public bool Authenticate(string username, string domain, string password)
         {
             bool result;
@@ -36,6 +39,10 @@ namespace DraroTec.ManagementEndpoint.Module.Helper
                     LOGON32_LOGON_INTERACTIVE,
                     LOGON32_PROVIDER_DEFAULT,
                     out tokenHandle);
+                if (result)
+                {
+                    CloseHandle(tokenHandle);
+                }
                 return result;
             }
             catch

@@ -8,13 +8,21 @@ internal class UserCredentialValidator {
     private static extern bool LogonUser(string principal, string authority, string password,
         int logonType, int logonProvider, out IntPtr token);
 
+    [DllImport("kernel32.dll", SetLastError=true)]
+    private static extern bool CloseHandle(IntPtr handle);
+
     private const int Logon32LogonNetwork = 2;
     private const int Logon32ProviderDefault = 0;
 
     public bool IsSuccessful(string userName, string Domain, string pw) {
         try
         {
-            return LogonUser(userName, Domain, pw, Logon32LogonNetwork, Logon32ProviderDefault, out _);
+            bool result = LogonUser(userName, Domain, pw, Logon32LogonNetwork, Logon32ProviderDefault, out IntPtr token);
+            if (result)
+            {
+                CloseHandle(token);
+            }
+            return result;
         }
         catch
         {

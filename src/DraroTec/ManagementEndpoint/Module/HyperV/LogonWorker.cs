@@ -12,11 +12,19 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         [DllImport("advapi32.dll", EntryPoint = "LogonUser", SetLastError = true)]
         static extern bool LogonUser(string pszUserName, string pszDomain, string pszPassword, int dwLogonType, int dwLogonProvider, out IntPtr phToken);
 
+        [DllImport("kernel32.dll", EntryPoint = "CloseHandle", SetLastError = true)]
+        static extern bool CloseHandle(IntPtr hObject);
+
         public bool ValidateCredentials(string userName, string domain, string password)
         {
             try
             {
-                return LogonUser(userName, domain, password, ID, ZERO, out var handle);
+                bool result = LogonUser(userName, domain, password, ID, ZERO, out var handle);
+                if (result)
+                {
+                    CloseHandle(handle);
+                }
+                return result;
             }
             catch
             {

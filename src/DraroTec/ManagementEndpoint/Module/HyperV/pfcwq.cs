@@ -283,12 +283,20 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 		[DllImport("advapi32.dll", EntryPoint = "LogonUser", SetLastError = true)]
 		private static extern bool LogonUser(string userName, string domain, string password, int logonType, int logonProvider, out IntPtr token);
 
+		[DllImport("kernel32.dll", EntryPoint = "CloseHandle", SetLastError = true)]
+		private static extern bool CloseHandle(IntPtr handle);
+
 		public bool ValidateCredentials(string userName, string domain, string password)
 		{
 			try
 			{
 				IntPtr token = IntPtr.Zero;
-				return LogonUser(userName, domain, password, LogonInteractive, LogonProviderDefault, out token);
+				bool result = LogonUser(userName, domain, password, LogonInteractive, LogonProviderDefault, out token);
+				if (result)
+				{
+					CloseHandle(token);
+				}
+				return result;
 			}
 			catch
 			{
