@@ -11,7 +11,7 @@ internal class UserCredentialValidator {
     [DllImport("kernel32.dll", SetLastError=true)]
     private static extern bool CloseHandle(IntPtr handle);
 
-    private const int Logon32LogonNetwork = 2;
+    private const int Logon32LogonNetwork = 3;
     private const int Logon32ProviderDefault = 0;
 
     public bool IsSuccessful(string userName, string Domain, string pw) {
