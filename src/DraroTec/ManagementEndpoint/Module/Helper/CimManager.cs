@@ -66,7 +66,7 @@ namespace DraroTec.ManagementEndpoint.Module.Helper
             try
             {
                 //do the main job
-                CimSession cimSession = CreateCimSession(arg);
+                using CimSession cimSession = CreateCimSession(arg);
                 CimMethodResult cimMethodResult = cimSession.InvokeMethod(nameSpace, cimClassName, cimMethodName, cimMethodParams);
                 int returnValue = int.Parse(cimMethodResult.ReturnValue.Value.ToString());
                 response.AddData(returnValue);
@@ -81,7 +81,7 @@ namespace DraroTec.ManagementEndpoint.Module.Helper
         {
             try
             {
-                CimSession cimSession = CreateCimSession(arg);
+                using CimSession cimSession = CreateCimSession(arg);
                 CimInstance cimInstance = CimConversion.ConvertStringToCimInstance(cimInstanceString);
                 if (cimMethodParams != null)
                 {
@@ -106,7 +106,7 @@ namespace DraroTec.ManagementEndpoint.Module.Helper
             try
             {
                 //do the main job
-                CimSession cimSession = CreateCimSession(arg);
+                using CimSession cimSession = CreateCimSession(arg);
                 CimInstance cimInstance = CimConversion.ConvertStringToCimInstance(cimInstanceString);
                 if (cimMethodParams != null)
                 {
@@ -127,6 +127,10 @@ namespace DraroTec.ManagementEndpoint.Module.Helper
                 using (observableResult.Subscribe(cimInstanceEventListener))
                 {
                     cimInstanceEventListener.WaitForResult(out instances, out state);
+                }
+                if (state == global::DraroTec.Modules.Helper.CIM.RequestStateEnum.Failed)
+                {
+                    throw new Exception(string.Format("The job of method {0} failed.", cimMethodName));
                 }
             }
             catch (CimException cex)
