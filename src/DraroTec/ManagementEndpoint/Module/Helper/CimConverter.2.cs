@@ -103,6 +103,10 @@ public static class CimConverter
             {
                 return String.Empty;
             }
+            if (type.IsValueType)
+            {
+                return Activator.CreateInstance(type);
+            }
             return Convert.ChangeType(propertyData.Value, type);
         }
         else

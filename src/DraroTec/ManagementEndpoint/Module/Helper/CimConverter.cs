@@ -136,8 +136,12 @@ public static class CimConverter
 			{
 				return string.Empty;
 			}
-			// For any other type, a null value goes to Convert.ChangeType, which returns null for
-			// reference types and throws for value types such as bool.
+			// For any other type, a null value gives the type's default: false for bool, zero for
+			// the real types, and null (through Convert.ChangeType) for reference types.
+			if (type.IsValueType)
+			{
+				return Activator.CreateInstance(type);
+			}
 			return Convert.ChangeType(cimProp.Value, type);
 		}
 		return Convert.ChangeType(cimProp.Value, type);
@@ -152,6 +156,6 @@ public static class CimConverter
 			throw new ArgumentException("" + cimDT);
 		}
 		string value = cimDT.Substring(0, 21);
-		return DateTime.ParseExact(value, "", null);
+		return DateTime.ParseExact(value, "yyyyMMddHHmmss.ffffff", null);
 	}
 }
