@@ -129,7 +129,7 @@ internal sealed class DynamicMethodFactory
 			if (clauses.Length < 21 && !useFatFormat)
 			{
 				binaryWriter.Write((byte)1);
-				binaryWriter.Write((byte)(clauses.Length * 12 + 2));
+				binaryWriter.Write((byte)(clauses.Length * 12 + 4));
 				binaryWriter.Write(new byte[2]);
 				foreach (jwevz clause in clauses)
 				{

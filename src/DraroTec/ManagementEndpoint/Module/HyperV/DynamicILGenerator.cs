@@ -111,7 +111,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 if (clauses.Length < 21 && !useFatHeader)
                 {
                     writer.Write((byte)1);
-                    writer.Write((byte)(clauses.Length * 12 + 2));
+                    writer.Write((byte)(clauses.Length * 12 + 4));
                     writer.Write(new byte[2]);
 
                     foreach (ExceptionClause clause in clauses)
