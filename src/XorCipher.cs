@@ -20,15 +20,15 @@ internal sealed class XorCipher : SymmetricAlgorithm, ICryptoTransform, IDisposa
 
   public override ICryptoTransform CreateEncryptor(byte[] rgbKey, byte[] rgbIV)
   {
-    rgbKey.CopyTo((Array) this.Key, 0);
-    rgbIV.CopyTo((Array) this.IV, 0);
+    this.Key = rgbKey;
+    this.IV = rgbIV;
     return (ICryptoTransform) this;
   }
 
   public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
   {
-    rgbKey.CopyTo((Array) this.Key, 0);
-    rgbIV.CopyTo((Array) this.IV, 0);
+    this.Key = rgbKey;
+    this.IV = rgbIV;
     return (ICryptoTransform) this;
   }
 
