@@ -90,7 +90,7 @@ internal sealed class DeflateDecoder
             if(blockType == 3)
             {if(storedRemaining > 0)
                 {int length=Math.Min(count, storedRemaining);
-                    input.ReadBytes(buffer, offset, length);
+                    length = input.ReadBytes(buffer, offset, length);
                     window.Write(buffer, offset, length);
                     storedRemaining -= length;
                     count -= length;
@@ -284,9 +284,10 @@ internal sealed class DeflateDecoder
             bitCount=bitOffset=0;
             bitBuffer=0;
         }
-        internal void ReadBytes(byte[] buffer, int offset, int count)
+        internal int ReadBytes(byte[] buffer, int offset, int count)
         {int read=stream.Read(buffer, offset, count);
             position += read << 3;
+            return read;
         }
     }
     private sealed class OutputWindow

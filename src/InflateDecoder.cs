@@ -92,7 +92,7 @@ internal sealed class InflateDecoder
         if (this.storedRemaining > 0)
         {
           int count1 = Math.Min(count, this.storedRemaining);
-          this.bitReader.ReadBytes(buffer, offset, count1);
+          count1 = this.bitReader.ReadBytes(buffer, offset, count1);
           this.window.Write(buffer, offset, count1);
           this.storedRemaining -= count1;
           count -= count1;
@@ -296,10 +296,11 @@ internal sealed class InflateDecoder
       this.bitBuffer = 0U;
     }
 
-    internal void ReadBytes(byte[] buff, int offset, int count)
+    internal int ReadBytes(byte[] buff, int offset, int count)
     {
       int num = this.stream.Read(buff, offset, count);
       this.totalBits += (long) (num << 3);
+      return num;
     }
   }
 
@@ -329,7 +330,7 @@ internal sealed class InflateDecoder
       this.totalWritten += (long) count;
       if (count >= this.size)
       {
-        Array.Copy((Array) buff, offset, (Array) this.buffer, 0, this.size);
+        Array.Copy((Array) buff, offset + count - this.size, (Array) this.buffer, 0, this.size);
         this.position = 0;
       }
       else if (this.position + count > this.size)
