@@ -119,7 +119,7 @@ internal class ProxyDelegateBinder
 				generator.Emit(OpCodes.Ldarg_3);
 				break;
 			default:
-				generator.Emit(OpCodes.Ldarg_S, i);
+				generator.Emit(OpCodes.Ldarg_S, (byte)i);
 				break;
 			}
 		}
