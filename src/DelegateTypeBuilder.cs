@@ -122,7 +122,7 @@ internal sealed class DelegateTypeBuilder
 			return returnType.FullName + "@";
 		}
 		StringBuilder stringBuilder = new StringBuilder();
-		stringBuilder.Append(returnType.FullName);
+		stringBuilder.Append(returnType?.FullName);
 		stringBuilder.Append("@");
 		for (int i = 0; i < parameterTypes.Length; i++)
 		{
