@@ -11,13 +11,13 @@ internal sealed class XorCipher: System.Security.Cryptography.SymmetricAlgorithm
     }
 
     public override System.Security.Cryptography.ICryptoTransform CreateEncryptor(byte[] key, byte[] iv)
-    {key.CopyTo(Key, 0);
-        iv.CopyTo(IV, 0);
+    {Key=key;
+        IV=iv;
         return this;
     }
     public override System.Security.Cryptography.ICryptoTransform CreateDecryptor(byte[] key, byte[] iv)
-    {key.CopyTo(Key, 0);
-        iv.CopyTo(IV, 0);
+    {Key=key;
+        IV=iv;
         return this;
     }
     public override void GenerateIV()
