@@ -691,11 +691,9 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                 case "Notes":
                                     smi.CustomNotes = (entry.GetPropertyValue("Notes")?.ToString() ?? "").Replace("\r\n", " ");
                                     break;
-                                case "OperationalStatus":
-                                    // State comes from the OperationalStatus text here, parsed as
-                                    // a single number, while the query-based methods read
-                                    // EnabledState.
-                                    smi.State = ushort.Parse(entry.GetPropertyValue("OperationalStatus")?.ToString() ?? "");
+                                case "EnabledState":
+                                    // State comes from EnabledState, as in the query-based methods.
+                                    smi.State = ushort.Parse(entry.GetPropertyValue("EnabledState")?.ToString() ?? "");
                                     break;
                                 case "ProcessorLoadHistory":
                                     // The cast takes the ushort array as delivered; any other type
@@ -1056,10 +1054,10 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         bool nwEnabled = false;
                         try
                         {
-                            // nwEnabled becomes true only when the text parses as the Boolean
-                            // true; a missing or any other value leaves it false.
-                            String enabled = obj.GetPropertyValue("Enabled")?.ToString() ?? "";
-                            nwEnabled = bool.Parse(enabled);
+                            // nwEnabled becomes true only when the EnabledState code is 2
+                            // (Enabled); a missing or any other value leaves it false.
+                            String enabled = obj.GetPropertyValue("EnabledState")?.ToString() ?? "";
+                            nwEnabled = ushort.Parse(enabled) == 2;
                         }
                         catch { }
 
@@ -1190,10 +1188,10 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 bool nwEnabled = false;
                 try
                 {
-                    // nwEnabled becomes true only when the EnabledState text parses as the Boolean
-                    // true; any other text leaves it false.
+                    // nwEnabled becomes true only when the EnabledState code is 2 (Enabled); any
+                    // other value leaves it false.
                     string enabled = obj.CimInstanceProperties["EnabledState"].Value?.ToString() ?? "";
-                    nwEnabled = bool.Parse(enabled);
+                    nwEnabled = ushort.Parse(enabled) == 2;
                 }
                 catch { }
 
