@@ -62,13 +62,12 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         string procArhitecture = GetProcessorArhitectureString(Convert.ToUInt16(instance.CimInstanceProperties["Architecture"].Value.ToString()));
                         ushort architecture = Convert.ToUInt16(instance.CimInstanceProperties["Architecture"].Value.ToString());
                         string status = GetProcessorStatusString(Convert.ToUInt16(instance.CimInstanceProperties["EnabledState"].Value.ToString()));
-                        string processorType = GetProcessorTypeString((ushort[])instance.CimInstanceProperties["Availability"].Value);
+                        string processorType = GetProcessorTypeString(new ushort[] { Convert.ToUInt16(instance.CimInstanceProperties["Availability"]?.Value) });
 
                         string clockSpeed;
                         if(instance.CimInstanceProperties["MaxClockSpeed"].Value != null && Convert.ToUInt64(instance.CimInstanceProperties["MaxClockSpeed"].Value.ToString()) != 0UL)
                         {
-                            TimeSpan clockSpan = TimeSpan.FromMilliseconds(Convert.ToUInt64(instance.CimInstanceProperties["MaxClockSpeed"].Value.ToString()));
-                            clockSpeed = clockSpan.ToString(@"d\.hh\:mm\:ss");
+                            clockSpeed = Convert.ToUInt64(instance.CimInstanceProperties["MaxClockSpeed"].Value.ToString()) + " MHz";
                         }
                         else
                         {
@@ -146,13 +145,12 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                 string procArhitecture = GetProcessorArhitectureString(Convert.ToUInt16(process["Architecture"].ToString()));
                                 ushort architecture = Convert.ToUInt16(process["Architecture"].ToString());
                                 string status = GetProcessorStatusString(Convert.ToUInt16(process["EnabledState"].ToString()));
-                                string processorType = GetProcessorTypeString((ushort[])process["Availability"]);
+                                string processorType = GetProcessorTypeString(new ushort[] { Convert.ToUInt16(process["Availability"]) });
 
                                 string clockSpeed;
                                 if(process["MaxClockSpeed"] != null && Convert.ToUInt64(process["MaxClockSpeed"].ToString()) != 0UL)
                                 {
-                                    TimeSpan clockSpan = TimeSpan.FromMilliseconds(Convert.ToUInt64(process["MaxClockSpeed"].ToString()));
-                                    clockSpeed = clockSpan.ToString(@"d\.hh\:mm\:ss");
+                                    clockSpeed = Convert.ToUInt64(process["MaxClockSpeed"].ToString()) + " MHz";
                                 }
                                 else
                                 {
@@ -397,12 +395,12 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             try
             {
                 ManagementScope scope = CreateManagementScope(wmiContext, context.NSVersion == HyperVData.NamespaceVersions.V2 ? NamespaceV2 : NamespaceV1);
-                ManagementObject MSVM_VirtualSystemSettingsData = GetServiceObject(scope, @"Msvm_VirtualSystemSettingData.InstanceID='Microsoft:8538D8C4-3295-480F-9C2E-61218416111D'");
+                ManagementObject managementService = GetServiceObject(scope, @"Msvm_VirtualSystemManagementService");
                 ManagementObject virtualSystem = GetRecoveryServiceSetting(VMCimPath, scope);
                 ManagementObject[] virtualSystems = new ManagementObject[1];
                 virtualSystems[0] = virtualSystem;
 
-                ManagementBaseObject parameters = MSVM_VirtualSystemSettingsData.GetMethodParameters(@"RequestStateChange");
+                ManagementBaseObject parameters = managementService.GetMethodParameters(@"GetSummaryInformation");
                 string[] requestedState = new string[virtualSystems.Length];
                 for(int i = 0; i < requestedState.Length; i++)
                 {
@@ -416,17 +414,17 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         sys[i] = (UInt16)i;
                     }
                 }
-                parameters.SetPropertyValue(@"AffectedSystems", requestedState);
-                parameters.SetPropertyValue(@"AffectedSystemsStateChange", sys);
+                parameters.SetPropertyValue(@"SettingData", requestedState);
+                parameters.SetPropertyValue(@"RequestedInformation", sys);
 
-                ManagementBaseObject outParams = MSVM_VirtualSystemSettingsData.InvokeMethod(@"RequestStateChange", parameters, null);
+                ManagementBaseObject outParams = managementService.InvokeMethod(@"GetSummaryInformation", parameters, null);
 
                 VM_SummaryInformation summary = new VM_SummaryInformation();
                 summary.SetSummaryInformationName(VMCimPath);
 
                 if((uint)outParams[@"ReturnValue"] == 0)
                 {
-                    ManagementBaseObject[] objs = (ManagementBaseObject[])outParams["UpdatedSystems"];
+                    ManagementBaseObject[] objs = (ManagementBaseObject[])outParams["SummaryInformation"];
                     foreach(ManagementBaseObject obj in objs)
                     {
                         foreach(PropertyData propertyData in obj.Properties)
@@ -990,7 +988,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         try
                         {
                             string classPath = system["__PATH"]?.ToString() ?? "";
-                            computerName = classPath.Split('\\', StringSplitOptions.None)[0].Replace(@"\\", "");
+                            computerName = classPath.Replace(@"\\", "").Split('\\', StringSplitOptions.None)[0];
                             if(Common.IsStringEmptyOrNull(computerName))
                             {
                                 continue;
@@ -1009,7 +1007,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         long heartbeat = 0;
                         try
                         {
-                            heartbeat = Convert.ToInt64(system["EnabledState"] == null ? string.Empty : system["EnabledState"].ToString()!.Trim());
+                            heartbeat = Convert.ToInt64(system["Heartbeat"] == null ? string.Empty : system["Heartbeat"].ToString()!.Trim());
                             summary.SetHeartBeat(heartbeat);
                         }
                         catch
@@ -1018,7 +1016,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         bool isOtherState = false;
                         try
                         {
-                            isOtherState = Convert.ToBoolean(system["EnabledState"].ToString());
+                            isOtherState = Convert.ToUInt16(system["EnabledState"].ToString()) == 1;
                             summary.SetIsOtherState(isOtherState);
                         }
                         catch
@@ -1028,7 +1026,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         long tempVal = 0;
                         try
                         {
-                            tempVal = Convert.ToInt64(system["EnabledState"] == null ? string.Empty : system["EnabledState"].ToString()!.Trim());
+                            tempVal = Convert.ToInt64(system["Heartbeat"] == null ? string.Empty : system["Heartbeat"].ToString()!.Trim());
                             summary.SetHeartBeatValue(tempVal);
                         }
                         catch
@@ -1038,7 +1036,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         long pctCpu = 0;
                         try
                         {
-                            pctCpu = Convert.ToInt64(system["EnabledState"] == null ? string.Empty : system["EnabledState"].ToString()!.Trim());
+                            pctCpu = Convert.ToInt64(system["ProcessorLoad"] == null ? string.Empty : system["ProcessorLoad"].ToString()!.Trim());
                             summary.SetPercentCPU(pctCpu);
                         }
                         catch
@@ -1106,7 +1104,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 try
                 {
                     string classPath = instance.CimInstanceProperties["__PATH"].Value == null ? string.Empty : instance.CimInstanceProperties["__PATH"].Value.ToString()!.Trim();
-                    computerName = classPath.Split('\\', StringSplitOptions.None)[0].Replace(@"\\", "");
+                    computerName = classPath.Replace(@"\\", "").Split('\\', StringSplitOptions.None)[0];
                     if(Common.IsStringEmptyOrNull(computerName))
                     {
                         continue;
@@ -1125,7 +1123,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 long heartbeat = 0;
                 try
                 {
-                    heartbeat = Convert.ToInt64(instance.CimInstanceProperties["EnabledState"].Value == null ? string.Empty : instance.CimInstanceProperties["EnabledState"].Value.ToString()!.Trim());
+                    heartbeat = Convert.ToInt64(instance.CimInstanceProperties["Heartbeat"].Value == null ? string.Empty : instance.CimInstanceProperties["Heartbeat"].Value.ToString()!.Trim());
                     summary.SetHeartBeat(heartbeat);
                 }
                 catch
@@ -1134,7 +1132,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 bool isOtherState = false;
                 try
                 {
-                    isOtherState = Convert.ToBoolean(instance.CimInstanceProperties["EnabledState"].Value == null ? string.Empty : instance.CimInstanceProperties["EnabledState"].Value.ToString()!.Trim());
+                    isOtherState = Convert.ToUInt16(instance.CimInstanceProperties["EnabledState"].Value == null ? string.Empty : instance.CimInstanceProperties["EnabledState"].Value.ToString()!.Trim()) == 1;
                     summary.SetIsOtherState(isOtherState);
                 }
                 catch
@@ -1144,7 +1142,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 long tempVal = 0;
                 try
                 {
-                    tempVal = Convert.ToInt64(instance.CimInstanceProperties["EnabledState"].Value == null ? string.Empty : instance.CimInstanceProperties["EnabledState"].Value.ToString()!.Trim());
+                    tempVal = Convert.ToInt64(instance.CimInstanceProperties["Heartbeat"].Value == null ? string.Empty : instance.CimInstanceProperties["Heartbeat"].Value.ToString()!.Trim());
                     summary.SetHeartBeatValue(tempVal);
                 }
                 catch
@@ -1154,7 +1152,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 long pctCpu = 0;
                 try
                 {
-                    pctCpu = Convert.ToInt64(instance.CimInstanceProperties["EnabledState"].Value == null ? string.Empty : instance.CimInstanceProperties["EnabledState"].Value.ToString()!.Trim());
+                    pctCpu = Convert.ToInt64(instance.CimInstanceProperties["ProcessorLoad"].Value == null ? string.Empty : instance.CimInstanceProperties["ProcessorLoad"].Value.ToString()!.Trim());
                     summary.SetPercentCPU(pctCpu);
                 }
                 catch
@@ -1246,14 +1244,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 case 3:
                     state = "PowerPC";
                     break;
-                case 4:
+                case 5:
                     state = "ARM";
                     break;
-                case 5:
-                    state = "ia64";
-                    break;
                 case 6:
-                    state = "x64";
+                    state = "ia64";
                     break;
                 case 7:
                     state = "NEC V850";
@@ -1262,10 +1257,13 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     state = "Hitachi H8/300";
                     break;
                 case 9:
-                    state = "Hitachi H8/300H";
+                    state = "x64";
                     break;
                 case 10:
                     state = "Hitachi H8S";
+                    break;
+                case 12:
+                    state = "ARM64";
                     break;
                 case 32768:
                     state = "Hitachi H8/300H";
@@ -1463,7 +1461,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 throw new PlatformNotSupportedException();
             }
             ManagementObject setting = GetManagementObject(wmiNamespace, scope);
-            ManagementObjectCollection balanceConfigurations = setting.GetRelated("MSVM_BalancingServiceSetting", "MSVM_BalancingOptions", null, null, "Dependent", "Antecedent", false, null);
+            ManagementObjectCollection balanceConfigurations = setting.GetRelated("Msvm_VirtualSystemSettingData", "Msvm_SettingsDefineState", null, null, "SettingData", "ManagedElement", false, null);
             ManagementObject balanceConfiguration = null!;
             foreach(ManagementObject mo in balanceConfigurations)
             {
