@@ -179,6 +179,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 // Entries are appended to the caller's shared hyperVData.Instances, so calling the
                 // method twice adds the same hosts twice.
                 hyperVData.Instances.Add(entry);
+                we_sendet++;
                 zaehler++;
             }
 
@@ -1449,9 +1450,9 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     // Unlike the WMI variant, the path is upper-cased before the prefix removal on
                     // the next line.
                     string path = cimInstance.CimInstanceProperties["__Path"].Value == null ? String.Empty : cimInstance.CimInstanceProperties["__Path"].Value.ToString().ToUpper();
-                    // The prefix is removed case-sensitively with "Microsoft:" in mixed case, and
-                    // the remainder is looked up in the list with FindVM.
-                    server_name = path.Split('\\')[0].Replace("Msvm_SummaryInformation.InstanceID=Microsoft:", "");
+                    // The prefix is removed in upper case to match the upper-cased path, and the
+                    // remainder is looked up in the list with FindVM.
+                    server_name = path.Split('\\')[0].Replace("MSVM_SUMMARYINFORMATION.INSTANCEID=MICROSOFT:", "");
                     if (server_name == "")
                     {
                         continue;
