@@ -53,8 +53,8 @@ internal class HyperVInstanceQueries
             ushort enabledState = ushort.Parse(properties["EnabledState"].Value.ToString());
             string healthText = HealthStateText(ushort.Parse(properties["Status"].Value.ToString()));
             string otherStateText = OtherEnabledStateText((ushort[])properties["OtherEnabledState"].Value);
-            string upTime = properties["TimeOfLastStateChange"].Value != null && ulong.Parse(properties["TimeOfLastStateChange"].Value.ToString()) != 0UL
-                ? TimeSpan.FromMilliseconds(ulong.Parse(properties["TimeOfLastStateChange"].Value.ToString())).ToString("c")
+            string upTime = properties["TimeOfLastStateChange"].Value != null
+                ? ToLocalDateTime(properties["TimeOfLastStateChange"].Value).ToString()
                 : string.Empty;
             DateTime? creationTime = properties["CreationDate"].Value != null ? new DateTime?(ToLocalDateTime(properties["CreationDate"].Value)) : new DateTime?();
             DateTime? expirationTime = properties["ManagementExpirationDate"].Value != null ? new DateTime?(ToLocalDateTime(properties["ManagementExpirationDate"].Value)) : new DateTime?();
@@ -111,8 +111,8 @@ internal class HyperVInstanceQueries
                     ushort enabledState = ushort.Parse(managementObject["EnabledState"].ToString());
                     string healthText = HealthStateText(ushort.Parse(managementObject["Status"].ToString()));
                     string otherStateText = OtherEnabledStateText((ushort[])managementObject["OtherEnabledState"]);
-                    string upTime = managementObject["TimeOfLastStateChange"] != null && ulong.Parse(managementObject["TimeOfLastStateChange"].ToString()) != 0UL
-                        ? TimeSpan.FromMilliseconds(ulong.Parse(managementObject["TimeOfLastStateChange"].ToString())).ToString("c")
+                    string upTime = managementObject["TimeOfLastStateChange"] != null
+                        ? ParseDmtfDateTime(managementObject["TimeOfLastStateChange"]).ToString()
                         : string.Empty;
                     DateTime? creationTime = managementObject["CreationDate"] != null ? new DateTime?(ParseDmtfDateTime(managementObject["CreationDate"])) : new DateTime?();
                     DateTime? expirationTime = managementObject["ManagementExpirationDate"] != null ? new DateTime?(ParseDmtfDateTime(managementObject["ManagementExpirationDate"])) : new DateTime?();
@@ -148,7 +148,7 @@ internal class HyperVInstanceQueries
       string name,
       out string error)
     {
-        return string.IsNullOrEmpty(target) || DraroTec.ManagementEndpoint.Module.HyperV.VM.HyperVModule_RemoteAPIVer() ? GetSummaryInformationWmi(hyperVData, request, name, out error) : GetSummariesWmi(hyperVData, request, name, out error);
+        return string.IsNullOrEmpty(target) || DraroTec.ManagementEndpoint.Module.HyperV.VM.HyperVModule_RemoteAPIVer() ? GetSummaryInformationWmi(hyperVData, request, name, out error) : GetSummariesCim(hyperVData, request, name, out error);
     }
 
     public static List<DraroTec.ManagementEndpoint.Module.HyperV.VM_SummaryInformation> GetSummariesCim(
@@ -674,7 +674,7 @@ internal class HyperVInstanceQueries
                     bool dhcpenabled = false;
                     try
                     {
-                        dhcpenabled = bool.Parse(managementObject.Properties["Dhcp"].Value?.ToString() ?? "");
+                        dhcpenabled = bool.Parse(managementObject.Properties["DhcpEnabled"].Value?.ToString() ?? "");
                     }
                     catch
                     {
@@ -823,8 +823,8 @@ internal class HyperVInstanceQueries
                     string instanceid = "";
                     try
                     {
-                        string text = managementObject.Properties["Name"].Value?.ToString() ?? "";
-                        instanceid = text.Split('\\')[0].Replace("Microsoft:", "");
+                        string text = managementObject.Properties["Name"].Value?.ToString().ToLower() ?? "";
+                        instanceid = text.Split('\\')[0].Replace("microsoft:", "");
                         if (string.Equals(instanceid, "localhost"))
                             continue;
                         summary = FindSummary(summaries, instanceid);
@@ -914,7 +914,7 @@ internal class HyperVInstanceQueries
             try
             {
                 string text = properties["Name"].Value == null ? string.Empty : properties["Name"].Value.ToString().ToLower();
-                instanceid = text.Split('\\')[0].Replace("Microsoft:", "");
+                instanceid = text.Split('\\')[0].Replace("microsoft:", "");
                 if (string.Equals(instanceid, "localhost"))
                     continue;
                 summary = FindSummary(summaries, instanceid);
@@ -1054,7 +1054,7 @@ internal class HyperVInstanceQueries
     private static string OtherEnabledStateText(ushort[] value)
     {
         string str = string.Empty;
-        if (value.Length == 0)
+        if (value == null || value.Length == 0)
             return str;
         switch (value[0])
         {
