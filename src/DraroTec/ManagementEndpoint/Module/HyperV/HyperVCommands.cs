@@ -580,7 +580,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 ManagementScope scope = request.GetScope(data.Namespace == HyperVData.NamespaceVersions.V2 ? NamespaceV2 : NamespaceV1);
 
                 ManagementObject managementService = WmiUtilities.GetServiceObject(scope, "Msvm_VirtualSystemManagementService");
-                // GetSingleVMByID returns null when the VM has no related global setting data; the
+                // GetSingleVMByID returns null when the VM has no related setting data; the
                 // Path read below then throws into the outer catch.
                 ManagementObject managementObject = HyperVCommands.GetSingleVMByID(instance, scope);
                 ManagementObject[] items = new ManagementObject[]
@@ -609,10 +609,10 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 }
 
                 // Append the arguments for the call to GetSummaryInformation method
-                methodParams.SetPropertyValue("VirtualSystems", array);
+                methodParams.SetPropertyValue("SettingData", array);
                 // Both parameters have to be set on methodParams before InvokeMethod, because the
                 // service reads them from that object.
-                methodParams.SetPropertyValue("AffectedSummaryItemIds", array2);
+                methodParams.SetPropertyValue("RequestedInformation", array2);
 
                 // Invoke method
                 ManagementBaseObject methodResult = managementService.InvokeMethod("GetSummaryInformation", methodParams, null);
@@ -1781,7 +1781,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
         /// <summary>
         /// Looks up the VM object, follows the Msvm_SettingsDefineState association from the
-        /// ManagedElement role to the SettingData role for Msvm_VirtualSystemGlobalSettingData, and
+        /// ManagedElement role to the SettingData role for Msvm_VirtualSystemSettingData, and
         /// returns the first related object. It returns null when there is none.
         /// </summary>
         private static ManagementObject GetSingleVMByID(string vmName, ManagementScope scope)
@@ -1793,7 +1793,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
             ManagementObject virtualMachine = WmiUtilities.GetVirtualMachine(vmName, scope);
 
-            ManagementObjectCollection managementObjectCollection = virtualMachine.GetRelated("Msvm_VirtualSystemGlobalSettingData", "Msvm_SettingsDefineState", null, null, "SettingData", "ManagedElement", false, null);
+            ManagementObjectCollection managementObjectCollection = virtualMachine.GetRelated("Msvm_VirtualSystemSettingData", "Msvm_SettingsDefineState", null, null, "SettingData", "ManagedElement", false, null);
             ManagementObject result = null;
             foreach (ManagementObject managementObject2 in managementObjectCollection)
             {
