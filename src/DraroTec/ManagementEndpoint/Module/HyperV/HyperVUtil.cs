@@ -1262,9 +1262,6 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 case 10:
                     state = "Hitachi H8S";
                     break;
-                case 12:
-                    state = "ARM64";
-                    break;
                 case 32768:
                     state = "Hitachi H8/300H";
                     break;
