@@ -101,6 +101,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV {
 					WindowHelperEditorInvoker.DisposeTreeNode(item, elementName);
 					EmulatorFactoryEditorInvoker.DisposeTreeNode(items, item);
 					position += DialogEventArgsEditorInvoker.DisposeTreeNode(384);
+					takenCount++;
 				}
 			} finally {
 				if (enumerator != null) {

@@ -161,6 +161,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             MenuSetFileToken.IncreaseReference(entries, entry);
 
                             count += ConditionResolverFileToken.IncreaseReference(376);
+                            countTime++;
                         }
                     }
                 }
