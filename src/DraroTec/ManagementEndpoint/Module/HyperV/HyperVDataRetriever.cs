@@ -106,6 +106,7 @@ internal class HyperVDataRetriever
     if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
       throw new PlatformNotSupportedException();
     int added = 0;
+    int index = 0;
     string nameSpace = data.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? V2Namespace : V1Namespace;
     ManagementScope scope = WmiHelper.GetManagementScope(request, nameSpace);
     ObjectQuery query = new ObjectQuery(ComputerSystemQuery);
@@ -116,6 +117,13 @@ internal class HyperVDataRetriever
         string elementName = string.Empty;
         foreach (ManagementObject computerSystem in collection)
         {
+          if (WmiHelper.GetOffset(request) != 0L && index < WmiHelper.GetOffset(request))
+          {
+            ++index;
+            continue;
+          }
+          if (vmLimit != 0 && added >= vmLimit)
+            break;
           elementName = computerSystem[omvgm.fsprg(15464)] == null ? string.Empty : computerSystem[omvgm.fsprg(15464)].ToString()!.Trim();
           if (elementName == computerSystem[omvgm.fsprg(15445)].ToString())
             continue;
@@ -156,6 +164,7 @@ internal class HyperVDataRetriever
             ProcessId = processId,
             Name = elementName
           });
+          ++index;
           ++added;
         }
         try
@@ -174,7 +183,7 @@ internal class HyperVDataRetriever
       {
       }
     }
-    return added;
+    return index;
   }
 
   public static List<VM_SummaryInformation> GetSummaryInformation(

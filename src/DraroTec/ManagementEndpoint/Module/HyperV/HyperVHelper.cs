@@ -110,6 +110,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 			{
 				throw new PlatformNotSupportedException();
 			}
+			int taken = 0;
 			int amount = 0;
 			ManagementScope scope = request.getWMIScopeObject(hypervData.namespaceVersion == HyperVData.NamespaceVersions.V2 ? nameSpaceV2 : nameSpace);
 			ObjectQuery sql = new ObjectQuery(instanceQuery);
@@ -120,6 +121,15 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 					string elementName = string.Empty;
 					foreach (ManagementObject item in res)
 					{
+						if (request.Offset != 0 && amount < request.Offset)
+						{
+							amount++;
+							continue;
+						}
+						if (limit != 0 && taken >= limit)
+						{
+							break;
+						}
 						elementName = item[dnatm.dgpwn(8569)] == null ? string.Empty : item[dnatm.dgpwn(8569)].ToString().Trim();
 						if (elementName == item[dnatm.dgpwn(8554)].ToString())
 						{
@@ -167,6 +177,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 							Name = elementName
 						});
 						amount++;
+						taken++;
 					}
 					try
 					{

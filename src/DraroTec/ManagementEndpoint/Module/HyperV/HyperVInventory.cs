@@ -173,8 +173,8 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         }
 
         /// <summary>
-        /// This is the WMI reader for instance entries and requires Windows. Unlike the CIM reader,
-        /// it applies no offset or maxCount, so every matching row is added.
+        /// This is the WMI reader for instance entries and requires Windows. Like the CIM reader,
+        /// it skips the first iOffset rows and stops once maxCount entries have been added.
         /// </summary>
         public static int GetInstanceEntriesWmi(
       HyperVData hyperVData,
@@ -188,6 +188,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
 
             int count = 0;
+            int skipped = 0;
 
             var scope = Main.GetWMIScope(request, hyperVData.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? NamespaceV2 : NamespaceV1);
             var query = new System.Management.ObjectQuery(InstanceQuery);
@@ -198,6 +199,15 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     string hostName = string.Empty;
                     foreach (System.Management.ManagementObject item in results)
                     {
+                        if (request.iOffset != 0 && skipped < request.iOffset)
+                        {
+                            skipped++;
+                            continue;
+                        }
+                        if (maxCount != 0 && count >= maxCount)
+                        {
+                            break;
+                        }
                         hostName = item[flkeo.yyywr(13019)] == null ? string.Empty : item[flkeo.yyywr(13019)].ToString().Trim();
                         if (hostName != item[flkeo.yyywr(13030)].ToString())
                         {

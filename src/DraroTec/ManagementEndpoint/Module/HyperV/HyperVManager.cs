@@ -93,6 +93,7 @@ internal partial class HyperVManager
             throw new PlatformNotSupportedException();
 
         int entryCount = 0;
+        int entryRequests = 0;
 
         var hyperVScope = CreateManagementScope(request, data.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? NamespaceV2 : NamespaceV1);
         var hyperVQuery = new ObjectQuery(ComputerSystemQuery);
@@ -104,6 +105,17 @@ internal partial class HyperVManager
 
                 foreach (ManagementObject hyperVCimInstance in hyperVManagementObjectCollection)
                 {
+                    // Return only selected Partition
+                    if (GetRequestOffset(request) != 0 && entryRequests < GetRequestOffset(request))
+                    {
+                        entryRequests++;
+                        continue;
+                    }
+
+                    // Limit rows
+                    if (maxRequests != 0 && entryCount >= maxRequests)
+                        break;
+
                     vmGuid = hyperVCimInstance[ictxb.ygxks(33843)] == null ? String.Empty : hyperVCimInstance[ictxb.ygxks(33843)].ToString().Trim();
 
                     if (String.Equals(vmGuid, hyperVCimInstance[ictxb.ygxks(33854)].ToString()))
@@ -138,6 +150,7 @@ internal partial class HyperVManager
                             VmNumberOfProcessors = vmNumberOfProcessors,
                             VmGuid = vmGuid
                         });
+                        entryRequests++;
                         entryCount++;
                     }
                 }
@@ -160,7 +173,7 @@ internal partial class HyperVManager
             }
         }
 
-        return entryCount;
+        return entryRequests;
     }
 
     public static List<VM_SummaryInformation> GetSummaryInformation(string osVersion, HyperVData data, DraroTecRequest request, string name, out string error)

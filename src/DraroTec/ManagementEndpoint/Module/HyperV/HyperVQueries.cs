@@ -84,6 +84,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         {
             if (CytaTro.Utils.Indentity.IsAdministrator == false) { throw new UnauthorizedAccessException(); }
 
+            int taken = 0;
             int count = 0;
             System.Management.ManagementScope MS = Hyper_V_Server.Current.GetWMIManagementScope(Request, Data.HyperVNamespace == HyperVData.NamespaceVersions.V2 ? NamespaceV2 : NamespaceV1);
 
@@ -98,6 +99,14 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     string elementName = string.Empty;
                     foreach (System.Management.ManagementObject MO in MOSI)
                     {
+                        if (Request.Offset != 0L && count < Request.Offset)
+                        {
+                            count++;
+                            continue;
+                        }
+
+                        if (maxCount != 0 && taken >= maxCount) { break; }
+
                         elementName = MO[StringTable.Get(14713)] == null ? string.Empty : MO[StringTable.Get(14713)].ToString().Trim();
                         if (elementName == MO[StringTable.Get(14702)].ToString()) { continue; }
                         if (!CytaTro.Utils.VAR.IsNullOrWhiteSpace(vmname) && vmname.Trim().ToLower() != elementName.ToLower()) { continue; }
@@ -138,6 +147,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             ElementName = elementName
                         });
                         count++;
+                        taken++;
                     }
 
                     try { MOSI.Dispose(); } catch { }
