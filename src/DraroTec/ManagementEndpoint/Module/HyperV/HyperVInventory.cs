@@ -1732,7 +1732,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         /// This accepts only 25-character strings, which is the DMTF datetime length. Null, empty
         /// or other lengths give DateTime.MinValue. Fields are read at fixed offsets: year 0-3,
         /// month 4-5, day 6-7, hour 8-9, minute 10-11, second 12-13 and milliseconds 15-17. Each
-        /// field falls back to a default, which is the current year or 1 or 0, unless its text
+        /// field falls back to a default, which is the current year or 1 or 0, when its text
         /// equals the compared constant. The assembled value is treated as local time and converted
         /// to UTC, and the offset part of the string is not read.
         /// </summary>
@@ -1764,37 +1764,37 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 return DateTime.MinValue;
             }
             string part = text.Substring(0, 4);
-            if (flkeo.yyywr(3166).Equals(part))
+            if (!flkeo.yyywr(3166).Equals(part))
             {
                 year = Convert.ToInt32(part);
             }
             part = text.Substring(4, 2);
-            if (flkeo.yyywr(3173).Equals(part))
+            if (!flkeo.yyywr(3173).Equals(part))
             {
                 month = Convert.ToInt32(part);
             }
             part = text.Substring(6, 2);
-            if (flkeo.yyywr(3173).Equals(part))
+            if (!flkeo.yyywr(3173).Equals(part))
             {
                 day = Convert.ToInt32(part);
             }
             part = text.Substring(8, 2);
-            if (flkeo.yyywr(3173).Equals(part))
+            if (!flkeo.yyywr(3173).Equals(part))
             {
                 hour = Convert.ToInt32(part);
             }
             part = text.Substring(10, 2);
-            if (flkeo.yyywr(3173).Equals(part))
+            if (!flkeo.yyywr(3173).Equals(part))
             {
                 minute = Convert.ToInt32(part);
             }
             part = text.Substring(12, 2);
-            if (flkeo.yyywr(3173).Equals(part))
+            if (!flkeo.yyywr(3173).Equals(part))
             {
                 second = Convert.ToInt32(part);
             }
             part = text.Substring(15, 3);
-            if (flkeo.yyywr(3174).Equals(part))
+            if (!flkeo.yyywr(3174).Equals(part))
             {
                 millisecond = Convert.ToInt32(part);
             }

@@ -1193,42 +1193,42 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             if (strDMTF.Length != 25) { return DateTime.MinValue; }
 
             string tmp = strDMTF.Substring(0, 4);
-            if ("0123456789" != tmp)
+            if ("****" != tmp)
             {
                 year = Convert.ToInt32(tmp);
             }
             tmp = strDMTF.Substring(4, 2);
-            if ("0123456789" != tmp)
+            if ("**" != tmp)
             {
                 month = Convert.ToInt32(tmp);
             }
 
             tmp = strDMTF.Substring(6, 2);
-            if ("0123456789" != tmp)
+            if ("**" != tmp)
             {
                 day = Convert.ToInt32(tmp);
             }
 
             tmp = strDMTF.Substring(8, 2);
-            if ("0123456789" != tmp)
+            if ("**" != tmp)
             {
                 hour = Convert.ToInt32(tmp);
             }
 
             tmp = strDMTF.Substring(10, 2);
-            if ("0123456789" != tmp)
+            if ("**" != tmp)
             {
                 minute = Convert.ToInt32(tmp);
             }
 
             tmp = strDMTF.Substring(12, 2);
-            if ("0123456789" != tmp)
+            if ("**" != tmp)
             {
                 second = Convert.ToInt32(tmp);
             }
 
             tmp = strDMTF.Substring(15, 3);
-            if ("0123456789+-" != tmp)
+            if ("***" != tmp)
             {
                 millisec = Convert.ToInt32(tmp);
             }
