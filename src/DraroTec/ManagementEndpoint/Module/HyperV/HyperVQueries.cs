@@ -1002,7 +1002,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     var State = 0L;
                     try
                     {
-                        State = long.Parse(MO.CimInstanceProperties["EnabledState"].Value == null ? string.Empty : MO.CimInstanceProperties["EnabledState"].Value.ToString().Trim());
+                        State = long.Parse(MO.CimInstanceProperties["EnhancedSessionTransportType"].Value == null ? string.Empty : MO.CimInstanceProperties["EnhancedSessionTransportType"].Value.ToString().Trim());
                         vmo.Set_EnhancedSessionTransportType(State);
                     }
                     catch { }
