@@ -922,7 +922,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             string Qs = "";
                             if (HBEn == true)
                             {
-                                var Value = bool.Parse(MO["IntegrationServicesEnabledState"]?.ToString() ?? "");
+                                var Value = int.Parse(MO["IntegrationServicesEnabledState"]?.ToString() ?? "") == 2;
                                 if (Value == true)
                                 {
                                     Qs = "Heartbeat is up";
@@ -1036,7 +1036,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         string Qs = "";
                         if (HBEn == true)
                         {
-                            var Value = bool.Parse(MO.CimInstanceProperties["IntegrationServicesEnabledState"].Value == null ? string.Empty : MO.CimInstanceProperties["IntegrationServicesEnabledState"].Value.ToString().Trim());
+                            var Value = int.Parse(MO.CimInstanceProperties["IntegrationServicesEnabledState"].Value == null ? string.Empty : MO.CimInstanceProperties["IntegrationServicesEnabledState"].Value.ToString().Trim()) == 2;
                             if (Value == true)
                             {
                                 Qs = "Heartbeat is up";
