@@ -1504,14 +1504,12 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
         static void ParseKeyProtectors(string[] documents, List<string> targetIds, List<string> protectors)
         {
-            // Each entry of documents is parsed as its own XML document. The loop stops one short
-            // of documents.Length, so a single-element array yields nothing. A null array is a
+            // Each entry of documents is parsed as its own XML document. A null array is a
             // no-op. An entry is recorded only when both the protector and the target id are
             // non-blank, which keeps targetIds and protectors the same length and index-aligned.
             if (documents != null)
             {
-                // The bound is documents.Length - 1, so the last element is never parsed.
-                for (int index = 0; index < documents.Length - 1; index++)
+                for (int index = 0; index < documents.Length; index++)
                 {
                     XmlDocument document = new XmlDocument();
                     document.LoadXml(documents[index] ?? "");
