@@ -395,7 +395,7 @@ internal class HyperVDataRetriever
               continue;
             if (memberName == omvgm.fsprg(91))
             {
-              summaryInformation.AvailableMemoryBuffer = long.Parse(summaryObject[omvgm.fsprg(91)]?.ToString() ?? "");
+              summaryInformation.AvailableMemoryBuffer = summaryObject[omvgm.fsprg(91)] == null ? 0L : long.Parse(summaryObject[omvgm.fsprg(91)]?.ToString() ?? "");
             }
             else if (memberName == omvgm.fsprg(477))
             {
@@ -407,7 +407,7 @@ internal class HyperVDataRetriever
             }
             else if (memberName == omvgm.fsprg(1916))
             {
-              summaryInformation.Heartbeat = GetHeartbeatText(int.Parse(summaryObject[omvgm.fsprg(1916)]?.ToString() ?? ""));
+              summaryInformation.Heartbeat = summaryObject[omvgm.fsprg(1916)] == null ? "" : GetHeartbeatText(int.Parse(summaryObject[omvgm.fsprg(1916)]?.ToString() ?? ""));
             }
             else if (memberName == omvgm.fsprg(1834))
             {
@@ -426,11 +426,11 @@ internal class HyperVDataRetriever
             }
             else if (memberName == omvgm.fsprg(1802))
             {
-              summaryInformation.MemorySpansPhysicalNumaNodes = bool.Parse(summaryObject[omvgm.fsprg(1802)]?.ToString() ?? "");
+              summaryInformation.MemorySpansPhysicalNumaNodes = summaryObject[omvgm.fsprg(1802)] != null && bool.Parse(summaryObject[omvgm.fsprg(1802)]?.ToString() ?? "");
             }
             else if (memberName == omvgm.fsprg(251))
             {
-              summaryInformation.MemoryUsage = long.Parse(summaryObject[omvgm.fsprg(251)]?.ToString() ?? "");
+              summaryInformation.MemoryUsage = summaryObject[omvgm.fsprg(251)] == null ? 0L : long.Parse(summaryObject[omvgm.fsprg(251)]?.ToString() ?? "");
             }
             else if (memberName == omvgm.fsprg(2004))
             {
@@ -440,7 +440,7 @@ internal class HyperVDataRetriever
             }
             else if (memberName == omvgm.fsprg(1926))
             {
-              summaryInformation.ProcessorLoad = ushort.Parse(summaryObject[omvgm.fsprg(1926)]?.ToString() ?? "");
+              summaryInformation.ProcessorLoad = summaryObject[omvgm.fsprg(1926)] == null ? (ushort)0 : ushort.Parse(summaryObject[omvgm.fsprg(1926)]?.ToString() ?? "");
             }
             else if (memberName == omvgm.fsprg(189))
             {

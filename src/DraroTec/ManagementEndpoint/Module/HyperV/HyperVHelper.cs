@@ -416,7 +416,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 							string propertyName = property.Name;
 							if (propertyName == dnatm.dgpwn(16301))
 							{
-								summaryInformation.ProcessorLoad = long.Parse(summary[dnatm.dgpwn(16301)]?.ToString() ?? "");
+								summaryInformation.ProcessorLoad = summary[dnatm.dgpwn(16301)] == null ? 0L : long.Parse(summary[dnatm.dgpwn(16301)]?.ToString() ?? "");
 							}
 							else if (propertyName == dnatm.dgpwn(15983))
 							{
@@ -428,7 +428,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 							}
 							else if (propertyName == dnatm.dgpwn(15113))
 							{
-								summaryInformation.Heartbeat = getStateText(int.Parse(summary[dnatm.dgpwn(15113)]?.ToString() ?? ""));
+								summaryInformation.Heartbeat = summary[dnatm.dgpwn(15113)] == null ? "" : getStateText(int.Parse(summary[dnatm.dgpwn(15113)]?.ToString() ?? ""));
 							}
 							else if (propertyName == dnatm.dgpwn(14886))
 							{
@@ -453,7 +453,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 							}
 							else if (propertyName == dnatm.dgpwn(14722))
 							{
-								summaryInformation.MemoryUsage = long.Parse(summary[dnatm.dgpwn(14722)]?.ToString() ?? "");
+								summaryInformation.MemoryUsage = summary[dnatm.dgpwn(14722)] == null ? 0L : long.Parse(summary[dnatm.dgpwn(14722)]?.ToString() ?? "");
 							}
 							else if (propertyName == dnatm.dgpwn(14451))
 							{
