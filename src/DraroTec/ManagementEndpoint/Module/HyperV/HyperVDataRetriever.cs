@@ -106,6 +106,7 @@ internal class HyperVDataRetriever
     if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
       throw new PlatformNotSupportedException();
     int added = 0;
+    int index = 0;
     string nameSpace = data.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? V2Namespace : V1Namespace;
     ManagementScope scope = WmiHelper.GetManagementScope(request, nameSpace);
     ObjectQuery query = new ObjectQuery(ComputerSystemQuery);
@@ -116,6 +117,13 @@ internal class HyperVDataRetriever
         string elementName = string.Empty;
         foreach (ManagementObject computerSystem in collection)
         {
+          if (WmiHelper.GetOffset(request) != 0L && index < WmiHelper.GetOffset(request))
+          {
+            ++index;
+            continue;
+          }
+          if (vmLimit != 0 && added >= vmLimit)
+            break;
           elementName = computerSystem[omvgm.fsprg(15464)] == null ? string.Empty : computerSystem[omvgm.fsprg(15464)].ToString()!.Trim();
           if (elementName == computerSystem[omvgm.fsprg(15445)].ToString())
             continue;
@@ -156,6 +164,7 @@ internal class HyperVDataRetriever
             ProcessId = processId,
             Name = elementName
           });
+          ++index;
           ++added;
         }
         try
@@ -174,7 +183,7 @@ internal class HyperVDataRetriever
       {
       }
     }
-    return added;
+    return index;
   }
 
   public static List<VM_SummaryInformation> GetSummaryInformation(
@@ -386,7 +395,7 @@ internal class HyperVDataRetriever
               continue;
             if (memberName == omvgm.fsprg(91))
             {
-              summaryInformation.AvailableMemoryBuffer = long.Parse(summaryObject[omvgm.fsprg(91)]?.ToString() ?? "");
+              summaryInformation.AvailableMemoryBuffer = summaryObject[omvgm.fsprg(91)] == null ? 0L : long.Parse(summaryObject[omvgm.fsprg(91)]?.ToString() ?? "");
             }
             else if (memberName == omvgm.fsprg(477))
             {
@@ -398,7 +407,7 @@ internal class HyperVDataRetriever
             }
             else if (memberName == omvgm.fsprg(1916))
             {
-              summaryInformation.Heartbeat = GetHeartbeatText(int.Parse(summaryObject[omvgm.fsprg(1916)]?.ToString() ?? ""));
+              summaryInformation.Heartbeat = summaryObject[omvgm.fsprg(1916)] == null ? "" : GetHeartbeatText(int.Parse(summaryObject[omvgm.fsprg(1916)]?.ToString() ?? ""));
             }
             else if (memberName == omvgm.fsprg(1834))
             {
@@ -417,11 +426,11 @@ internal class HyperVDataRetriever
             }
             else if (memberName == omvgm.fsprg(1802))
             {
-              summaryInformation.MemorySpansPhysicalNumaNodes = bool.Parse(summaryObject[omvgm.fsprg(1802)]?.ToString() ?? "");
+              summaryInformation.MemorySpansPhysicalNumaNodes = summaryObject[omvgm.fsprg(1802)] != null && bool.Parse(summaryObject[omvgm.fsprg(1802)]?.ToString() ?? "");
             }
             else if (memberName == omvgm.fsprg(251))
             {
-              summaryInformation.MemoryUsage = long.Parse(summaryObject[omvgm.fsprg(251)]?.ToString() ?? "");
+              summaryInformation.MemoryUsage = summaryObject[omvgm.fsprg(251)] == null ? 0L : long.Parse(summaryObject[omvgm.fsprg(251)]?.ToString() ?? "");
             }
             else if (memberName == omvgm.fsprg(2004))
             {
@@ -431,7 +440,7 @@ internal class HyperVDataRetriever
             }
             else if (memberName == omvgm.fsprg(1926))
             {
-              summaryInformation.ProcessorLoad = ushort.Parse(summaryObject[omvgm.fsprg(1926)]?.ToString() ?? "");
+              summaryInformation.ProcessorLoad = summaryObject[omvgm.fsprg(1926)] == null ? (ushort)0 : ushort.Parse(summaryObject[omvgm.fsprg(1926)]?.ToString() ?? "");
             }
             else if (memberName == omvgm.fsprg(189))
             {

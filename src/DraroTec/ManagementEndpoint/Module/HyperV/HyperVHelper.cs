@@ -110,6 +110,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 			{
 				throw new PlatformNotSupportedException();
 			}
+			int taken = 0;
 			int amount = 0;
 			ManagementScope scope = request.getWMIScopeObject(hypervData.namespaceVersion == HyperVData.NamespaceVersions.V2 ? nameSpaceV2 : nameSpace);
 			ObjectQuery sql = new ObjectQuery(instanceQuery);
@@ -120,6 +121,15 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 					string elementName = string.Empty;
 					foreach (ManagementObject item in res)
 					{
+						if (request.Offset != 0 && amount < request.Offset)
+						{
+							amount++;
+							continue;
+						}
+						if (limit != 0 && taken >= limit)
+						{
+							break;
+						}
 						elementName = item[dnatm.dgpwn(8569)] == null ? string.Empty : item[dnatm.dgpwn(8569)].ToString().Trim();
 						if (elementName == item[dnatm.dgpwn(8554)].ToString())
 						{
@@ -167,6 +177,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 							Name = elementName
 						});
 						amount++;
+						taken++;
 					}
 					try
 					{
@@ -405,7 +416,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 							string propertyName = property.Name;
 							if (propertyName == dnatm.dgpwn(16301))
 							{
-								summaryInformation.ProcessorLoad = long.Parse(summary[dnatm.dgpwn(16301)]?.ToString() ?? "");
+								summaryInformation.ProcessorLoad = summary[dnatm.dgpwn(16301)] == null ? 0L : long.Parse(summary[dnatm.dgpwn(16301)]?.ToString() ?? "");
 							}
 							else if (propertyName == dnatm.dgpwn(15983))
 							{
@@ -417,7 +428,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 							}
 							else if (propertyName == dnatm.dgpwn(15113))
 							{
-								summaryInformation.Heartbeat = getStateText(int.Parse(summary[dnatm.dgpwn(15113)]?.ToString() ?? ""));
+								summaryInformation.Heartbeat = summary[dnatm.dgpwn(15113)] == null ? "" : getStateText(int.Parse(summary[dnatm.dgpwn(15113)]?.ToString() ?? ""));
 							}
 							else if (propertyName == dnatm.dgpwn(14886))
 							{
@@ -442,7 +453,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 							}
 							else if (propertyName == dnatm.dgpwn(14722))
 							{
-								summaryInformation.MemoryUsage = long.Parse(summary[dnatm.dgpwn(14722)]?.ToString() ?? "");
+								summaryInformation.MemoryUsage = summary[dnatm.dgpwn(14722)] == null ? 0L : long.Parse(summary[dnatm.dgpwn(14722)]?.ToString() ?? "");
 							}
 							else if (propertyName == dnatm.dgpwn(14451))
 							{

@@ -173,8 +173,8 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         }
 
         /// <summary>
-        /// This is the WMI reader for instance entries and requires Windows. Unlike the CIM reader,
-        /// it applies no offset or maxCount, so every matching row is added.
+        /// This is the WMI reader for instance entries and requires Windows. Like the CIM reader,
+        /// it skips the first iOffset rows and stops once maxCount entries have been added.
         /// </summary>
         public static int GetInstanceEntriesWmi(
       HyperVData hyperVData,
@@ -188,6 +188,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
 
             int count = 0;
+            int skipped = 0;
 
             var scope = Main.GetWMIScope(request, hyperVData.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? NamespaceV2 : NamespaceV1);
             var query = new System.Management.ObjectQuery(InstanceQuery);
@@ -198,6 +199,15 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     string hostName = string.Empty;
                     foreach (System.Management.ManagementObject item in results)
                     {
+                        if (request.iOffset != 0 && skipped < request.iOffset)
+                        {
+                            skipped++;
+                            continue;
+                        }
+                        if (maxCount != 0 && count >= maxCount)
+                        {
+                            break;
+                        }
                         hostName = item[flkeo.yyywr(13019)] == null ? string.Empty : item[flkeo.yyywr(13019)].ToString().Trim();
                         if (hostName != item[flkeo.yyywr(13030)].ToString())
                         {
@@ -1494,14 +1504,12 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
         static void ParseKeyProtectors(string[] documents, List<string> targetIds, List<string> protectors)
         {
-            // Each entry of documents is parsed as its own XML document. The loop stops one short
-            // of documents.Length, so a single-element array yields nothing. A null array is a
+            // Each entry of documents is parsed as its own XML document. A null array is a
             // no-op. An entry is recorded only when both the protector and the target id are
             // non-blank, which keeps targetIds and protectors the same length and index-aligned.
             if (documents != null)
             {
-                // The bound is documents.Length - 1, so the last element is never parsed.
-                for (int index = 0; index < documents.Length - 1; index++)
+                for (int index = 0; index < documents.Length; index++)
                 {
                     XmlDocument document = new XmlDocument();
                     document.LoadXml(documents[index] ?? "");
@@ -1722,7 +1730,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         /// This accepts only 25-character strings, which is the DMTF datetime length. Null, empty
         /// or other lengths give DateTime.MinValue. Fields are read at fixed offsets: year 0-3,
         /// month 4-5, day 6-7, hour 8-9, minute 10-11, second 12-13 and milliseconds 15-17. Each
-        /// field falls back to a default, which is the current year or 1 or 0, unless its text
+        /// field falls back to a default, which is the current year or 1 or 0, when its text
         /// equals the compared constant. The assembled value is treated as local time and converted
         /// to UTC, and the offset part of the string is not read.
         /// </summary>
@@ -1754,37 +1762,37 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 return DateTime.MinValue;
             }
             string part = text.Substring(0, 4);
-            if (flkeo.yyywr(3166).Equals(part))
+            if (!flkeo.yyywr(3166).Equals(part))
             {
                 year = Convert.ToInt32(part);
             }
             part = text.Substring(4, 2);
-            if (flkeo.yyywr(3173).Equals(part))
+            if (!flkeo.yyywr(3173).Equals(part))
             {
                 month = Convert.ToInt32(part);
             }
             part = text.Substring(6, 2);
-            if (flkeo.yyywr(3173).Equals(part))
+            if (!flkeo.yyywr(3173).Equals(part))
             {
                 day = Convert.ToInt32(part);
             }
             part = text.Substring(8, 2);
-            if (flkeo.yyywr(3173).Equals(part))
+            if (!flkeo.yyywr(3173).Equals(part))
             {
                 hour = Convert.ToInt32(part);
             }
             part = text.Substring(10, 2);
-            if (flkeo.yyywr(3173).Equals(part))
+            if (!flkeo.yyywr(3173).Equals(part))
             {
                 minute = Convert.ToInt32(part);
             }
             part = text.Substring(12, 2);
-            if (flkeo.yyywr(3173).Equals(part))
+            if (!flkeo.yyywr(3173).Equals(part))
             {
                 second = Convert.ToInt32(part);
             }
             part = text.Substring(15, 3);
-            if (flkeo.yyywr(3174).Equals(part))
+            if (!flkeo.yyywr(3174).Equals(part))
             {
                 millisecond = Convert.ToInt32(part);
             }

@@ -84,6 +84,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         {
             if (CytaTro.Utils.Indentity.IsAdministrator == false) { throw new UnauthorizedAccessException(); }
 
+            int taken = 0;
             int count = 0;
             System.Management.ManagementScope MS = Hyper_V_Server.Current.GetWMIManagementScope(Request, Data.HyperVNamespace == HyperVData.NamespaceVersions.V2 ? NamespaceV2 : NamespaceV1);
 
@@ -98,6 +99,14 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     string elementName = string.Empty;
                     foreach (System.Management.ManagementObject MO in MOSI)
                     {
+                        if (Request.Offset != 0L && count < Request.Offset)
+                        {
+                            count++;
+                            continue;
+                        }
+
+                        if (maxCount != 0 && taken >= maxCount) { break; }
+
                         elementName = MO[StringTable.Get(14713)] == null ? string.Empty : MO[StringTable.Get(14713)].ToString().Trim();
                         if (elementName == MO[StringTable.Get(14702)].ToString()) { continue; }
                         if (!CytaTro.Utils.VAR.IsNullOrWhiteSpace(vmname) && vmname.Trim().ToLower() != elementName.ToLower()) { continue; }
@@ -138,6 +147,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             ElementName = elementName
                         });
                         count++;
+                        taken++;
                     }
 
                     try { MOSI.Dispose(); } catch { }
@@ -912,7 +922,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             string Qs = "";
                             if (HBEn == true)
                             {
-                                var Value = bool.Parse(MO["IntegrationServicesEnabledState"]?.ToString() ?? "");
+                                var Value = int.Parse(MO["IntegrationServicesEnabledState"]?.ToString() ?? "") == 2;
                                 if (Value == true)
                                 {
                                     Qs = "Heartbeat is up";
@@ -992,7 +1002,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     var State = 0L;
                     try
                     {
-                        State = long.Parse(MO.CimInstanceProperties["EnabledState"].Value == null ? string.Empty : MO.CimInstanceProperties["EnabledState"].Value.ToString().Trim());
+                        State = long.Parse(MO.CimInstanceProperties["EnhancedSessionTransportType"].Value == null ? string.Empty : MO.CimInstanceProperties["EnhancedSessionTransportType"].Value.ToString().Trim());
                         vmo.Set_EnhancedSessionTransportType(State);
                     }
                     catch { }
@@ -1026,7 +1036,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         string Qs = "";
                         if (HBEn == true)
                         {
-                            var Value = bool.Parse(MO.CimInstanceProperties["IntegrationServicesEnabledState"].Value == null ? string.Empty : MO.CimInstanceProperties["IntegrationServicesEnabledState"].Value.ToString().Trim());
+                            var Value = int.Parse(MO.CimInstanceProperties["IntegrationServicesEnabledState"].Value == null ? string.Empty : MO.CimInstanceProperties["IntegrationServicesEnabledState"].Value.ToString().Trim()) == 2;
                             if (Value == true)
                             {
                                 Qs = "Heartbeat is up";
@@ -1183,42 +1193,42 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             if (strDMTF.Length != 25) { return DateTime.MinValue; }
 
             string tmp = strDMTF.Substring(0, 4);
-            if ("0123456789" != tmp)
+            if ("****" != tmp)
             {
                 year = Convert.ToInt32(tmp);
             }
             tmp = strDMTF.Substring(4, 2);
-            if ("0123456789" != tmp)
+            if ("**" != tmp)
             {
                 month = Convert.ToInt32(tmp);
             }
 
             tmp = strDMTF.Substring(6, 2);
-            if ("0123456789" != tmp)
+            if ("**" != tmp)
             {
                 day = Convert.ToInt32(tmp);
             }
 
             tmp = strDMTF.Substring(8, 2);
-            if ("0123456789" != tmp)
+            if ("**" != tmp)
             {
                 hour = Convert.ToInt32(tmp);
             }
 
             tmp = strDMTF.Substring(10, 2);
-            if ("0123456789" != tmp)
+            if ("**" != tmp)
             {
                 minute = Convert.ToInt32(tmp);
             }
 
             tmp = strDMTF.Substring(12, 2);
-            if ("0123456789" != tmp)
+            if ("**" != tmp)
             {
                 second = Convert.ToInt32(tmp);
             }
 
             tmp = strDMTF.Substring(15, 3);
-            if ("0123456789+-" != tmp)
+            if ("***" != tmp)
             {
                 millisec = Convert.ToInt32(tmp);
             }
