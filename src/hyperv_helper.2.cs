@@ -103,7 +103,7 @@ internal class hyperv_helper
         int lRecordCount = 0;
 
         string namespaceName = (data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1;
-        ManagementScope scope = ManagementObjectFactory.CreateScope(request, namespaceName);
+        ManagementScope scope = ManagementObjectFactory.CreateScope(request, @"\\{0}\" + namespaceName);
         ObjectQuery query = new ObjectQuery(wmi_HyperV_Query);
         using (ManagementObjectSearcher searcher = ManagementObjectSearcherCache.GetSearcher(request, namespaceName, scope, query))
         {
@@ -343,7 +343,7 @@ internal class hyperv_helper
         List<VM_SummaryInformation> list = new List<VM_SummaryInformation>();
         try
         {
-            ManagementScope scope = ManagementObjectFactory.CreateScope(request, (data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1);
+            ManagementScope scope = ManagementObjectFactory.CreateScope(request, @"\\{0}\" + ((data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1));
             ManagementObject managementService = ManagementHelper.GetServiceObject(scope, "Msvm_VirtualSystemManagementService");
             ManagementObject virtualSystem = Hyper_GetVirtualSystemSettingData(vmName, scope);
             ManagementObject[] virtualSystems = new ManagementObject[1];
@@ -453,7 +453,7 @@ internal class hyperv_helper
                 queryText = queryText + " WHERE Name = '" + rootVM.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
 
             string namespaceName = (data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1;
-            ManagementScope scope = ManagementObjectFactory.CreateScope(request, namespaceName);
+            ManagementScope scope = ManagementObjectFactory.CreateScope(request, @"\\{0}\" + namespaceName);
             ObjectQuery query = new ObjectQuery(queryText);
             using (ManagementObjectSearcher searcher = ManagementObjectSearcherCache.GetSearcher(request, namespaceName, scope, query))
             {
@@ -637,7 +637,7 @@ internal class hyperv_helper
         string s = "";
 
         string namespaceName = (data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1;
-        ManagementScope scope = ManagementObjectFactory.CreateScope(request, namespaceName);
+        ManagementScope scope = ManagementObjectFactory.CreateScope(request, @"\\{0}\" + namespaceName);
         ObjectQuery query = new ObjectQuery(wmi_VM_Network_Query);
         using (ManagementObjectSearcher searcher = ManagementObjectSearcherCache.GetSearcher(request, namespaceName, scope, query))
         {
@@ -868,7 +868,7 @@ internal class hyperv_helper
 
         VM_SummaryInformation vm = null;
         string namespaceName = (data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1;
-        ManagementScope scope = ManagementObjectFactory.CreateScope(request, namespaceName);
+        ManagementScope scope = ManagementObjectFactory.CreateScope(request, @"\\{0}\" + namespaceName);
         ObjectQuery query = new ObjectQuery("SELECT * FROM Msvm_MemorySettingData");
         using (ManagementObjectSearcher searcher = ManagementObjectSearcherCache.GetSearcher(request, namespaceName, scope, query))
         {
