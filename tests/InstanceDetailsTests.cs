@@ -15,8 +15,8 @@ public class InstanceDetailsTests
 		DraroTecRequest request = new DraroTecRequest { TargetDevice = TestHost.HostName };
 		HyperVData data = new HyperVData { NamespaceVersion = HyperVData.NamespaceVersions.V2 };
 		string provider = TestHost.Command("HyperV_GetInstances").CommandProvider;
-		List<VM_SummaryInformation> result = hyperv_helper.Hyper_SummaryVM(provider, data, request, vmId, out string error);
-		hyperv_helper.Hyper_NetVMDisk(provider, data, request, result);
+		List<VM_SummaryInformation> result = HyperV_Helper.Hyper_SummaryVM(provider, data, request, vmId, out string error);
+		HyperV_Helper.Hyper_NetVMDisk(provider, data, request, result);
 		Assert.Equal("", error);
 		return result;
 	}

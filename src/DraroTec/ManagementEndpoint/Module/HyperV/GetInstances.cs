@@ -89,11 +89,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 try
                 {
                     data.NamespaceVersion = HyperVData.NamespaceVersions.V2;
-                    hyperv_helper.Hyper_HardDiskRaid(data, request, instancefilter, CommandProvider, (int)RequestedSocketIndex(request));
+                    HyperV_Helper.Hyper_HardDiskRaid(data, request, instancefilter, CommandProvider, (int)RequestedSocketIndex(request));
                     success = true;
                     if (includeperformanceinfo)
                     {
-                        vminformation = hyperv_helper.Hyper_SummaryVM(CommandProvider, data, request, instancefilter, out performancecouldnotbefetchedfromthecurrentnamespace);
+                        vminformation = HyperV_Helper.Hyper_SummaryVM(CommandProvider, data, request, instancefilter, out performancecouldnotbefetchedfromthecurrentnamespace);
                     }
                 }
                 catch (ManagementException mex)
@@ -120,11 +120,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 try
                 {
-                    hyperv_helper.Hyper_HardDiskRaid(data, request, instancefilter, CommandProvider, (int)RequestedSocketIndex(request));
+                    HyperV_Helper.Hyper_HardDiskRaid(data, request, instancefilter, CommandProvider, (int)RequestedSocketIndex(request));
                     success = true;
                     if (includeperformanceinfo)
                     {
-                        vminformation = hyperv_helper.Hyper_SummaryVM(CommandProvider, data, request, instancefilter, out performancecouldnotbefetchedfromthecurrentnamespace);
+                        vminformation = HyperV_Helper.Hyper_SummaryVM(CommandProvider, data, request, instancefilter, out performancecouldnotbefetchedfromthecurrentnamespace);
                     }
                 }
                 catch (Exception ex)

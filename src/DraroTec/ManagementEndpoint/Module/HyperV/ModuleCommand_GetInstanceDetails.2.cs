@@ -117,13 +117,13 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
                     try
                     {
-                        _result = hyperv_helper.Hyper_SummaryVM(CommandProvider, data, _request, vmId, out ns);
+                        _result = HyperV_Helper.Hyper_SummaryVM(CommandProvider, data, _request, vmId, out ns);
                     }
                     catch (Exception _ex)
                     {
                         ns += $"... can't get Vm data from Wmi: ({_ex}): ...";
                     }
-                    hyperv_helper.Hyper_NetVMDisk(CommandProvider, data, _request, _result);
+                    HyperV_Helper.Hyper_NetVMDisk(CommandProvider, data, _request, _result);
                     
                     error = true;
                 }
@@ -155,13 +155,13 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 {
                     try
                     {
-                        _result = hyperv_helper.Hyper_SummaryVM(CommandProvider, data, _request, vmId, out ns);
+                        _result = HyperV_Helper.Hyper_SummaryVM(CommandProvider, data, _request, vmId, out ns);
                     }
                     catch (Exception _ex)
                     {
                         ns += $"... can't get Vm data from Wmi: ({_ex}): ...";
                     }
-                    hyperv_helper.Hyper_NetVMDisk(CommandProvider, data, _request, _result);
+                    HyperV_Helper.Hyper_NetVMDisk(CommandProvider, data, _request, _result);
 
                     error = true;
                 }
@@ -170,10 +170,10 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     if (Equals(CommandProvider, "wmicimv2"))
                     {
                         string ns2 = "";
-                        _result = hyperv_helper.Hyper_SummaryVM_Info(data, _request, vmId, out ns2);
+                        _result = HyperV_Helper.Hyper_SummaryVM_Info(data, _request, vmId, out ns2);
                         try
                         {
-                            hyperv_helper.Hyper_NetVMDisk(CommandProvider, data, _request, _result);
+                            HyperV_Helper.Hyper_NetVMDisk(CommandProvider, data, _request, _result);
                             error = true;
                         }
                         catch (Exception)

@@ -166,7 +166,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 				try
 				{
 					hyperVData.NamespaceVersion = HyperVData.NamespaceVersions.V2;
-					hyperVNetworkInformation = hyperv_helper.Hyper_NetworkVM(hyperVData, request, displayName, CommandProvider);
+					hyperVNetworkInformation = HyperV_Helper.Hyper_NetworkVM(hyperVData, request, displayName, CommandProvider);
 					discoveryOk = true;
 				}
 				catch(ManagementException e)
@@ -198,7 +198,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 			{
 				try
 				{
-					hyperVNetworkInformation = hyperv_helper.Hyper_NetworkVM(hyperVData, request, displayName, CommandProvider);
+					hyperVNetworkInformation = HyperV_Helper.Hyper_NetworkVM(hyperVData, request, displayName, CommandProvider);
 					discoveryOk = true;
 				}
 				catch (Exception e)

@@ -8,7 +8,7 @@ using System.Management;
 using System.Runtime.InteropServices;
 using System.Xml;
 
-internal class hyperv_helper
+internal partial class HyperV_Helper
 {
     private static readonly string HyperVNamespaceV1 = @"root\virtualization";
     private static readonly string HyperVNamespaceV2 = @"root\virtualization\v2";

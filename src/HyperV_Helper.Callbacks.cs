@@ -8,7 +8,7 @@ using System;
 using Microsoft.Management.Infrastructure;
 using Microsoft.Management.Infrastructure.Options;
 
-internal class HyperV_Helper
+internal partial class HyperV_Helper
 {
 	private HyperV_Helper()
 	{
