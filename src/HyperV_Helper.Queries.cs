@@ -16,15 +16,15 @@ internal partial class HyperV_Helper
     private static readonly string wmi_VM_Summary_Query = "SELECT * FROM Msvm_SummaryInformation";
     private static readonly string wmi_VM_Network_Query = "SELECT * FROM Msvm_GuestNetworkAdapterConfiguration";
 
-    public static int Hyper_HardDiskRaid(HyperVData data, DraroTecRequest request, string rootVM, string detail, int maximumRecords)
+    public static int Hyper_InstancesVM(HyperVData data, DraroTecRequest request, string vmFilter, string provider, int maximumRecords)
     {
-        if ((detail == "Simple") || DraroTec.Version.IsOSServer)
-            return Hyper_HardDiskRaid_Simple(data, request, rootVM, maximumRecords);
+        if ((provider == "Simple") || DraroTec.Version.IsOSServer)
+            return Hyper_InstancesVM_Simple(data, request, vmFilter, maximumRecords);
 
-        return Hyper_HardDiskRaid_Fill(data, request, rootVM, maximumRecords);
+        return Hyper_InstancesVM_Fill(data, request, vmFilter, maximumRecords);
     }
 
-    public static int Hyper_HardDiskRaid_Fill(HyperVData data, DraroTecRequest request, string rootVM, int maximumRecords)
+    public static int Hyper_InstancesVM_Fill(HyperVData data, DraroTecRequest request, string vmFilter, int maximumRecords)
     {
         CimSession cimSession = null;
         IEnumerable<CimInstance> cIMInstances = null;
@@ -48,7 +48,7 @@ internal partial class HyperV_Helper
             vmId = cimInstance.CimInstanceProperties["Name"].Value != null ? cimInstance.CimInstanceProperties["Name"].Value.ToString().Trim() : string.Empty;
             if (vmId == cimInstance.CimInstanceProperties["ElementName"].Value.ToString())
                 continue;
-            if (!string.IsNullOrEmpty(rootVM) && !string.Equals(rootVM.Trim(), vmId, StringComparison.CurrentCultureIgnoreCase))
+            if (!string.IsNullOrEmpty(vmFilter) && !string.Equals(vmFilter.Trim(), vmId, StringComparison.CurrentCultureIgnoreCase))
                 continue;
 
             string vmName = cimInstance.CimInstanceProperties["ElementName"].Value.ToString();
@@ -94,7 +94,7 @@ internal partial class HyperV_Helper
         return lReturnedCount;
     }
 
-    public static int Hyper_HardDiskRaid_Simple(HyperVData data, DraroTecRequest request, string rootVM, int maximumRecords)
+    public static int Hyper_InstancesVM_Simple(HyperVData data, DraroTecRequest request, string vmFilter, int maximumRecords)
     {
         if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             throw new PlatformNotSupportedException();
@@ -123,7 +123,7 @@ internal partial class HyperV_Helper
                     vmId = managementObject["Name"] != null ? managementObject["Name"].ToString().Trim() : string.Empty;
                     if (vmId == managementObject["ElementName"].ToString())
                         continue;
-                    if (!string.IsNullOrEmpty(rootVM) && rootVM.Trim().ToLower() != vmId.ToLower())
+                    if (!string.IsNullOrEmpty(vmFilter) && vmFilter.Trim().ToLower() != vmId.ToLower())
                         continue;
 
                     string vmName = managementObject["ElementName"].ToString();
@@ -187,15 +187,15 @@ internal partial class HyperV_Helper
         return lReturnedCount;
     }
 
-    public static List<VM_SummaryInformation> Hyper_SummaryVM(string detail, HyperVData data, DraroTecRequest request, string rootVM, out string error)
+    public static List<VM_SummaryInformation> Hyper_SummaryVM(string provider, HyperVData data, DraroTecRequest request, string vmFilter, out string error)
     {
-        if ((detail == "Simple") || DraroTec.Version.IsOSServer)
-            return Hyper_SummaryVM_Simple(data, request, rootVM, out error);
+        if ((provider == "Simple") || DraroTec.Version.IsOSServer)
+            return Hyper_SummaryVM_Simple(data, request, vmFilter, out error);
 
-        return Hyper_SummaryVM_Fill(data, request, rootVM, out error);
+        return Hyper_SummaryVM_Fill(data, request, vmFilter, out error);
     }
 
-    public static List<VM_SummaryInformation> Hyper_SummaryVM_Fill(HyperVData data, DraroTecRequest request, string rootVM, out string error)
+    public static List<VM_SummaryInformation> Hyper_SummaryVM_Fill(HyperVData data, DraroTecRequest request, string vmFilter, out string error)
     {
         CimSession session = null;
         IEnumerable<CimInstance> instances = null;
@@ -204,8 +204,8 @@ internal partial class HyperV_Helper
         List<VM_SummaryInformation> list = new List<VM_SummaryInformation>();
         try
         {
-            if (!string.IsNullOrEmpty(rootVM))
-                query = query + " WHERE Name = '" + rootVM.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
+            if (!string.IsNullOrEmpty(vmFilter))
+                query = query + " WHERE Name = '" + vmFilter.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
 
             string namespaceName = CimManager.GetNamespacePath((data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1, request.ComputerName);
             session = CimManager.CreateCimSession(request);
@@ -273,7 +273,7 @@ internal partial class HyperV_Helper
                 string heartbeat = "";
                 try
                 {
-                    heartbeat = GetHyperVString(Convert.ToInt32(instance.CimInstanceProperties["Heartbeat"].Value?.ToString() ?? ""));
+                    heartbeat = HyperV_Heartbeat(Convert.ToInt32(instance.CimInstanceProperties["Heartbeat"].Value?.ToString() ?? ""));
                 }
                 catch
                 {
@@ -387,7 +387,7 @@ internal partial class HyperV_Helper
                                 summaryInformation.GuestOperatingSystem = summary["GuestOperatingSystem"]?.ToString() ?? "";
                                 break;
                             case "Heartbeat":
-                                summaryInformation.Heartbeat = GetHyperVString(Convert.ToInt32(summary["Heartbeat"]));
+                                summaryInformation.Heartbeat = HyperV_Heartbeat(Convert.ToInt32(summary["Heartbeat"]));
                                 break;
                             case "MemoryAvailable":
                                 long memoryAvailable = 0L;
@@ -439,7 +439,7 @@ internal partial class HyperV_Helper
         return list;
     }
 
-    public static List<VM_SummaryInformation> Hyper_SummaryVM_Simple(HyperVData data, DraroTecRequest request, string rootVM, out string error)
+    public static List<VM_SummaryInformation> Hyper_SummaryVM_Simple(HyperVData data, DraroTecRequest request, string vmFilter, out string error)
     {
         if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             throw new PlatformNotSupportedException();
@@ -449,8 +449,8 @@ internal partial class HyperV_Helper
         List<VM_SummaryInformation> list = new List<VM_SummaryInformation>();
         try
         {
-            if (!string.IsNullOrEmpty(rootVM))
-                queryText = queryText + " WHERE Name = '" + rootVM.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
+            if (!string.IsNullOrEmpty(vmFilter))
+                queryText = queryText + " WHERE Name = '" + vmFilter.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
 
             string namespaceName = (data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1;
             ManagementScope scope = ManagementObjectFactory.CreateScope(request, @"\\{0}\" + namespaceName);
@@ -522,7 +522,7 @@ internal partial class HyperV_Helper
                         string heartbeat = "";
                         try
                         {
-                            heartbeat = GetHyperVString(Convert.ToInt32(managementObject["Heartbeat"]?.ToString() ?? ""));
+                            heartbeat = HyperV_Heartbeat(Convert.ToInt32(managementObject["Heartbeat"]?.ToString() ?? ""));
                         }
                         catch
                         {
@@ -601,40 +601,40 @@ internal partial class HyperV_Helper
         return list;
     }
 
-    private static string GetHyperVString(int nType)
+    private static string HyperV_Heartbeat(int heartbeat)
     {
-        if (nType > 6)
+        if (heartbeat > 6)
         {
-            if (nType == 12)
+            if (heartbeat == 12)
                 return "Pause";
-            if (nType == 13)
+            if (heartbeat == 13)
                 return "Started";
         }
         else
         {
-            if (nType == 2)
+            if (heartbeat == 2)
                 return "On";
-            if (nType == 6)
+            if (heartbeat == 6)
                 return "Saved";
         }
         return "Off";
     }
 
-    public static List<VM_NetworkInformation> Hyper_NetworkVM(HyperVData data, DraroTecRequest request, string rootVM, string detail)
+    public static List<VM_NetworkInformation> Hyper_NetworkVM(HyperVData data, DraroTecRequest request, string vmFilter, string provider)
     {
-        if ((detail == "Simple") || DraroTec.Version.IsOSServer)
-            return Hyper_NetworkVM_Simple(data, request, rootVM);
+        if ((provider == "Simple") || DraroTec.Version.IsOSServer)
+            return Hyper_NetworkVM_Simple(data, request, vmFilter);
 
-        return Hyper_NetworkVM_Fill(data, request, rootVM);
+        return Hyper_NetworkVM_Fill(data, request, vmFilter);
     }
 
-    public static List<VM_NetworkInformation> Hyper_NetworkVM_Simple(HyperVData data, DraroTecRequest request, string rootVM)
+    public static List<VM_NetworkInformation> Hyper_NetworkVM_Simple(HyperVData data, DraroTecRequest request, string vmFilter)
     {
         if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             throw new PlatformNotSupportedException();
 
         List<VM_NetworkInformation> list = new List<VM_NetworkInformation>();
-        string s = "";
+        string vmId = "";
 
         string namespaceName = (data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1;
         ManagementScope scope = ManagementObjectFactory.CreateScope(request, @"\\{0}\" + namespaceName);
@@ -647,12 +647,12 @@ internal partial class HyperV_Helper
                 {
                     try
                     {
-                        string strManagementObject = managementObjectResult.Properties["InstanceID"].Value?.ToString() ?? "";
-                        strManagementObject = strManagementObject.Replace("Microsoft:", "");
-                        string[] split = strManagementObject.Split('\\', StringSplitOptions.None);
-                        s = split[0];
+                        string instanceId = managementObjectResult.Properties["InstanceID"].Value?.ToString() ?? "";
+                        instanceId = instanceId.Replace("Microsoft:", "");
+                        string[] split = instanceId.Split('\\', StringSplitOptions.None);
+                        vmId = split[0];
 
-                        if (!string.IsNullOrEmpty(rootVM) && (s != rootVM))
+                        if (!string.IsNullOrEmpty(vmFilter) && (vmId != vmFilter))
                         {
                             continue;
                         }
@@ -663,68 +663,66 @@ internal partial class HyperV_Helper
                     }
 
                     string separator = ", ";
-                    string macaddress = "";
+                    string dnsServers = "";
                     try
                     {
-                        string[] addressa = (string[])managementObjectResult.Properties["DNSServers"].Value;
-                        if (addressa != null)
+                        string[] dnsServerList = (string[])managementObjectResult.Properties["DNSServers"].Value;
+                        if (dnsServerList != null)
                         {
-                            macaddress = string.Join(separator, addressa);
+                            dnsServers = string.Join(separator, dnsServerList);
                         }
                     }
                     catch { }
 
-                    string addresses = "";
+                    string ipAddresses = "";
                     try
                     {
-                        string[] subnetAddressa = (string[])managementObjectResult.Properties["IPAddresses"].Value;
-                        if (subnetAddressa != null)
+                        string[] ipAddressList = (string[])managementObjectResult.Properties["IPAddresses"].Value;
+                        if (ipAddressList != null)
                         {
-                            addresses = string.Join(separator, subnetAddressa);
+                            ipAddresses = string.Join(separator, ipAddressList);
                         }
                     }
                     catch { }
 
-                    string subnetaddresses = "";
+                    string subnets = "";
                     try
                     {
-                        string[] defaultGatewaya = (string[])managementObjectResult.Properties["Subnets"].Value;
-                        if (defaultGatewaya != null)
+                        string[] subnetList = (string[])managementObjectResult.Properties["Subnets"].Value;
+                        if (subnetList != null)
                         {
-                            subnetaddresses = string.Join(separator, defaultGatewaya);
+                            subnets = string.Join(separator, subnetList);
                         }
                     }
                     catch { }
 
-                    string defaultGateway = "";
+                    string defaultGateways = "";
                     try
                     {
-                        string[] ipaddress = (string[])managementObjectResult.Properties["DefaultGateways"].Value;
-                        if (ipaddress != null)
+                        string[] defaultGatewayList = (string[])managementObjectResult.Properties["DefaultGateways"].Value;
+                        if (defaultGatewayList != null)
                         {
-                            defaultGateway = string.Join(separator, ipaddress);
+                            defaultGateways = string.Join(separator, defaultGatewayList);
                         }
                     }
                     catch { }
 
-                    bool connected = false;
+                    bool dhcpEnabled = false;
                     try
                     {
-                        string service = (managementObjectResult.Properties["DHCPEnabled"].Value)?.ToString() ?? "";
-                        connected = Convert.ToBoolean(service);
+                        string dhcpText = (managementObjectResult.Properties["DHCPEnabled"].Value)?.ToString() ?? "";
+                        dhcpEnabled = Convert.ToBoolean(dhcpText);
                     }
                     catch { }
 
-                    VM_NetworkInformation tmpnetworking = new VM_NetworkInformation();
-                    tmpnetworking.DNSServers = macaddress;
-                    tmpnetworking.DHCPEnabled = connected;
-                    tmpnetworking.IPAddresses = addresses;
-                    tmpnetworking.InstanceID = s;
-                    tmpnetworking.Subnets = subnetaddresses;
-                    tmpnetworking.DefaultGateways = defaultGateway;
-
-                    VM_NetworkInformation netinfo = tmpnetworking;
-                    list.Add(netinfo);
+                    VM_NetworkInformation networkInformation = new VM_NetworkInformation();
+                    networkInformation.DNSServers = dnsServers;
+                    networkInformation.DHCPEnabled = dhcpEnabled;
+                    networkInformation.IPAddresses = ipAddresses;
+                    networkInformation.InstanceID = vmId;
+                    networkInformation.Subnets = subnets;
+                    networkInformation.DefaultGateways = defaultGateways;
+                    list.Add(networkInformation);
                 }
 
                 try
@@ -743,10 +741,10 @@ internal partial class HyperV_Helper
         return list;
     }
 
-    public static List<VM_NetworkInformation> Hyper_NetworkVM_Fill(HyperVData data, DraroTecRequest request, string rootVM)
+    public static List<VM_NetworkInformation> Hyper_NetworkVM_Fill(HyperVData data, DraroTecRequest request, string vmFilter)
     {
         var list = new List<VM_NetworkInformation>();
-        string processedName = "";
+        string vmId = "";
 
         string query_namespace = CimManager.GetNamespacePath((data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1, request.ComputerName);
         CimSession cimSession = CimManager.CreateCimSession(request);
@@ -756,11 +754,11 @@ internal partial class HyperV_Helper
         {
             try
             {
-                var name = result.CimInstanceProperties["InstanceID"].Value?.ToString() ?? "";
-                name = name.Replace("Microsoft:", "");
-                processedName = name.Split('\\', StringSplitOptions.None)[0];
+                var instanceId = result.CimInstanceProperties["InstanceID"].Value?.ToString() ?? "";
+                instanceId = instanceId.Replace("Microsoft:", "");
+                vmId = instanceId.Split('\\', StringSplitOptions.None)[0];
 
-                if (!string.IsNullOrEmpty(rootVM) && (processedName != rootVM))
+                if (!string.IsNullOrEmpty(vmFilter) && (vmId != vmFilter))
                 {
                     continue;
                 }
@@ -771,78 +769,77 @@ internal partial class HyperV_Helper
             }
 
             var separator = ", ";
-            var str2 = "";
+            var dnsServers = "";
             try
             {
-                var macaddress = (string[])result.CimInstanceProperties["DNSServers"].Value;
-                if (macaddress != null)
+                var dnsServerList = (string[])result.CimInstanceProperties["DNSServers"].Value;
+                if (dnsServerList != null)
                 {
-                    str2 = string.Join(separator, macaddress);
+                    dnsServers = string.Join(separator, dnsServerList);
                 }
             }
             catch
             {
             }
 
-            var addresses = "";
+            var ipAddresses = "";
             try
             {
-                var strArray2 = (string[])result.CimInstanceProperties["IPAddresses"].Value;
-                if (strArray2 != null)
+                var ipAddressList = (string[])result.CimInstanceProperties["IPAddresses"].Value;
+                if (ipAddressList != null)
                 {
-                    addresses = string.Join(separator, strArray2);
+                    ipAddresses = string.Join(separator, ipAddressList);
                 }
             }
             catch { }
 
-            var subnetAddress = "";
+            var subnets = "";
             try
             {
-                var strArray3 = (string[])result.CimInstanceProperties["Subnets"].Value;
-                if (strArray3 != null)
+                var subnetList = (string[])result.CimInstanceProperties["Subnets"].Value;
+                if (subnetList != null)
                 {
-                    subnetAddress = string.Join(separator, strArray3);
+                    subnets = string.Join(separator, subnetList);
                 }
             }
             catch { }
 
-            var defaultGateway = "";
+            var defaultGateways = "";
             try
             {
-                var strArray4 = (string[])result.CimInstanceProperties["DefaultGateways"].Value;
-                if (strArray4 != null)
+                var defaultGatewayList = (string[])result.CimInstanceProperties["DefaultGateways"].Value;
+                if (defaultGatewayList != null)
                 {
-                    defaultGateway = string.Join(separator, strArray4);
+                    defaultGateways = string.Join(separator, defaultGatewayList);
                 }
             }
             catch { }
 
-            var connected = false;
+            var dhcpEnabled = false;
             try
             {
-                var service = result.CimInstanceProperties["DHCPEnabled"].Value?.ToString() ?? "";
-                connected = Convert.ToBoolean(service);
+                var dhcpText = result.CimInstanceProperties["DHCPEnabled"].Value?.ToString() ?? "";
+                dhcpEnabled = Convert.ToBoolean(dhcpText);
             }
             catch { }
 
-            var information1 = new VM_NetworkInformation();
-            information1.DNSServers = str2;
-            information1.DHCPEnabled = connected;
-            information1.IPAddresses = addresses;
-            information1.InstanceID = processedName;
-            information1.Subnets = subnetAddress;
-            information1.DefaultGateways = defaultGateway;
-            VM_NetworkInformation information = information1;
-            list.Add(information);
+            var networkInformation = new VM_NetworkInformation();
+            networkInformation.DNSServers = dnsServers;
+            networkInformation.DHCPEnabled = dhcpEnabled;
+            networkInformation.IPAddresses = ipAddresses;
+            networkInformation.InstanceID = vmId;
+            networkInformation.Subnets = subnets;
+            networkInformation.DefaultGateways = defaultGateways;
+            list.Add(networkInformation);
         }
         return list;
     }
 
-    private static VM_SummaryInformation Hyper_FindVM(List<VM_SummaryInformation> list, string s)
+    private static VM_SummaryInformation Hyper_FindVM(List<VM_SummaryInformation> list, string vmId)
     {
         foreach (VM_SummaryInformation data in list)
         {
-            if (data.InstanceID == s)
+            if (data.InstanceID == vmId)
             {
                 return data;
             }
@@ -850,18 +847,18 @@ internal partial class HyperV_Helper
         return null;
     }
 
-    public static void Hyper_NetVMDisk(string detail, HyperVData data, DraroTecRequest request, List<VM_SummaryInformation> list)
+    public static void Hyper_MemoryVM(string provider, HyperVData data, DraroTecRequest request, List<VM_SummaryInformation> list)
     {
-        if ((detail == "Simple") || DraroTec.Version.IsOSServer)
+        if ((provider == "Simple") || DraroTec.Version.IsOSServer)
         {
-            Hyper_NetVMDisk_Simple(data, request, list);
+            Hyper_MemoryVM_Simple(data, request, list);
             return;
         }
 
-        Hyper_NetVMDisk_Fill(data, request, list);
+        Hyper_MemoryVM_Fill(data, request, list);
     }
 
-    public static void Hyper_NetVMDisk_Simple(HyperVData data, DraroTecRequest request, List<VM_SummaryInformation> list)
+    public static void Hyper_MemoryVM_Simple(HyperVData data, DraroTecRequest request, List<VM_SummaryInformation> list)
     {
         if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             throw new PlatformNotSupportedException();
@@ -967,7 +964,7 @@ internal partial class HyperV_Helper
         }
     }
 
-    public static void Hyper_NetVMDisk_Fill(HyperVData data, DraroTecRequest request, List<VM_SummaryInformation> list)
+    public static void Hyper_MemoryVM_Fill(HyperVData data, DraroTecRequest request, List<VM_SummaryInformation> list)
     {
         VM_SummaryInformation vm = null;
         string namespaceName = CimManager.GetNamespacePath((data.NamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespaceV1, request.ComputerName);

@@ -16,7 +16,7 @@ public class InstanceDetailsTests
 		HyperVData data = new HyperVData { NamespaceVersion = HyperVData.NamespaceVersions.V2 };
 		string provider = TestHost.Command("HyperV_GetInstances").CommandProvider;
 		List<VM_SummaryInformation> result = HyperV_Helper.Hyper_SummaryVM(provider, data, request, vmId, out string error);
-		HyperV_Helper.Hyper_NetVMDisk(provider, data, request, result);
+		HyperV_Helper.Hyper_MemoryVM(provider, data, request, result);
 		Assert.Equal("", error);
 		return result;
 	}

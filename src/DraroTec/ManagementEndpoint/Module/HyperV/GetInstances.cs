@@ -89,7 +89,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 try
                 {
                     data.NamespaceVersion = HyperVData.NamespaceVersions.V2;
-                    HyperV_Helper.Hyper_HardDiskRaid(data, request, instancefilter, CommandProvider, (int)RequestedSocketIndex(request));
+                    HyperV_Helper.Hyper_InstancesVM(data, request, instancefilter, CommandProvider, (int)RequestedSocketIndex(request));
                     success = true;
                     if (includeperformanceinfo)
                     {
@@ -120,7 +120,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 try
                 {
-                    HyperV_Helper.Hyper_HardDiskRaid(data, request, instancefilter, CommandProvider, (int)RequestedSocketIndex(request));
+                    HyperV_Helper.Hyper_InstancesVM(data, request, instancefilter, CommandProvider, (int)RequestedSocketIndex(request));
                     success = true;
                     if (includeperformanceinfo)
                     {

@@ -123,7 +123,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     {
                         ns += $"... can't get Vm data from Wmi: ({_ex}): ...";
                     }
-                    HyperV_Helper.Hyper_NetVMDisk(CommandProvider, data, _request, _result);
+                    HyperV_Helper.Hyper_MemoryVM(CommandProvider, data, _request, _result);
                     
                     error = true;
                 }
@@ -161,7 +161,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     {
                         ns += $"... can't get Vm data from Wmi: ({_ex}): ...";
                     }
-                    HyperV_Helper.Hyper_NetVMDisk(CommandProvider, data, _request, _result);
+                    HyperV_Helper.Hyper_MemoryVM(CommandProvider, data, _request, _result);
 
                     error = true;
                 }
@@ -173,7 +173,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         _result = HyperV_Helper.Hyper_SummaryVM_Info(data, _request, vmId, out ns2);
                         try
                         {
-                            HyperV_Helper.Hyper_NetVMDisk(CommandProvider, data, _request, _result);
+                            HyperV_Helper.Hyper_MemoryVM(CommandProvider, data, _request, _result);
                             error = true;
                         }
                         catch (Exception)
