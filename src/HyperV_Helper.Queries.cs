@@ -368,7 +368,7 @@ internal partial class HyperV_Helper
             VM_SummaryInformation summaryInformation = new VM_SummaryInformation();
             summaryInformation.InstanceID = vmName;
 
-            if ((uint)outParams["ReturnValue"] == 0)
+            if ((uint)outParams["ReturnValue"] == ReturnCode.Completed)
             {
                 ManagementBaseObject[] summaries = (ManagementBaseObject[])outParams["SummaryInformation"];
                 foreach (ManagementBaseObject summary in summaries)

@@ -19,9 +19,9 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         private static readonly string NamespaceV1 = @"\\{0}\root\virtualization";
         private static readonly string NamespaceV2 = @"\\{0}\root\virtualization\v2";
 
-        public static string ExecuteMethod(HyperVData data, DraroTecRequest request, string InstanceID, string MethodName, int BufferWidth, int BufferHeight)
+        public static string GetThumbnail(HyperVData data, DraroTecRequest request, string InstanceID, string CommandProvider, int BufferWidth, int BufferHeight)
         {
-            if (MethodName != ".cimmode" && !CimManager.UseCIMByDefault())
+            if (CommandProvider != ".cimmode" && !CimManager.UseCIMByDefault())
             {
                 return GetScreenData(data, request, InstanceID, BufferWidth, BufferHeight);
             }
@@ -66,7 +66,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
                 // Get the result
                 var snapshotResult = (uint)methodResult.ReturnValue.Value;
-                if (snapshotResult != 0)
+                if (snapshotResult != ReturnCode.Completed)
                 {
                     throw new Exception($"Could not create snapshot {snapshotResult}");
                 }
@@ -76,10 +76,6 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
                 string base64Data = EncodeImage(imageData, setWidth, setHeight);
 
-                if (managementService != null)
-                {
-                    managementService.Dispose();
-                }
                 if (managementService != null)
                 {
                     managementService.Dispose();
@@ -118,11 +114,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             ManagementBaseObject methodResult = managementService.InvokeMethod("GetVirtualSystemThumbnailImage", methodParams, null);
 
             byte[] imageData = null;
-            if ((uint)methodResult["ReturnValue"] == 4096 && ManagementHelper.WaitForJob(methodResult, scope))
+            if ((uint)methodResult["ReturnValue"] == ReturnCode.Started && ManagementHelper.WaitForJob(methodResult, scope))
             {
                 imageData = (byte[])methodResult["ImageData"];
             }
-            else if ((uint)methodResult["ReturnValue"] == 0)
+            else if ((uint)methodResult["ReturnValue"] == ReturnCode.Completed)
             {
                 imageData = (byte[])methodResult["ImageData"];
             }
@@ -150,16 +146,16 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
         static string EncodeImage(byte[] bytes, int expectedWidth, int expectedHeight)
         {
-            using var bitmapData = new Bitmap(expectedWidth, expectedHeight, PixelFormat.Format16bppRgb565);
+            using var bitmap = new Bitmap(expectedWidth, expectedHeight, PixelFormat.Format16bppRgb565);
             var rect = new Rectangle(0, 0, expectedWidth, expectedHeight);
-            var data = bitmapData.LockBits(rect, ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
+            var bitmapData = bitmap.LockBits(rect, ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
 
-            System.Runtime.InteropServices.Marshal.Copy(bytes, 0, data.Scan0, expectedWidth * expectedHeight * 2); // 16 bits = two bytes per pixel
+            System.Runtime.InteropServices.Marshal.Copy(bytes, 0, bitmapData.Scan0, expectedWidth * expectedHeight * 2); // 16 bits = two bytes per pixel
 
-            bitmapData.UnlockBits(data);
+            bitmap.UnlockBits(bitmapData);
 
             // Convert to base64
-            using var imageStream = ToStream(bitmapData, ImageFormat.Png);
+            using var imageStream = ToStream(bitmap, ImageFormat.Png);
 
             byte[] raw;
             using (var stream = new MemoryStream())

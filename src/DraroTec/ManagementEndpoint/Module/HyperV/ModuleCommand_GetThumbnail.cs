@@ -91,7 +91,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 try
                 {
                     data.NamespaceVersion = HyperVData.NamespaceVersions.V2;
-                    thumbnail = HyperVModuleWorker.ExecuteMethod(data, request, requestedname, CommandProvider, width, height);
+                    thumbnail = HyperVModuleWorker.GetThumbnail(data, request, requestedname, CommandProvider, width, height);
                 }
                 catch (ManagementException mex)
                 {
@@ -117,7 +117,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 try
                 {
-                    thumbnail = HyperVModuleWorker.ExecuteMethod(data, request, requestedname, CommandProvider, width, height);
+                    thumbnail = HyperVModuleWorker.GetThumbnail(data, request, requestedname, CommandProvider, width, height);
                 }
                 catch (Exception ex)
                 {

@@ -127,7 +127,7 @@ public class StateChanger
 				builder.ReturnValue = returnCode;
 				// Both 0 and 4096 count as success; any other code throws, and the message
 				// includes the code and its description.
-				if (returnCode != 0 && builder.ReturnValue != 4096)
+				if (returnCode != ReturnCode.Completed && builder.ReturnValue != ReturnCode.Started)
 				{
 					throw new ArgumentException(string.Format("", builder.ReturnValue, Environment.NewLine, GetReturnCodeDescription((uint)builder.ReturnValue)));
 				}
@@ -196,7 +196,7 @@ public class StateChanger
 		ManagementBaseObject outParams = virtualMachine.InvokeMethod("RequestStateChange", inParams, null);
 		// The out parameter is unboxed directly to uint, so it must come back as a UInt32. Unlike
 		// the CIM path, this path does not copy the code to builder.ReturnValue.
-		bool succeeded = (uint)outParams["ReturnValue"] == 0u || (uint)outParams["ReturnValue"] == 4096u;
+		bool succeeded = (uint)outParams["ReturnValue"] == ReturnCode.Completed || (uint)outParams["ReturnValue"] == ReturnCode.Started;
 		if (!succeeded)
 		{
 			throw new ArgumentException(string.Format("", outParams["ReturnValue"].ToString(), Environment.NewLine, GetReturnCodeDescription((uint)outParams["ReturnValue"])));
@@ -212,43 +212,43 @@ public class StateChanger
 		string description = string.Empty;
 		switch (returnCode)
 		{
-		case 0:
+		case ReturnCode.Completed:
 			description = "";
 			break;
-		case 4096:
+		case ReturnCode.Started:
 			description = "";
 			break;
-		case 32768:
+		case ReturnCode.Failed:
 			description = "";
 			break;
-		case 32769:
+		case ReturnCode.AccessDenied:
 			description = "";
 			break;
-		case 32770:
+		case ReturnCode.NotSupported:
 			description = "";
 			break;
-		case 32771:
+		case ReturnCode.Unknown:
 			description = "";
 			break;
-		case 32772:
+		case ReturnCode.Timeout:
 			description = "";
 			break;
-		case 32773:
+		case ReturnCode.InvalidParameter:
 			description = "";
 			break;
-		case 32774:
+		case ReturnCode.SystemInUse:
 			description = "";
 			break;
-		case 32775:
+		case ReturnCode.InvalidState:
 			description = "";
 			break;
-		case 32776:
+		case ReturnCode.IncorrectDataType:
 			description = "";
 			break;
-		case 32777:
+		case ReturnCode.SystemNotAvailable:
 			description = "";
 			break;
-		case 32778:
+		case ReturnCode.OutofMemory:
 			description = "";
 			break;
 		default:
