@@ -143,11 +143,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 foreach (HyperVInstanceEntry entry in data.InstanceEntries)
                 {
-                    VM_SummaryInformation hostperformance = vminformation.FirstOrDefault(e => (e.InstanceID.Equals(entry.VmId)));
+                    VM_SummaryInformation vmperformance = vminformation.FirstOrDefault(e => (e.InstanceID.Equals(entry.VmId)));
                     string performancestring = "";
-                    if (hostperformance != null)
+                    if (vmperformance != null)
                     {
-                        performancestring = string.Join(",", hostperformance.ProcessorLoadHistory ?? new ushort[0]);
+                        performancestring = string.Join(",", vmperformance.ProcessorLoadHistory ?? new ushort[0]);
                     }
                     responsebuilder.AddEntry(new object[] {
                     entry.VmName,
@@ -161,8 +161,8 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     entry.TimeOfLastConfigurationChange,
                     entry.ProcessId,
                     entry.VmId,
-                    (hostperformance==null?null:hostperformance.AssignedMemory),
-                    (hostperformance==null?null:(long)hostperformance.ProcessorLoad),
+                    (vmperformance==null?null:vmperformance.AssignedMemory),
+                    (vmperformance==null?null:(long)vmperformance.ProcessorLoad),
                     performancestring,
                     Token(request),
                 });

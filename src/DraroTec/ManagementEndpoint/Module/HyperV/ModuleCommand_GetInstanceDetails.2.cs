@@ -40,13 +40,13 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             
             PrepareResponse(_request, _responseBuilder);
 
-            bool error = false;
+            bool succeeded = false;
             bool forceError = false;
 
             Initialize(_request.ArgumentList);
 
             string vmId = "";
-            bool rt = true;
+            bool getVmData = true;
 
             foreach (RalteBexModuleCommandArgument argument in CommandArguments)
             {
@@ -54,11 +54,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 {
                     try
                     {
-                        rt = bool.Parse(argument.Value(_request.ArgumentList));
+                        getVmData = bool.Parse(argument.Value(_request.ArgumentList));
                     }
                     catch
                     {
-                        rt = false;
+                        getVmData = false;
                     }
                 }
                 if (argument.ArgumentName == MODULE_ARGUMENT_VMID)
@@ -104,11 +104,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             data.SetUserName(HyperVData.GetUserName(_request.SSHUsername));
             data.SetDomainName(HyperVData.GetDomainName(_request.SSHUsername));
             data.SetSSHHostName(_request.SSHHostname);
-            data.SetRetryCount(rt);
+            data.SetRetryCount(getVmData);
             data.NamespaceVersion = namespaceVersion;
             List<VM_SummaryInformation> _result = new List<VM_SummaryInformation>();
             
-            string ns = "";
+            string wmiErrorMessage = "";
             if (data.NamespaceVersion != HyperVData.NamespaceVersions.V1)
             {
                 try
@@ -117,15 +117,15 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
                     try
                     {
-                        _result = HyperV_Helper.Hyper_SummaryVM(CommandProvider, data, _request, vmId, out ns);
+                        _result = HyperV_Helper.Hyper_SummaryVM(CommandProvider, data, _request, vmId, out wmiErrorMessage);
                     }
                     catch (Exception _ex)
                     {
-                        ns += $"... can't get Vm data from Wmi: ({_ex}): ...";
+                        wmiErrorMessage += $"... can't get Vm data from Wmi: ({_ex}): ...";
                     }
                     HyperV_Helper.Hyper_MemoryVM(CommandProvider, data, _request, _result);
                     
-                    error = true;
+                    succeeded = true;
                 }
                 catch (System.Management.ManagementException _me)
                 {
@@ -155,26 +155,26 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 {
                     try
                     {
-                        _result = HyperV_Helper.Hyper_SummaryVM(CommandProvider, data, _request, vmId, out ns);
+                        _result = HyperV_Helper.Hyper_SummaryVM(CommandProvider, data, _request, vmId, out wmiErrorMessage);
                     }
                     catch (Exception _ex)
                     {
-                        ns += $"... can't get Vm data from Wmi: ({_ex}): ...";
+                        wmiErrorMessage += $"... can't get Vm data from Wmi: ({_ex}): ...";
                     }
                     HyperV_Helper.Hyper_MemoryVM(CommandProvider, data, _request, _result);
 
-                    error = true;
+                    succeeded = true;
                 }
                 catch (Exception _ex)
                 {
                     if (Equals(CommandProvider, "wmicimv2"))
                     {
-                        string ns2 = "";
-                        _result = HyperV_Helper.Hyper_SummaryVM_Info(data, _request, vmId, out ns2);
+                        string infoErrorMessage = "";
+                        _result = HyperV_Helper.Hyper_SummaryVM_Info(data, _request, vmId, out infoErrorMessage);
                         try
                         {
                             HyperV_Helper.Hyper_MemoryVM(CommandProvider, data, _request, _result);
-                            error = true;
+                            succeeded = true;
                         }
                         catch (Exception)
                         {
@@ -190,7 +190,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 }
             }
 
-            if (error)
+            if (succeeded)
             {
                 foreach (VM_SummaryInformation vm in _result)
                 {
@@ -205,8 +205,8 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         vm.StartupMemory, vm.MaximumMemory, vm.MinimumMemory, vm.AssignedMemory, vm.MemoryStatus,
                     _request.Hostname]);
                 }
-                _responseBuilder.AddMetadata(MODULE_ARGUMENT_NamespaceVersion, MapEnum(data.NamespaceVersion));
-                _responseBuilder.AddMetadata("WMIErrorMessage", ns);
+                _responseBuilder.AddMetadata(MODULE_ARGUMENT_NamespaceVersion, MapNamespaceVersion(data.NamespaceVersion));
+                _responseBuilder.AddMetadata("WMIErrorMessage", wmiErrorMessage);
                 _responseBuilder.RowCount = _result.Count;
                 var mode = _request.SSHUsername == string.Empty && _request.SSHHostname == string.Empty;
                 _responseBuilder.AddMetadata("ExecutionMode", mode.ToString());
@@ -224,27 +224,27 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         
         object TranslateHyperThreading(string actualHostName, string vmID, List<HyperVPerformance> hyperVPerformanceData)
         {
-            foreach (HyperVPerformance commandArgument in hyperVPerformanceData)
+            foreach (HyperVPerformance performance in hyperVPerformanceData)
             {
-                if (commandArgument.HostName.Trim().ToLower().Equals(actualHostName.Trim().ToLower()) && commandArgument.VmId.Equals(vmID))
-                    return commandArgument.HyperThreadingSetting;
+                if (performance.HostName.Trim().ToLower().Equals(actualHostName.Trim().ToLower()) && performance.VmId.Equals(vmID))
+                    return performance.HyperThreadingSetting;
             }
             return "";
         }
         
         string GetCIMErrorMessage(CytaTro.Server.DraroTec.ResponseBuilder _responseBuilder)
         {
-            var rt = "";
+            var messages = "";
             try
             {
-                rt = string.Join(" :: [", _responseBuilder.ErrorMessages.ToArray());
+                messages = string.Join(" :: [", _responseBuilder.ErrorMessages.ToArray());
             }
             catch (Exception)
             { }
-            return rt;
+            return messages;
         }
         
-        string MapEnum(HyperVData.NamespaceVersions vmNamespaceVersion)
+        string MapNamespaceVersion(HyperVData.NamespaceVersions vmNamespaceVersion)
         {
             switch (vmNamespaceVersion)
             {
@@ -269,35 +269,35 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         {
             string _sshCommand = Properties.Resources.HyperVPerformanceScript;
             _sshCommand = _sshCommand.Replace("{VMMSBINARYPATH}", _hostName);
-            CytaTro.Server.DraroTec.DraroTecRequest _r = new CytaTro.Server.DraroTec.DraroTecRequest();
-            _r.SourceModule = _request.SourceModule;
-            _r.TargetModule = _request.TargetModule;
-            _r.Username = _request.Username;
-            _r.SSHUsername = _request.SSHUsername;
-            _r.SSHPassword = _request.SSHPassword;
-            _r.SSHHostname = _request.SSHHostname;
-            _r.InformationalMessagesEnabled = _request.InformationalMessagesEnabled;
-            _r.Hostname = _request.Hostname;
-            _r.WarningMessagesEnabled = _request.WarningMessagesEnabled;
-            _r.ErrorMessagesEnabled = _request.ErrorMessagesEnabled;
-            _r.Message = _request.Message;
-            _r.Module = _request.Module;
+            CytaTro.Server.DraroTec.DraroTecRequest _sshRequest = new CytaTro.Server.DraroTec.DraroTecRequest();
+            _sshRequest.SourceModule = _request.SourceModule;
+            _sshRequest.TargetModule = _request.TargetModule;
+            _sshRequest.Username = _request.Username;
+            _sshRequest.SSHUsername = _request.SSHUsername;
+            _sshRequest.SSHPassword = _request.SSHPassword;
+            _sshRequest.SSHHostname = _request.SSHHostname;
+            _sshRequest.InformationalMessagesEnabled = _request.InformationalMessagesEnabled;
+            _sshRequest.Hostname = _request.Hostname;
+            _sshRequest.WarningMessagesEnabled = _request.WarningMessagesEnabled;
+            _sshRequest.ErrorMessagesEnabled = _request.ErrorMessagesEnabled;
+            _sshRequest.Message = _request.Message;
+            _sshRequest.Module = _request.Module;
 
-            _r.ArgumentList.Add("Command", _sshCommand);
-            _r.ArgumentList.Add("Result", "String");
+            _sshRequest.ArgumentList.Add("Command", _sshCommand);
+            _sshRequest.ArgumentList.Add("Result", "String");
 
-            DraroTec.ManagementEndpoint.Server.BradeVanServiceImpl _instance =
+            DraroTec.ManagementEndpoint.Server.BradeVanServiceImpl _service =
                 new ();
-            CytaTro.Server.DraroTec.DraroTecResponse _resp =
+            CytaTro.Server.DraroTec.DraroTecResponse _response =
                 new CytaTro.Server.DraroTec.DraroTecResponse();
-            CytaTro.Server.DraroTec.DraroTecSingleResponse _r1 =
-                _instance.HandleRequest(_r, _resp);
+            CytaTro.Server.DraroTec.DraroTecSingleResponse _singleResponse =
+                _service.HandleRequest(_sshRequest, _response);
 
             List<HyperVPerformance> _result = new List<HyperVPerformance> { };
-            if (_r1 == null)
-                throw new Exception($"Exception: meanwhile obtaining data about Hyper-V registry key index: '{_resp.ResponseStatus.ToString()}' ...");
+            if (_singleResponse == null)
+                throw new Exception($"Exception: meanwhile obtaining data about Hyper-V registry key index: '{_response.ResponseStatus.ToString()}' ...");
 
-            foreach (CytaTro.Utils.RUDataRow _row in _r1.DataTable["Objects"].Rows)
+            foreach (CytaTro.Utils.RUDataRow _row in _singleResponse.DataTable["Objects"].Rows)
             {
                 HyperVPerformance _hypervperformanceData = new HyperVPerformance();
                 _hypervperformanceData.HostName = (_row[0] ?? "").ToString();

@@ -1,7 +1,7 @@
 /*
  * Answers one network-details request against a virtualization host. It reads the request
  * arguments, registers seven string columns, and then queries adapter data through
- * doTheQueryStuffForV2V1, first under namespace V2 and, after any failure there, under V1. The
+ * HyperV_Helper.Hyper_NetworkVM, first under namespace V2 and, after any failure there, under V1. The
  * namespace to use travels in the shared HyperVData object, and that value is the only thing that
  * differs between the two query calls. On success it writes one row per adapter and records the
  * namespace that worked. If both attempts fail, it sets exit code -3 and throws with the probe
@@ -90,17 +90,17 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 			PreHandleRequestCheck(request, responseBuilder);
 
 			bool discoveryOk = false;
-			bool authError = false;
+			bool v2Failed = false;
 
 			// Cached results stay valid for the request's metric interval.
 			this.CurrentCacheValidityInSeconds = new DraroTecRequestPreferences(request).MetricInterval;
 
-			string displayName = "";
+			string vmId = "";
 			bool temporaryDiscovery = true;
 
 			// The DISPLAY_NAME_PARAM value is parsed as a boolean into temporaryDiscovery,
 			// becoming false when it is not "true" or "false" in any casing. The VMID value goes
-			// into displayName, which is what the query receives, and stays empty if getValue
+			// into vmId, which is what the query receives, and stays empty if getValue
 			// throws.
 			foreach (RalteBexModuleCommandArgument argument in CommandArguments)
 			{
@@ -119,7 +119,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 				{
 					try
 					{
-						displayName = argument.getValue(request);
+						vmId = argument.getValue(request);
 					}
 					catch
 					{
@@ -166,14 +166,14 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 				try
 				{
 					hyperVData.NamespaceVersion = HyperVData.NamespaceVersions.V2;
-					hyperVNetworkInformation = HyperV_Helper.Hyper_NetworkVM(hyperVData, request, displayName, CommandProvider);
+					hyperVNetworkInformation = HyperV_Helper.Hyper_NetworkVM(hyperVData, request, vmId, CommandProvider);
 					discoveryOk = true;
 				}
 				catch(ManagementException e)
 				{
-					authError = true;
+					v2Failed = true;
 					// Only InvalidNamespace adds a message here; other ManagementException codes
-					// fall back silently through authError below.
+					// fall back silently through v2Failed below.
 					if (e.ErrorCode == ManagementStatus.InvalidNamespace)
 					{
 						hyperVData.NamespaceVersion = HyperVData.NamespaceVersions.V1;
@@ -182,15 +182,15 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 				}
 				catch (Exception e)
 				{
-					authError = true;
+					v2Failed = true;
 					hyperVData.NamespaceVersion = HyperVData.NamespaceVersions.V1;
 					responseBuilder.addMessage(Common.buildExceptionString($"Tried to connect using namespace v2, but machine '{hyperVData.Host}' had an unknown issue, falling back to v1.", e));
 				}
 			}
 
 			// Every V2 failure ends as V1 here, so the V1 attempt runs exactly when V2 was skipped
-			// or failed; a V2 success leaves authError false and skips it.
-			if (authError) {
+			// or failed; a V2 success leaves v2Failed false and skips it.
+			if (v2Failed) {
 				hyperVData.NamespaceVersion = HyperVData.NamespaceVersions.V1;
 			}
 
@@ -198,7 +198,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 			{
 				try
 				{
-					hyperVNetworkInformation = HyperV_Helper.Hyper_NetworkVM(hyperVData, request, displayName, CommandProvider);
+					hyperVNetworkInformation = HyperV_Helper.Hyper_NetworkVM(hyperVData, request, vmId, CommandProvider);
 					discoveryOk = true;
 				}
 				catch (Exception e)
@@ -232,8 +232,8 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 				responseBuilder.SetMarvinResultCount(1L);
 				// This is true only when both the VMID and DISPLAY_NAME_PARAM request values are
 				// non-empty, and it is stored as "True" or "False".
-				bool displayNameIsEmpty = (request[MODULE_ARGUMENT_VMID] != string.Empty && request[MODULE_ARGUMENT_DisplayName] != string.Empty);
-				responseBuilder.SetExtendedData("DISPLAY_NAME", displayNameIsEmpty.ToString());
+				bool displayNameGiven = (request[MODULE_ARGUMENT_VMID] != string.Empty && request[MODULE_ARGUMENT_DisplayName] != string.Empty);
+				responseBuilder.SetExtendedData("DISPLAY_NAME", displayNameGiven.ToString());
 				responseBuilder.SetRemoteExecutionExitCode(0);
 			}
 			else
