@@ -61,19 +61,19 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 }
             }
 
-            if (value is CimMethodResult CimMethodResult && CimMethodResult.OutParameters is not null)
+            if (value is CimMethodResult methodResult && methodResult.OutParameters is not null)
             {
                 CimInstance? instance = null;
                 CimMethodParameter? objParam = null;
 
-                objParam = CimMethodResult.OutParameters[""];
+                objParam = methodResult.OutParameters[""];
 
                 if (objParam is not null)
                 {
                     instance = (CimInstance)objParam.Value;
                 }
 
-                objParam = CimMethodResult.OutParameters[""];
+                objParam = methodResult.OutParameters[""];
 
                 if (objParam is not null)
                 {
