@@ -89,11 +89,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 try
                 {
                     data.NamespaceVersion = HyperVData.NamespaceVersions.V2;
-                    hyperv_helper.Hyper_HardDiskRaid(data, request, instancefilter, CommandProvider, (int)RequestedSocketIndex(request));
+                    HyperV_Helper.Hyper_InstancesVM(data, request, instancefilter, CommandProvider, (int)RequestedSocketIndex(request));
                     success = true;
                     if (includeperformanceinfo)
                     {
-                        vminformation = hyperv_helper.Hyper_SummaryVM(CommandProvider, data, request, instancefilter, out performancecouldnotbefetchedfromthecurrentnamespace);
+                        vminformation = HyperV_Helper.Hyper_SummaryVM(CommandProvider, data, request, instancefilter, out performancecouldnotbefetchedfromthecurrentnamespace);
                     }
                 }
                 catch (ManagementException mex)
@@ -120,11 +120,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 try
                 {
-                    hyperv_helper.Hyper_HardDiskRaid(data, request, instancefilter, CommandProvider, (int)RequestedSocketIndex(request));
+                    HyperV_Helper.Hyper_InstancesVM(data, request, instancefilter, CommandProvider, (int)RequestedSocketIndex(request));
                     success = true;
                     if (includeperformanceinfo)
                     {
-                        vminformation = hyperv_helper.Hyper_SummaryVM(CommandProvider, data, request, instancefilter, out performancecouldnotbefetchedfromthecurrentnamespace);
+                        vminformation = HyperV_Helper.Hyper_SummaryVM(CommandProvider, data, request, instancefilter, out performancecouldnotbefetchedfromthecurrentnamespace);
                     }
                 }
                 catch (Exception ex)
@@ -143,11 +143,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 foreach (HyperVInstanceEntry entry in data.InstanceEntries)
                 {
-                    VM_SummaryInformation hostperformance = vminformation.FirstOrDefault(e => (e.InstanceID.Equals(entry.VmId)));
+                    VM_SummaryInformation vmperformance = vminformation.FirstOrDefault(e => (e.InstanceID.Equals(entry.VmId)));
                     string performancestring = "";
-                    if (hostperformance != null)
+                    if (vmperformance != null)
                     {
-                        performancestring = string.Join(",", hostperformance.ProcessorLoadHistory ?? new ushort[0]);
+                        performancestring = string.Join(",", vmperformance.ProcessorLoadHistory ?? new ushort[0]);
                     }
                     responsebuilder.AddEntry(new object[] {
                     entry.VmName,
@@ -161,8 +161,8 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     entry.TimeOfLastConfigurationChange,
                     entry.ProcessId,
                     entry.VmId,
-                    (hostperformance==null?null:hostperformance.AssignedMemory),
-                    (hostperformance==null?null:(long)hostperformance.ProcessorLoad),
+                    (vmperformance==null?null:vmperformance.AssignedMemory),
+                    (vmperformance==null?null:(long)vmperformance.ProcessorLoad),
                     performancestring,
                     Token(request),
                 });
