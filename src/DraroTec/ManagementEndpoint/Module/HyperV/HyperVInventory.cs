@@ -35,8 +35,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
             else
             {
-                int count = GetInstanceEntriesCim(hyperVData, request, hostFilter, maxCount);
-                return count;
+                return GetInstanceEntriesCim(hyperVData, request, hostFilter, maxCount);
             }
         }
 
@@ -324,8 +323,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
             else
             {
-                List<VM_SummaryInformation> summaries = GetSummaryInformationCim(hyperVData, request, vmName, out error);
-                return summaries;
+                return GetSummaryInformationCim(hyperVData, request, vmName, out error);
             }
         }
 
@@ -501,7 +499,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             // (100 - buffer) percent using integer division. For example, with
                             // memory 4096 and buffer 20, the result is 4096 * 80 / 100 = 3276. A
                             // negative buffer gives more than memory.
-                            if (availableBuffer != 2147483647)
+                            if (availableBuffer != Int32.MaxValue)
                             {
                                 percentUsed = memory * (100 - availableBuffer) / 100;
                             }
@@ -630,7 +628,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                     // This uses the same Int32.MaxValue rule and formula as the
                                     // CIM path; for example, memory 2048 with buffer 50 gives
                                     // 1024.
-                                    if (availableBuffer != 2147483647)
+                                    if (availableBuffer != Int32.MaxValue)
                                     {
                                         percentUsed = memory * (100 - availableBuffer) / 100;
                                     }
@@ -858,7 +856,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                 // As on the CIM path, the buffer is read with ToInt32, and
                                 // Int32.MaxValue leaves percentUsed at 0.
                                 long availableBuffer = Convert.ToInt32(item[flkeo.yyywr(849)]?.ToString() ?? "");
-                                if (availableBuffer != 2147483647)
+                                if (availableBuffer != Int32.MaxValue)
                                 {
                                     percentUsed = memory * (100 - availableBuffer) / 100;
                                 }
@@ -948,8 +946,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
             else
             {
-                List<VM_NetworkInformation> networks = GetNetworkInformationCim(hyperVData, request, excludedMachine);
-                return networks;
+                return GetNetworkInformationCim(hyperVData, request, excludedMachine);
             }
         }
 
@@ -1354,7 +1351,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                     // this row, so it relies on a value set elsewhere before this
                                     // method runs.
                                     long availableBuffer = summary.AvailableMemoryBuffer;
-                                    if (availableBuffer != 2147483647)
+                                    if (availableBuffer != Int32.MaxValue)
                                     {
                                         memoryPressure = availableBuffer >= 0 ? availableBuffer > 80 ? flkeo.yyywr(258) : flkeo.yyywr(262) : flkeo.yyywr(382);
                                     }
@@ -1482,7 +1479,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             else if (summary != null)
                             {
                                 long availableBuffer = summary.AvailableMemoryBuffer;
-                                if (availableBuffer != 2147483647)
+                                if (availableBuffer != Int32.MaxValue)
                                 {
                                     memoryPressure = availableBuffer >= 0 ? availableBuffer > 80 ? flkeo.yyywr(3588) : flkeo.yyywr(3704) : flkeo.yyywr(3696);
                                 }
