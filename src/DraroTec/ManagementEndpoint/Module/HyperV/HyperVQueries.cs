@@ -11,8 +11,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 return GetVM_Instances_CIM(Data, Request, vmname, maxCount);
             }
-            int count = GetVM_Instances_MI(Data, Request, vmname, maxCount);
-            return count;
+            return GetVM_Instances_MI(Data, Request, vmname, maxCount);
         }
 
         public static int GetVM_Instances_CIM(HyperVData Data, DraroTecRequest Request, string vmname, int maxCount)
@@ -167,8 +166,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
             else
             {
-                System.Collections.Generic.List<VM_SummaryInformation> ret = GetVM_SummaryInformation_MI(Data, Request, vmname, out last_error);
-                return ret;
+                return GetVM_SummaryInformation_MI(Data, Request, vmname, out last_error);
             }
         }
 
@@ -285,7 +283,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     try
                     {
                         long DemandPercent = int.Parse(MO.CimInstanceProperties[StringTable.Get(16048)].Value?.ToString() ?? "");
-                        if (DemandPercent != 2147483647L)
+                        if (DemandPercent != int.MaxValue)
                         {
                             VM_Demand = (VM_MemoryUsed * (100L - DemandPercent)) / 100L;
                         }
@@ -396,7 +394,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                 {
                                     long used = long.Parse(element[StringTable.Get(13906)]?.ToString() ?? "");
                                     long percent = long.Parse(element[StringTable.Get(2307)]?.ToString() ?? "");
-                                    if (percent != 2147483647L)
+                                    if (percent != int.MaxValue)
                                     {
                                         demand = used * (100L - percent) / 100L;
                                     }
@@ -579,7 +577,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             try
                             {
                                 long DemandPercent = int.Parse(MO["PercentageMemoryDemand"]?.ToString() ?? "");
-                                if (DemandPercent != 2147483647L)
+                                if (DemandPercent != int.MaxValue)
                                 {
                                     VM_Demand = (VM_MemoryUsed * (100L - DemandPercent)) / 100L;
                                 }
@@ -637,8 +635,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 return GetVM_NetworkInformation_CIM(Data, Request, vmname);
             }
-            System.Collections.Generic.List<VM_NetworkInformation> ret = GetVM_NetworkInformation_MI(Data, Request, vmname);
-            return ret;
+            return GetVM_NetworkInformation_MI(Data, Request, vmname);
         }
 
         public static System.Collections.Generic.List<VM_NetworkInformation> GetVM_NetworkInformation_MI(HyperVData Data, DraroTecRequest Request, string vmname)
@@ -930,7 +927,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                 else if (vmo != null)
                                 {
                                     var Value2 = vmo.Get_Memory_PercentageUptime();
-                                    if (Value2 != 2147483647)
+                                    if (Value2 != int.MaxValue)
                                     {
                                         if (Value2 >= 0)
                                         {
@@ -1044,7 +1041,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             else if (vmo != null)
                             {
                                 var Value2 = vmo.Get_Memory_PercentageUptime();
-                                if (Value2 != 2147483647)
+                                if (Value2 != int.MaxValue)
                                 {
                                     if (Value2 >= 0)
                                     {
