@@ -873,11 +873,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             continue;
                         }
 
-                        var Enhkp = 0L;
+                        var TransportType = 0L;
                         try
                         {
-                            Enhkp = long.Parse(MO["EnhancedSessionTransportType"] == null ? string.Empty : MO["EnhancedSessionTransportType"].ToString().Trim());
-                            vmo.Set_EnhancedSessionTransportType(Enhkp);
+                            TransportType = long.Parse(MO["EnhancedSessionTransportType"] == null ? string.Empty : MO["EnhancedSessionTransportType"].ToString().Trim());
+                            vmo.Set_EnhancedSessionTransportType(TransportType);
                         }
                         catch
                         {
@@ -916,13 +916,13 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
                         try
                         {
-                            string Qs = "";
+                            string HeartbeatText = "";
                             if (HBEn == true)
                             {
                                 var Value = int.Parse(MO["IntegrationServicesEnabledState"]?.ToString() ?? "") == 2;
                                 if (Value == true)
                                 {
-                                    Qs = "Heartbeat is up";
+                                    HeartbeatText = "Heartbeat is up";
                                 }
                                 else if (vmo != null)
                                 {
@@ -933,16 +933,16 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                         {
                                             if (Value2 > 80)
                                             {
-                                                Qs = "Heartbeat high risk";
+                                                HeartbeatText = "Heartbeat high risk";
                                             }
                                             else
                                             {
-                                                Qs = "Heartbeat is down";
+                                                HeartbeatText = "Heartbeat is down";
                                             }
                                         }
                                         else
                                         {
-                                            Qs = "Unknown";
+                                            HeartbeatText = "Unknown";
                                         }
                                     }
                                 }
@@ -953,12 +953,12 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                 {
                                     if (vmo.Get_Memory_MatchingHistorical())
                                     {
-                                        Qs = "Heartbeat is not available";
+                                        HeartbeatText = "Heartbeat is not available";
                                     }
                                 }
                             }
 
-                            vmo.Set_Heartbeat(Qs);
+                            vmo.Set_Heartbeat(HeartbeatText);
                         }
                         catch (System.Exception)
                         {
@@ -996,11 +996,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     }
                     catch { continue; }
 
-                    var State = 0L;
+                    var TransportType = 0L;
                     try
                     {
-                        State = long.Parse(MO.CimInstanceProperties["EnhancedSessionTransportType"].Value == null ? string.Empty : MO.CimInstanceProperties["EnhancedSessionTransportType"].Value.ToString().Trim());
-                        vmo.Set_EnhancedSessionTransportType(State);
+                        TransportType = long.Parse(MO.CimInstanceProperties["EnhancedSessionTransportType"].Value == null ? string.Empty : MO.CimInstanceProperties["EnhancedSessionTransportType"].Value.ToString().Trim());
+                        vmo.Set_EnhancedSessionTransportType(TransportType);
                     }
                     catch { }
 
@@ -1030,13 +1030,13 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
                     try
                     {
-                        string Qs = "";
+                        string HeartbeatText = "";
                         if (HBEn == true)
                         {
                             var Value = int.Parse(MO.CimInstanceProperties["IntegrationServicesEnabledState"].Value == null ? string.Empty : MO.CimInstanceProperties["IntegrationServicesEnabledState"].Value.ToString().Trim()) == 2;
                             if (Value == true)
                             {
-                                Qs = "Heartbeat is up";
+                                HeartbeatText = "Heartbeat is up";
                             }
                             else if (vmo != null)
                             {
@@ -1047,16 +1047,16 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                     {
                                         if (Value2 > 80)
                                         {
-                                            Qs = "Heartbeat high risk";
+                                            HeartbeatText = "Heartbeat high risk";
                                         }
                                         else
                                         {
-                                            Qs = "Heartbeat is down";
+                                            HeartbeatText = "Heartbeat is down";
                                         }
                                     }
                                     else
                                     {
-                                        Qs = "Unknown";
+                                        HeartbeatText = "Unknown";
                                     }
                                 }
                             }
@@ -1067,12 +1067,12 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             {
                                 if (vmo.Get_Memory_MatchingHistorical())
                                 {
-                                    Qs = "Heartbeat is not available";
+                                    HeartbeatText = "Heartbeat is not available";
                                 }
                             }
                         }
 
-                        vmo.Set_Heartbeat(Qs);
+                        vmo.Set_Heartbeat(HeartbeatText);
                     }
                     catch (System.Exception)
                     {
@@ -1238,8 +1238,8 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         {
             if (CytaTro.Utils.Indentity.IsAdministrator == false) { throw new UnauthorizedAccessException(); }
 
-            System.Management.ManagementObject host = Hyper_V_Server.Current.GetManagementObject(vmname, MS);
-            System.Management.ManagementObjectCollection related = host.GetRelated(StringTable.Get(914), StringTable.Get(1008), null, null, StringTable.Get(1003), StringTable.Get(991), false, null);
+            System.Management.ManagementObject vm = Hyper_V_Server.Current.GetManagementObject(vmname, MS);
+            System.Management.ManagementObjectCollection related = vm.GetRelated(StringTable.Get(914), StringTable.Get(1008), null, null, StringTable.Get(1003), StringTable.Get(991), false, null);
             System.Management.ManagementObject RetVal = null;
             foreach (System.Management.ManagementObject MO in related)
             {
