@@ -321,7 +321,7 @@ internal class HyperVDataRetriever
         try
         {
           long memoryAvailable = int.Parse(properties[omvgm.fsprg(669)].Value?.ToString() ?? "");
-          if (memoryAvailable != (long) int.MaxValue)
+          if (memoryAvailable != int.MaxValue)
             memoryDemand = memoryUsage * (100L - memoryAvailable) / 100L;
         }
         catch
@@ -416,7 +416,7 @@ internal class HyperVDataRetriever
               {
                 long memoryUsage = long.Parse(summaryObject[omvgm.fsprg(251)]?.ToString() ?? "");
                 long memoryAvailable = long.Parse(summaryObject[omvgm.fsprg(1834)]?.ToString() ?? "");
-                if (memoryAvailable != (long) int.MaxValue)
+                if (memoryAvailable != int.MaxValue)
                   memoryDemand = memoryUsage * (100L - memoryAvailable) / 100L;
               }
               catch
@@ -593,7 +593,7 @@ internal class HyperVDataRetriever
             try
             {
               long memoryAvailable = int.Parse(current[omvgm.fsprg(1480)]?.ToString() ?? "");
-              if (memoryAvailable != (long) int.MaxValue)
+              if (memoryAvailable != int.MaxValue)
                 memoryDemand = memoryUsage * (100L - memoryAvailable) / 100L;
             }
             catch
@@ -970,7 +970,7 @@ internal class HyperVDataRetriever
               else if (summary != null)
               {
                 long memoryBuffer = summary.AvailableMemoryBuffer;
-                if (memoryBuffer != (long) int.MaxValue)
+                if (memoryBuffer != int.MaxValue)
                   memoryStatus = memoryBuffer >= 0L ? (memoryBuffer > 80L ? omvgm.fsprg(2971) : omvgm.fsprg(2975)) : omvgm.fsprg(2967);
               }
             }
@@ -1077,7 +1077,7 @@ internal class HyperVDataRetriever
           else if (summary != null)
           {
             long memoryBuffer = summary.AvailableMemoryBuffer;
-            if (memoryBuffer != (long) int.MaxValue)
+            if (memoryBuffer != int.MaxValue)
               memoryStatus = memoryBuffer >= 0L ? (memoryBuffer > 80L ? omvgm.fsprg(2717) : omvgm.fsprg(2705)) : omvgm.fsprg(2729);
           }
         }
@@ -1241,7 +1241,7 @@ internal class HyperVDataRetriever
         status = omvgm.fsprg(2153);
         break;
     }
-    if (operationalStatus.Length == 1 || operationalStatus[0] == (ushort) 2)
+    if (operationalStatus.Length == 1 || operationalStatus[0] == 2)
       return status;
     switch (operationalStatus[1])
     {
