@@ -475,14 +475,14 @@ internal class HyperVDataRetriever
     if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
       throw new PlatformNotSupportedException();
     lastErrorMessage = "";
-    string str1 = SummaryQuery;
+    string queryText = SummaryQuery;
     List<VM_SummaryInformation> vmSummaryInformationList = new List<VM_SummaryInformation>();
     try
     {
       if (!string.IsNullOrEmpty(vmNameFilter))
-        str1 = str1 + omvgm.fsprg(1697) + EscapeWql(vmNameFilter) + omvgm.fsprg(1671);
+        queryText = queryText + omvgm.fsprg(1697) + EscapeWql(vmNameFilter) + omvgm.fsprg(1671);
       ManagementScope scope = WmiHelper.GetManagementScope(request, data.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? V2Namespace : V1Namespace);
-      ObjectQuery query = new ObjectQuery(str1);
+      ObjectQuery query = new ObjectQuery(queryText);
       using (ManagementObjectSearcher managementObjectSearcher = WmiHelper.GetSearcher(request, data.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? V2Namespace : V1Namespace, scope, query))
       {
         using (ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get())
@@ -677,7 +677,7 @@ internal class HyperVDataRetriever
     if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
       throw new PlatformNotSupportedException();
     List<VM_NetworkInformation> networkInformationList = new List<VM_NetworkInformation>();
-    string str1 = "";
+    string name = "";
     ManagementScope scope = WmiHelper.GetManagementScope(request, data.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? V2Namespace : V1Namespace);
     ObjectQuery query = new ObjectQuery(NetworkAdapterQuery);
     using (ManagementObjectSearcher managementObjectSearcher = WmiHelper.GetSearcher(request, data.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? V2Namespace : V1Namespace, scope, query))
@@ -688,9 +688,9 @@ internal class HyperVDataRetriever
         {
           try
           {
-            string str2 = (current[omvgm.fsprg(1097)]?.ToString() ?? "").Replace(omvgm.fsprg(1084), "");
-            str1 = str2.Split('\\')[0];
-            if (!string.IsNullOrEmpty(vmName) && str1 != vmName)
+            string instanceId = (current[omvgm.fsprg(1097)]?.ToString() ?? "").Replace(omvgm.fsprg(1084), "");
+            name = instanceId.Split('\\')[0];
+            if (!string.IsNullOrEmpty(vmName) && name != vmName)
               continue;
           }
           catch
@@ -738,10 +738,10 @@ internal class HyperVDataRetriever
           catch
           {
           }
-          bool result = false;
+          bool dhcpEnabled = false;
           try
           {
-            result = bool.Parse(current[omvgm.fsprg(1253)]?.ToString() ?? "");
+            dhcpEnabled = bool.Parse(current[omvgm.fsprg(1253)]?.ToString() ?? "");
           }
           catch
           {
@@ -749,9 +749,9 @@ internal class HyperVDataRetriever
           VM_NetworkInformation networkInformation = new VM_NetworkInformation
           {
             IPAddresses = ipAddresses,
-            DhcpEnabled = result,
+            DhcpEnabled = dhcpEnabled,
             Subnets = subnets,
-            VmName = str1,
+            VmName = name,
             DefaultGateways = defaultGateways,
             DnsServers = dnsServers
           };
@@ -782,17 +782,17 @@ internal class HyperVDataRetriever
     string vmName)
   {
     List<VM_NetworkInformation> networkInformationList = new List<VM_NetworkInformation>();
-    string str1 = "";
-    string str2 = WmiHelper.GetNamespacePath(data.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? V2Namespace : V1Namespace, WmiHelper.GetHostName(request));
+    string name = "";
+    string nameSpace = WmiHelper.GetNamespacePath(data.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? V2Namespace : V1Namespace, WmiHelper.GetHostName(request));
     CimSession session = WmiHelper.GetCimSession(request);
-    foreach (CimInstance instance in WmiHelper.QueryInstances(session, str2, NetworkAdapterQuery))
+    foreach (CimInstance instance in WmiHelper.QueryInstances(session, nameSpace, NetworkAdapterQuery))
     {
       CimKeyedCollection<CimProperty> properties = instance.CimInstanceProperties;
       try
       {
-        string str3 = (properties[omvgm.fsprg(1257)].Value?.ToString() ?? "").Replace(omvgm.fsprg(1244), "");
-        str1 = str3.Split('\\')[0];
-        if (!string.IsNullOrEmpty(vmName) && str1 != vmName)
+        string instanceId = (properties[omvgm.fsprg(1257)].Value?.ToString() ?? "").Replace(omvgm.fsprg(1244), "");
+        name = instanceId.Split('\\')[0];
+        if (!string.IsNullOrEmpty(vmName) && name != vmName)
           continue;
       }
       catch
@@ -840,10 +840,10 @@ internal class HyperVDataRetriever
       catch
       {
       }
-      bool result = false;
+      bool dhcpEnabled = false;
       try
       {
-        result = bool.Parse(properties[omvgm.fsprg(1157)].Value?.ToString() ?? "");
+        dhcpEnabled = bool.Parse(properties[omvgm.fsprg(1157)].Value?.ToString() ?? "");
       }
       catch
       {
@@ -851,9 +851,9 @@ internal class HyperVDataRetriever
       VM_NetworkInformation networkInformation = new VM_NetworkInformation
       {
         IPAddresses = ipAddresses,
-        DhcpEnabled = result,
+        DhcpEnabled = dhcpEnabled,
         Subnets = subnets,
-        VmName = str1,
+        VmName = name,
         DefaultGateways = defaultGateways,
         DnsServers = dnsServers
       };
@@ -1008,9 +1008,9 @@ internal class HyperVDataRetriever
     List<VM_SummaryInformation> summaries)
   {
     VM_SummaryInformation? summary = null;
-    string str1 = WmiHelper.GetNamespacePath(data.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? V2Namespace : V1Namespace, WmiHelper.GetHostName(request));
+    string nameSpace = WmiHelper.GetNamespacePath(data.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? V2Namespace : V1Namespace, WmiHelper.GetHostName(request));
     CimSession session = WmiHelper.GetCimSession(request);
-    foreach (CimInstance instance in WmiHelper.QueryInstances(session, str1, omvgm.fsprg(2959)))
+    foreach (CimInstance instance in WmiHelper.QueryInstances(session, nameSpace, omvgm.fsprg(2959)))
     {
       CimKeyedCollection<CimProperty> properties = instance.CimInstanceProperties;
       string name = "";
@@ -1194,10 +1194,10 @@ internal class HyperVDataRetriever
     return state;
   }
 
-  private static string GetHealthStateText(ushort vmType)
+  private static string GetHealthStateText(ushort vmHealthState)
   {
     string healthState = "";
-    switch (vmType)
+    switch (vmHealthState)
     {
       case 5:
         healthState = omvgm.fsprg(2493);
@@ -1209,7 +1209,7 @@ internal class HyperVDataRetriever
         healthState = omvgm.fsprg(2478);
         break;
       default:
-        healthState = vmType.ToString();
+        healthState = vmHealthState.ToString();
         break;
     }
     return healthState;
@@ -1274,10 +1274,10 @@ internal class HyperVDataRetriever
   {
     if (value == null)
       return DateTime.MinValue;
-    DateTime? nullable = value as DateTime?;
-    if (!nullable.HasValue)
+    DateTime? cimValue = value as DateTime?;
+    if (!cimValue.HasValue)
       return DateTime.MinValue;
-    DateTime dateTime = nullable.Value;
+    DateTime dateTime = cimValue.Value;
     return dateTime.ToUniversalTime();
   }
 
