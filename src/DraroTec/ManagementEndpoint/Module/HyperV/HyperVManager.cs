@@ -278,14 +278,14 @@ internal partial class HyperVManager
                 {
                 }
 
-                var type = "";
+                var heartbeat = "";
                 try
                 {
-                    type = GetHeartbeatText(Convert.ToInt32(hyperVCimInstance.CimInstanceProperties[ictxb.ygxks(32978)].Value?.ToString() ?? ""));
+                    heartbeat = GetHeartbeatText(Convert.ToInt32(hyperVCimInstance.CimInstanceProperties[ictxb.ygxks(32978)].Value?.ToString() ?? ""));
                 }
                 catch
                 {
-                    type = hyperVCimInstance.CimInstanceProperties[ictxb.ygxks(32978)].Value?.ToString() ?? "";
+                    heartbeat = hyperVCimInstance.CimInstanceProperties[ictxb.ygxks(32978)].Value?.ToString() ?? "";
                 }
 
                 int assignedMemoryMb = 0;
@@ -338,7 +338,7 @@ internal partial class HyperVManager
                     EnabledState = state,
                     OperationalStatus = statusCode,
                     StatusDescriptions = statusDescriptions,
-                    HealthState = type,
+                    HealthState = heartbeat,
                     MemoryAvailable = averagePressure,
                     AssignedMemoryMB = assignedMemoryMb,
                     MemoryUsage = availableMemory,
@@ -368,8 +368,8 @@ internal partial class HyperVManager
             var hyperVScope = CreateManagementScope(request, data.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? NamespaceV2 : NamespaceV1);
 
             var msvmVmServiceClass = GetServiceObject(hyperVScope, ictxb.ygxks(36828));
-            var msvmVmManagementServiceObject = GetVirtualSystemSettingData(name, hyperVScope);
-            var targetMachines = new ManagementObject[] { msvmVmManagementServiceObject };
+            var virtualSystemSettingData = GetVirtualSystemSettingData(name, hyperVScope);
+            var targetMachines = new ManagementObject[] { virtualSystemSettingData };
             var msvmVmManagementServiceObjectInParameters = msvmVmServiceClass.GetMethodParameters(ictxb.ygxks(36638));
             var vmPaths = new string[targetMachines.Length];
             for (int i = 0; i < vmPaths.Length; i++)
@@ -572,14 +572,14 @@ internal partial class HyperVManager
                         {
                         }
 
-                        var type = "";
+                        var heartbeat = "";
                         try
                         {
-                            type = GetHeartbeatText(Convert.ToInt32(hyperVCimInstance[ictxb.ygxks(45262)]?.ToString() ?? ""));
+                            heartbeat = GetHeartbeatText(Convert.ToInt32(hyperVCimInstance[ictxb.ygxks(45262)]?.ToString() ?? ""));
                         }
                         catch
                         {
-                            type = hyperVCimInstance[ictxb.ygxks(45262)]?.ToString() ?? "";
+                            heartbeat = hyperVCimInstance[ictxb.ygxks(45262)]?.ToString() ?? "";
                         }
 
                         int assignedMemoryMb = 0;
@@ -632,7 +632,7 @@ internal partial class HyperVManager
                             EnabledState = state,
                             OperationalStatus = statusCode,
                             StatusDescriptions = statusDescriptions,
-                            HealthState = type,
+                            HealthState = heartbeat,
                             MemoryAvailable = averagePressure,
                             AssignedMemoryMB = assignedMemoryMb,
                             MemoryUsage = availableMemory,
@@ -1231,10 +1231,10 @@ internal partial class HyperVManager
         return returnVal;
     }
 
-    private static string GetHealthStateText(ushort note)
+    private static string GetHealthStateText(ushort healthState)
     {
         string returnVal = "";
-        switch (note)
+        switch (healthState)
         {
             case 5:
                 returnVal = ictxb.ygxks(48248);
@@ -1246,23 +1246,23 @@ internal partial class HyperVManager
                 returnVal = ictxb.ygxks(48215);
                 break;
             default:
-                returnVal = note.ToString();
+                returnVal = healthState.ToString();
                 break;
         }
 
         return returnVal;
     }
 
-    private static string GetOperationalStatusText(ushort[] note)
+    private static string GetOperationalStatusText(ushort[] operationalStatus)
     {
         string returnVal = String.Empty;
-        if (note.Length == 0)
+        if (operationalStatus.Length == 0)
         {
             return returnVal;
         }
 
-        ushort nt = note[0];
-        switch (nt)
+        ushort status = operationalStatus[0];
+        switch (status)
         {
             case 2:
                 returnVal = ictxb.ygxks(48198);
@@ -1284,12 +1284,12 @@ internal partial class HyperVManager
                 break;
         }
 
-        if (note.Length == 1 || note[0] == 2)
+        if (operationalStatus.Length == 1 || operationalStatus[0] == 2)
         {
             return returnVal;
         }
 
-        switch (note[1])
+        switch (operationalStatus[1])
         {
             case 32768:
                 returnVal = returnVal + ictxb.ygxks(48540);
@@ -1410,16 +1410,16 @@ internal partial class HyperVManager
         if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             throw new PlatformNotSupportedException();
 
-        ManagementObject managementServiceObject = GetVirtualMachine(vmName, scope);
-        ManagementObjectCollection virtualSystemSettingData = managementServiceObject.GetRelated(ictxb.ygxks(48482), ictxb.ygxks(48452), null, null, ictxb.ygxks(47803), ictxb.ygxks(47791), false, null);
-        ManagementObject vm = null;
+        ManagementObject virtualMachine = GetVirtualMachine(vmName, scope);
+        ManagementObjectCollection virtualSystemSettingData = virtualMachine.GetRelated(ictxb.ygxks(48482), ictxb.ygxks(48452), null, null, ictxb.ygxks(47803), ictxb.ygxks(47791), false, null);
+        ManagementObject settingData = null;
         foreach (ManagementObject virtualSystemSettingDataInstance in virtualSystemSettingData)
         {
-            vm = virtualSystemSettingDataInstance;
+            settingData = virtualSystemSettingDataInstance;
             break;
         }
 
-        return vm;
+        return settingData;
     }
 
     private static string EscapeWqlValue(string value)
