@@ -297,7 +297,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 					string _heartbeat = "";
 					try
 					{
-						_heartbeat = getStateText(int.Parse(item.CimInstanceProperties[dnatm.dgpwn(14110)].Value?.ToString() ?? ""));
+						_heartbeat = getHeartbeatText(int.Parse(item.CimInstanceProperties[dnatm.dgpwn(14110)].Value?.ToString() ?? ""));
 					}
 					catch
 					{
@@ -428,7 +428,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 							}
 							else if (propertyName == dnatm.dgpwn(15113))
 							{
-								summaryInformation.Heartbeat = summary[dnatm.dgpwn(15113)] == null ? "" : getStateText(int.Parse(summary[dnatm.dgpwn(15113)]?.ToString() ?? ""));
+								summaryInformation.Heartbeat = summary[dnatm.dgpwn(15113)] == null ? "" : getHeartbeatText(int.Parse(summary[dnatm.dgpwn(15113)]?.ToString() ?? ""));
 							}
 							else if (propertyName == dnatm.dgpwn(14886))
 							{
@@ -583,7 +583,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 							string _heartbeat = "";
 							try
 							{
-								_heartbeat = getStateText(int.Parse(item[dnatm.dgpwn(999)]?.ToString() ?? ""));
+								_heartbeat = getHeartbeatText(int.Parse(item[dnatm.dgpwn(999)]?.ToString() ?? ""));
 							}
 							catch
 							{
@@ -666,9 +666,9 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 			return result;
 		}
 
-		private static string getStateText(int state)
+		private static string getHeartbeatText(int heartbeat)
 		{
-			switch (state)
+			switch (heartbeat)
 			{
 				case 2:
 					return dnatm.dgpwn(616);
@@ -1224,10 +1224,10 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 			return output;
 		}
 
-		private static string getHealthStateText(ushort text)
+		private static string getHealthStateText(ushort healthState)
 		{
 			string output = "";
-			switch (text)
+			switch (healthState)
 			{
 				case 5:
 					output = dnatm.dgpwn(3993);
@@ -1239,20 +1239,20 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 					output = dnatm.dgpwn(3982);
 					break;
 				default:
-					output = text.ToString();
+					output = healthState.ToString();
 					break;
 			}
 			return output;
 		}
 
-		private static string getOperationalStatusText(ushort[] text)
+		private static string getOperationalStatusText(ushort[] operationalStatus)
 		{
 			string output = string.Empty;
-			if (text.Length == 0)
+			if (operationalStatus.Length == 0)
 			{
 				return output;
 			}
-			switch (text[0])
+			switch (operationalStatus[0])
 			{
 				case 2:
 					output = dnatm.dgpwn(3711);
@@ -1273,11 +1273,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 					output = dnatm.dgpwn(3661);
 					break;
 			}
-			if (text.Length == 1 || text[0] == 2)
+			if (operationalStatus.Length == 1 || operationalStatus[0] == 2)
 			{
 				return output;
 			}
-			switch (text[1])
+			switch (operationalStatus[1])
 			{
 				case 32768:
 					output += dnatm.dgpwn(3637);
@@ -1400,9 +1400,9 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 			{
 				throw new PlatformNotSupportedException();
 			}
-			ManagementObject ps = HyperVUtility.getVirMs(vmName, scope);
+			ManagementObject virtualMachine = HyperVUtility.getVirMs(vmName, scope);
 			ManagementObjectCollection collection;
-			collection = ps.GetRelated(dnatm.dgpwn(3715), dnatm.dgpwn(3453), null, null, dnatm.dgpwn(3418), dnatm.dgpwn(3398), false, null);
+			collection = virtualMachine.GetRelated(dnatm.dgpwn(3715), dnatm.dgpwn(3453), null, null, dnatm.dgpwn(3418), dnatm.dgpwn(3398), false, null);
 			foreach (ManagementObject item in collection)
 			{
 				return item;
