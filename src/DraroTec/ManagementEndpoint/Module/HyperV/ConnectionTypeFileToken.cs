@@ -9,20 +9,20 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 {
 	sealed class ConnectionTypeFileToken
 	{
-		static readonly string ContentDefinitions = WindowSerializerFileToken.IncreaseReference(4779);
-		static readonly string OffsetFileToken = WindowSerializerFileToken.IncreaseReference(4830);
-        public static string ListSymbol(HyperVData data, DraroTecRequest request, string computer, int filter1, int filter2)
+		static readonly string legacyScope = WindowSerializerFileToken.IncreaseReference(4779);
+		static readonly string currentScope = WindowSerializerFileToken.IncreaseReference(4830);
+        public static string ListSymbol(HyperVData data, DraroTecRequest request, string virtualMachineName, int height, int width)
         {
-            ManagementScope childAttributeSegmentValue = null;
-            ManagementObject cimV2 = null;
-            ManagementObject oMc = null;
-            ManagementObjectCollection converterExcludedAssembly = null;
-            ManagementObject virtualizationData = null;
-            ManagementBaseObject wmiParameters = null;
-            ManagementBaseObject parameters = null;
+            ManagementScope scope = null;
+            ManagementObject managementService = null;
+            ManagementObject virtualMachine = null;
+            ManagementObjectCollection settingsCollection = null;
+            ManagementObject settings = null;
+            ManagementBaseObject inParams = null;
+            ManagementBaseObject outParams = null;
             byte[] image = null;
             ManagementObjectCollection.ManagementObjectEnumerator enumerator = null;
-            ManagementObject elementSpecification = null;
+            ManagementObject current = null;
             bool returnedOk = false;
             bool jobSucceeded = false;
             bool jobStarted = false;
@@ -30,28 +30,28 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             string png = null;
             try
             {
-                childAttributeSegmentValue = ContextResolverFileToken.IncreaseReference(request,
+                scope = ContextResolverFileToken.IncreaseReference(request,
                    (int)PcitureTokenFileToken.ListSymbol(data) != ConditionResolverFileToken.IncreaseReference(2096) ? 
-                   ContentDefinitions : OffsetFileToken);
-                cimV2 = ConfigLayoutFileToken.IncreaseReference(childAttributeSegmentValue, WindowSerializerFileToken.IncreaseReference(6498));
-                oMc = DriveResolverFileToken.IncreaseReference(computer, childAttributeSegmentValue);
-                converterExcludedAssembly = PaneCollectionFileToken.IncreaseReference
-                    (oMc, WindowSerializerFileToken.IncreaseReference(2118), 
+                   legacyScope : currentScope);
+                managementService = ConfigLayoutFileToken.IncreaseReference(scope, WindowSerializerFileToken.IncreaseReference(6498));
+                virtualMachine = DriveResolverFileToken.IncreaseReference(virtualMachineName, scope);
+                settingsCollection = PaneCollectionFileToken.IncreaseReference
+                    (virtualMachine, WindowSerializerFileToken.IncreaseReference(2118), 
                     WindowSerializerFileToken.IncreaseReference(1079), 
                     null, null, WindowSerializerFileToken.IncreaseReference(1128), 
                     WindowSerializerFileToken.IncreaseReference(1151), 
                     ConditionResolverFileToken.IncreaseReference(2100) != 0, 
                     ComponentSerializerFileToken.ContentDefinitions);
 
-                virtualizationData = AspectSettingsFileToken.ContentDefinitions;
+                settings = AspectSettingsFileToken.ContentDefinitions;
 
-                enumerator = DomainServiceFileToken.IncreaseReference(converterExcludedAssembly);
+                enumerator = DomainServiceFileToken.IncreaseReference(settingsCollection);
                 try
                 {
                     if (DockingPaneConverterFileToken.IncreaseReference(enumerator))
                     {
-                        elementSpecification = AddinSetFileToken.IncreaseReference(ConditionCollectionFileToken.IncreaseReference(enumerator));
-                        virtualizationData = elementSpecification;
+                        current = AddinSetFileToken.IncreaseReference(ConditionCollectionFileToken.IncreaseReference(enumerator));
+                        settings = current;
                     }
                 }
                 finally
@@ -59,92 +59,92 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     if (enumerator != null) MemoryFactoryFileToken.IncreaseReference(enumerator);
                 }
 
-                wmiParameters = ActivatorListFileToken.IncreaseReference(cimV2, WindowSerializerFileToken.IncreaseReference(6307));
-                ProjectEditorFileToken.IncreaseReference(wmiParameters, WindowSerializerFileToken.IncreaseReference(6234), 
-                    filter1);
-                ProjectEditorFileToken.IncreaseReference(wmiParameters, WindowSerializerFileToken.IncreaseReference(6259), filter2);
-                ProjectEditorFileToken.IncreaseReference(wmiParameters, WindowSerializerFileToken.IncreaseReference(6282), 
-                    ComponentConverterFileToken.IncreaseReference(ReferenceScopeFileToken.IncreaseReference(virtualizationData)));
-                parameters = GroupSiteFileToken.IncreaseReference(cimV2, WindowSerializerFileToken.IncreaseReference(6307), 
-                    wmiParameters, EmulatorEventArgsEditorTable.ContentDefinitions);
+                inParams = ActivatorListFileToken.IncreaseReference(managementService, WindowSerializerFileToken.IncreaseReference(6307));
+                ProjectEditorFileToken.IncreaseReference(inParams, WindowSerializerFileToken.IncreaseReference(6234), 
+                    height);
+                ProjectEditorFileToken.IncreaseReference(inParams, WindowSerializerFileToken.IncreaseReference(6259), width);
+                ProjectEditorFileToken.IncreaseReference(inParams, WindowSerializerFileToken.IncreaseReference(6282), 
+                    ComponentConverterFileToken.IncreaseReference(ReferenceScopeFileToken.IncreaseReference(settings)));
+                outParams = GroupSiteFileToken.IncreaseReference(managementService, WindowSerializerFileToken.IncreaseReference(6307), 
+                    inParams, EmulatorEventArgsEditorTable.ContentDefinitions);
                 image = FormEditorTable.ContentDefinitions;
-                returnedOk = (int)(uint)StubListFileToken.IncreaseReference(parameters, 
+                returnedOk = (int)(uint)StubListFileToken.IncreaseReference(outParams, 
                     WindowSerializerFileToken.IncreaseReference(6569)) == ConditionResolverFileToken.IncreaseReference(2104);
                 if (returnedOk)
                 {
-                    jobSucceeded = BuilderServiceFileToken.IncreaseReference(parameters, childAttributeSegmentValue);
+                    jobSucceeded = BuilderServiceFileToken.IncreaseReference(outParams, scope);
                     if (jobSucceeded)
                     {
-                        image = SymbolSetEditorTable.IncreaseReference(StubListFileToken.IncreaseReference(parameters, WindowSerializerFileToken.IncreaseReference(6479)));
+                        image = SymbolSetEditorTable.IncreaseReference(StubListFileToken.IncreaseReference(outParams, WindowSerializerFileToken.IncreaseReference(6479)));
                     }
                 }
                 else
                 {
-                    jobStarted = (int)(uint)StubListFileToken.IncreaseReference(parameters, 
+                    jobStarted = (int)(uint)StubListFileToken.IncreaseReference(outParams, 
                         WindowSerializerFileToken.IncreaseReference(6569)) == ConditionResolverFileToken.IncreaseReference(2108);
                     if (jobStarted)
                     {
-                        image = SymbolSetEditorTable.IncreaseReference(StubListFileToken.IncreaseReference(parameters, WindowSerializerFileToken.IncreaseReference(6479)));
+                        image = SymbolSetEditorTable.IncreaseReference(StubListFileToken.IncreaseReference(outParams, WindowSerializerFileToken.IncreaseReference(6479)));
                     }
                     else
                     {
-                        retValue = (uint)StubListFileToken.IncreaseReference(parameters, WindowSerializerFileToken.IncreaseReference(6569));
+                        retValue = (uint)StubListFileToken.IncreaseReference(outParams, WindowSerializerFileToken.IncreaseReference(6569));
                         throw OptionsTokenFileToken.IncreaseReference(AssemblyInvokerFileToken.IncreaseReference
                             (WindowSerializerFileToken.IncreaseReference(6592), retValue));
                     }
                 }
-                PathFileToken.IncreaseReference(wmiParameters); PathFileToken.IncreaseReference(parameters);
-                ActivatorInfoFileToken.IncreaseReference(virtualizationData); ActivatorInfoFileToken.IncreaseReference(oMc);
-                ActivatorInfoFileToken.IncreaseReference(cimV2);
-                png = IncreaseReference(image, filter2, filter1);
+                PathFileToken.IncreaseReference(inParams); PathFileToken.IncreaseReference(outParams);
+                ActivatorInfoFileToken.IncreaseReference(settings); ActivatorInfoFileToken.IncreaseReference(virtualMachine);
+                ActivatorInfoFileToken.IncreaseReference(managementService);
+                png = IncreaseReference(image, width, height);
                 return png;
             }
             catch (Exception ex)
             {
-                object[] filePatterns = ActivityEditorFileToken.IncreaseReference(ConditionResolverFileToken.IncreaseReference(2112));
-                filePatterns[ConditionResolverFileToken.IncreaseReference(2116)] = data; filePatterns[ConditionResolverFileToken.IncreaseReference(2120)] = request;
-                filePatterns[ConditionResolverFileToken.IncreaseReference(2124)] = computer; filePatterns[ConditionResolverFileToken.IncreaseReference(2128)] = filter1;
-                filePatterns[ConditionResolverFileToken.IncreaseReference(2132)] = filter2; filePatterns[ConditionResolverFileToken.IncreaseReference(2136)] = childAttributeSegmentValue;
-                filePatterns[ConditionResolverFileToken.IncreaseReference(2140)] = cimV2; filePatterns[ConditionResolverFileToken.IncreaseReference(2144)] = oMc;
-                filePatterns[ConditionResolverFileToken.IncreaseReference(2148)] = converterExcludedAssembly; filePatterns[ConditionResolverFileToken.IncreaseReference(2152)] = virtualizationData;
-                filePatterns[ConditionResolverFileToken.IncreaseReference(2156)] = wmiParameters; filePatterns[ConditionResolverFileToken.IncreaseReference(2160)] = parameters;
-                filePatterns[ConditionResolverFileToken.IncreaseReference(2164)] = image; filePatterns[ConditionResolverFileToken.IncreaseReference(2168)] = enumerator;
-                filePatterns[ConditionResolverFileToken.IncreaseReference(2172)] = elementSpecification; filePatterns[ConditionResolverFileToken.IncreaseReference(2176)] = returnedOk;
-                filePatterns[ConditionResolverFileToken.IncreaseReference(2180)] = jobSucceeded; filePatterns[ConditionResolverFileToken.IncreaseReference(2184)] = jobStarted;
-                filePatterns[ConditionResolverFileToken.IncreaseReference(2188)] = retValue; filePatterns[ConditionResolverFileToken.IncreaseReference(2192)] = png;
-                ProcessLoaderFileToken.IncreaseReference(ex, filePatterns); throw;
+                object[] values = ActivityEditorFileToken.IncreaseReference(ConditionResolverFileToken.IncreaseReference(2112));
+                values[ConditionResolverFileToken.IncreaseReference(2116)] = data; values[ConditionResolverFileToken.IncreaseReference(2120)] = request;
+                values[ConditionResolverFileToken.IncreaseReference(2124)] = virtualMachineName; values[ConditionResolverFileToken.IncreaseReference(2128)] = height;
+                values[ConditionResolverFileToken.IncreaseReference(2132)] = width; values[ConditionResolverFileToken.IncreaseReference(2136)] = scope;
+                values[ConditionResolverFileToken.IncreaseReference(2140)] = managementService; values[ConditionResolverFileToken.IncreaseReference(2144)] = virtualMachine;
+                values[ConditionResolverFileToken.IncreaseReference(2148)] = settingsCollection; values[ConditionResolverFileToken.IncreaseReference(2152)] = settings;
+                values[ConditionResolverFileToken.IncreaseReference(2156)] = inParams; values[ConditionResolverFileToken.IncreaseReference(2160)] = outParams;
+                values[ConditionResolverFileToken.IncreaseReference(2164)] = image; values[ConditionResolverFileToken.IncreaseReference(2168)] = enumerator;
+                values[ConditionResolverFileToken.IncreaseReference(2172)] = current; values[ConditionResolverFileToken.IncreaseReference(2176)] = returnedOk;
+                values[ConditionResolverFileToken.IncreaseReference(2180)] = jobSucceeded; values[ConditionResolverFileToken.IncreaseReference(2184)] = jobStarted;
+                values[ConditionResolverFileToken.IncreaseReference(2188)] = retValue; values[ConditionResolverFileToken.IncreaseReference(2192)] = png;
+                ProcessLoaderFileToken.IncreaseReference(ex, values); throw;
             }
         }
-        static string IncreaseReference(byte[] filePath, int authCookieGatewaySegment, int directoryService)
+        static string IncreaseReference(byte[] pixelData, int width, int height)
 
         {
-            Bitmap caFile = null;
-            Rectangle chronicleObject = default(Rectangle);
-            BitmapData border = null;
+            Bitmap bitmap = null;
+            Rectangle bounds = default(Rectangle);
+            BitmapData bitmapData = null;
             string result = null;
-            Stream filter1 = null;
-            byte[] schemaObjectName = null;
-            MemoryStream filter2 = null;
+            Stream imageStream = null;
+            byte[] imageBytes = null;
+            MemoryStream buffer = null;
             string png = null;
             try
             {
-                caFile = MemorySettingsFileToken.IncreaseReference(authCookieGatewaySegment, directoryService, (PixelFormat)ConditionResolverFileToken.IncreaseReference(2196));
+                bitmap = MemorySettingsFileToken.IncreaseReference(width, height, (PixelFormat)ConditionResolverFileToken.IncreaseReference(2196));
                 BookmarkCollectionFileToken.IncreaseReference
-                    (ref chronicleObject, ConditionResolverFileToken.IncreaseReference(2200), ConditionResolverFileToken.IncreaseReference(2204), authCookieGatewaySegment, directoryService);
-                border = ResourceFactoryFileToken.IncreaseReference(caFile, chronicleObject, (ImageLockMode)ConditionResolverFileToken.IncreaseReference(2208), (PixelFormat)ConditionResolverFileToken.IncreaseReference(2212));
-                LineSerializerFileToken.IncreaseReference(filePath, ConditionResolverFileToken.IncreaseReference(2216), 
-                    DialogStackFileToken.IncreaseReference(border), 
-                    authCookieGatewaySegment * directoryService * ConditionResolverFileToken.IncreaseReference(2220));
-                PackageOptionsFileToken.IncreaseReference(caFile, border);
+                    (ref bounds, ConditionResolverFileToken.IncreaseReference(2200), ConditionResolverFileToken.IncreaseReference(2204), width, height);
+                bitmapData = ResourceFactoryFileToken.IncreaseReference(bitmap, bounds, (ImageLockMode)ConditionResolverFileToken.IncreaseReference(2208), (PixelFormat)ConditionResolverFileToken.IncreaseReference(2212));
+                LineSerializerFileToken.IncreaseReference(pixelData, ConditionResolverFileToken.IncreaseReference(2216), 
+                    DialogStackFileToken.IncreaseReference(bitmapData), 
+                    width * height * ConditionResolverFileToken.IncreaseReference(2220));
+                PackageOptionsFileToken.IncreaseReference(bitmap, bitmapData);
                 result = ""; 
-                using (filter1 = IncreaseReference(caFile, ActionSiteFileToken.IncreaseReference()))
+                using (imageStream = IncreaseReference(bitmap, ActionSiteFileToken.IncreaseReference()))
                 {
-                    using (filter2 = DeviceStackFileToken.IncreaseReference())
+                    using (buffer = DeviceStackFileToken.IncreaseReference())
                     {
-                        AddinTableFileToken.IncreaseReference(filter1, filter2);
-                        schemaObjectName = StreamDictionaryFileToken.IncreaseReference(filter2);
+                        AddinTableFileToken.IncreaseReference(imageStream, buffer);
+                        imageBytes = StreamDictionaryFileToken.IncreaseReference(buffer);
                     }
-                    result = TemplateEditorFileToken.IncreaseReference(schemaObjectName);
+                    result = TemplateEditorFileToken.IncreaseReference(imageBytes);
                 }
 
                 png = result;
@@ -152,31 +152,31 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
             catch (Exception ex)
             {
-                object[] filePatterns = ActivityEditorFileToken.IncreaseReference(ConditionResolverFileToken.IncreaseReference(2224)); filePatterns[ConditionResolverFileToken.IncreaseReference(2228)] = filePath; filePatterns[ConditionResolverFileToken.IncreaseReference(2232)] = authCookieGatewaySegment;
-                filePatterns[ConditionResolverFileToken.IncreaseReference(2236)] = directoryService; filePatterns[ConditionResolverFileToken.IncreaseReference(2240)] = caFile; filePatterns[ConditionResolverFileToken.IncreaseReference(2244)] = chronicleObject;
-                filePatterns[ConditionResolverFileToken.IncreaseReference(2248)] = border; filePatterns[ConditionResolverFileToken.IncreaseReference(2252)] = result; filePatterns[ConditionResolverFileToken.IncreaseReference(2256)] = filter1;
-                filePatterns[ConditionResolverFileToken.IncreaseReference(2260)] = schemaObjectName; filePatterns[ConditionResolverFileToken.IncreaseReference(2264)] = filter2; filePatterns[ConditionResolverFileToken.IncreaseReference(2268)] = png;
-                ProcessLoaderFileToken.IncreaseReference(ex, filePatterns); throw;
+                object[] values = ActivityEditorFileToken.IncreaseReference(ConditionResolverFileToken.IncreaseReference(2224)); values[ConditionResolverFileToken.IncreaseReference(2228)] = pixelData; values[ConditionResolverFileToken.IncreaseReference(2232)] = width;
+                values[ConditionResolverFileToken.IncreaseReference(2236)] = height; values[ConditionResolverFileToken.IncreaseReference(2240)] = bitmap; values[ConditionResolverFileToken.IncreaseReference(2244)] = bounds;
+                values[ConditionResolverFileToken.IncreaseReference(2248)] = bitmapData; values[ConditionResolverFileToken.IncreaseReference(2252)] = result; values[ConditionResolverFileToken.IncreaseReference(2256)] = imageStream;
+                values[ConditionResolverFileToken.IncreaseReference(2260)] = imageBytes; values[ConditionResolverFileToken.IncreaseReference(2264)] = buffer; values[ConditionResolverFileToken.IncreaseReference(2268)] = png;
+                ProcessLoaderFileToken.IncreaseReference(ex, values); throw;
             }
         }
         /// <summary>
         /// Saves an image to a memory stream instead of saving to disk.
         /// </summary>
-		public static Stream IncreaseReference(Image fileName, ImageFormat configName)
+		public static Stream IncreaseReference(Image image, ImageFormat format)
 		{
-            MemoryStream caFile = null;
+            MemoryStream stream = null;
             Stream result = null;
 			try
 			{
-                caFile = DeviceStackFileToken.IncreaseReference();
-                ServerLoaderFileToken.IncreaseReference(fileName, caFile, configName);
-				DirectoryStreamFileToken.IncreaseReference(caFile, ConditionResolverFileToken.IncreaseReference(2272));
-                result = caFile;
+                stream = DeviceStackFileToken.IncreaseReference();
+                ServerLoaderFileToken.IncreaseReference(image, stream, format);
+				DirectoryStreamFileToken.IncreaseReference(stream, ConditionResolverFileToken.IncreaseReference(2272));
+                result = stream;
 				return result;
 			}
 			catch (Exception ex)
 			{
-                ProcessLoaderFileToken.Reduce(ex, fileName, configName, caFile, result); throw;
+                ProcessLoaderFileToken.Reduce(ex, image, format, stream, result); throw;
 			}
 		}
 	}
