@@ -28,16 +28,16 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         }
 
         /// <summary>
-        /// 计算出该服务器上虚拟机的数量，并把虚拟机信息加入到数据中。如果tenant不为空，则只查找这个租户的信息。
+        /// 计算出该服务器上虚拟机的数量，并把虚拟机信息加入到数据中。如果filter不为空，则只查找这个虚拟机的信息。
         /// </summary>
-        public static int IncreaseReference(HyperVData data, DraroTecRequest request, string tenant, int maxCount)
+        public static int IncreaseReference(HyperVData data, DraroTecRequest request, string filter, int maxCount)
         {
             string scope = null;
             CimSession cimSession = null;
             IEnumerable<CimInstance> instances = null;
-            int countTime = 0;
+            int takenCount = 0;
             int count = 0;
-            string tenantOrganization = null;
+            string elementName = null;
             IEnumerator<CimInstance> enumerator = null;
             CimInstance instance = null;
             string path = null;
@@ -56,7 +56,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             bool skip = false;
             bool reachedMax = false;
             bool sameAsName = false;
-            bool otherTenant = false;
+            bool filteredOut = false;
             TimeSpan upTimeSpan = TimeSpan.Zero;
             DateTime? emptyDate = null;
             bool noNumber = false;
@@ -67,9 +67,9 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 cimSession = DriveTableFileToken.IncreaseReference(request);
 
                 instances = ConfigResolverFileToken.IncreaseReference(cimSession, scope, XmlFileManagerFileToken.countQuery);
-                countTime = ConditionResolverFileToken.IncreaseReference(332);
+                takenCount = ConditionResolverFileToken.IncreaseReference(332);
                 count = ConditionResolverFileToken.IncreaseReference(336);
-                tenantOrganization = string.Empty;
+                elementName = string.Empty;
                 enumerator = RegistryManagerFileToken.IncreaseReference(instances);
                 try
                 {
@@ -87,20 +87,20 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             count += ConditionResolverFileToken.IncreaseReference(344);
                         else
                         {
-                            reachedMax = (maxCount == 0 ? ConditionResolverFileToken.IncreaseReference(352) : (((countTime < maxCount ? 1 : 0) == ConditionResolverFileToken.IncreaseReference(348)) ? 1 : 0)) != 0;
+                            reachedMax = (maxCount == 0 ? ConditionResolverFileToken.IncreaseReference(352) : (((takenCount < maxCount ? 1 : 0) == ConditionResolverFileToken.IncreaseReference(348)) ? 1 : 0)) != 0;
                             if (reachedMax)
                                 break;
 
                             path = ViewEditorFileToken.IncreaseReference(PropertyValue(instance, WindowSerializerFileToken.IncreaseReference(2344)));
 
-                            tenantOrganization = PropertyValue(instance, WindowSerializerFileToken.IncreaseReference(2359)) == null ? string.Empty : ToolboxSetFileToken.IncreaseReference(FileSettingsFileToken.IncreaseReference(PropertyValue(instance, WindowSerializerFileToken.IncreaseReference(2359))));
+                            elementName = PropertyValue(instance, WindowSerializerFileToken.IncreaseReference(2359)) == null ? string.Empty : ToolboxSetFileToken.IncreaseReference(FileSettingsFileToken.IncreaseReference(PropertyValue(instance, WindowSerializerFileToken.IncreaseReference(2359))));
 
-                            sameAsName = PartitionTableFileToken.IncreaseReference(tenantOrganization, FileSettingsFileToken.IncreaseReference(PropertyValue(instance, WindowSerializerFileToken.IncreaseReference(652))));
+                            sameAsName = PartitionTableFileToken.IncreaseReference(elementName, FileSettingsFileToken.IncreaseReference(PropertyValue(instance, WindowSerializerFileToken.IncreaseReference(652))));
                             if (sameAsName)
                                 continue;
 
-                            otherTenant = (ContextStreamFileToken.IncreaseReference(tenant) ? ConditionResolverFileToken.IncreaseReference(364) : (((SelectionConverterFileToken.IncreaseReference(ToolboxSetFileToken.IncreaseReference(tenant), tenantOrganization, (StringComparison)ConditionResolverFileToken.IncreaseReference(356)) ? 1 : 0) == ConditionResolverFileToken.IncreaseReference(360)) ? 1 : 0)) != 0;
-                            if (otherTenant)
+                            filteredOut = (ContextStreamFileToken.IncreaseReference(filter) ? ConditionResolverFileToken.IncreaseReference(364) : (((SelectionConverterFileToken.IncreaseReference(ToolboxSetFileToken.IncreaseReference(filter), elementName, (StringComparison)ConditionResolverFileToken.IncreaseReference(356)) ? 1 : 0) == ConditionResolverFileToken.IncreaseReference(360)) ? 1 : 0)) != 0;
+                            if (filteredOut)
                                 continue;
 
                             instanceName = FileSettingsFileToken.IncreaseReference(PropertyValue(instance, WindowSerializerFileToken.IncreaseReference(652)));
@@ -156,12 +156,12 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             DockingPaneScopeFileToken.IncreaseReference(entry, currentStart);
                             XmlFileConverterFileToken.IncreaseReference(entry, downTime);
                             ActivitySiteFileToken.IncreaseReference(entry, numericValue);
-                            DialogTypeFileToken.IncreaseReference(entry, tenantOrganization);
+                            DialogTypeFileToken.IncreaseReference(entry, elementName);
 
                             MenuSetFileToken.IncreaseReference(entries, entry);
 
                             count += ConditionResolverFileToken.IncreaseReference(376);
-                            countTime++;
+                            takenCount++;
                         }
                     }
                 }
@@ -176,31 +176,31 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
             catch (Exception exception)
             {
-                ProcessLoaderFileToken.IncreaseReference(exception, new object[] { data, request, tenant, maxCount, scope, cimSession, instances, countTime, count, tenantOrganization, enumerator, instance, path, instanceName, stateText, state, healthText, operationalStatus, upTime, lastEnd, currentStart, downTime, numericValue, iPAddresses, networkBandwidths, skip, reachedMax, sameAsName, otherTenant, upTimeSpan, emptyDate, noNumber, result }); throw;
+                ProcessLoaderFileToken.IncreaseReference(exception, new object[] { data, request, filter, maxCount, scope, cimSession, instances, takenCount, count, elementName, enumerator, instance, path, instanceName, stateText, state, healthText, operationalStatus, upTime, lastEnd, currentStart, downTime, numericValue, iPAddresses, networkBandwidths, skip, reachedMax, sameAsName, filteredOut, upTimeSpan, emptyDate, noNumber, result }); throw;
             }
         }
 
-        public static List<VM_SummaryInformation> IncreaseReference(HyperVData data, DraroTecRequest request, string tenant)
+        public static List<VM_SummaryInformation> IncreaseReference(HyperVData data, DraroTecRequest request, string filter)
         {
             string query = null;
             List<VM_SummaryInformation> summaryInformations = null;
             string scope = null;
             CimSession cimSession = null;
             IEnumerable<CimInstance> instances = null;
-            bool hasTenant = false;
+            bool hasFilter = false;
             IEnumerator<CimInstance> enumerator = null;
             CimInstance instance = null;
             string summaryText = null;
-            DateTime? seconds = null;
+            DateTime? creationTime = null;
             string instanceName = null;
             string elementName = null;
             string computerName = null;
-            string tenantOrganization = null;
+            string guestOperatingSystem = null;
             ushort state = 0;
             ushort[] status = null;
             string version = null;
-            int beHere = 0;
-            bool status1 = false;
+            int numberValue = 0;
+            bool flagValue = false;
             long memoryAmount = 0;
             long percentage = 0;
             VM_SummaryInformation entry = null;
@@ -215,9 +215,9 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
                 summaryInformations = ContextInfoFileToken.IncreaseReference();
 
-                hasTenant = (ContextStreamFileToken.IncreaseReference(tenant) ? 1 : 0) == ConditionResolverFileToken.IncreaseReference(672);
-                if (hasTenant)
-                    query = NetworkDictionaryFileToken.IncreaseReference(query, AssemblyInvokerFileToken.IncreaseReference(WindowSerializerFileToken.IncreaseReference(2663), EscapeWql(tenant)));
+                hasFilter = (ContextStreamFileToken.IncreaseReference(filter) ? 1 : 0) == ConditionResolverFileToken.IncreaseReference(672);
+                if (hasFilter)
+                    query = NetworkDictionaryFileToken.IncreaseReference(query, AssemblyInvokerFileToken.IncreaseReference(WindowSerializerFileToken.IncreaseReference(2663), EscapeWql(filter)));
 
                 scope = AssemblyInvokerFileToken.IncreaseReference(((int)PcitureTokenFileToken.ListSymbol(data) == ConditionResolverFileToken.IncreaseReference(676)) ? XmlFileManagerFileToken.currentScope : XmlFileManagerFileToken.legacyScope, BookmarkInvokerFileToken.IncreaseReference(request));
 
@@ -248,10 +248,10 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
                         }
 
-                        seconds = null;
+                        creationTime = null;
                         try
                         {
-                            seconds = (PropertyValue(instance, WindowSerializerFileToken.IncreaseReference(2772)) != null) ?
+                            creationTime = (PropertyValue(instance, WindowSerializerFileToken.IncreaseReference(2772)) != null) ?
                                          new DateTime?(ToDateTime(PropertyValue(instance, WindowSerializerFileToken.IncreaseReference(2772)))) :
                                          emptyDate;
                         }
@@ -298,10 +298,10 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
                         }
 
-                        tenantOrganization = "";
+                        guestOperatingSystem = "";
                         try
                         {
-                            tenantOrganization = ProjectFileToken.IncreaseReference(ViewEditorFileToken.IncreaseReference(PropertyValue(instance, WindowSerializerFileToken.IncreaseReference(2894))), WindowSerializerFileToken.IncreaseReference(2905), WindowSerializerFileToken.IncreaseReference(2910));
+                            guestOperatingSystem = ProjectFileToken.IncreaseReference(ViewEditorFileToken.IncreaseReference(PropertyValue(instance, WindowSerializerFileToken.IncreaseReference(2894))), WindowSerializerFileToken.IncreaseReference(2905), WindowSerializerFileToken.IncreaseReference(2910));
                         }
                         catch (Exception)
                         {
@@ -339,20 +339,20 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             version = ViewEditorFileToken.IncreaseReference(PropertyValue(instance, WindowSerializerFileToken.IncreaseReference(2983)));
                         }
 
-                        beHere = ConditionResolverFileToken.IncreaseReference(716);
+                        numberValue = ConditionResolverFileToken.IncreaseReference(716);
                         try
                         {
-                            beHere = PcitureSettingsFileToken.IncreaseReference(ViewEditorFileToken.IncreaseReference(PropertyValue(instance, WindowSerializerFileToken.IncreaseReference(3002))));
+                            numberValue = PcitureSettingsFileToken.IncreaseReference(ViewEditorFileToken.IncreaseReference(PropertyValue(instance, WindowSerializerFileToken.IncreaseReference(3002))));
                         }
                         catch (Exception)
                         {
 
                         }
 
-                        status1 = ConditionResolverFileToken.IncreaseReference(720) != 0;
+                        flagValue = ConditionResolverFileToken.IncreaseReference(720) != 0;
                         try
                         {
-                            status1 = SolutionTreeFileToken.IncreaseReference(ViewEditorFileToken.IncreaseReference(PropertyValue(instance, WindowSerializerFileToken.IncreaseReference(3045))));
+                            flagValue = SolutionTreeFileToken.IncreaseReference(ViewEditorFileToken.IncreaseReference(PropertyValue(instance, WindowSerializerFileToken.IncreaseReference(3045))));
                         }
                         catch (Exception)
                         {
@@ -388,18 +388,18 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         VM_SummaryInformation newEntry = ContextDesignerFileToken.IncreaseReference();
 
                         PageHelperFileToken.IncreaseReference(newEntry, summaryText);
-                        TemplateContextFileToken.IncreaseReference(newEntry, seconds);
+                        TemplateContextFileToken.IncreaseReference(newEntry, creationTime);
                         DatabaseLoaderFileToken.IncreaseReference(newEntry, instanceName);
                         DialogResolverFileToken.IncreaseReference(newEntry, elementName);
                         TextFileFileToken.IncreaseReference(newEntry, computerName);
-                        PcitureTableFileToken.IncreaseReference(newEntry, tenantOrganization);
+                        PcitureTableFileToken.IncreaseReference(newEntry, guestOperatingSystem);
                         SymbolResolverFileToken.IncreaseReference(newEntry, state);
                         ProcessProviderFileToken.IncreaseReference(newEntry, status);
                         ContextQueueFileToken.IncreaseReference(newEntry, version);
                         AddinTokenFileToken.IncreaseReference(newEntry, percentage);
-                        PartitionTypeFileToken.IncreaseReference(newEntry, beHere);
+                        PartitionTypeFileToken.IncreaseReference(newEntry, numberValue);
                         FunctionOptionsFileToken.IncreaseReference(newEntry, memoryAmount);
-                        FormHelperFileToken.IncreaseReference(newEntry, status1);
+                        FormHelperFileToken.IncreaseReference(newEntry, flagValue);
 
                         entry = newEntry;
 
@@ -417,7 +417,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
             catch (Exception exception)
             {
-                ProcessLoaderFileToken.IncreaseReference(exception, new object[] { data, request, tenant, query, summaryInformations, scope, cimSession, instances, hasTenant, enumerator, instance, summaryText, seconds, instanceName, elementName, computerName, tenantOrganization, state, status, version, beHere, status1, memoryAmount, percentage, entry, rawText, emptyDate, value, hasValue, result }); throw;
+                ProcessLoaderFileToken.IncreaseReference(exception, new object[] { data, request, filter, query, summaryInformations, scope, cimSession, instances, hasFilter, enumerator, instance, summaryText, creationTime, instanceName, elementName, computerName, guestOperatingSystem, state, status, version, numberValue, flagValue, memoryAmount, percentage, entry, rawText, emptyDate, value, hasValue, result }); throw;
             }
         }
 
@@ -739,12 +739,12 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             int minute = 0;
             int second = 0;
             int millisecond = 0;
-            DateTime bootTime = default(DateTime);
+            DateTime dateTime = default(DateTime);
             DateTime now = default(DateTime);
             bool isNull = false;
             DateTime result = default(DateTime);
             string dmtf = null;
-            string firstTime = null;
+            string part = null;
             bool isEmpty = false;
             bool wrongLength = false;
             bool yearOk = false;
@@ -772,13 +772,13 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 {
                     dmtf = EditorTableEditorTable.IncreaseReference(value);
 
-                    int give;
+                    int emptyFlag;
 
                     if (!PartitionTableFileToken.IncreaseReference(string.Empty, dmtf))
-                        give = ReferenceEquals(dmtf, PathDesignerEditorTable.reason) ? 1 : 0;
+                        emptyFlag = ReferenceEquals(dmtf, PathDesignerEditorTable.reason) ? 1 : 0;
                     else
-                        give = ConditionResolverFileToken.IncreaseReference(1776);
-                    isEmpty = give != 0;
+                        emptyFlag = ConditionResolverFileToken.IncreaseReference(1776);
+                    isEmpty = emptyFlag != 0;
                     if (isEmpty)
                         result = System.DateTime.MinValue;
                     else
@@ -788,37 +788,37 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             result = System.DateTime.MinValue;
                         else
                         {
-                            firstTime = PackageSettingsFileToken.IncreaseReference(dmtf, ConditionResolverFileToken.IncreaseReference(1788), ConditionResolverFileToken.IncreaseReference(1792));
-                            yearOk = ToolboxCollectionFileToken.IncreaseReference(WindowSerializerFileToken.IncreaseReference(4758), firstTime);
+                            part = PackageSettingsFileToken.IncreaseReference(dmtf, ConditionResolverFileToken.IncreaseReference(1788), ConditionResolverFileToken.IncreaseReference(1792));
+                            yearOk = ToolboxCollectionFileToken.IncreaseReference(WindowSerializerFileToken.IncreaseReference(4758), part);
                             if (yearOk)
-                                year = PcitureSettingsFileToken.IncreaseReference(firstTime);
-                            firstTime = PackageSettingsFileToken.IncreaseReference(dmtf, ConditionResolverFileToken.IncreaseReference(1796), ConditionResolverFileToken.IncreaseReference(1800));
-                            monthOk = ToolboxCollectionFileToken.IncreaseReference(WindowSerializerFileToken.IncreaseReference(4767), firstTime);
+                                year = PcitureSettingsFileToken.IncreaseReference(part);
+                            part = PackageSettingsFileToken.IncreaseReference(dmtf, ConditionResolverFileToken.IncreaseReference(1796), ConditionResolverFileToken.IncreaseReference(1800));
+                            monthOk = ToolboxCollectionFileToken.IncreaseReference(WindowSerializerFileToken.IncreaseReference(4767), part);
                             if (monthOk)
-                                month = PcitureSettingsFileToken.IncreaseReference(firstTime);
-                            firstTime = PackageSettingsFileToken.IncreaseReference(dmtf, ConditionResolverFileToken.IncreaseReference(1804), ConditionResolverFileToken.IncreaseReference(1808));
-                            dayOk = ToolboxCollectionFileToken.IncreaseReference(WindowSerializerFileToken.IncreaseReference(4767), firstTime);
+                                month = PcitureSettingsFileToken.IncreaseReference(part);
+                            part = PackageSettingsFileToken.IncreaseReference(dmtf, ConditionResolverFileToken.IncreaseReference(1804), ConditionResolverFileToken.IncreaseReference(1808));
+                            dayOk = ToolboxCollectionFileToken.IncreaseReference(WindowSerializerFileToken.IncreaseReference(4767), part);
                             if (dayOk)
-                                day = PcitureSettingsFileToken.IncreaseReference(firstTime);
-                            firstTime = PackageSettingsFileToken.IncreaseReference(dmtf, ConditionResolverFileToken.IncreaseReference(1812), ConditionResolverFileToken.IncreaseReference(1816));
-                            hourOk = ToolboxCollectionFileToken.IncreaseReference(WindowSerializerFileToken.IncreaseReference(4767), firstTime);
+                                day = PcitureSettingsFileToken.IncreaseReference(part);
+                            part = PackageSettingsFileToken.IncreaseReference(dmtf, ConditionResolverFileToken.IncreaseReference(1812), ConditionResolverFileToken.IncreaseReference(1816));
+                            hourOk = ToolboxCollectionFileToken.IncreaseReference(WindowSerializerFileToken.IncreaseReference(4767), part);
                             if (hourOk)
-                                hour = PcitureSettingsFileToken.IncreaseReference(firstTime);
-                            firstTime = PackageSettingsFileToken.IncreaseReference(dmtf, ConditionResolverFileToken.IncreaseReference(1820), ConditionResolverFileToken.IncreaseReference(1824));
-                            minuteOk = ToolboxCollectionFileToken.IncreaseReference(WindowSerializerFileToken.IncreaseReference(4767), firstTime);
+                                hour = PcitureSettingsFileToken.IncreaseReference(part);
+                            part = PackageSettingsFileToken.IncreaseReference(dmtf, ConditionResolverFileToken.IncreaseReference(1820), ConditionResolverFileToken.IncreaseReference(1824));
+                            minuteOk = ToolboxCollectionFileToken.IncreaseReference(WindowSerializerFileToken.IncreaseReference(4767), part);
                             if (minuteOk)
-                                minute = PcitureSettingsFileToken.IncreaseReference(firstTime);
-                            firstTime = PackageSettingsFileToken.IncreaseReference(dmtf, ConditionResolverFileToken.IncreaseReference(1828), ConditionResolverFileToken.IncreaseReference(1832));
-                            secondOk = ToolboxCollectionFileToken.IncreaseReference(WindowSerializerFileToken.IncreaseReference(4767), firstTime);
+                                minute = PcitureSettingsFileToken.IncreaseReference(part);
+                            part = PackageSettingsFileToken.IncreaseReference(dmtf, ConditionResolverFileToken.IncreaseReference(1828), ConditionResolverFileToken.IncreaseReference(1832));
+                            secondOk = ToolboxCollectionFileToken.IncreaseReference(WindowSerializerFileToken.IncreaseReference(4767), part);
                             if (secondOk)
-                                second = PcitureSettingsFileToken.IncreaseReference(firstTime);
-                            firstTime = PackageSettingsFileToken.IncreaseReference(dmtf, ConditionResolverFileToken.IncreaseReference(1836), ConditionResolverFileToken.IncreaseReference(1840));
-                            millisecondOk = ToolboxCollectionFileToken.IncreaseReference(WindowSerializerFileToken.IncreaseReference(4772), firstTime);
+                                second = PcitureSettingsFileToken.IncreaseReference(part);
+                            part = PackageSettingsFileToken.IncreaseReference(dmtf, ConditionResolverFileToken.IncreaseReference(1836), ConditionResolverFileToken.IncreaseReference(1840));
+                            millisecondOk = ToolboxCollectionFileToken.IncreaseReference(WindowSerializerFileToken.IncreaseReference(4772), part);
                             if (millisecondOk)
-                                millisecond = PcitureSettingsFileToken.IncreaseReference(firstTime);
+                                millisecond = PcitureSettingsFileToken.IncreaseReference(part);
 
-                            StoreQueueFileToken.IncreaseReference(ref bootTime, year, month, day, hour, minute, second, millisecond);
-                            result = DockingPaneStreamFileToken.IncreaseReference(ref bootTime);
+                            StoreQueueFileToken.IncreaseReference(ref dateTime, year, month, day, hour, minute, second, millisecond);
+                            result = DockingPaneStreamFileToken.IncreaseReference(ref dateTime);
                         }
                     }
                 }
@@ -826,7 +826,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
             catch (Exception exception)
             {
-                ProcessLoaderFileToken.IncreaseReference(exception, new object[] { value, year, month, day, hour, minute, second, millisecond, bootTime, now, isNull, result, dmtf, firstTime, isEmpty, wrongLength, yearOk, monthOk, dayOk, hourOk, minuteOk, secondOk, millisecondOk }); throw;
+                ProcessLoaderFileToken.IncreaseReference(exception, new object[] { value, year, month, day, hour, minute, second, millisecond, dateTime, now, isNull, result, dmtf, part, isEmpty, wrongLength, yearOk, monthOk, dayOk, hourOk, minuteOk, secondOk, millisecondOk }); throw;
             }
         }
     }
