@@ -6,10 +6,10 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 	{
         internal Dictionary<String, String> info;
         internal Exception error;
-        internal PartitionDictionaryFileToken(Dictionary<String, String> info, Exception advance)
+        internal PartitionDictionaryFileToken(Dictionary<String, String> info, Exception exception)
         {
             this.info = info;
-            error = advance;
+            error = exception;
         }
         public Dictionary<String, String> Credentials
         {
