@@ -206,9 +206,9 @@ internal partial class HyperVManager
                 string vmName = "";
                 try
                 {
-                    string huid = hyperVCimInstance.CimInstanceProperties[ictxb.ygxks(33622)].Value == null ? string.Empty : hyperVCimInstance.CimInstanceProperties[ictxb.ygxks(33622)].Value.ToString().Trim();
-                    huid = huid.Replace(ictxb.ygxks(33627), "");
-                    vmName = huid.Split('\\', StringSplitOptions.None)[0];
+                    string vmId = hyperVCimInstance.CimInstanceProperties[ictxb.ygxks(33622)].Value == null ? string.Empty : hyperVCimInstance.CimInstanceProperties[ictxb.ygxks(33622)].Value.ToString().Trim();
+                    vmId = vmId.Replace(ictxb.ygxks(33627), "");
+                    vmName = vmId.Split('\\', StringSplitOptions.None)[0];
                 }
                 catch
                 {
@@ -501,9 +501,9 @@ internal partial class HyperVManager
                         string vmName = "";
                         try
                         {
-                            string huid = hyperVCimInstance[ictxb.ygxks(45900)] == null ? string.Empty : hyperVCimInstance[ictxb.ygxks(45900)].ToString().Trim();
-                            huid = huid.Replace(ictxb.ygxks(45233), "");
-                            vmName = huid.Split('\\', StringSplitOptions.None)[0];
+                            string vmId = hyperVCimInstance[ictxb.ygxks(45900)] == null ? string.Empty : hyperVCimInstance[ictxb.ygxks(45900)].ToString().Trim();
+                            vmId = vmId.Replace(ictxb.ygxks(45233), "");
+                            vmName = vmId.Split('\\', StringSplitOptions.None)[0];
                         }
                         catch
                         {
