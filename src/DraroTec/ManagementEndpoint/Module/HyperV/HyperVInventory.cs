@@ -337,7 +337,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         {
             error = "";
             string query = SummaryQuery;
-            List<VM_SummaryInformation> tempGuests = new List<VM_SummaryInformation>();
+            List<VM_SummaryInformation> summaries = new List<VM_SummaryInformation>();
             try
             {
                 if (!string.IsNullOrWhiteSpace(vmName))
@@ -522,7 +522,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         summary.NodeHealthState = healthState;
                         summary.NodeMemory = memory;
                         summary.NodePowerManaged = powerManaged;
-                        tempGuests.Add(summary);
+                        summaries.Add(summary);
 
                     }
                 }
@@ -531,7 +531,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 error = $"{flkeo.yyywr(15778)}{ex}";
             }
-            return tempGuests;
+            return summaries;
         }
 
         /// <summary>
@@ -548,7 +548,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
 
             error = "";
-            List<VM_SummaryInformation> tempGuests = new List<VM_SummaryInformation>();
+            List<VM_SummaryInformation> summaries = new List<VM_SummaryInformation>();
             try
             {
                 var scope = Main.GetWMIScope(request, hyperVData.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? NamespaceV2 : NamespaceV1);
@@ -679,14 +679,14 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 // on the success path.
                 inParams.Dispose();
                 outParams.Dispose();
-                tempGuests.Add(summary);
+                summaries.Add(summary);
             }
             catch (Exception ex)
             {
                 error = $"{flkeo.yyywr(1470)}{ex}";
             }
 
-            return tempGuests;
+            return summaries;
         }
 
 
@@ -705,7 +705,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
             error = "";
             string queryText = SummaryQuery;
-            List<VM_SummaryInformation> tempGuests = new List<VM_SummaryInformation>();
+            List<VM_SummaryInformation> summaries = new List<VM_SummaryInformation>();
             try
             {
                 if (!string.IsNullOrWhiteSpace(vmName))
@@ -879,7 +879,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             summary.NodeHealthState = healthState;
                             summary.NodeMemory = memory;
                             summary.NodePowerManaged = powerManaged;
-                            tempGuests.Add(summary);
+                            summaries.Add(summary);
 
                         }
 
@@ -910,7 +910,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
             }
 
-            return tempGuests;
+            return summaries;
         }
 
         /// <summary>
