@@ -35,8 +35,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
             else
             {
-                int count = GetInstanceEntriesCim(hyperVData, request, hostFilter, maxCount);
-                return count;
+                return GetInstanceEntriesCim(hyperVData, request, hostFilter, maxCount);
             }
         }
 
@@ -324,8 +323,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
             else
             {
-                List<VM_SummaryInformation> summaries = GetSummaryInformationCim(hyperVData, request, vmName, out error);
-                return summaries;
+                return GetSummaryInformationCim(hyperVData, request, vmName, out error);
             }
         }
 
@@ -339,7 +337,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         {
             error = "";
             string query = SummaryQuery;
-            List<VM_SummaryInformation> tempGuests = new List<VM_SummaryInformation>();
+            List<VM_SummaryInformation> summaries = new List<VM_SummaryInformation>();
             try
             {
                 if (!string.IsNullOrWhiteSpace(vmName))
@@ -501,7 +499,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             // (100 - buffer) percent using integer division. For example, with
                             // memory 4096 and buffer 20, the result is 4096 * 80 / 100 = 3276. A
                             // negative buffer gives more than memory.
-                            if (availableBuffer != 2147483647)
+                            if (availableBuffer != Int32.MaxValue)
                             {
                                 percentUsed = memory * (100 - availableBuffer) / 100;
                             }
@@ -524,7 +522,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         summary.NodeHealthState = healthState;
                         summary.NodeMemory = memory;
                         summary.NodePowerManaged = powerManaged;
-                        tempGuests.Add(summary);
+                        summaries.Add(summary);
 
                     }
                 }
@@ -533,7 +531,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 error = $"{flkeo.yyywr(15778)}{ex}";
             }
-            return tempGuests;
+            return summaries;
         }
 
         /// <summary>
@@ -550,7 +548,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
 
             error = "";
-            List<VM_SummaryInformation> tempGuests = new List<VM_SummaryInformation>();
+            List<VM_SummaryInformation> summaries = new List<VM_SummaryInformation>();
             try
             {
                 var scope = Main.GetWMIScope(request, hyperVData.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? NamespaceV2 : NamespaceV1);
@@ -630,7 +628,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                     // This uses the same Int32.MaxValue rule and formula as the
                                     // CIM path; for example, memory 2048 with buffer 50 gives
                                     // 1024.
-                                    if (availableBuffer != 2147483647)
+                                    if (availableBuffer != Int32.MaxValue)
                                     {
                                         percentUsed = memory * (100 - availableBuffer) / 100;
                                     }
@@ -681,14 +679,14 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 // on the success path.
                 inParams.Dispose();
                 outParams.Dispose();
-                tempGuests.Add(summary);
+                summaries.Add(summary);
             }
             catch (Exception ex)
             {
                 error = $"{flkeo.yyywr(1470)}{ex}";
             }
 
-            return tempGuests;
+            return summaries;
         }
 
 
@@ -707,7 +705,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
             error = "";
             string queryText = SummaryQuery;
-            List<VM_SummaryInformation> tempGuests = new List<VM_SummaryInformation>();
+            List<VM_SummaryInformation> summaries = new List<VM_SummaryInformation>();
             try
             {
                 if (!string.IsNullOrWhiteSpace(vmName))
@@ -858,7 +856,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                 // As on the CIM path, the buffer is read with ToInt32, and
                                 // Int32.MaxValue leaves percentUsed at 0.
                                 long availableBuffer = Convert.ToInt32(item[flkeo.yyywr(849)]?.ToString() ?? "");
-                                if (availableBuffer != 2147483647)
+                                if (availableBuffer != Int32.MaxValue)
                                 {
                                     percentUsed = memory * (100 - availableBuffer) / 100;
                                 }
@@ -881,7 +879,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             summary.NodeHealthState = healthState;
                             summary.NodeMemory = memory;
                             summary.NodePowerManaged = powerManaged;
-                            tempGuests.Add(summary);
+                            summaries.Add(summary);
 
                         }
 
@@ -912,7 +910,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
             }
 
-            return tempGuests;
+            return summaries;
         }
 
         /// <summary>
@@ -948,8 +946,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
             else
             {
-                List<VM_NetworkInformation> networks = GetNetworkInformationCim(hyperVData, request, excludedMachine);
-                return networks;
+                return GetNetworkInformationCim(hyperVData, request, excludedMachine);
             }
         }
 
@@ -1354,7 +1351,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                     // this row, so it relies on a value set elsewhere before this
                                     // method runs.
                                     long availableBuffer = summary.AvailableMemoryBuffer;
-                                    if (availableBuffer != 2147483647)
+                                    if (availableBuffer != Int32.MaxValue)
                                     {
                                         memoryPressure = availableBuffer >= 0 ? availableBuffer > 80 ? flkeo.yyywr(258) : flkeo.yyywr(262) : flkeo.yyywr(382);
                                     }
@@ -1482,7 +1479,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             else if (summary != null)
                             {
                                 long availableBuffer = summary.AvailableMemoryBuffer;
-                                if (availableBuffer != 2147483647)
+                                if (availableBuffer != Int32.MaxValue)
                                 {
                                     memoryPressure = availableBuffer >= 0 ? availableBuffer > 80 ? flkeo.yyywr(3588) : flkeo.yyywr(3704) : flkeo.yyywr(3696);
                                 }

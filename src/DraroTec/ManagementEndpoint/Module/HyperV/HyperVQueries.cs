@@ -11,8 +11,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 return GetVM_Instances_CIM(Data, Request, vmname, maxCount);
             }
-            int count = GetVM_Instances_MI(Data, Request, vmname, maxCount);
-            return count;
+            return GetVM_Instances_MI(Data, Request, vmname, maxCount);
         }
 
         public static int GetVM_Instances_CIM(HyperVData Data, DraroTecRequest Request, string vmname, int maxCount)
@@ -167,8 +166,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
             else
             {
-                System.Collections.Generic.List<VM_SummaryInformation> ret = GetVM_SummaryInformation_MI(Data, Request, vmname, out last_error);
-                return ret;
+                return GetVM_SummaryInformation_MI(Data, Request, vmname, out last_error);
             }
         }
 
@@ -285,7 +283,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     try
                     {
                         long DemandPercent = int.Parse(MO.CimInstanceProperties[StringTable.Get(16048)].Value?.ToString() ?? "");
-                        if (DemandPercent != 2147483647L)
+                        if (DemandPercent != int.MaxValue)
                         {
                             VM_Demand = (VM_MemoryUsed * (100L - DemandPercent)) / 100L;
                         }
@@ -396,7 +394,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                 {
                                     long used = long.Parse(element[StringTable.Get(13906)]?.ToString() ?? "");
                                     long percent = long.Parse(element[StringTable.Get(2307)]?.ToString() ?? "");
-                                    if (percent != 2147483647L)
+                                    if (percent != int.MaxValue)
                                     {
                                         demand = used * (100L - percent) / 100L;
                                     }
@@ -579,7 +577,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             try
                             {
                                 long DemandPercent = int.Parse(MO["PercentageMemoryDemand"]?.ToString() ?? "");
-                                if (DemandPercent != 2147483647L)
+                                if (DemandPercent != int.MaxValue)
                                 {
                                     VM_Demand = (VM_MemoryUsed * (100L - DemandPercent)) / 100L;
                                 }
@@ -637,8 +635,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 return GetVM_NetworkInformation_CIM(Data, Request, vmname);
             }
-            System.Collections.Generic.List<VM_NetworkInformation> ret = GetVM_NetworkInformation_MI(Data, Request, vmname);
-            return ret;
+            return GetVM_NetworkInformation_MI(Data, Request, vmname);
         }
 
         public static System.Collections.Generic.List<VM_NetworkInformation> GetVM_NetworkInformation_MI(HyperVData Data, DraroTecRequest Request, string vmname)
@@ -876,11 +873,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             continue;
                         }
 
-                        var Enhkp = 0L;
+                        var TransportType = 0L;
                         try
                         {
-                            Enhkp = long.Parse(MO["EnhancedSessionTransportType"] == null ? string.Empty : MO["EnhancedSessionTransportType"].ToString().Trim());
-                            vmo.Set_EnhancedSessionTransportType(Enhkp);
+                            TransportType = long.Parse(MO["EnhancedSessionTransportType"] == null ? string.Empty : MO["EnhancedSessionTransportType"].ToString().Trim());
+                            vmo.Set_EnhancedSessionTransportType(TransportType);
                         }
                         catch
                         {
@@ -919,33 +916,33 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
                         try
                         {
-                            string Qs = "";
+                            string HeartbeatText = "";
                             if (HBEn == true)
                             {
                                 var Value = int.Parse(MO["IntegrationServicesEnabledState"]?.ToString() ?? "") == 2;
                                 if (Value == true)
                                 {
-                                    Qs = "Heartbeat is up";
+                                    HeartbeatText = "Heartbeat is up";
                                 }
                                 else if (vmo != null)
                                 {
                                     var Value2 = vmo.Get_Memory_PercentageUptime();
-                                    if (Value2 != 2147483647)
+                                    if (Value2 != int.MaxValue)
                                     {
                                         if (Value2 >= 0)
                                         {
                                             if (Value2 > 80)
                                             {
-                                                Qs = "Heartbeat high risk";
+                                                HeartbeatText = "Heartbeat high risk";
                                             }
                                             else
                                             {
-                                                Qs = "Heartbeat is down";
+                                                HeartbeatText = "Heartbeat is down";
                                             }
                                         }
                                         else
                                         {
-                                            Qs = "Unknown";
+                                            HeartbeatText = "Unknown";
                                         }
                                     }
                                 }
@@ -956,12 +953,12 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                 {
                                     if (vmo.Get_Memory_MatchingHistorical())
                                     {
-                                        Qs = "Heartbeat is not available";
+                                        HeartbeatText = "Heartbeat is not available";
                                     }
                                 }
                             }
 
-                            vmo.Set_Heartbeat(Qs);
+                            vmo.Set_Heartbeat(HeartbeatText);
                         }
                         catch (System.Exception)
                         {
@@ -999,11 +996,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     }
                     catch { continue; }
 
-                    var State = 0L;
+                    var TransportType = 0L;
                     try
                     {
-                        State = long.Parse(MO.CimInstanceProperties["EnhancedSessionTransportType"].Value == null ? string.Empty : MO.CimInstanceProperties["EnhancedSessionTransportType"].Value.ToString().Trim());
-                        vmo.Set_EnhancedSessionTransportType(State);
+                        TransportType = long.Parse(MO.CimInstanceProperties["EnhancedSessionTransportType"].Value == null ? string.Empty : MO.CimInstanceProperties["EnhancedSessionTransportType"].Value.ToString().Trim());
+                        vmo.Set_EnhancedSessionTransportType(TransportType);
                     }
                     catch { }
 
@@ -1033,33 +1030,33 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
                     try
                     {
-                        string Qs = "";
+                        string HeartbeatText = "";
                         if (HBEn == true)
                         {
                             var Value = int.Parse(MO.CimInstanceProperties["IntegrationServicesEnabledState"].Value == null ? string.Empty : MO.CimInstanceProperties["IntegrationServicesEnabledState"].Value.ToString().Trim()) == 2;
                             if (Value == true)
                             {
-                                Qs = "Heartbeat is up";
+                                HeartbeatText = "Heartbeat is up";
                             }
                             else if (vmo != null)
                             {
                                 var Value2 = vmo.Get_Memory_PercentageUptime();
-                                if (Value2 != 2147483647)
+                                if (Value2 != int.MaxValue)
                                 {
                                     if (Value2 >= 0)
                                     {
                                         if (Value2 > 80)
                                         {
-                                            Qs = "Heartbeat high risk";
+                                            HeartbeatText = "Heartbeat high risk";
                                         }
                                         else
                                         {
-                                            Qs = "Heartbeat is down";
+                                            HeartbeatText = "Heartbeat is down";
                                         }
                                     }
                                     else
                                     {
-                                        Qs = "Unknown";
+                                        HeartbeatText = "Unknown";
                                     }
                                 }
                             }
@@ -1070,12 +1067,12 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             {
                                 if (vmo.Get_Memory_MatchingHistorical())
                                 {
-                                    Qs = "Heartbeat is not available";
+                                    HeartbeatText = "Heartbeat is not available";
                                 }
                             }
                         }
 
-                        vmo.Set_Heartbeat(Qs);
+                        vmo.Set_Heartbeat(HeartbeatText);
                     }
                     catch (System.Exception)
                     {
@@ -1241,8 +1238,8 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         {
             if (CytaTro.Utils.Indentity.IsAdministrator == false) { throw new UnauthorizedAccessException(); }
 
-            System.Management.ManagementObject host = Hyper_V_Server.Current.GetManagementObject(vmname, MS);
-            System.Management.ManagementObjectCollection related = host.GetRelated(StringTable.Get(914), StringTable.Get(1008), null, null, StringTable.Get(1003), StringTable.Get(991), false, null);
+            System.Management.ManagementObject vm = Hyper_V_Server.Current.GetManagementObject(vmname, MS);
+            System.Management.ManagementObjectCollection related = vm.GetRelated(StringTable.Get(914), StringTable.Get(1008), null, null, StringTable.Get(1003), StringTable.Get(991), false, null);
             System.Management.ManagementObject RetVal = null;
             foreach (System.Management.ManagementObject MO in related)
             {
