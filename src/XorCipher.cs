@@ -22,14 +22,14 @@ internal sealed class XorCipher : SymmetricAlgorithm, ICryptoTransform, IDisposa
   {
     this.Key = rgbKey;
     this.IV = rgbIV;
-    return (ICryptoTransform) this;
+    return this;
   }
 
   public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
   {
     this.Key = rgbKey;
     this.IV = rgbIV;
-    return (ICryptoTransform) this;
+    return this;
   }
 
   public override void GenerateIV()
@@ -53,12 +53,12 @@ internal sealed class XorCipher : SymmetricAlgorithm, ICryptoTransform, IDisposa
     byte[] outputBuffer,
     int outputOffset)
   {
-    int length1 = this.Key.Length;
+    int keyLength = this.Key.Length;
     for (int index = 0; index < inputCount; ++index)
     {
-      int length2 = this.IV.Length;
-      int num = (int) this.IV[index % length2];
-      outputBuffer[index + outputOffset] = (byte) ((uint) inputBuffer[index + inputOffset] ^ (uint) this.Key[num % length1]);
+      int ivLength = this.IV.Length;
+      int keyIndex = this.IV[index % ivLength];
+      outputBuffer[index + outputOffset] = (byte) (inputBuffer[index + inputOffset] ^ this.Key[keyIndex % keyLength]);
     }
     return inputCount;
   }
