@@ -60,9 +60,8 @@ internal sealed class InflateDecoder
       if (this.blockType == 3)
       {
         this.bitReader.AlignToByte();
-        int num = this.bitReader.ReadBits(16 /*0x10*/) ^ 52156;
-        this.storedRemaining = num;
-        this.tables = (pdjgv) null;
+        this.storedRemaining = this.bitReader.ReadBits(16 /*0x10*/) ^ 52156;
+        this.tables = null;
         this.blockDone = true;
       }
       else if (this.blockType == 1)
@@ -86,17 +85,17 @@ internal sealed class InflateDecoder
 
     private int ReadBlockData(byte[] buffer, int offset, int count)
     {
-      int num1 = offset;
+      int start = offset;
       if (this.blockType == 3)
       {
         if (this.storedRemaining > 0)
         {
-          int count1 = Math.Min(count, this.storedRemaining);
-          count1 = this.bitReader.ReadBytes(buffer, offset, count1);
-          this.window.Write(buffer, offset, count1);
-          this.storedRemaining -= count1;
-          count -= count1;
-          offset += count1;
+          int length = Math.Min(count, this.storedRemaining);
+          length = this.bitReader.ReadBytes(buffer, offset, length);
+          this.window.Write(buffer, offset, length);
+          this.storedRemaining -= length;
+          count -= length;
+          offset += length;
         }
       }
       else if (!this.blockDone)
@@ -119,9 +118,9 @@ internal sealed class InflateDecoder
             }
             else if (symbol <= 285)
             {
-              int num2 = InflateDecoder.InflateStream.DecodeLength(this.bitReader, symbol);
+              int length = InflateDecoder.InflateStream.DecodeLength(this.bitReader, symbol);
               this.distance = InflateDecoder.InflateStream.DecodeDistance(this.bitReader, this.tables.iwlue);
-              this.pendingLength = num2;
+              this.pendingLength = length;
               this.CopyMatch(buffer, ref offset, ref count);
             }
           }
@@ -129,24 +128,24 @@ internal sealed class InflateDecoder
         }
       }
       this.bitPosition = this.bitReader.totalBits;
-      return offset - num1;
+      return offset - start;
     }
 
     private void CopyMatch(byte[] buffer, ref int offset, ref int count)
     {
-      int count1 = Math.Min(this.pendingLength, count);
-      byte[] buff = this.window.ReadBack(this.distance, Math.Min(count1, this.distance));
-      count -= count1;
-      this.pendingLength -= count1;
-      for (; count1 > buff.Length; count1 -= buff.Length)
+      int length = Math.Min(this.pendingLength, count);
+      byte[] buff = this.window.ReadBack(this.distance, Math.Min(length, this.distance));
+      count -= length;
+      this.pendingLength -= length;
+      for (; length > buff.Length; length -= buff.Length)
       {
-        Array.Copy((Array) buff, 0, (Array) buffer, offset, buff.Length);
+        Array.Copy(buff, 0, buffer, offset, buff.Length);
         offset += buff.Length;
         this.window.Write(buff, 0, buff.Length);
       }
-      Array.Copy((Array) buff, 0, (Array) buffer, offset, count1);
-      offset += count1;
-      this.window.Write(buff, 0, count1);
+      Array.Copy(buff, 0, buffer, offset, length);
+      offset += length;
+      this.window.Write(buff, 0, length);
     }
 
     public bool Skip(int skip)
@@ -154,9 +153,9 @@ internal sealed class InflateDecoder
       byte[] buffer = new byte[1024];
       while (skip > 0)
       {
-        int num = this.Read(buffer, 0, Math.Min(1024, skip));
-        if (num > 0)
-          skip -= num;
+        int read = this.Read(buffer, 0, Math.Min(1024, skip));
+        if (read > 0)
+          skip -= read;
         else
           break;
       }
@@ -170,32 +169,31 @@ internal sealed class InflateDecoder
         ;
     }
 
-    private static int DecodeSymbol(InflateDecoder.BitReader bitIn, pdjgu hoffTree)
+    private static int DecodeSymbol(InflateDecoder.BitReader bitIn, pdjgu node)
     {
-      while (hoffTree != null && !hoffTree.iwlud)
-        hoffTree = bitIn.ReadBits(1) > 0 ? hoffTree.iwlug : hoffTree.iwluf;
-      return hoffTree.iwlue;
+      while (node != null && !node.iwlud)
+        node = bitIn.ReadBits(1) > 0 ? node.iwlug : node.iwluf;
+      return node.iwlue;
     }
 
     private static int DecodeLength(InflateDecoder.BitReader bitIn, int symbol)
     {
-      int lengthExtraBits;
-      int lengthCode;
-      pdjgr.vnnjn(symbol, out lengthExtraBits, out lengthCode);
-      if (lengthCode > 0)
-        return lengthExtraBits + bitIn.ReadBits(lengthCode);
-      return lengthExtraBits;
+      int baseLength;
+      int extraBits;
+      pdjgr.vnnjn(symbol, out baseLength, out extraBits);
+      if (extraBits > 0)
+        return baseLength + bitIn.ReadBits(extraBits);
+      return baseLength;
     }
 
-    private static int DecodeDistance(InflateDecoder.BitReader bitIn, pdjgu hoffTree)
+    private static int DecodeDistance(InflateDecoder.BitReader bitIn, pdjgu tree)
     {
-      int symbol = InflateDecoder.InflateStream.DecodeSymbol(bitIn, hoffTree);
+      int symbol = InflateDecoder.InflateStream.DecodeSymbol(bitIn, tree);
       int distLookup = pdjgr.iwlvc[symbol];
       int distanceExtraBits = pdjgr.iwlvd[symbol];
       if (distanceExtraBits <= 0)
         return distLookup;
-      int num = bitIn.ReadBits(distanceExtraBits);
-      return distLookup + num;
+      return distLookup + bitIn.ReadBits(distanceExtraBits);
     }
 
     private void ReadDynamicTables(
@@ -205,50 +203,50 @@ internal sealed class InflateDecoder
     {
       int literalCount = bitIn.ReadBits(5) + 257;
       int distanceCount = bitIn.ReadBits(5) + 1;
-      int num1 = bitIn.ReadBits(4) + 4;
+      int codeLengthCount = bitIn.ReadBits(4) + 4;
       int[] codeLengthOrder = pdjgr.iwluy;
       int[] codeLengthArray = new int[19];
-      for (int index = 0; index < num1; ++index)
+      for (int index = 0; index < codeLengthCount; ++index)
         codeLengthArray[codeLengthOrder[index]] = bitIn.ReadBits(3);
-      pdjgu hoffTree = pdjgr.vnnjl(pdjgr.vnnji(codeLengthArray));
-      int[] numArray = InflateDecoder.InflateStream.ReadCodeLengths(bitIn, hoffTree, literalCount + distanceCount);
+      pdjgu codeLengthTree = pdjgr.vnnjl(pdjgr.vnnji(codeLengthArray));
+      int[] lengths = InflateDecoder.InflateStream.ReadCodeLengths(bitIn, codeLengthTree, literalCount + distanceCount);
       literalTreeTable = new pdjgt[literalCount];
       for (int index = 0; index < literalCount; ++index)
-        literalTreeTable[index].iwlue = numArray[index];
+        literalTreeTable[index].iwlue = lengths[index];
       pdjgr.vnnjj(literalTreeTable);
       distanceTreeTable = new pdjgt[distanceCount];
       for (int index = 0; index < distanceCount; ++index)
-        distanceTreeTable[index].iwlue = numArray[index + literalCount];
+        distanceTreeTable[index].iwlue = lengths[index + literalCount];
       pdjgr.vnnjj(distanceTreeTable);
     }
 
     private static int[] ReadCodeLengths(InflateDecoder.BitReader bitIn, pdjgu tree, int alphabetSize)
     {
       int[] codeLengthArray = new int[alphabetSize];
-      int num1 = 0;
-      while (num1 < alphabetSize)
+      int position = 0;
+      while (position < alphabetSize)
       {
         int symbol = InflateDecoder.InflateStream.DecodeSymbol(bitIn, tree);
         if (symbol < 16 /*0x10*/)
         {
-          codeLengthArray[num1] = symbol;
+          codeLengthArray[position] = symbol;
         }
         else if (symbol == 16 /*0x10*/)
         {
-          int num2 = bitIn.ReadBits(2) + 3;
-          for (int index = 0; index < num2; ++index)
-            codeLengthArray[num1 + index] = codeLengthArray[num1 - 1];
-          num1 += num2 - 1;
+          int repeat = bitIn.ReadBits(2) + 3;
+          for (int index = 0; index < repeat; ++index)
+            codeLengthArray[position + index] = codeLengthArray[position - 1];
+          position += repeat - 1;
         }
         else if (symbol == 17)
         {
-          num1 += bitIn.ReadBits(3) + 3 - 1;
+          position += bitIn.ReadBits(3) + 3 - 1;
         }
         else if (symbol == 18)
         {
-          num1 += bitIn.ReadBits(7) + 11 - 1;
+          position += bitIn.ReadBits(7) + 11 - 1;
         }
-        ++num1;
+        ++position;
       }
       return codeLengthArray;
     }
@@ -266,13 +264,13 @@ internal sealed class InflateDecoder
 
     internal int ReadBits(int numBits)
     {
-      this.totalBits += (long) numBits;
-      for (int num = numBits - (this.bitsAvailable - this.bitsConsumed); num > 0; num -= 8)
+      this.totalBits += numBits;
+      for (int missing = numBits - (this.bitsAvailable - this.bitsConsumed); missing > 0; missing -= 8)
       {
         this.bitBuffer |= checked ((uint) this.stream.ReadByte()) << this.bitsAvailable;
         this.bitsAvailable += 8;
       }
-      int num1 = (int) (this.bitBuffer >> this.bitsConsumed) & ((1 << numBits) - 1);
+      int value = (int) (this.bitBuffer >> this.bitsConsumed) & ((1 << numBits) - 1);
       this.bitsConsumed += numBits;
       if (this.bitsAvailable == this.bitsConsumed)
       {
@@ -285,22 +283,22 @@ internal sealed class InflateDecoder
         this.bitsAvailable -= this.bitsConsumed;
         this.bitsConsumed = 0;
       }
-      return num1;
+      return value;
     }
 
     internal void AlignToByte()
     {
       if (this.bitsAvailable != this.bitsConsumed)
-        this.totalBits += (long) (this.bitsAvailable - this.bitsConsumed);
+        this.totalBits += this.bitsAvailable - this.bitsConsumed;
       this.bitsAvailable = this.bitsConsumed = 0;
       this.bitBuffer = 0U;
     }
 
     internal int ReadBytes(byte[] buff, int offset, int count)
     {
-      int num = this.stream.Read(buff, offset, count);
-      this.totalBits += (long) (num << 3);
-      return num;
+      int read = this.stream.Read(buff, offset, count);
+      this.totalBits += read << 3;
+      return read;
     }
   }
 
@@ -327,23 +325,23 @@ internal sealed class InflateDecoder
 
     internal void Write(byte[] buff, int offset, int count)
     {
-      this.totalWritten += (long) count;
+      this.totalWritten += count;
       if (count >= this.size)
       {
-        Array.Copy((Array) buff, offset + count - this.size, (Array) this.buffer, 0, this.size);
+        Array.Copy(buff, offset + count - this.size, this.buffer, 0, this.size);
         this.position = 0;
       }
       else if (this.position + count > this.size)
       {
         int length = this.size - this.position;
-        Array.Copy((Array) buff, offset, (Array) this.buffer, this.position, length);
-        int num = this.position + count - this.size;
-        Array.Copy((Array) buff, offset + length, (Array) this.buffer, 0, num);
-        this.position = num;
+        Array.Copy(buff, offset, this.buffer, this.position, length);
+        int wrapped = this.position + count - this.size;
+        Array.Copy(buff, offset + length, this.buffer, 0, wrapped);
+        this.position = wrapped;
       }
       else
       {
-        Array.Copy((Array) buff, offset, (Array) this.buffer, this.position, count);
+        Array.Copy(buff, offset, this.buffer, this.position, count);
         this.position += count;
         if (this.position != this.size)
           return;
@@ -356,18 +354,18 @@ internal sealed class InflateDecoder
       byte[] destinationArray = new byte[length];
       if (this.position >= distance)
       {
-        Array.Copy((Array) this.buffer, this.position - distance, (Array) destinationArray, 0, length);
+        Array.Copy(this.buffer, this.position - distance, destinationArray, 0, length);
       }
       else
       {
-        int num = distance - this.position;
-        if (num < length)
+        int wrapped = distance - this.position;
+        if (wrapped < length)
         {
-          Array.Copy((Array) this.buffer, this.size - num, (Array) destinationArray, 0, num);
-          Array.Copy((Array) this.buffer, 0, (Array) destinationArray, num, length - num);
+          Array.Copy(this.buffer, this.size - wrapped, destinationArray, 0, wrapped);
+          Array.Copy(this.buffer, 0, destinationArray, wrapped, length - wrapped);
         }
         else
-          Array.Copy((Array) this.buffer, this.size - num, (Array) destinationArray, 0, length);
+          Array.Copy(this.buffer, this.size - wrapped, destinationArray, 0, length);
       }
       return destinationArray;
     }
