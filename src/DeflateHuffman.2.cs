@@ -26,11 +26,11 @@ internal sealed class DeflateHuffman
 
         LengthExtraBits = new int[29];
         int lengthBits = 0;
-        for (int index1 = 8; index1 < 28; ++index1)
+        for (int index = 8; index < 28; ++index)
         {
-            if (index1 % 4 == 0)
+            if (index % 4 == 0)
                 ++lengthBits;
-            LengthExtraBits[index1] = lengthBits;
+            LengthExtraBits[index] = lengthBits;
         }
 
         DistanceBase = new int[]
@@ -41,37 +41,37 @@ internal sealed class DeflateHuffman
 
         DistanceExtraBits = new int[30];
         int distanceBits = 0;
-        for (int index3 = 4; index3 < 30; ++index3)
+        for (int index = 4; index < 30; ++index)
         {
-            if (index3 % 2 == 0)
+            if (index % 2 == 0)
                 ++distanceBits;
-            DistanceExtraBits[index3] = distanceBits;
+            DistanceExtraBits[index] = distanceBits;
         }
 
-        for (int index5 = 0; index5 <= 143; ++index5)
+        for (int index = 0; index <= 143; ++index)
         {
-            FixedLiteralCodes[index5].yfboo = 48 + index5;
-            FixedLiteralCodes[index5].yfbop = (byte)8;
+            FixedLiteralCodes[index].yfboo = 48 + index;
+            FixedLiteralCodes[index].yfbop = 8;
         }
-        for (int index5 = 144; index5 <= 255; ++index5)
+        for (int index = 144; index <= 255; ++index)
         {
-            FixedLiteralCodes[index5].yfboo = 400 + index5 - 144;
-            FixedLiteralCodes[index5].yfbop = (byte)9;
+            FixedLiteralCodes[index].yfboo = 400 + index - 144;
+            FixedLiteralCodes[index].yfbop = 9;
         }
-        for (int index5 = 256; index5 <= 279; ++index5)
+        for (int index = 256; index <= 279; ++index)
         {
-            FixedLiteralCodes[index5].yfboo = index5 - 256;
-            FixedLiteralCodes[index5].yfbop = (byte)7;
+            FixedLiteralCodes[index].yfboo = index - 256;
+            FixedLiteralCodes[index].yfbop = 7;
         }
-        for (int index5 = 280; index5 <= 287; ++index5)
+        for (int index = 280; index <= 287; ++index)
         {
-            FixedLiteralCodes[index5].yfboo = 192 + index5 - 280;
-            FixedLiteralCodes[index5].yfbop = (byte)8;
+            FixedLiteralCodes[index].yfboo = 192 + index - 280;
+            FixedLiteralCodes[index].yfbop = 8;
         }
-        for (int index5 = 0; index5 <= 31; ++index5)
+        for (int index = 0; index <= 31; ++index)
         {
-            FixedDistanceCodes[index5].yfboo = index5;
-            FixedDistanceCodes[index5].yfbop = 5;
+            FixedDistanceCodes[index].yfboo = index;
+            FixedDistanceCodes[index].yfbop = 5;
         }
         FixedTrees = BuildTrees(FixedLiteralCodes, FixedDistanceCodes);
     }
@@ -319,7 +319,7 @@ internal sealed class DeflateHuffman
                 order[index] = index;
 
             int[] sorted = new int[frequencies.Length];
-            Array.Copy((Array)frequencies, (Array)sorted, frequencies.Length);
+            Array.Copy(frequencies, sorted, frequencies.Length);
             Array.Sort<int, int>(sorted, order);
 
             int first = 0;
@@ -327,7 +327,7 @@ internal sealed class DeflateHuffman
                 ++first;
 
             int[] weights = new int[sorted.Length - first];
-            Array.Copy((Array)sorted, first, (Array)weights, 0, weights.Length);
+            Array.Copy(sorted, first, weights, 0, weights.Length);
 
             int[] lengths;
             if (weights.Length == 0)
@@ -426,7 +426,7 @@ internal class IntList
         if (count == items.Length)
         {
             int[] destinationArray = new int[count * 2];
-            Array.Copy((Array)items, 0, (Array)destinationArray, 0, count);
+            Array.Copy(items, 0, destinationArray, 0, count);
             items = destinationArray;
         }
         items[count] = value;
@@ -436,7 +436,7 @@ internal class IntList
     public int[] ToArray()
     {
         int[] destinationArray = new int[count];
-        Array.Copy((Array)items, 0, (Array)destinationArray, 0, count);
+        Array.Copy(items, 0, destinationArray, 0, count);
         return destinationArray;
     }
 }
