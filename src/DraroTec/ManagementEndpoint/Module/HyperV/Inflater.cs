@@ -22,10 +22,10 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
             InflaterInputStream inflaterInputStream = new InflaterInputStream(input);
 
-            int inu;
-            while ((inu = inflaterInputStream.Read(buffer, 0, buffer.Length)) > 0)
+            int read;
+            while ((read = inflaterInputStream.Read(buffer, 0, buffer.Length)) > 0)
             {
-                output.Write(buffer, 0, inu);
+                output.Write(buffer, 0, read);
             }
         }
 
@@ -183,7 +183,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             break;
                         }
 
-                        if (symbol < 256)
+                        if (symbol < EndOfBlockSymbol)
                         {
                             buffer[offset++] = (byte)symbol;
                             window.WriteByte((byte)symbol);
@@ -279,8 +279,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 int extraBits = lbvwd.murso[symbol];
                 if (extraBits > 0)
                 {
-                    int extra = input.ReadBits(extraBits);
-                    return baseDistance + extra;
+                    return baseDistance + input.ReadBits(extraBits);
                 }
                 return baseDistance;
             }
