@@ -117,8 +117,7 @@ internal sealed class DeflateDecoder
                         }
                         if(symbol <= 285)
                         {int length = ReadLength(input, symbol);
-                            int distance = ReadDistance(input, tables.hxgen);
-                            matchDistance=distance;
+                            matchDistance=ReadDistance(input, tables.hxgen);
                             matchLength=length;
                             CopyMatch(buffer, ref offset, ref count);
                         }
@@ -181,8 +180,7 @@ internal sealed class DeflateDecoder
             int baseDistance=yawnz.hxgfl[symbol];
             int extraBits = yawnz.hxgfm[symbol];
             if(extraBits > 0)
-            {int extra = reader.ReadBits(extraBits);
-                return baseDistance + extra;
+            {return baseDistance + reader.ReadBits(extraBits);
             }
             return baseDistance;
         }
