@@ -17,21 +17,21 @@ internal sealed class DynamicDelegateFactory
 	{
 		delegateTypes = new Hashtable();
 		string name = Guid.NewGuid().ToString();
-		AssemblyName name2 = new AssemblyName(name);
-		name2.Version = new Version(1, 0, 0, 0);
-		Type[] array = new Type[2]
+		AssemblyName assemblyName = new AssemblyName(name);
+		assemblyName.Version = new Version(1, 0, 0, 0);
+		Type[] parameterTypes = new Type[2]
 		{
 			typeof(AssemblyName),
 			typeof(AssemblyBuilderAccess)
 		};
-		MethodInfo method = typeof(AssemblyBuilder).GetMethod("DefineDynamicAssembly", array);
+		MethodInfo method = typeof(AssemblyBuilder).GetMethod("DefineDynamicAssembly", parameterTypes);
 		if (method == null)
 		{
-			method = typeof(AppDomain).GetMethod("DefineDynamicAssembly", array);
+			method = typeof(AppDomain).GetMethod("DefineDynamicAssembly", parameterTypes);
 		}
 		AssemblyBuilder assemblyBuilder = (AssemblyBuilder)method.Invoke(AppDomain.CurrentDomain, new object[2]
 		{
-			name2,
+			assemblyName,
 			AssemblyBuilderAccess.Run
 		});
 		moduleBuilder = assemblyBuilder.DefineDynamicModule(name);
@@ -57,10 +57,8 @@ internal sealed class DynamicDelegateFactory
 	{
 		string name = Guid.NewGuid().ToString();
 		TypeBuilder typeBuilder = moduleBuilder.DefineType(name, TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.AutoClass, typeof(object));
-		Type typeFromHandle = typeof(DynamicMethod);
-		Type typeFromHandle2 = typeof(Type);
-		FieldBuilder fieldBuilder = typeBuilder.DefineField(name.Substring(0, 4), typeFromHandle, FieldAttributes.Private);
-		FieldBuilder fieldBuilder2 = typeBuilder.DefineField(name.Substring(4, 4), typeFromHandle2, FieldAttributes.Private);
+		FieldBuilder methodField = typeBuilder.DefineField(name.Substring(0, 4), typeof(DynamicMethod), FieldAttributes.Private);
+		FieldBuilder typeField = typeBuilder.DefineField(name.Substring(4, 4), typeof(Type), FieldAttributes.Private);
 		ConstructorBuilder constructorBuilder = typeBuilder.DefineConstructor(MethodAttributes.HideBySig | MethodAttributes.Family | MethodAttributes.FamANDAssem, CallingConventions.Standard, new Type[2]
 		{
 			typeof(DynamicMethod),
@@ -72,19 +70,19 @@ internal sealed class DynamicDelegateFactory
 		iLGenerator.Emit(OpCodes.Call, constructor);
 		iLGenerator.Emit(OpCodes.Ldarg_0);
 		iLGenerator.Emit(OpCodes.Ldarg_1);
-		iLGenerator.Emit(OpCodes.Stfld, fieldBuilder);
+		iLGenerator.Emit(OpCodes.Stfld, methodField);
 		iLGenerator.Emit(OpCodes.Ldarg_0);
 		iLGenerator.Emit(OpCodes.Ldarg_2);
-		iLGenerator.Emit(OpCodes.Stfld, fieldBuilder2);
+		iLGenerator.Emit(OpCodes.Stfld, typeField);
 		iLGenerator.Emit(OpCodes.Ret);
 		iLGenerator = typeBuilder.DefineMethod(method.Name, MethodAttributes.HideBySig | MethodAttributes.Family | MethodAttributes.FamANDAssem, typeof(Delegate), new Type[1] { typeof(object) }).GetILGenerator();
-		MethodInfo method2 = typeof(DynamicMethod).GetMethod("CreateDelegate", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, new Type[2] { typeof(Type), typeof(object) }, null);
+		MethodInfo createDelegateMethod = typeof(DynamicMethod).GetMethod("CreateDelegate", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, new Type[2] { typeof(Type), typeof(object) }, null);
 		iLGenerator.Emit(OpCodes.Ldarg_0);
-		iLGenerator.Emit(OpCodes.Ldfld, fieldBuilder);
+		iLGenerator.Emit(OpCodes.Ldfld, methodField);
 		iLGenerator.Emit(OpCodes.Ldarg_0);
-		iLGenerator.Emit(OpCodes.Ldfld, fieldBuilder2);
+		iLGenerator.Emit(OpCodes.Ldfld, typeField);
 		iLGenerator.Emit(OpCodes.Ldarg_1);
-		iLGenerator.Emit(OpCodes.Callvirt, method2);
+		iLGenerator.Emit(OpCodes.Callvirt, createDelegateMethod);
 		iLGenerator.Emit(OpCodes.Ret);
 		return Activator.CreateInstance(typeBuilder.CreateType(), method, delegateType);
 	}
@@ -116,10 +114,9 @@ internal sealed class DynamicDelegateFactory
 		StringBuilder stringBuilder = new StringBuilder();
 		stringBuilder.Append(returnType.FullName);
 		stringBuilder.Append("@");
-		Type[] array = parameterTypes;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < parameterTypes.Length; i++)
 		{
-			stringBuilder.Append(array[i].FullName);
+			stringBuilder.Append(parameterTypes[i].FullName);
 		}
 		return stringBuilder.ToString();
 	}
