@@ -15,17 +15,17 @@ internal sealed class DynamicDelegateFactory
 		string text = Guid.NewGuid().ToString();
 		AssemblyName assemblyName = new AssemblyName(text);
 		assemblyName.Version = new Version(1, 0, 0, 0);
-		Type[] array = new Type[]
+		Type[] parameterTypes = new Type[]
 		{
 			typeof(AssemblyName),
 			typeof(AssemblyBuilderAccess)
 		};
 		// Looks up DefineDynamicAssembly by reflection, first as a static on AssemblyBuilder, then
 		// on AppDomain, so whichever the runtime exposes is used.
-		MethodInfo method = typeof(AssemblyBuilder).GetMethod("DefineDynamicAssembly", array);
+		MethodInfo method = typeof(AssemblyBuilder).GetMethod("DefineDynamicAssembly", parameterTypes);
 		if (method == null)
 		{
-			method = typeof(AppDomain).GetMethod("DefineDynamicAssembly", array);
+			method = typeof(AppDomain).GetMethod("DefineDynamicAssembly", parameterTypes);
 		}
 		// Run access only: the assembly lives in memory and is never saved; the instance argument
 		// is ignored when the static overload was found.
@@ -73,8 +73,8 @@ internal sealed class DynamicDelegateFactory
 		// A fresh GUID name keeps each wrapper type distinct; field names reuse its first and
 		// second four characters, which never overlap.
 		TypeBuilder typeBuilder = this.moduleBuilder.DefineType(text, TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.AutoClass, typeof(object));
-		FieldBuilder field = typeBuilder.DefineField(text.Substring(0, 4), typeof(DynamicMethod), FieldAttributes.Private);
-		FieldBuilder field2 = typeBuilder.DefineField(text.Substring(4, 4), typeof(Type), FieldAttributes.Private);
+		FieldBuilder methodField = typeBuilder.DefineField(text.Substring(0, 4), typeof(DynamicMethod), FieldAttributes.Private);
+		FieldBuilder typeField = typeBuilder.DefineField(text.Substring(4, 4), typeof(Type), FieldAttributes.Private);
 		ConstructorBuilder constructorBuilder = typeBuilder.DefineConstructor(MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig, CallingConventions.Standard, new Type[]
 		{
 			typeof(DynamicMethod),
@@ -87,10 +87,10 @@ internal sealed class DynamicDelegateFactory
 		ilgenerator.Emit(OpCodes.Call, constructor);
 		ilgenerator.Emit(OpCodes.Ldarg_0);
 		ilgenerator.Emit(OpCodes.Ldarg_1);
-		ilgenerator.Emit(OpCodes.Stfld, field);
+		ilgenerator.Emit(OpCodes.Stfld, methodField);
 		ilgenerator.Emit(OpCodes.Ldarg_0);
 		ilgenerator.Emit(OpCodes.Ldarg_2);
-		ilgenerator.Emit(OpCodes.Stfld, field2);
+		ilgenerator.Emit(OpCodes.Stfld, typeField);
 		ilgenerator.Emit(OpCodes.Ret);
 		ILGenerator ilgenerator2 = typeBuilder.DefineMethod(dynamicMethod.Name, MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig, typeof(Delegate), new Type[]
 		{
@@ -98,17 +98,17 @@ internal sealed class DynamicDelegateFactory
 		}).GetILGenerator();
 		// Resolves the CreateDelegate(Type, object) overload, binding the delegate to the given
 		// target.
-		MethodInfo method = typeof(DynamicMethod).GetMethod("CreateDelegate", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new Type[]
+		MethodInfo createDelegateMethod = typeof(DynamicMethod).GetMethod("CreateDelegate", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new Type[]
 		{
 			typeof(Type),
 			typeof(object)
 		}, null);
 		ilgenerator2.Emit(OpCodes.Ldarg_0);
-		ilgenerator2.Emit(OpCodes.Ldfld, field);
+		ilgenerator2.Emit(OpCodes.Ldfld, methodField);
 		ilgenerator2.Emit(OpCodes.Ldarg_0);
-		ilgenerator2.Emit(OpCodes.Ldfld, field2);
+		ilgenerator2.Emit(OpCodes.Ldfld, typeField);
 		ilgenerator2.Emit(OpCodes.Ldarg_1);
-		ilgenerator2.Emit(OpCodes.Callvirt, method);
+		ilgenerator2.Emit(OpCodes.Callvirt, createDelegateMethod);
 		ilgenerator2.Emit(OpCodes.Ret);
 		return Activator.CreateInstance(typeBuilder.CreateType(), new object[]
 		{
@@ -148,11 +148,9 @@ internal sealed class DynamicDelegateFactory
 			global::System.Text.StringBuilder stringBuilder = new global::System.Text.StringBuilder();
 			stringBuilder.Append(returnType.FullName);
 			stringBuilder.Append("@");
-			Type[] array = parameterTypes;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < parameterTypes.Length; i++)
 			{
-				Type type = array[i];
-				stringBuilder.Append(type.FullName);
+				stringBuilder.Append(parameterTypes[i].FullName);
 			}
 			return stringBuilder.ToString();
 		}
