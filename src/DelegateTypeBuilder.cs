@@ -15,19 +15,18 @@ internal sealed class DelegateTypeBuilder
 	public DelegateTypeBuilder()
 	{
 		delegateTypes = new Hashtable();
-		Guid guid = Guid.NewGuid();
-		string text = guid.ToString();
+		string text = Guid.NewGuid().ToString();
 		AssemblyName assemblyName = new AssemblyName(text);
 		assemblyName.Version = new Version(1, 0, 0, 0);
-		Type[] array = new Type[2]
+		Type[] parameterTypes = new Type[2]
 		{
 			typeof(AssemblyName),
 			typeof(AssemblyBuilderAccess)
 		};
-		MethodInfo methodInfo = typeof(AssemblyBuilder).GetMethod("DefineDynamicAssembly", array);
+		MethodInfo methodInfo = typeof(AssemblyBuilder).GetMethod("DefineDynamicAssembly", parameterTypes);
 		if (methodInfo == null)
 		{
-			methodInfo = typeof(AppDomain).GetMethod("DefineDynamicAssembly", array);
+			methodInfo = typeof(AppDomain).GetMethod("DefineDynamicAssembly", parameterTypes);
 		}
 		AssemblyBuilder assemblyBuilder = (AssemblyBuilder)methodInfo.Invoke(AppDomain.CurrentDomain, new object[2]
 		{
@@ -35,8 +34,7 @@ internal sealed class DelegateTypeBuilder
 			AssemblyBuilderAccess.Run
 		});
 		moduleBuilder = assemblyBuilder.DefineDynamicModule(text);
-		Module[] modules = moduleBuilder.Assembly.GetModules();
-		DynamicModule = modules[0];
+		DynamicModule = moduleBuilder.Assembly.GetModules()[0];
 	}
 
 	internal Type GetDelegateType(rjqdi method, rjqes signature)
@@ -57,8 +55,7 @@ internal sealed class DelegateTypeBuilder
 
 	internal object CreateDelegateFactory(DynamicMethod method, Type delegateType)
 	{
-		Guid guid = Guid.NewGuid();
-		string text = guid.ToString();
+		string text = Guid.NewGuid().ToString();
 		TypeBuilder typeBuilder = moduleBuilder.DefineType(text, TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.AutoClass, typeof(object));
 		Type methodFieldType = typeof(DynamicMethod);
 		Type typeFieldType = typeof(Type);
@@ -126,8 +123,7 @@ internal sealed class DelegateTypeBuilder
 		stringBuilder.Append("@");
 		for (int i = 0; i < parameterTypes.Length; i++)
 		{
-			Type type = parameterTypes[i];
-			stringBuilder.Append(type.FullName);
+			stringBuilder.Append(parameterTypes[i].FullName);
 		}
 		return stringBuilder.ToString();
 	}
