@@ -63,21 +63,20 @@ internal class DelegateProxyBinder
 		if (!method.IsStatic)
 		{
 			ParameterInfo[] parameters = method.GetParameters();
-			int num = parameters.Length + 1;
-			Type[] array = new Type[num];
-			array[0] = (method.DeclaringType.IsValueType ? method.DeclaringType.MakeByRefType() : typeof(object));
-			for (int i = 1; i < num; i++)
+			int count = parameters.Length + 1;
+			Type[] parameterTypes = new Type[count];
+			parameterTypes[0] = (method.DeclaringType.IsValueType ? method.DeclaringType.MakeByRefType() : typeof(object));
+			for (int i = 1; i < count; i++)
 			{
-				array[i] = parameters[i - 1].ParameterType;
+				parameterTypes[i] = parameters[i - 1].ParameterType;
 			}
-			DynamicMethod dynamicMethod = new DynamicMethod(string.Empty, method.ReturnType, array, delegateType, skipVisibility: true);
+			DynamicMethod dynamicMethod = new DynamicMethod(string.Empty, method.ReturnType, parameterTypes, delegateType, skipVisibility: true);
 			ILGenerator iLGenerator = dynamicMethod.GetILGenerator();
 			iLGenerator.Emit(OpCodes.Ldarg_0);
-			EmitLoadArguments(iLGenerator, 1, num);
+			EmitLoadArguments(iLGenerator, 1, count);
 			iLGenerator.Emit(field.IsAssembly ? OpCodes.Callvirt : OpCodes.Call, method);
 			iLGenerator.Emit(OpCodes.Ret);
-			Delegate value = dynamicMethod.CreateDelegate(delegateType);
-			field.SetValue(null, value);
+			field.SetValue(null, dynamicMethod.CreateDelegate(delegateType));
 		}
 		else
 		{
@@ -88,19 +87,18 @@ internal class DelegateProxyBinder
 	private static void AssignConstructorDelegate(FieldInfo field, Type delegateType, ConstructorInfo constructor)
 	{
 		ParameterInfo[] parameters = constructor.GetParameters();
-		int num = parameters.Length;
-		Type[] array = new Type[num];
-		for (int i = 0; i < num; i++)
+		int count = parameters.Length;
+		Type[] parameterTypes = new Type[count];
+		for (int i = 0; i < count; i++)
 		{
-			array[i] = parameters[i].ParameterType;
+			parameterTypes[i] = parameters[i].ParameterType;
 		}
-		DynamicMethod dynamicMethod = new DynamicMethod(string.Empty, constructor.DeclaringType, array, delegateType, skipVisibility: true);
+		DynamicMethod dynamicMethod = new DynamicMethod(string.Empty, constructor.DeclaringType, parameterTypes, delegateType, skipVisibility: true);
 		ILGenerator iLGenerator = dynamicMethod.GetILGenerator();
-		EmitLoadArguments(iLGenerator, 0, num);
+		EmitLoadArguments(iLGenerator, 0, count);
 		iLGenerator.Emit(OpCodes.Newobj, constructor);
 		iLGenerator.Emit(OpCodes.Ret);
-		Delegate value = dynamicMethod.CreateDelegate(delegateType);
-		field.SetValue(null, value);
+		field.SetValue(null, dynamicMethod.CreateDelegate(delegateType));
 	}
 
 	private static void EmitLoadArguments(ILGenerator generator, int first, int end)
