@@ -66,38 +66,36 @@ internal class ProxyDelegateBinder
 		}
 		ParameterInfo[] parameters = method.GetParameters();
 		int count = parameters.Length + 1;
-		Type[] array = new Type[count];
-		array[0] = ((!method.DeclaringType.IsValueType) ? typeof(object) : method.DeclaringType.MakeByRefType());
+		Type[] parameterTypes = new Type[count];
+		parameterTypes[0] = ((!method.DeclaringType.IsValueType) ? typeof(object) : method.DeclaringType.MakeByRefType());
 		for (int i = 1; i < count; i++)
 		{
-			array[i] = parameters[i - 1].ParameterType;
+			parameterTypes[i] = parameters[i - 1].ParameterType;
 		}
-		DynamicMethod dynamicMethod = new DynamicMethod(string.Empty, method.ReturnType, array, delegateType, true);
+		DynamicMethod dynamicMethod = new DynamicMethod(string.Empty, method.ReturnType, parameterTypes, delegateType, true);
 		ILGenerator iLGenerator = dynamicMethod.GetILGenerator();
 		iLGenerator.Emit(OpCodes.Ldarg_0);
 		EmitLoadArguments(iLGenerator, 1, count);
 		iLGenerator.Emit(field.IsAssembly ? OpCodes.Callvirt : OpCodes.Call, method);
 		iLGenerator.Emit(OpCodes.Ret);
-		Delegate value = dynamicMethod.CreateDelegate(delegateType);
-		field.SetValue(null, value);
+		field.SetValue(null, dynamicMethod.CreateDelegate(delegateType));
 	}
 
 	private static void SetConstructorDelegate(FieldInfo field, Type delegateType, ConstructorInfo constructor)
 	{
 		ParameterInfo[] parameters = constructor.GetParameters();
 		int count = parameters.Length;
-		Type[] array = new Type[count];
+		Type[] parameterTypes = new Type[count];
 		for (int i = 0; i < count; i++)
 		{
-			array[i] = parameters[i].ParameterType;
+			parameterTypes[i] = parameters[i].ParameterType;
 		}
-		DynamicMethod dynamicMethod = new DynamicMethod(string.Empty, constructor.DeclaringType, array, delegateType, true);
+		DynamicMethod dynamicMethod = new DynamicMethod(string.Empty, constructor.DeclaringType, parameterTypes, delegateType, true);
 		ILGenerator iLGenerator = dynamicMethod.GetILGenerator();
 		EmitLoadArguments(iLGenerator, 0, count);
 		iLGenerator.Emit(OpCodes.Newobj, constructor);
 		iLGenerator.Emit(OpCodes.Ret);
-		Delegate value = dynamicMethod.CreateDelegate(delegateType);
-		field.SetValue(null, value);
+		field.SetValue(null, dynamicMethod.CreateDelegate(delegateType));
 	}
 
 	private static void EmitLoadArguments(ILGenerator generator, int first, int end)
