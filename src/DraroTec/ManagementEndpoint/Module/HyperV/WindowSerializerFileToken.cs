@@ -11,27 +11,27 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 		{
 			if (ContentDefinitions == null) 
 			{
-				String generatedDocument = "Um95YWxTZXJ2ZXIuTWFuYWdlbWVudEVuZHBvaW50Lk1vZHVsZS5IeXBlclYk";
-                Byte[] float2 = Convert.FromBase64String(generatedDocument);
-				generatedDocument = System.Text.Encoding.UTF8.GetString(float2, 0, float2.Length);
-				System.IO.Stream versionSplitter = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(generatedDocument);
-                ContentDefinitions = ServerFileToken.IncreaseReference(97L, versionSplitter);
+				String resourceName = "Um95YWxTZXJ2ZXIuTWFuYWdlbWVudEVuZHBvaW50Lk1vZHVsZS5IeXBlclYk";
+                Byte[] nameBytes = Convert.FromBase64String(resourceName);
+				resourceName = System.Text.Encoding.UTF8.GetString(nameBytes, 0, nameBytes.Length);
+				System.IO.Stream resourceStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
+                ContentDefinitions = ServerFileToken.IncreaseReference(97L, resourceStream);
 			}
 		}
 
-        internal static String IncreaseReference(Int32 ControlDefinitions)
+        internal static String IncreaseReference(Int32 offset)
 		{
-            Int32 value = 0;
-            if ((ContentDefinitions[ControlDefinitions] & 0x80) == 0x00)
-            { value = ContentDefinitions[ControlDefinitions]; ControlDefinitions++; }
-            else if ((ContentDefinitions[ControlDefinitions] & 0x40) == 0x00)
-            { value = (ContentDefinitions[ControlDefinitions] & ~0x80) << 0x08; value |= ContentDefinitions[ControlDefinitions + 0x01]; ControlDefinitions += 0x02; }
+            Int32 length = 0;
+            if ((ContentDefinitions[offset] & 0x80) == 0x00)
+            { length = ContentDefinitions[offset]; offset++; }
+            else if ((ContentDefinitions[offset] & 0x40) == 0x00)
+            { length = (ContentDefinitions[offset] & ~0x80) << 0x08; length |= ContentDefinitions[offset + 0x01]; offset += 0x02; }
             else
-            { value = (ContentDefinitions[ControlDefinitions] & ~0xC0) << 0x18; value |= ContentDefinitions[ControlDefinitions + 0x01] << 0x10; 
-                value |= ContentDefinitions[ControlDefinitions + 0x02] << 0x08; value |= ContentDefinitions[ControlDefinitions + 0x03]; ControlDefinitions += 0x04; }
-            if (value < 0x01) { return String.Empty; }
-            String modalDocument = Encoding.Unicode.GetString(ContentDefinitions, ControlDefinitions, value);
-            return String.Intern(modalDocument);
+            { length = (ContentDefinitions[offset] & ~0xC0) << 0x18; length |= ContentDefinitions[offset + 0x01] << 0x10; 
+                length |= ContentDefinitions[offset + 0x02] << 0x08; length |= ContentDefinitions[offset + 0x03]; offset += 0x04; }
+            if (length < 0x01) { return String.Empty; }
+            String text = Encoding.Unicode.GetString(ContentDefinitions, offset, length);
+            return String.Intern(text);
 		}
 	}
 	
