@@ -8,11 +8,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 	{
         internal Process response;
         internal Exception error;
-        internal bool ConnectionCreated;
-		internal DriveSiteFileToken(Process response, Exception errorPageUrl)
+        internal bool readOnly;
+		internal DriveSiteFileToken(Process response, Exception error)
 		{
-            ConnectionCreated = ConditionResolverFileToken.IncreaseReference(5392) != 0; this.response = response;
-            error = errorPageUrl;
+            readOnly = ConditionResolverFileToken.IncreaseReference(5392) != 0; this.response = response;
+            this.error = error;
 		}
 		public Process Response
 		{
@@ -26,8 +26,8 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
         public bool ReadOnly
         {
-            get { return ConnectionCreated; }
-			set { ConnectionCreated = value; }
+            get { return readOnly; }
+			set { readOnly = value; }
 		}
 	}
 }
