@@ -18,18 +18,18 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         {
 			String1=gvxbl.ryyag(10645);
 // Each integer is built in two steps; here -39632 + 51267 gives 11635.
-int @as = -39632;
-@as += 51267;
-String2=gvxbl.ryyag(@as);
-@as = -36103;
-@as += 47820;
-String3=gvxbl.ryyag(@as);
-@as = -47145;
-@as += 58467;
-String4=gvxbl.ryyag(@as);
-@as = 52406;
-@as -= 40982;
-String5=gvxbl.ryyag(@as);
+int key = -39632;
+key += 51267;
+String2=gvxbl.ryyag(key);
+key = -36103;
+key += 47820;
+String3=gvxbl.ryyag(key);
+key = -47145;
+key += 58467;
+String4=gvxbl.ryyag(key);
+key = 52406;
+key -= 40982;
+String5=gvxbl.ryyag(key);
 		}
 	}
     
