@@ -40,11 +40,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 if (methodInfo is not null)
                     returnType = methodInfo.ReturnType;
 
-                ParameterInfo[] ParameterInformation = methodBase.GetParameters();
-                parameterTypes = new Type[ParameterInformation.Length];
+                ParameterInfo[] parameterInfos = methodBase.GetParameters();
+                parameterTypes = new Type[parameterInfos.Length];
 
-                for (int i = 0; i < ParameterInformation.Length; i++)
-                    parameterTypes[i] = ParameterInformation[i].ParameterType;
+                for (int i = 0; i < parameterInfos.Length; i++)
+                    parameterTypes[i] = parameterInfos[i].ParameterType;
             }
             else
             {
@@ -69,10 +69,10 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 }
             }
 
-            DynamicMethod DynamicMethodObject = CreateDynamicMethod(scope.Name, returnType, parameters, contextType);
-            DynamicMethodObject.InitLocals = scope.InitLocals;
+            DynamicMethod dynamicMethod = CreateDynamicMethod(scope.Name, returnType, parameters, contextType);
+            dynamicMethod.InitLocals = scope.InitLocals;
 
-            DynamicILInfo info = DynamicMethodObject.GetDynamicILInfo();
+            DynamicILInfo info = dynamicMethod.GetDynamicILInfo();
             SignatureHelper local = SignatureHelper.GetLocalVarSigHelper();
             Type localType;
             for (int i = 0; i < scope.Locals.Length; i++)
@@ -94,12 +94,12 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     info.SetExceptions(res);
                 }
 
-                byte[] array = ms.ToArray();
+                byte[] code = ms.ToArray();
 
-                info.SetCode(array, scope.MaxStackSize);
+                info.SetCode(code, scope.MaxStackSize);
             }
 
-            return DynamicMethodObject;
+            return dynamicMethod;
         }
 
         private static byte[] EmitExceptionSection(DynamicILInfo ilInfo, ExceptionClause[] clauses, bool useFatHeader)
