@@ -11,16 +11,16 @@ internal class HyperV_ObtainInstances
     private static readonly string NamespaceV1 = "root\\virtualization";
     private static readonly string NamespaceV2 = "root\\virtualization\\v2";
 
-    public static string ObtainWmiInformationFromVM(HyperVData _hyperVData, CytaTro.Server.DraroTec.DraroTecRequest _request, string _vmId, string _namespaceVersion, int _pageSize, int _pageNumber)
+    public static string ObtainWmiInformationFromVM(HyperVData _hyperVData, CytaTro.Server.DraroTec.DraroTecRequest _request, string _vmId, string _namespaceVersion, int _height, int _width)
     {
         if (_namespaceVersion == "V2" || SelvaRia.Diagnostics.Debugger.isDebug())
         {
-            return ObtainWmiInformationFromVMV2(_hyperVData, _request, _vmId, _pageSize, _pageNumber);
+            return ObtainWmiInformationFromVMV2(_hyperVData, _request, _vmId, _height, _width);
         }
-        return ObtainWmiInformationFromVMV1(_hyperVData, _request, _vmId, _pageSize, _pageNumber);
+        return ObtainWmiInformationFromVMV1(_hyperVData, _request, _vmId, _height, _width);
     }
 
-    public static string ObtainWmiInformationFromVMV2(HyperVData _hyperVData, CytaTro.Server.DraroTec.DraroTecRequest _request, string _vmId, int _pageSize, int _pageNumber)
+    public static string ObtainWmiInformationFromVMV2(HyperVData _hyperVData, CytaTro.Server.DraroTec.DraroTecRequest _request, string _vmId, int _height, int _width)
     {
         string _namespaceName = _hyperVData.vmNamespaceVersion == HyperVData.NamespaceVersions.V2 ? NamespaceV2 : NamespaceV1;
         
@@ -55,8 +55,8 @@ internal class HyperV_ObtainInstances
             }
 
             CimMethodParametersCollection _parms = RalteBexModuleCIMCommandProvider.NewCimMethodParametersCollection();
-            CimMethodParameter _p1 = RalteBexModuleCIMCommandProvider.NewParam("PageSize", (ushort)_pageSize, 0);
-            CimMethodParameter _p2 = RalteBexModuleCIMCommandProvider.NewParam("PageNumber", (ushort)_pageNumber, 0);
+            CimMethodParameter _p1 = RalteBexModuleCIMCommandProvider.NewParam("PageSize", (ushort)_height, 0);
+            CimMethodParameter _p2 = RalteBexModuleCIMCommandProvider.NewParam("PageNumber", (ushort)_width, 0);
             CimMethodParameter _p3 = RalteBexModuleCIMCommandProvider.NewParam("TargetSystem", _ssdi, Microsoft.Management.Infrastructure.CimType.Reference);
             RalteBexModuleCIMCommandProvider.AddParam(_parms, _p1);
             RalteBexModuleCIMCommandProvider.AddParam(_parms, _p2);
@@ -72,7 +72,7 @@ internal class HyperV_ObtainInstances
             {
                 var _data = ((byte[])RalteBexModuleCIMCommandProvider.Value(
                     RalteBexModuleCIMCommandProvider.OutParameter(_rmeth), "SummaryInformation"));
-                string rt = outputData(_data, _pageNumber, _pageSize);
+                string rt = outputData(_data, _width, _height);
 
                 if (_ssvc != null)
                 {
@@ -91,7 +91,7 @@ internal class HyperV_ObtainInstances
         }
     }
     
-    public static string ObtainWmiInformationFromVMV1(HyperVData _hyperVData, CytaTro.Server.DraroTec.DraroTecRequest _request, string _vmId, int _pageSize, int _pageNumber)
+    public static string ObtainWmiInformationFromVMV1(HyperVData _hyperVData, CytaTro.Server.DraroTec.DraroTecRequest _request, string _vmId, int _height, int _width)
     {
         if (!OperatingSystem.IsWindows())
             throw new PlatformNotSupportedException();
@@ -110,8 +110,8 @@ internal class HyperV_ObtainInstances
         }
 
         System.Management.ManagementBaseObject _params =  _m.GetMethodParameters("GetSummaryInformation");
-        _params.SetPropertyValue("PageSize", _pageSize);
-        _params.SetPropertyValue("PageNumber", _pageNumber);
+        _params.SetPropertyValue("PageSize", _height);
+        _params.SetPropertyValue("PageNumber", _width);
         _params.SetPropertyValue("TargetSystem", _class.Path.Path);
 
         System.Management.ManagementBaseObject _sysinfo_param =  _m.InvokeMethod("GetSummaryInformation", _params, null);
@@ -137,7 +137,7 @@ internal class HyperV_ObtainInstances
         _class.Dispose();
         _vm.Dispose();
         _m.Dispose();
-        return outputData(_data, _pageNumber, _pageSize);
+        return outputData(_data, _width, _height);
     }
 
     private static string outputData(byte[] data, int _width, int _height)
@@ -148,7 +148,7 @@ internal class HyperV_ObtainInstances
         System.Runtime.InteropServices.Marshal.Copy(data, 0, _bmpData.Scan0, _width * _height * 2);
         _bitmap.UnlockBits(_bmpData);
 
-        string _base64bmpDstr2 = "";
+        string _base64Png = "";
         using (System.IO.Stream _stream = Image2Stream(_bitmap, System.Drawing.Imaging.ImageFormat.Png))
         {
             byte[] bytes;
@@ -157,10 +157,10 @@ internal class HyperV_ObtainInstances
                 _stream.CopyTo(memory);
                 bytes = memory.ToArray();
             }
-            _base64bmpDstr2 = Convert.ToBase64String(bytes);
+            _base64Png = Convert.ToBase64String(bytes);
         }
 
-        return _base64bmpDstr2;
+        return _base64Png;
     }
     
     public static System.IO.Stream Image2Stream(System.Drawing.Image image, System.Drawing.Imaging.ImageFormat format)
