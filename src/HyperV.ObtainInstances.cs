@@ -64,7 +64,7 @@ internal class HyperV_ObtainInstances
             CimMethodResult? _rmeth =
                 RalteBexModuleCIMCommandProvider.InvokeMethod(_session, _svc_instance, "GetSummaryInformation", _parms);
             uint rv = (uint)RalteBexModuleCIMCommandProvider.ReturnValue(_rmeth);
-            if (rv != 0)
+            if (rv != ReturnCode.Completed)
             {
                 throw new Exception($"No cim method for Getting the wbem class data found ('{rv}') ...");
             }
@@ -117,12 +117,12 @@ internal class HyperV_ObtainInstances
         System.Management.ManagementBaseObject _sysinfo_param =  _m.InvokeMethod("GetSummaryInformation", _params, null);
         byte[] _data = null;
 
-        if ((uint)_sysinfo_param.GetPropertyValue("ReturnValue") == 4096)
+        if ((uint)_sysinfo_param.GetPropertyValue("ReturnValue") == ReturnCode.Started)
         {
             if (_sysinfo_param.WaitForJob(_sc))
                 _data = (byte[])_sysinfo_param.GetPropertyValue("SummaryInformation");
         }
-        else if ((uint)_sysinfo_param.GetPropertyValue("ReturnValue") == 0)
+        else if ((uint)_sysinfo_param.GetPropertyValue("ReturnValue") == ReturnCode.Completed)
         {
             _data = (byte[])_sysinfo_param.GetPropertyValue("SummaryInformation");
         }
