@@ -76,49 +76,49 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             // surface during the loop and leave the method after some entries were already added
             // to data.Entries.
             IEnumerable<CimInstance> enumerable = cimSession.QueryInstances(namespaceName, "WQL", HyperVCommands.InstanceQuery);
-            int num = 0;
-            int num2 = 0;
-            string text = string.Empty;
+            int added = 0;
+            int position = 0;
+            string elementName = string.Empty;
             foreach (CimInstance cimInstance in enumerable)
             {
-                // While num2 is below the index, a row only advances the counter. Once num2
-                // reaches the index this branch is never taken again, because num2 only grows.
-                if (request.GetIndex() != 0L && num2 < request.GetIndex())
+                // While position is below the index, a row only advances the counter. Once position
+                // reaches the index this branch is never taken again, because position only grows.
+                if (request.GetIndex() != 0L && position < request.GetIndex())
                 {
-                    num2++;
+                    position++;
                 }
                 else
                 {
                     // The limit is checked before the row is read, so the loop stops as soon as
                     // size entries have been added, without reading the next row.
-                    if (size != 0 && num >= size)
+                    if (size != 0 && added >= size)
                         break;
                     // The name is lowercased here and stored lowercased in the entry's
                     // ElementName; a null ElementName becomes an empty string.
-                    text = cimInstance.CimInstanceProperties["ElementName"].Value == null ? string.Empty : cimInstance.CimInstanceProperties["ElementName"].Value.ToString().ToLower();
+                    elementName = cimInstance.CimInstanceProperties["ElementName"].Value == null ? string.Empty : cimInstance.CimInstanceProperties["ElementName"].Value.ToString().ToLower();
                     // Rows whose lowercased name equals the text of their ConfigurationID are left
                     // out and advance neither counter.
-                    if (text != cimInstance.CimInstanceProperties["ConfigurationID"].Value.ToString())
+                    if (elementName != cimInstance.CimInstanceProperties["ConfigurationID"].Value.ToString())
                     {
                         // An empty or whitespace filter keeps every row. Otherwise the whole name
                         // must match, ignoring case under the current culture and without
                         // trimming, so a filter of "VM1" matches a row named "vm1" but " vm1" does
                         // not.
-                        if (string.IsNullOrWhiteSpace(filter) || string.Equals(filter.ToLower(), text, StringComparison.CurrentCultureIgnoreCase))
+                        if (string.IsNullOrWhiteSpace(filter) || string.Equals(filter.ToLower(), elementName, StringComparison.CurrentCultureIgnoreCase))
                         {
-                            string text3 = cimInstance.CimInstanceProperties["ConfigurationID"].Value.ToString();
+                            string instanceId = cimInstance.CimInstanceProperties["ConfigurationID"].Value.ToString();
                             // EnabledState is parsed twice: once into text through getEnabledState
                             // and once as the raw number kept in State. A missing or non-numeric
                             // EnabledState throws out of the method.
-                            string text4 = HyperVCommands.getEnabledState(ushort.Parse(cimInstance.CimInstanceProperties["EnabledState"].Value.ToString()));
+                            string enabledStateText = HyperVCommands.getEnabledState(ushort.Parse(cimInstance.CimInstanceProperties["EnabledState"].Value.ToString()));
                             ushort state = ushort.Parse(cimInstance.CimInstanceProperties["EnabledState"].Value.ToString());
                             // HealthState goes through getStatus, which names only the codes 5, 20
                             // and 25 and returns any other code as its decimal text.
-                            string text5 = HyperVCommands.getStatus(ushort.Parse(cimInstance.CimInstanceProperties["HealthState"].Value.ToString()));
+                            string status = HyperVCommands.getStatus(ushort.Parse(cimInstance.CimInstanceProperties["HealthState"].Value.ToString()));
                             // OperationalStatus has to arrive as a ushort array; getHealthState
                             // reads only its first one or two codes.
                             string health = HyperVCommands.getHealthState((ushort[])cimInstance.CimInstanceProperties["OperationalStatus"].Value);
-                            string text6;
+                            string processId;
                             // A missing or zero ProcessID leaves the text empty. Any other value
                             // is read as a count of 100-nanosecond ticks: 36,000,000,000 ticks is
                             // one hour and formats as "00h 01h 00min 00sek", with the first field
@@ -126,80 +126,80 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             if (cimInstance.CimInstanceProperties["ProcessID"].Value != null && ulong.Parse(cimInstance.CimInstanceProperties["ProcessID"].Value.ToString()) != 0UL)
                             {
                                 TimeSpan timeSpan = new TimeSpan((long)ulong.Parse(cimInstance.CimInstanceProperties["ProcessID"].Value.ToString()));
-                                text6 = timeSpan.ToString("dd'h 'hh'h 'mm'min 'ss'sek'");
+                                processId = timeSpan.ToString("dd'h 'hh'h 'mm'min 'ss'sek'");
                             }
                             else
                             {
-                                text6 = string.Empty;
+                                processId = string.Empty;
                             }
-                            DateTime? dateTime;
+                            DateTime? startTime;
                             // CIM delivers these properties as DateTime values, so ToLocalDate
                             // converts them to local time. A value of any other type becomes
                             // DateTime.MinValue rather than null.
                             if (cimInstance.CimInstanceProperties["InstallDate"].Value != null)
                             {
-                                dateTime = new DateTime?(HyperVCommands.ToLocalDate(cimInstance.CimInstanceProperties["InstallDate"].Value));
+                                startTime = new DateTime?(HyperVCommands.ToLocalDate(cimInstance.CimInstanceProperties["InstallDate"].Value));
                             }
                             else
                             {
-                                dateTime = null;
+                                startTime = null;
                             }
-                            DateTime? dateTime2;
+                            DateTime? changedTime;
                             if (cimInstance.CimInstanceProperties["CreationTime"].Value != null)
                             {
-                                dateTime2 = new DateTime?(HyperVCommands.ToLocalDate(cimInstance.CimInstanceProperties["CreationTime"].Value));
+                                changedTime = new DateTime?(HyperVCommands.ToLocalDate(cimInstance.CimInstanceProperties["CreationTime"].Value));
                             }
                             else
                             {
-                                dateTime2 = null;
+                                changedTime = null;
                             }
-                            DateTime? dateTime3;
+                            DateTime? updateTime;
                             if (cimInstance.CimInstanceProperties["StatusDescriptions"].Value != null)
                             {
-                                dateTime3 = new DateTime?(HyperVCommands.ToLocalDate(cimInstance.CimInstanceProperties["StatusDescriptions"].Value));
+                                updateTime = new DateTime?(HyperVCommands.ToLocalDate(cimInstance.CimInstanceProperties["StatusDescriptions"].Value));
                             }
                             else
                             {
-                                dateTime3 = null;
+                                updateTime = null;
                             }
-                            int? num3;
+                            int? generation;
                             // A null or zero Generation gives null. Any other value is parsed
                             // again as int, which throws once the number exceeds int.MaxValue,
                             // even though ulong.Parse accepted it.
                             if (cimInstance.CimInstanceProperties["Generation"].Value == null || ulong.Parse(cimInstance.CimInstanceProperties["Generation"].Value.ToString()) == 0UL)
                             {
-                                num3 = null;
+                                generation = null;
                             }
                             else
                             {
-                                num3 = new int?(int.Parse(cimInstance.CimInstanceProperties["Generation"].Value.ToString()));
+                                generation = new int?(int.Parse(cimInstance.CimInstanceProperties["Generation"].Value.ToString()));
                             }
                             data.Entries.Add(new HyperVInstanceEntry
                             {
-                                InstanceID = text3,
-                                ConfigurationID = text4,
+                                InstanceID = instanceId,
+                                ConfigurationID = enabledStateText,
                                 State = state,
-                                Status = text5,
+                                Status = status,
                                 HealthState = health,
-                                ProcessID = text6,
-                                StartTime = dateTime,
-                                ChangedTime = dateTime2,
-                                UpdateTime = dateTime3,
-                                Generation = num3,
-                                ElementName = text
+                                ProcessID = processId,
+                                StartTime = startTime,
+                                ChangedTime = changedTime,
+                                UpdateTime = updateTime,
+                                Generation = generation,
+                                ElementName = elementName
                             });
-                            // After the skip phase both counters move together: num counts entries
-                            // added by this call and num2 tracks the position in the overall row
+                            // After the skip phase both counters move together: added counts entries
+                            // added by this call and position tracks the position in the overall row
                             // list.
-                            num++;
-                            num2++;
+                            added++;
+                            position++;
                         }
                     }
                 }
             }
             // This is the skipped count plus the added count, not the number of entries added by
             // this call.
-            return num2;
+            return position;
         }
 
         /// <summary>
@@ -215,7 +215,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 throw new PlatformNotSupportedException();
             }
-            int num = 0;
+            int added = 0;
             ManagementScope managementScope = request.GetScope(data.Namespace == HyperVData.NamespaceVersions.V2 ? HyperVCommands.NamespaceV2 : HyperVCommands.NamespaceV1);
             ObjectQuery objectQuery = new ObjectQuery(HyperVCommands.InstanceQuery);
             ManagementObjectSearcher managementObjectSearcher = request.GetSearcher(data.Namespace == HyperVData.NamespaceVersions.V2 ? HyperVCommands.NamespaceV2 : HyperVCommands.NamespaceV1, managementScope, objectQuery);
@@ -224,94 +224,94 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get();
                 try
                 {
-                    string text = string.Empty;
+                    string elementName = string.Empty;
                     foreach (ManagementObject managementObject in managementObjectCollection)
                     {
                         // The name is lowercased the same way as in the CIM path, and a null
                         // ElementName becomes empty before the comparison below.
-                        text = managementObject.GetPropertyValue("ElementName") == null ? string.Empty : managementObject.GetPropertyValue("ElementName").ToString().ToLower();
-                        if (text != managementObject.GetPropertyValue("ConfigurationID").ToString())
+                        elementName = managementObject.GetPropertyValue("ElementName") == null ? string.Empty : managementObject.GetPropertyValue("ElementName").ToString().ToLower();
+                        if (elementName != managementObject.GetPropertyValue("ConfigurationID").ToString())
                         {
                             // Unlike the CIM path, both sides are trimmed and compared ordinally
                             // after the filter is lowercased, so a filter of " VM1 " matches a row
                             // named "vm1".
-                            if (string.IsNullOrWhiteSpace(filter) || filter.ToLower().Trim() == text.Trim())
+                            if (string.IsNullOrWhiteSpace(filter) || filter.ToLower().Trim() == elementName.Trim())
                             {
-                                string text2 = managementObject.GetPropertyValue("ConfigurationID").ToString();
-                                string text3 = HyperVCommands.getEnabledState(ushort.Parse(managementObject.GetPropertyValue("EnabledState").ToString()));
-                                ushort num2 = ushort.Parse(managementObject.GetPropertyValue("EnabledState").ToString());
-                                string text4 = HyperVCommands.getStatus(ushort.Parse(managementObject.GetPropertyValue("HealthState").ToString()));
+                                string instanceId = managementObject.GetPropertyValue("ConfigurationID").ToString();
+                                string enabledStateText = HyperVCommands.getEnabledState(ushort.Parse(managementObject.GetPropertyValue("EnabledState").ToString()));
+                                ushort state = ushort.Parse(managementObject.GetPropertyValue("EnabledState").ToString());
+                                string status = HyperVCommands.getStatus(ushort.Parse(managementObject.GetPropertyValue("HealthState").ToString()));
                                 string health = HyperVCommands.getHealthState((ushort[])managementObject.GetPropertyValue("OperationalStatus"));
-                                string text5;
+                                string processId;
                                 // Same tick conversion as the CIM path: zero or missing gives
                                 // empty text, and any other value is formatted as days, hours,
                                 // minutes and seconds.
                                 if (managementObject.GetPropertyValue("ProcessID") != null && ulong.Parse(managementObject.GetPropertyValue("ProcessID").ToString()) != 0UL)
                                 {
                                     TimeSpan timeSpan = new TimeSpan((long)ulong.Parse(managementObject.GetPropertyValue("ProcessID").ToString()));
-                                    text5 = timeSpan.ToString("dd'h 'hh'h 'mm'min 'ss'sek'");
+                                    processId = timeSpan.ToString("dd'h 'hh'h 'mm'min 'ss'sek'");
                                 }
                                 else
                                 {
-                                    text5 = string.Empty;
+                                    processId = string.Empty;
                                 }
-                                DateTime? dateTime;
+                                DateTime? startTime;
                                 if (managementObject.GetPropertyValue("InstallDate") != null)
                                 {
                                     // WMI delivers dates as DMTF strings, so ParseWmiDate is used
                                     // here instead of ToLocalDate. A string that is not exactly 25
                                     // characters long becomes DateTime.MinValue wrapped in a
                                     // non-null value.
-                                    dateTime = new DateTime?(HyperVCommands.ParseWmiDate(managementObject.GetPropertyValue("InstallDate")));
+                                    startTime = new DateTime?(HyperVCommands.ParseWmiDate(managementObject.GetPropertyValue("InstallDate")));
                                 }
                                 else
                                 {
-                                    dateTime = null;
+                                    startTime = null;
                                 }
-                                DateTime? dateTime2;
+                                DateTime? changedTime;
                                 if (managementObject.GetPropertyValue("CreationTime") != null)
                                 {
-                                    dateTime2 = new DateTime?(HyperVCommands.ParseWmiDate(managementObject.GetPropertyValue("CreationTime")));
+                                    changedTime = new DateTime?(HyperVCommands.ParseWmiDate(managementObject.GetPropertyValue("CreationTime")));
                                 }
                                 else
                                 {
-                                    dateTime2 = null;
+                                    changedTime = null;
                                 }
-                                DateTime? dateTime3;
+                                DateTime? updateTime;
                                 if (managementObject.GetPropertyValue("StatusDescriptions") != null)
                                 {
-                                    dateTime3 = new DateTime?(HyperVCommands.ParseWmiDate(managementObject.GetPropertyValue("StatusDescriptions")));
+                                    updateTime = new DateTime?(HyperVCommands.ParseWmiDate(managementObject.GetPropertyValue("StatusDescriptions")));
                                 }
                                 else
                                 {
-                                    dateTime3 = null;
+                                    updateTime = null;
                                 }
-                                int? num3;
+                                int? generation;
                                 // Same Generation rule as the CIM path, with the test inverted:
                                 // null or zero gives null, anything else is parsed as int.
                                 if (managementObject.GetPropertyValue("Generation") != null && ulong.Parse(managementObject.GetPropertyValue("Generation").ToString()) != 0UL)
                                 {
-                                    num3 = new int?(int.Parse(managementObject.GetPropertyValue("Generation").ToString()));
+                                    generation = new int?(int.Parse(managementObject.GetPropertyValue("Generation").ToString()));
                                 }
                                 else
                                 {
-                                    num3 = null;
+                                    generation = null;
                                 }
                                 data.Entries.Add(new HyperVInstanceEntry
                                 {
-                                    InstanceID = text2,
-                                    ConfigurationID = text3,
-                                    State = num2,
-                                    Status = text4,
+                                    InstanceID = instanceId,
+                                    ConfigurationID = enabledStateText,
+                                    State = state,
+                                    Status = status,
                                     HealthState = health,
-                                    ProcessID = text5,
-                                    StartTime = dateTime,
-                                    ChangedTime = dateTime2,
-                                    UpdateTime = dateTime3,
-                                    Generation = num3,
-                                    ElementName = text
+                                    ProcessID = processId,
+                                    StartTime = startTime,
+                                    ChangedTime = changedTime,
+                                    UpdateTime = updateTime,
+                                    Generation = generation,
+                                    ElementName = elementName
                                 });
-                                num++;
+                                added++;
                             }
                         }
                     }
@@ -353,7 +353,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     managementObjectSearcher.Dispose();
                 }
             }
-            return num;
+            return added;
         }
 
         /// <summary>
