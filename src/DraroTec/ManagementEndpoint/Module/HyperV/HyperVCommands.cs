@@ -580,39 +580,39 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 ManagementScope scope = request.GetScope(data.Namespace == HyperVData.NamespaceVersions.V2 ? NamespaceV2 : NamespaceV1);
 
                 ManagementObject managementService = WmiUtilities.GetServiceObject(scope, "Msvm_VirtualSystemManagementService");
-                // GetSingleVMByID returns null when the VM has no related setting data; the
-                // Path read below then throws into the outer catch.
-                ManagementObject managementObject = HyperVCommands.GetSingleVMByID(instance, scope);
+                // GetVirtualSystemSettingData returns null when the VM has no related setting
+                // data; the Path read below then throws into the outer catch.
+                ManagementObject settingData = HyperVCommands.GetVirtualSystemSettingData(instance, scope);
                 ManagementObject[] items = new ManagementObject[]
                 {
-                    managementObject
+                    settingData
                 };
                 ManagementBaseObject methodParams = managementService.GetMethodParameters("GetSummaryInformation");
                 // The service method takes object paths rather than objects, so the path string of
-                // each VM object is copied into the array.
-                string[] array = new string[items.Length];
-                for (int i = 0; i < array.Length; i++)
+                // each settings object is copied into the array.
+                string[] settingDataPaths = new string[items.Length];
+                for (int i = 0; i < settingDataPaths.Length; i++)
                 {
-                    array[i] = items[i].Path.Path;
+                    settingDataPaths[i] = items[i].Path.Path;
                 }
 
                 // This is the list of requested fields:
-                uint[] array2 = new uint[200];
+                uint[] requestedInformation = new uint[200];
                 // Slot j requests id j for 0 through 199. Slots 5, 6 and 7 keep the default 0, so
                 // those three ids are never requested and id 0 appears four times in the array.
                 for (int j = 0; j < 200; j++)
                 {
                     if (j != 5 && j != 6 && j != 7)
                     {
-                        array2[j] = (ushort)j;
+                        requestedInformation[j] = (ushort)j;
                     }
                 }
 
                 // Append the arguments for the call to GetSummaryInformation method
-                methodParams.SetPropertyValue("SettingData", array);
+                methodParams.SetPropertyValue("SettingData", settingDataPaths);
                 // Both parameters have to be set on methodParams before InvokeMethod, because the
                 // service reads them from that object.
-                methodParams.SetPropertyValue("RequestedInformation", array2);
+                methodParams.SetPropertyValue("RequestedInformation", requestedInformation);
 
                 // Invoke method
                 ManagementBaseObject methodResult = managementService.InvokeMethod("GetSummaryInformation", methodParams, null);
@@ -1214,11 +1214,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         /// when none matches. The query-based summary methods store lowercased names, so only
         /// lowercased names find those entries.
         /// </summary>
-        private static VM_SummaryInformation GetVMS(List<VM_SummaryInformation> VMs, string vmid)
+        private static VM_SummaryInformation GetVMS(List<VM_SummaryInformation> VMs, string vmName)
         {
             foreach (VM_SummaryInformation summaryInformation in VMs)
             {
-                if (string.Equals(summaryInformation.Name, vmid))
+                if (string.Equals(summaryInformation.Name, vmName))
                 {
                     return summaryInformation;
                 }
@@ -1784,7 +1784,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         /// ManagedElement role to the SettingData role for Msvm_VirtualSystemSettingData, and
         /// returns the first related object. It returns null when there is none.
         /// </summary>
-        private static ManagementObject GetSingleVMByID(string vmName, ManagementScope scope)
+        private static ManagementObject GetVirtualSystemSettingData(string vmName, ManagementScope scope)
         {
             if (!OperatingSystem.IsWindows())
             {
@@ -1795,9 +1795,9 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
             ManagementObjectCollection managementObjectCollection = virtualMachine.GetRelated("Msvm_VirtualSystemSettingData", "Msvm_SettingsDefineState", null, null, "SettingData", "ManagedElement", false, null);
             ManagementObject result = null;
-            foreach (ManagementObject managementObject2 in managementObjectCollection)
+            foreach (ManagementObject settingData in managementObjectCollection)
             {
-                result = managementObject2;
+                result = settingData;
                 // The loop stops at the first related object, so extra settings objects are
                 // ignored and the order of the collection decides which one is used.
                 break;
