@@ -1627,8 +1627,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 return text;
             }
-            ushort num = statusCodes[0];
-            switch (num)
+            switch (statusCodes[0])
             {
                 case 2:
                     text = "Healthy";
@@ -1697,10 +1696,9 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 return DateTime.MinValue;
             }
-            DateTime result = dateTime.GetValueOrDefault();
             // ToLocalTime converts a value of kind Utc or Unspecified as if it were UTC and leaves
             // a value of kind Local unchanged.
-            return result.ToLocalTime();
+            return dateTime.GetValueOrDefault().ToLocalTime();
         }
 
         /// <summary>
@@ -1727,51 +1725,51 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
             // The as-cast returns null for non-string values, so any other type becomes
             // DateTime.MinValue in the check below.
-            string text = value as string;
-            if (string.Empty.Equals(text) || text == null)
+            string dmtf = value as string;
+            if (string.Empty.Equals(dmtf) || dmtf == null)
             {
                 return DateTime.MinValue;
             }
-            if (text.Length != 25)
+            if (dmtf.Length != 25)
             {
                 return DateTime.MinValue;
             }
-            string text2 = text.Substring(0, 4);
-            if ("****" != text2)
+            string part = dmtf.Substring(0, 4);
+            if ("****" != part)
             {
-                year = int.Parse(text2);
+                year = int.Parse(part);
             }
-            text2 = text.Substring(4, 2);
-            if ("**" != text2)
+            part = dmtf.Substring(4, 2);
+            if ("**" != part)
             {
-                month = int.Parse(text2);
+                month = int.Parse(part);
             }
-            text2 = text.Substring(6, 2);
-            if ("**" != text2)
+            part = dmtf.Substring(6, 2);
+            if ("**" != part)
             {
-                day = int.Parse(text2);
+                day = int.Parse(part);
             }
-            text2 = text.Substring(8, 2);
-            if ("**" != text2)
+            part = dmtf.Substring(8, 2);
+            if ("**" != part)
             {
-                hour = int.Parse(text2);
+                hour = int.Parse(part);
             }
-            text2 = text.Substring(10, 2);
-            if ("**" != text2)
+            part = dmtf.Substring(10, 2);
+            if ("**" != part)
             {
-                minute = int.Parse(text2);
+                minute = int.Parse(part);
             }
-            text2 = text.Substring(12, 2);
-            if ("**" != text2)
+            part = dmtf.Substring(12, 2);
+            if ("**" != part)
             {
-                second = int.Parse(text2);
+                second = int.Parse(part);
             }
             // Only three of the six fraction digits are read, so microseconds are dropped rather
             // than rounded.
-            text2 = text.Substring(15, 3);
-            if ("***" != text2)
+            part = dmtf.Substring(15, 3);
+            if ("***" != part)
             {
-                millisecond = int.Parse(text2);
+                millisecond = int.Parse(part);
             }
             DateTime dateTime = new DateTime(year, month, day, hour, minute, second, millisecond);
             // The constructor gives kind Unspecified, so ToLocalTime treats the parsed fields as
