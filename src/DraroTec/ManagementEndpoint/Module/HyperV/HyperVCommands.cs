@@ -138,7 +138,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             // DateTime.MinValue rather than null.
                             if (cimInstance.CimInstanceProperties["InstallDate"].Value != null)
                             {
-                                startTime = new DateTime?(HyperVCommands.ToLocalDate(cimInstance.CimInstanceProperties["InstallDate"].Value));
+                                startTime = HyperVCommands.ToLocalDate(cimInstance.CimInstanceProperties["InstallDate"].Value);
                             }
                             else
                             {
@@ -147,7 +147,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             DateTime? changedTime;
                             if (cimInstance.CimInstanceProperties["CreationTime"].Value != null)
                             {
-                                changedTime = new DateTime?(HyperVCommands.ToLocalDate(cimInstance.CimInstanceProperties["CreationTime"].Value));
+                                changedTime = HyperVCommands.ToLocalDate(cimInstance.CimInstanceProperties["CreationTime"].Value);
                             }
                             else
                             {
@@ -156,7 +156,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             DateTime? updateTime;
                             if (cimInstance.CimInstanceProperties["StatusDescriptions"].Value != null)
                             {
-                                updateTime = new DateTime?(HyperVCommands.ToLocalDate(cimInstance.CimInstanceProperties["StatusDescriptions"].Value));
+                                updateTime = HyperVCommands.ToLocalDate(cimInstance.CimInstanceProperties["StatusDescriptions"].Value);
                             }
                             else
                             {
@@ -172,7 +172,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             }
                             else
                             {
-                                generation = new int?(int.Parse(cimInstance.CimInstanceProperties["Generation"].Value.ToString()));
+                                generation = int.Parse(cimInstance.CimInstanceProperties["Generation"].Value.ToString());
                             }
                             data.Entries.Add(new HyperVInstanceEntry
                             {
@@ -262,7 +262,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                     // here instead of ToLocalDate. A string that is not exactly 25
                                     // characters long becomes DateTime.MinValue wrapped in a
                                     // non-null value.
-                                    startTime = new DateTime?(HyperVCommands.ParseWmiDate(managementObject.GetPropertyValue("InstallDate")));
+                                    startTime = HyperVCommands.ParseWmiDate(managementObject.GetPropertyValue("InstallDate"));
                                 }
                                 else
                                 {
@@ -271,7 +271,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                 DateTime? changedTime;
                                 if (managementObject.GetPropertyValue("CreationTime") != null)
                                 {
-                                    changedTime = new DateTime?(HyperVCommands.ParseWmiDate(managementObject.GetPropertyValue("CreationTime")));
+                                    changedTime = HyperVCommands.ParseWmiDate(managementObject.GetPropertyValue("CreationTime"));
                                 }
                                 else
                                 {
@@ -280,7 +280,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                 DateTime? updateTime;
                                 if (managementObject.GetPropertyValue("StatusDescriptions") != null)
                                 {
-                                    updateTime = new DateTime?(HyperVCommands.ParseWmiDate(managementObject.GetPropertyValue("StatusDescriptions")));
+                                    updateTime = HyperVCommands.ParseWmiDate(managementObject.GetPropertyValue("StatusDescriptions"));
                                 }
                                 else
                                 {
@@ -291,7 +291,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                 // null or zero gives null, anything else is parsed as int.
                                 if (managementObject.GetPropertyValue("Generation") != null && ulong.Parse(managementObject.GetPropertyValue("Generation").ToString()) != 0UL)
                                 {
-                                    generation = new int?(int.Parse(managementObject.GetPropertyValue("Generation").ToString()));
+                                    generation = int.Parse(managementObject.GetPropertyValue("Generation").ToString());
                                 }
                                 else
                                 {
@@ -648,7 +648,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                     // ParseWmiDate turns a missing or malformed date into
                                     // DateTime.MinValue, not null, so CreationTime is always set
                                     // when this property is present.
-                                    smi.CreationTime = new DateTime?(HyperVCommands.ParseWmiDate(entry.GetPropertyValue("CreationTime")));
+                                    smi.CreationTime = HyperVCommands.ParseWmiDate(entry.GetPropertyValue("CreationTime"));
                                     break;
                                 case "GuestOperatingSystem":
                                     smi.GuestOperatingSystem = entry.GetPropertyValue("GuestOperatingSystem")?.ToString() ?? "";
