@@ -26,8 +26,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 return GetHostProcessorInfoList_winrm(data, wmiContext, fieldInHost, topNumber);
             }
-            int processNum = GetHostProcessorInfoList_wmi(data, wmiContext, fieldInHost, topNumber);
-            return processNum;
+            return GetHostProcessorInfoList_wmi(data, wmiContext, fieldInHost, topNumber);
         }
 
         public static int GetHostProcessorInfoList_winrm(HyperVData data, DraroTecRequest wmiContext, string fieldInHost, int topNumber)
@@ -221,8 +220,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 return GetSummaryInformationList_winrm(context, wmiContext, vmName, out sResult);
             }
-            List<VM_SummaryInformation> cimSummaryInformation = GetSummaryInformationList_wmi(context, wmiContext, vmName, out sResult);
-            return cimSummaryInformation;
+            return GetSummaryInformationList_wmi(context, wmiContext, vmName, out sResult);
         }
 
         public static List<VM_SummaryInformation> GetSummaryInformationList_winrm(HyperVData context, DraroTecRequest wmiContext, string vmName, out string sResult)
@@ -466,8 +464,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                     summary.SetMemorySpansPhysicalNumaNodes(spansNumaNodes);
                                     break;
                                 case @"MemoryUsage":
-                                    long memUsage = 0L;
-                                    memUsage = Convert.ToInt64(obj[@"MemoryUsage"]?.ToString() ?? "");
+                                    long memUsage = Convert.ToInt64(obj[@"MemoryUsage"]?.ToString() ?? "");
                                     summary.SetMemoryUsage(memUsage);
                                     break;
                                 case @"Notes":
@@ -476,13 +473,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                     summary.SetNotes(noteStr);
                                     break;
                                 case @"ProcessorLoad":
-                                    ushort processorLoad = 0;
-                                    processorLoad = Convert.ToUInt16(obj[@"ProcessorLoad"]?.ToString() ?? "");
+                                    ushort processorLoad = Convert.ToUInt16(obj[@"ProcessorLoad"]?.ToString() ?? "");
                                     summary.SetProcessorLoad(processorLoad);
                                     break;
                                 case @"ProcessorLoadHistory":
-                                    ushort[]? processorLoadHistory = null;
-                                    processorLoadHistory = (ushort[])obj[@"ProcessorLoadHistory"];
+                                    ushort[]? processorLoadHistory = (ushort[])obj[@"ProcessorLoadHistory"];
                                     summary.SetProcessorLoadHistory(processorLoadHistory);
                                     break;
                                 case @"Version":
@@ -717,8 +712,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 return GetVMNetworkAdapterList_winrm(context, wmiContext, VMCimPath);
             }
-            List<VM_NetworkInformation> vmNetworkInformation = GetVMNetworkAdapterList_wmi(context, wmiContext, VMCimPath);
-            return vmNetworkInformation;
+            return GetVMNetworkAdapterList_wmi(context, wmiContext, VMCimPath);
         }
 
         public static List<VM_NetworkInformation> GetVMNetworkAdapterList_wmi(HyperVData context, DraroTecRequest wmiContext, string VMCimPath)
@@ -1394,8 +1388,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 return DateTime.MinValue;
             }
-            DateTime dtDateTime = d.Value;
-            return dtDateTime.ToLocalTime();
+            return d.Value.ToLocalTime();
         }
 
         static DateTime WMIDateStringToDateTime(System.Object WMIDateTime)
@@ -1447,8 +1440,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             if(Common.IsDecimalString(str))
                 millisec = Convert.ToInt32(str);
 
-            DateTime d = new DateTime(year, month, day, hour, minute, second, millisec);
-            return d.ToLocalTime();
+            return new DateTime(year, month, day, hour, minute, second, millisec).ToLocalTime();
         }
 
         static ManagementObject GetRecoveryServiceSetting(string wmiNamespace, ManagementScope scope)
