@@ -346,7 +346,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     try
                     {
                         long memAvailable = Convert.ToInt32(virtualSystem.CimInstanceProperties["MemoryAvailable"].Value?.ToString() ?? "");
-                        if(memAvailable != 2147483647L)
+                        if(memAvailable != int.MaxValue)
                         {
                             memoryDemand = memUsage * (100L - memAvailable) / 100L;
                         }
@@ -449,7 +449,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                     {
                                         long usage = Convert.ToInt64(obj[@"MemoryUsage"]?.ToString() ?? "");
                                         long memAvailable = Convert.ToInt64(obj[@"MemoryAvailable"]?.ToString() ?? "");
-                                        if(memAvailable != 2147483647L)
+                                        if(memAvailable != int.MaxValue)
                                         {
                                             memoryDemand = usage * (100L - memAvailable) / 100L;
                                         }
@@ -639,7 +639,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             try
                             {
                                 long memAvailable = Convert.ToInt32(system["MemoryAvailable"]?.ToString() ?? "");
-                                if(memAvailable != 2147483647L)
+                                if(memAvailable != int.MaxValue)
                                 {
                                     memoryDemand = memUsage * (100L - memAvailable) / 100L;
                                 }
@@ -1050,7 +1050,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                 else if(summary != null)
                                 {
                                     long hBeatValue = summary.GetHeartBeatValue();
-                                    if(hBeatValue != 2147483647L)
+                                    if(hBeatValue != int.MaxValue)
                                     {
                                         csHealth = hBeatValue < 0 ? "No Communication" : hBeatValue > 80 ? "Error" : "OK";
                                     }
@@ -1166,7 +1166,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         else if(summary != null)
                         {
                             long hBeatValue = summary.GetHeartBeatValue();
-                            if(hBeatValue != 2147483647L)
+                            if(hBeatValue != int.MaxValue)
                             {
                                 csHealth = hBeatValue < 0 ? "No Communication" : hBeatValue > 80 ? "Error" : "OK";
                             }
