@@ -394,26 +394,26 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 ManagementScope scope = CreateManagementScope(wmiContext, context.NSVersion == HyperVData.NamespaceVersions.V2 ? NamespaceV2 : NamespaceV1);
                 ManagementObject managementService = GetServiceObject(scope, @"Msvm_VirtualSystemManagementService");
-                ManagementObject virtualSystem = GetRecoveryServiceSetting(VMCimPath, scope);
-                ManagementObject[] virtualSystems = new ManagementObject[1];
-                virtualSystems[0] = virtualSystem;
+                ManagementObject settingData = GetVirtualSystemSettingData(VMCimPath, scope);
+                ManagementObject[] settings = new ManagementObject[1];
+                settings[0] = settingData;
 
                 ManagementBaseObject parameters = managementService.GetMethodParameters(@"GetSummaryInformation");
-                string[] requestedState = new string[virtualSystems.Length];
-                for(int i = 0; i < requestedState.Length; i++)
+                string[] settingDataPaths = new string[settings.Length];
+                for(int i = 0; i < settingDataPaths.Length; i++)
                 {
-                    requestedState[i] = virtualSystems[i].Path.Path;
+                    settingDataPaths[i] = settings[i].Path.Path;
                 }
-                uint[] sys = new uint[200];
+                uint[] requestedInformation = new uint[200];
                 for(uint i = 0; i < 200; i++)
                 {
                     if(i != 5 && i != 6 && i != 7)
                     {
-                        sys[i] = (UInt16)i;
+                        requestedInformation[i] = i;
                     }
                 }
-                parameters.SetPropertyValue(@"SettingData", requestedState);
-                parameters.SetPropertyValue(@"RequestedInformation", sys);
+                parameters.SetPropertyValue(@"SettingData", settingDataPaths);
+                parameters.SetPropertyValue(@"RequestedInformation", requestedInformation);
 
                 ManagementBaseObject outParams = managementService.InvokeMethod(@"GetSummaryInformation", parameters, null);
 
@@ -1443,21 +1443,21 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             return new DateTime(year, month, day, hour, minute, second, millisec).ToLocalTime();
         }
 
-        static ManagementObject GetRecoveryServiceSetting(string wmiNamespace, ManagementScope scope)
+        static ManagementObject GetVirtualSystemSettingData(string vmName, ManagementScope scope)
         {
             if(!OperatingSystem.IsWindows())
             {
                 throw new PlatformNotSupportedException();
             }
-            ManagementObject setting = GetManagementObject(wmiNamespace, scope);
-            ManagementObjectCollection balanceConfigurations = setting.GetRelated("Msvm_VirtualSystemSettingData", "Msvm_SettingsDefineState", null, null, "SettingData", "ManagedElement", false, null);
-            ManagementObject balanceConfiguration = null!;
-            foreach(ManagementObject mo in balanceConfigurations)
+            ManagementObject virtualMachine = GetManagementObject(vmName, scope);
+            ManagementObjectCollection settings = virtualMachine.GetRelated("Msvm_VirtualSystemSettingData", "Msvm_SettingsDefineState", null, null, "SettingData", "ManagedElement", false, null);
+            ManagementObject settingData = null!;
+            foreach(ManagementObject mo in settings)
             {
-                balanceConfiguration = mo;
+                settingData = mo;
                 break;
             }
-            return balanceConfiguration;
+            return settingData;
         }
     }
 }
