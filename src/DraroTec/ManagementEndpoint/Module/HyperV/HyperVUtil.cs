@@ -35,7 +35,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             CimSession cimSession = GetRemoteCimSession(wmiContext);
             IEnumerable<CimInstance> queryInstance = QueryCimInstances(cimSession, resourceUri, Win32_Processor_query);
 
-            int procID = 0;
+            int added = 0;
             int counter = 0;
             string vmName = string.Empty;
             foreach(CimInstance instance in queryInstance)
@@ -45,7 +45,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     counter++;
                     continue;
                 }
-                else if(topNumber != 0 && procID >= topNumber)
+                else if(topNumber != 0 && added >= topNumber)
                 {
                     break;
                 }
@@ -109,7 +109,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         entries.Add(hyperVHostProcessorEntry);
 
                         counter++;
-                        procID++;
+                        added++;
                     }
                 }
             }
@@ -123,7 +123,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 throw new PlatformNotSupportedException();
             }
-            int procID = 0;
+            int added = 0;
             string wmiNamespace = data.NSVersion == HyperVData.NamespaceVersions.V2 ? NamespaceV2 : NamespaceV1;
             ManagementScope scope = CreateManagementScope(wmiContext, wmiNamespace);
             ObjectQuery query = new ObjectQuery(Win32_Processor_query);
@@ -132,44 +132,44 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 using(ManagementObjectCollection processors = searcher.Get())
                 {
                     string vmName = string.Empty;
-                    foreach(ManagementObject process in processors)
+                    foreach(ManagementObject processor in processors)
                     {
-                        vmName = process["SystemName"] == null ? string.Empty : process["SystemName"].ToString()!.Trim();
+                        vmName = processor["SystemName"] == null ? string.Empty : processor["SystemName"].ToString()!.Trim();
 
-                        if(vmName != process["DeviceID"].ToString())
+                        if(vmName != processor["DeviceID"].ToString())
                         {
                             if(Common.IsStringEmptyOrNull(fieldInHost) || !(fieldInHost.Trim().ToLower() != vmName.ToLower()))
                             {
-                                string name = process["DeviceID"].ToString()!;
-                                string procArhitecture = GetProcessorArhitectureString(Convert.ToUInt16(process["Architecture"].ToString()));
-                                ushort architecture = Convert.ToUInt16(process["Architecture"].ToString());
-                                string status = GetProcessorStatusString(Convert.ToUInt16(process["EnabledState"].ToString()));
-                                string processorType = GetProcessorTypeString(new ushort[] { Convert.ToUInt16(process["Availability"]) });
+                                string name = processor["DeviceID"].ToString()!;
+                                string procArhitecture = GetProcessorArhitectureString(Convert.ToUInt16(processor["Architecture"].ToString()));
+                                ushort architecture = Convert.ToUInt16(processor["Architecture"].ToString());
+                                string status = GetProcessorStatusString(Convert.ToUInt16(processor["EnabledState"].ToString()));
+                                string processorType = GetProcessorTypeString(new ushort[] { Convert.ToUInt16(processor["Availability"]) });
 
                                 string clockSpeed;
-                                if(process["MaxClockSpeed"] != null && Convert.ToUInt64(process["MaxClockSpeed"].ToString()) != 0UL)
+                                if(processor["MaxClockSpeed"] != null && Convert.ToUInt64(processor["MaxClockSpeed"].ToString()) != 0UL)
                                 {
-                                    clockSpeed = Convert.ToUInt64(process["MaxClockSpeed"].ToString()) + " MHz";
+                                    clockSpeed = Convert.ToUInt64(processor["MaxClockSpeed"].ToString()) + " MHz";
                                 }
                                 else
                                 {
                                     clockSpeed = string.Empty;
                                 }
 
-                                DateTime? creationDateTime = process["CreationDateTime"] != null
-                                    ? new DateTime?(WMIDateStringToDateTime(process["CreationDateTime"]))
+                                DateTime? creationDateTime = processor["CreationDateTime"] != null
+                                    ? new DateTime?(WMIDateStringToDateTime(processor["CreationDateTime"]))
                                     : null;
-                                DateTime? configurationChangeDate = process["TimeOfLastConfigurationChange"] != null
-                                    ? new DateTime?(WMIDateStringToDateTime(process["TimeOfLastConfigurationChange"]))
+                                DateTime? configurationChangeDate = processor["TimeOfLastConfigurationChange"] != null
+                                    ? new DateTime?(WMIDateStringToDateTime(processor["TimeOfLastConfigurationChange"]))
                                     : null;
-                                DateTime? stateChangeDate = process["TimeOfLastStateChange"] != null
-                                    ? new DateTime?(WMIDateStringToDateTime(process["TimeOfLastStateChange"]))
+                                DateTime? stateChangeDate = processor["TimeOfLastStateChange"] != null
+                                    ? new DateTime?(WMIDateStringToDateTime(processor["TimeOfLastStateChange"]))
                                     : null;
 
                                 int? loadPercentage;
-                                if(process["LoadPercentage"] != null && Convert.ToUInt64(process["LoadPercentage"].ToString()) != 0UL)
+                                if(processor["LoadPercentage"] != null && Convert.ToUInt64(processor["LoadPercentage"].ToString()) != 0UL)
                                 {
-                                    loadPercentage = Convert.ToInt32(process["LoadPercentage"].ToString());
+                                    loadPercentage = Convert.ToInt32(processor["LoadPercentage"].ToString());
                                 }
                                 else
                                 {
@@ -191,7 +191,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                 hyperVHostProcessorEntry.SetVMName(vmName);
                                 entries.Add(hyperVHostProcessorEntry);
 
-                                procID++;
+                                added++;
                             }
                         }
                     }
@@ -211,7 +211,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 {
                 }
             }
-            return procID;
+            return added;
         }
 
         public static List<VM_SummaryInformation> GetSummaryInformationList(string ClusterName, HyperVData context, DraroTecRequest wmiContext, string vmName, out string sResult)
@@ -749,14 +749,14 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             continue;
                         }
 
-                        string f = "%c";
+                        string separator = "%c";
                         string ipAddress = "";
                         try
                         {
                             string[] ipAddresses = (string[])system["IPAddresses"];
                             if(ipAddresses != null)
                             {
-                                ipAddress = String.Join(f, ipAddresses);
+                                ipAddress = String.Join(separator, ipAddresses);
                             }
                         }
                         catch
@@ -769,7 +769,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             string[] subnets = (string[])system["Subnets"];
                             if(subnets != null)
                             {
-                                subnet = String.Join(f, subnets);
+                                subnet = String.Join(separator, subnets);
                             }
                         }
                         catch
@@ -782,7 +782,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             string[] addresses = (string[])system["Address"];
                             if(addresses != null)
                             {
-                                macAddress = String.Join(f, addresses);
+                                macAddress = String.Join(separator, addresses);
                             }
                         }
                         catch
@@ -795,7 +795,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             string[] captions = (string[])system["Caption"];
                             if(captions != null)
                             {
-                                caption = String.Join(f, captions);
+                                caption = String.Join(separator, captions);
                             }
                         }
                         catch
@@ -811,14 +811,14 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         {
                         }
 
-                        VM_NetworkInformation summary = new VM_NetworkInformation();
-                        summary.SetVmIPAddress(ipAddress);
-                        summary.SetEnabled(enabled);
-                        summary.SetSubnet(subnet);
-                        summary.SetVmCimPath(computerName);
-                        summary.SetVmMACAddress(macAddress);
-                        summary.SetCaption(caption);
-                        networkInfoList.Add(summary);
+                        VM_NetworkInformation networkInfo = new VM_NetworkInformation();
+                        networkInfo.SetVmIPAddress(ipAddress);
+                        networkInfo.SetEnabled(enabled);
+                        networkInfo.SetSubnet(subnet);
+                        networkInfo.SetVmCimPath(computerName);
+                        networkInfo.SetVmMACAddress(macAddress);
+                        networkInfo.SetCaption(caption);
+                        networkInfoList.Add(networkInfo);
                     }
                     try
                     {
@@ -865,14 +865,14 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     continue;
                 }
 
-                string f = "%c";
+                string separator = "%c";
                 string ipAddress = "";
                 try
                 {
                     string[] ipAddresses = (string[])instance.CimInstanceProperties["IPAddresses"].Value;
                     if(ipAddresses != null)
                     {
-                        ipAddress = String.Join(f, ipAddresses);
+                        ipAddress = String.Join(separator, ipAddresses);
                     }
                 }
                 catch
@@ -885,7 +885,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     string[] subnets = (string[])instance.CimInstanceProperties["Subnets"].Value;
                     if(subnets != null)
                     {
-                        subnet = String.Join(f, subnets);
+                        subnet = String.Join(separator, subnets);
                     }
                 }
                 catch
@@ -898,7 +898,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     string[] addresses = (string[])instance.CimInstanceProperties["Address"].Value;
                     if(addresses != null)
                     {
-                        macAddress = String.Join(f, addresses);
+                        macAddress = String.Join(separator, addresses);
                     }
                 }
                 catch
@@ -911,7 +911,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     string[] captions = (string[])instance.CimInstanceProperties["Caption"].Value;
                     if(captions != null)
                     {
-                        caption = String.Join(f, captions);
+                        caption = String.Join(separator, captions);
                     }
                 }
                 catch
@@ -927,14 +927,14 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 {
                 }
 
-                VM_NetworkInformation summary = new VM_NetworkInformation();
-                summary.SetVmIPAddress(ipAddress);
-                summary.SetEnabled(enabled);
-                summary.SetSubnet(subnet);
-                summary.SetVmCimPath(computerName);
-                summary.SetVmMACAddress(macAddress);
-                summary.SetCaption(caption);
-                networkInfoList.Add(summary);
+                VM_NetworkInformation networkInfo = new VM_NetworkInformation();
+                networkInfo.SetVmIPAddress(ipAddress);
+                networkInfo.SetEnabled(enabled);
+                networkInfo.SetSubnet(subnet);
+                networkInfo.SetVmCimPath(computerName);
+                networkInfo.SetVmMACAddress(macAddress);
+                networkInfo.SetCaption(caption);
+                networkInfoList.Add(networkInfo);
             }
             return networkInfoList;
         }
@@ -1017,11 +1017,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         {
                         }
 
-                        long tempVal = 0;
+                        long heartbeatValue = 0;
                         try
                         {
-                            tempVal = Convert.ToInt64(system["Heartbeat"] == null ? string.Empty : system["Heartbeat"].ToString()!.Trim());
-                            summary.SetHeartBeatValue(tempVal);
+                            heartbeatValue = Convert.ToInt64(system["Heartbeat"] == null ? string.Empty : system["Heartbeat"].ToString()!.Trim());
+                            summary.SetHeartBeatValue(heartbeatValue);
                         }
                         catch
                         {
@@ -1133,11 +1133,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 {
                 }
 
-                long tempVal = 0;
+                long heartbeatValue = 0;
                 try
                 {
-                    tempVal = Convert.ToInt64(instance.CimInstanceProperties["Heartbeat"].Value == null ? string.Empty : instance.CimInstanceProperties["Heartbeat"].Value.ToString()!.Trim());
-                    summary.SetHeartBeatValue(tempVal);
+                    heartbeatValue = Convert.ToInt64(instance.CimInstanceProperties["Heartbeat"].Value == null ? string.Empty : instance.CimInstanceProperties["Heartbeat"].Value.ToString()!.Trim());
+                    summary.SetHeartBeatValue(heartbeatValue);
                 }
                 catch
                 {
