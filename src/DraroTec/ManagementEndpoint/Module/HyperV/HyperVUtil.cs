@@ -433,7 +433,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                     summary.SetAvailableMemoryBuffer(Convert.ToInt64(obj[@"AvailableMemoryBuffer"]?.ToString() ?? ""));
                                     break;
                                 case @"CreationTime":
-                                    DateTime? creationTime = new DateTime?(WMIDateStringToDateTime(obj[@"CreationTime"]));
+                                    DateTime? creationTime = WMIDateStringToDateTime(obj[@"CreationTime"]);
                                     summary.SetCreationTime(creationTime);
                                     break;
                                 case @"GuestOperatingSystem":
