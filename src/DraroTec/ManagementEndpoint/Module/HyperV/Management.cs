@@ -70,8 +70,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
 
             // The WMI path returns the number of entries it added to hyperVData.Instances.
-            int ret_val = ListHyperVInstancesWMI(hyperVData, request, cim, unreachable_servers);
-            return ret_val;
+            return ListHyperVInstancesWMI(hyperVData, request, cim, unreachable_servers);
         }
 
         /// <summary>
@@ -966,8 +965,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 return BuildAdditionalVMNetworkDetailsCIM(hypervData, request, server);
             }
 
-            var ret_val = BuildAdditionalVMNetworkDetailsWMI(hypervData, request, server);
-            return ret_val;
+            return BuildAdditionalVMNetworkDetailsWMI(hypervData, request, server);
         }
 
         /// <summary>
@@ -1817,15 +1815,14 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
             // The as cast yields null for any other type, including strings, so a DMTF string
             // passed here gives MinValue instead of being parsed.
-            DateTime? value2 = value as DateTime?;
-            if (!value2.HasValue)
+            DateTime? dateTime = value as DateTime?;
+            if (!dateTime.HasValue)
             {
                 return DateTime.MinValue;
             }
-            DateTime value3 = value2.Value;
             // ToLocalTime converts only values of kind Utc or Unspecified; a value of kind Local
             // is returned unchanged.
-            return value3.ToLocalTime();
+            return dateTime.Value.ToLocalTime();
         }
 
         /// <summary>
