@@ -55,22 +55,22 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         /// </summary>
         /// <param name="hyperVData">Object for storing and cashing HyperV</param>
         /// <param name="request">Client object</param>
-        /// <param name="cim">Optional name of the instance to list</param>
+        /// <param name="instance_name">Optional name of the instance to list</param>
         /// <param name="mode">Connection mode, ".cimmode" forces CIM</param>
-        /// <param name="unreachable_servers">Number of unreachable servers</param>
+        /// <param name="max_count">Maximum number of servers to add, 0 for no limit</param>
         /// <returns></returns>
-        static public int ListHyperVInstances(HyperVData hyperVData, CytaTro.Server.DraroTec.DraroTecRequest request, string cim, string mode, int unreachable_servers)
+        static public int ListHyperVInstances(HyperVData hyperVData, CytaTro.Server.DraroTec.DraroTecRequest request, string instance_name, string mode, int max_count)
         {
             // The mode string is compared exactly, so only the literal ".cimmode" forces CIM; on
             // Linux CIM is used whatever mode holds, because the WMI variant throws there.
             if (mode == ".cimmode" || ServerEnviormentHelper.IsLinuxEnviorment())
             {
                 // In case when we working on Linux or CIM mode is enabled
-                return ListHyperVInstancesCIM(hyperVData, request, cim, unreachable_servers);
+                return ListHyperVInstancesCIM(hyperVData, request, instance_name, max_count);
             }
 
             // The WMI path returns the number of entries it added to hyperVData.Instances.
-            return ListHyperVInstancesWMI(hyperVData, request, cim, unreachable_servers);
+            return ListHyperVInstancesWMI(hyperVData, request, instance_name, max_count);
         }
 
         /// <summary>
@@ -78,10 +78,10 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         /// </summary>
         /// <param name="hyperVData">A Object</param>
         /// <param name="request">A Client object</param>
-        /// <param name="cim">Name of the server</param>
-        /// <param name="unreachable_servers">Number of unreachable servers</param>
+        /// <param name="instance_name">Name of the server</param>
+        /// <param name="max_count">Maximum number of servers to add, 0 for no limit</param>
         /// <returns></returns>
-        static public int ListHyperVInstancesCIM(HyperVData hyperVData, CytaTro.Server.DraroTec.DraroTecRequest request, string cim, int unreachable_servers)
+        static public int ListHyperVInstancesCIM(HyperVData hyperVData, CytaTro.Server.DraroTec.DraroTecRequest request, string instance_name, int max_count)
         {
             // The namespace text is the chosen WMI namespace with request.ComputerName appended
             // with no separator between them.
@@ -91,7 +91,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             CimSession cimSession = WmiConnectionHelper.GetCimSession(request);
             IEnumerable<CimInstance> enumInstances = WmiConnectionHelper.QueryInstances(cimSession, cimUploadNamespace, showHyperVServers);
 
-            // we_sendet is compared against unreachable_servers in the loop; zaehler counts both
+            // we_sendet is compared against max_count in the loop; zaehler counts both
             // skipped and added instances and is also the return value.
             int we_sendet = 0;
             int zaehler = 0;
@@ -106,8 +106,8 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     zaehler++;
                     continue;
                 }
-                // Stops the loop when unreachable_servers is nonzero and we_sendet has reached it.
-                if (unreachable_servers != 0 && we_sendet >= unreachable_servers)
+                // Stops the loop when max_count is nonzero and we_sendet has reached it.
+                if (max_count != 0 && we_sendet >= max_count)
                 {
                     break;
                 }
@@ -123,10 +123,10 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     // The host itself is not listed
                     continue;
                 }
-                // A non-empty cim restricts the listing to one name, compared with
-                // CurrentCultureIgnoreCase; an empty or null cim lets every remaining instance
-                // through.
-                if (!String.IsNullOrEmpty(cim) && !String.Equals(cim.ToUpper(), server, StringComparison.CurrentCultureIgnoreCase))
+                // A non-empty instance_name restricts the listing to one name, compared with
+                // CurrentCultureIgnoreCase; an empty or null instance_name lets every remaining
+                // instance through.
+                if (!String.IsNullOrEmpty(instance_name) && !String.Equals(instance_name.ToUpper(), server, StringComparison.CurrentCultureIgnoreCase))
                 {
                     continue;
                 }
@@ -192,10 +192,10 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         /// </summary>
         /// <param name="hyperVData">A Object</param>
         /// <param name="request">A Client object</param>
-        /// <param name="cim">Name of the server</param>
-        /// <param name="unreachable_servers">Number of unreachable servers</param>
+        /// <param name="instance_name">Name of the server</param>
+        /// <param name="max_count">Maximum number of servers to add; this variant does not apply it</param>
         /// <returns></returns>
-        static public int ListHyperVInstancesWMI(HyperVData hyperVData, CytaTro.Server.DraroTec.DraroTecRequest request, string cim, int unreachable_servers)
+        static public int ListHyperVInstancesWMI(HyperVData hyperVData, CytaTro.Server.DraroTec.DraroTecRequest request, string instance_name, int max_count)
         {
             // System.Management only works on Windows, so the WMI path fails fast elsewhere
             // instead of failing inside the library.
@@ -229,9 +229,10 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             continue;
                         }
                         // Unlike the CIM variant, there is no offset or limit handling, and the
-                        // match upper-cases and trims cim and trims server before an ordinal
-                        // comparison. Example: cim " host1 " matches server "HOST1".
-                        if (String.IsNullOrEmpty(cim) || cim.ToUpper().Trim() == server.Trim())
+                        // match upper-cases and trims instance_name and trims server before an
+                        // ordinal comparison. Example: instance_name " host1 " matches server
+                        // "HOST1".
+                        if (String.IsNullOrEmpty(instance_name) || instance_name.ToUpper().Trim() == server.Trim())
                         {
                             // Hyper-V
                             string Caption = obj["Caption"].ToString();
@@ -306,23 +307,23 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
         /// <summary>
         /// Returns one VM_SummaryInformation per virtual machine, optionally restricted to the VM
-        /// whose ElementName equals username; failures inside the variants come back through error
+        /// whose ElementName equals vm_name; failures inside the variants come back through error
         /// rather than as exceptions, except the platform check of the WMI variant.
         /// </summary>
-        static public List<VM_SummaryInformation> ListAllVirtualMachines(string server, HyperVData hyperVData, CytaTro.Server.DraroTec.DraroTecRequest request, string username, out string error)
+        static public List<VM_SummaryInformation> ListAllVirtualMachines(string mode, HyperVData hyperVData, CytaTro.Server.DraroTec.DraroTecRequest request, string vm_name, out string error)
         {
-            // Here the first parameter doubles as the mode marker: the literal ".cimmode" or a
-            // Linux environment selects CIM, and any other value selects WMI.
-            if (server == ".cimmode" || ServerEnviormentHelper.IsLinuxEnviorment())
+            // The literal ".cimmode" or a Linux environment selects CIM, and any other value
+            // selects WMI.
+            if (mode == ".cimmode" || ServerEnviormentHelper.IsLinuxEnviorment())
             {
                 // In case when we working on Linux or CIM mode is enabled
-                return ListAllVirtualMachinesCIM(hyperVData, request, username, out error);
+                return ListAllVirtualMachinesCIM(hyperVData, request, vm_name, out error);
             }
 
-            return ListAllVirtualMachinesWMI(hyperVData, request, username, out error);
+            return ListAllVirtualMachinesWMI(hyperVData, request, vm_name, out error);
         }
 
-        static public List<VM_SummaryInformation> ListAllVirtualMachinesCIM(HyperVData hyperVData, CytaTro.Server.DraroTec.DraroTecRequest request, string username, out string error)
+        static public List<VM_SummaryInformation> ListAllVirtualMachinesCIM(HyperVData hyperVData, CytaTro.Server.DraroTec.DraroTecRequest request, string vm_name, out string error)
         {
             // error is cleared first, so an empty string signals success even when the returned
             // list is empty.
@@ -334,10 +335,10 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 // The name is escaped by wqlEscape before it is placed inside double quotes.
                 // Example: vm"1 becomes ElementName = "vm\"1".
-                if (!username.IsEmpty())
+                if (!vm_name.IsEmpty())
                 {
                     // Restrict the query to the requested virtual machine
-                    query = query + " and ElementName = \"" + wqlEscape(username) + "\"";
+                    query = query + " and ElementName = \"" + wqlEscape(vm_name) + "\"";
                 }
                 // The namespace is built as in the other CIM methods: the chosen namespace with
                 // request.ComputerName appended.
@@ -714,7 +715,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         /// WMI counterpart of ListAllVirtualMachinesCIM, with the same field mapping and per-field
         /// try blocks.
         /// </summary>
-        static public List<VM_SummaryInformation> ListAllVirtualMachinesWMI(HyperVData hyperVData, CytaTro.Server.DraroTec.DraroTecRequest request, string username, out string error)
+        static public List<VM_SummaryInformation> ListAllVirtualMachinesWMI(HyperVData hyperVData, CytaTro.Server.DraroTec.DraroTecRequest request, string vm_name, out string error)
         {
             if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
@@ -726,12 +727,12 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             List<VM_SummaryInformation> ret_val = new List<VM_SummaryInformation>();
             try
             {
-                // Same filter as the CIM variant: a non-empty username adds an escaped ElementName
+                // Same filter as the CIM variant: a non-empty vm_name adds an escaped ElementName
                 // clause to the query.
-                if (!username.IsEmpty())
+                if (!vm_name.IsEmpty())
                 {
                     // Restrict the query to the requested virtual machine
-                    query_src = query_src + " and ElementName = \"" + wqlEscape(username) + "\"";
+                    query_src = query_src + " and ElementName = \"" + wqlEscape(vm_name) + "\"";
                 }
                 string wmiNamespace = hyperVData.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? WmiNamespaceV2 : WmiNamespaceV1;
                 ManagementScope wmiScope = WmiConnectionHelper.GetManagementScope(request, wmiNamespace);
@@ -955,11 +956,10 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         /// Returns one VM_NetworkInformation per guest adapter configuration, optionally filtered
         /// to the VM named by server.
         /// </summary>
-        static public List<VM_NetworkInformation> BuildAdditionalVMNetworkDetails(HyperVData hypervData, CytaTro.Server.DraroTec.DraroTecRequest request, string server, string username)
+        static public List<VM_NetworkInformation> BuildAdditionalVMNetworkDetails(HyperVData hypervData, CytaTro.Server.DraroTec.DraroTecRequest request, string server, string mode)
         {
-            // Here username is the mode marker: ".cimmode" or a Linux environment selects the CIM
-            // variant.
-            if (username == ".cimmode" || ServerEnviormentHelper.IsLinuxEnviorment())
+            // ".cimmode" or a Linux environment selects the CIM variant.
+            if (mode == ".cimmode" || ServerEnviormentHelper.IsLinuxEnviorment())
             {
                 // In case when we working on Linux or CIM mode is enabled
                 return BuildAdditionalVMNetworkDetailsCIM(hypervData, request, server);
@@ -1230,10 +1230,10 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         /// pressure and a pressure level; entries with no matching summary instance are left
         /// unchanged.
         /// </summary>
-        static public void BuildAdditionalVMDetails(string server, HyperVData hypervData, CytaTro.Server.DraroTec.DraroTecRequest request, List<VM_SummaryInformation> vmSummaryInformations)
+        static public void BuildAdditionalVMDetails(string mode, HyperVData hypervData, CytaTro.Server.DraroTec.DraroTecRequest request, List<VM_SummaryInformation> vmSummaryInformations)
         {
-            // server is the mode marker here; ".cimmode" or a Linux environment selects CIM.
-            if (server == ".cimmode" || ServerEnviormentHelper.IsLinuxEnviorment())
+            // ".cimmode" or a Linux environment selects CIM.
+            if (mode == ".cimmode" || ServerEnviormentHelper.IsLinuxEnviorment())
             {
                 // In case when we working on Linux or CIM mode is enabled
                 BuildAdditionalVMDetailsCIM(hypervData, request, vmSummaryInformations);
