@@ -85,11 +85,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         {
             // The namespace text is the chosen WMI namespace with request.ComputerName appended
             // with no separator between them.
-            string cimUploadNamespace = (hyperVData.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? WmiNamespaceV2 : WmiNamespaceV1) + request.ComputerName;
+            string cimNamespace = (hyperVData.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? WmiNamespaceV2 : WmiNamespaceV1) + request.ComputerName;
             // Session and query come from WmiConnectionHelper; the session is not disposed here,
             // and enumInstances is walked only once by the loop below.
             CimSession cimSession = WmiConnectionHelper.GetCimSession(request);
-            IEnumerable<CimInstance> enumInstances = WmiConnectionHelper.QueryInstances(cimSession, cimUploadNamespace, showHyperVServers);
+            IEnumerable<CimInstance> enumInstances = WmiConnectionHelper.QueryInstances(cimSession, cimNamespace, showHyperVServers);
 
             // we_sendet is compared against max_count in the loop; zaehler counts both
             // skipped and added instances and is also the return value.
@@ -342,9 +342,9 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 }
                 // The namespace is built as in the other CIM methods: the chosen namespace with
                 // request.ComputerName appended.
-                string cimUploadNamespace = (hyperVData.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? WmiNamespaceV2 : WmiNamespaceV1) + request.ComputerName;
+                string cimNamespace = (hyperVData.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? WmiNamespaceV2 : WmiNamespaceV1) + request.ComputerName;
                 CimSession cimSession = WmiConnectionHelper.GetCimSession(request);
-                IEnumerable<CimInstance> enumInstances = WmiConnectionHelper.QueryInstances(cimSession, cimUploadNamespace, query);
+                IEnumerable<CimInstance> enumInstances = WmiConnectionHelper.QueryInstances(cimSession, cimNamespace, query);
 
                 // Each property below is read in its own try block, so a missing or malformed
                 // value leaves only that field at its default instead of dropping the whole VM.
@@ -1114,9 +1114,9 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
             // The namespace is built as in the other CIM methods, with request.ComputerName
             // appended.
-            string cimUploadNamespace = (hypervData.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? WmiNamespaceV2 : WmiNamespaceV1) + request.ComputerName;
+            string cimNamespace = (hypervData.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? WmiNamespaceV2 : WmiNamespaceV1) + request.ComputerName;
             CimSession cimSession = WmiConnectionHelper.GetCimSession(request);
-            IEnumerable<CimInstance> enumInstances = WmiConnectionHelper.QueryInstances(cimSession, cimUploadNamespace, showNetworkAdapters);
+            IEnumerable<CimInstance> enumInstances = WmiConnectionHelper.QueryInstances(cimSession, cimNamespace, showNetworkAdapters);
 
             // Each instance goes through the same name filter and per-field try blocks as the WMI
             // loop.
@@ -1435,9 +1435,9 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         {
             VM_SummaryInformation info = null;
 
-            string cimUploadNamespace = (hypervData.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? WmiNamespaceV2 : WmiNamespaceV1) + request.ComputerName;
+            string cimNamespace = (hypervData.NamespaceVersion == HyperVData.NamespaceVersions.V2 ? WmiNamespaceV2 : WmiNamespaceV1) + request.ComputerName;
             CimSession cimSession = WmiConnectionHelper.GetCimSession(request);
-            IEnumerable<CimInstance> enumInstances = WmiConnectionHelper.QueryInstances(cimSession, cimUploadNamespace, "SELECT * FROM Msvm_SummaryInformation");
+            IEnumerable<CimInstance> enumInstances = WmiConnectionHelper.QueryInstances(cimSession, cimNamespace, "SELECT * FROM Msvm_SummaryInformation");
             foreach (CimInstance cimInstance in enumInstances)
             {
 
