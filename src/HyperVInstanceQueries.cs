@@ -90,16 +90,16 @@ internal class HyperVInstanceQueries
     {
         if (!DraroTec.ManagementEndpoint.Module.HyperV.VM.IsElevated.CheckIsElevated())
             throw new Exception("Access Denied. This module must be run with elevated priviledges");
-        int num = 0;
+        int matched = 0;
         string nameSpace = hyperVData.NamespaceVersion == DraroTec.ManagementEndpoint.Module.HyperV.HyperVData.NamespaceVersions.V2 ? V2Namespace : LegacyNamespace;
         ManagementScope managementScope = DraroTec.ManagementEndpoint.Module.HyperV.VM.GetManagementScope(request, nameSpace);
         ObjectQuery objectQuery = new ObjectQuery(VirtualMachineQuery);
         using (ManagementObjectSearcher managementObjectSearcher = DraroTec.ManagementEndpoint.Module.HyperV.VM.GetManagementObjectSearcher(request, nameSpace, managementScope, objectQuery))
         {
-            using (ManagementObjectCollection strings = managementObjectSearcher.Get())
+            using (ManagementObjectCollection results = managementObjectSearcher.Get())
             {
                 string elementNameEx = string.Empty;
-                foreach (ManagementObject managementObject in strings)
+                foreach (ManagementObject managementObject in results)
                 {
                     elementNameEx = managementObject["ElementNameEx"] == null ? string.Empty : managementObject["ElementNameEx"].ToString().ToLower();
                     if (string.Equals(elementNameEx, managementObject["ElementName"].ToString()))
@@ -134,11 +134,11 @@ internal class HyperVInstanceQueries
                         EnabledStateRequestedTimeout = requestedTimeout,
                         HostName = elementNameEx
                     });
-                    ++num;
+                    ++matched;
                 }
             }
         }
-        return num;
+        return matched;
     }
 
     public static List<DraroTec.ManagementEndpoint.Module.HyperV.VM_SummaryInformation> GetSummaries(
@@ -427,9 +427,9 @@ internal class HyperVInstanceQueries
             ObjectQuery objectQuery = new ObjectQuery(queryString);
             using (ManagementObjectSearcher managementObjectSearcher = DraroTec.ManagementEndpoint.Module.HyperV.VM.GetManagementObjectSearcher(request, nameSpace, managementScope, objectQuery))
             {
-                using (ManagementObjectCollection strings = managementObjectSearcher.Get())
+                using (ManagementObjectCollection results = managementObjectSearcher.Get())
                 {
-                    foreach (ManagementObject managementObject in strings)
+                    foreach (ManagementObject managementObject in results)
                     {
                         string hostname = "";
                         try
@@ -615,9 +615,9 @@ internal class HyperVInstanceQueries
         ObjectQuery objectQuery = new ObjectQuery(NetworkQuery);
         using (ManagementObjectSearcher managementObjectSearcher = DraroTec.ManagementEndpoint.Module.HyperV.VM.GetManagementObjectSearcher(request, nameSpace, managementScope, objectQuery))
         {
-            using (ManagementObjectCollection strings = managementObjectSearcher.Get())
+            using (ManagementObjectCollection results = managementObjectSearcher.Get())
             {
-                foreach (ManagementObject managementObject in strings)
+                foreach (ManagementObject managementObject in results)
                 {
                     try
                     {
@@ -816,9 +816,9 @@ internal class HyperVInstanceQueries
         ObjectQuery objectQuery = new ObjectQuery("Select * From Msvm_Processor");
         using (ManagementObjectSearcher managementObjectSearcher = DraroTec.ManagementEndpoint.Module.HyperV.VM.GetManagementObjectSearcher(request, nameSpace, managementScope, objectQuery))
         {
-            using (ManagementObjectCollection strings = managementObjectSearcher.Get())
+            using (ManagementObjectCollection results = managementObjectSearcher.Get())
             {
-                foreach (ManagementObject managementObject in strings)
+                foreach (ManagementObject managementObject in results)
                 {
                     string instanceid = "";
                     try
