@@ -195,10 +195,10 @@ internal class HyperVInstanceQueries
                 catch
                 {
                 }
-                string name2 = "";
+                string systemName = "";
                 try
                 {
-                    name2 = properties["Name"].Value == null ? string.Empty : properties["Name"].Value.ToString().ToLower();
+                    systemName = properties["Name"].Value == null ? string.Empty : properties["Name"].Value.ToString().ToLower();
                 }
                 catch
                 {
@@ -285,7 +285,7 @@ internal class HyperVInstanceQueries
                     HostName = hostname,
                     StateLastChangeTime = stateLastChangeTime,
                     Name = elementname,
-                    ElementName = name2,
+                    ElementName = systemName,
                     UUID = uuid,
                     State = state,
                     StateNumber = statenumber,
@@ -458,10 +458,10 @@ internal class HyperVInstanceQueries
                         catch
                         {
                         }
-                        string elementName = "";
+                        string systemName = "";
                         try
                         {
-                            elementName = managementObject.Properties["Name"].Value == null ? string.Empty : managementObject.Properties["Name"].Value.ToString().ToLower();
+                            systemName = managementObject.Properties["Name"].Value == null ? string.Empty : managementObject.Properties["Name"].Value.ToString().ToLower();
                         }
                         catch
                         {
@@ -547,7 +547,7 @@ internal class HyperVInstanceQueries
                             HostName = hostname,
                             StateLastChangeTime = stateLastChangeTime,
                             Name = elementname,
-                            ElementName = elementName,
+                            ElementName = systemName,
                             UUID = uuid,
                             State = state,
                             StateNumber = stateNumber,
@@ -630,13 +630,13 @@ internal class HyperVInstanceQueries
                     {
                         continue;
                     }
-                    string empty = string.Empty;
+                    string separator = string.Empty;
                     string ipaddress = "";
                     try
                     {
                         string[] strArray = (string[])managementObject.Properties["IPAddress"].Value;
                         if (strArray != null)
-                            ipaddress = string.Join(empty, strArray);
+                            ipaddress = string.Join(separator, strArray);
                     }
                     catch
                     {
@@ -646,7 +646,7 @@ internal class HyperVInstanceQueries
                     {
                         string[] strArray = (string[])managementObject.Properties["MACAddress"].Value;
                         if (strArray != null)
-                            macaddress = string.Join(empty, strArray);
+                            macaddress = string.Join(separator, strArray);
                     }
                     catch
                     {
@@ -656,7 +656,7 @@ internal class HyperVInstanceQueries
                     {
                         string[] strArray = (string[])managementObject.Properties["Subnet"].Value;
                         if (strArray != null)
-                            subnetmast = string.Join(empty, strArray);
+                            subnetmast = string.Join(separator, strArray);
                     }
                     catch
                     {
@@ -666,7 +666,7 @@ internal class HyperVInstanceQueries
                     {
                         string[] strArray = (string[])managementObject.Properties["Gateway"].Value;
                         if (strArray != null)
-                            gateway = string.Join(empty, strArray);
+                            gateway = string.Join(separator, strArray);
                     }
                     catch
                     {
@@ -717,13 +717,13 @@ internal class HyperVInstanceQueries
             {
                 continue;
             }
-            string empty = string.Empty;
+            string separator = string.Empty;
             string ipaddress = "";
             try
             {
                 string[] strArray = (string[])instance.CimInstanceProperties["IPAddress"].Value;
                 if (strArray != null)
-                    ipaddress = string.Join(empty, strArray);
+                    ipaddress = string.Join(separator, strArray);
             }
             catch
             {
@@ -733,7 +733,7 @@ internal class HyperVInstanceQueries
             {
                 string[] strArray = (string[])instance.CimInstanceProperties["MACAddress"].Value;
                 if (strArray != null)
-                    macaddress = string.Join(empty, strArray);
+                    macaddress = string.Join(separator, strArray);
             }
             catch
             {
@@ -743,7 +743,7 @@ internal class HyperVInstanceQueries
             {
                 string[] strArray = (string[])instance.CimInstanceProperties["Subnet"].Value;
                 if (strArray != null)
-                    subnetmast = string.Join(empty, strArray);
+                    subnetmast = string.Join(separator, strArray);
             }
             catch
             {
@@ -753,7 +753,7 @@ internal class HyperVInstanceQueries
             {
                 string[] strArray = (string[])instance.CimInstanceProperties["Gateway"].Value;
                 if (strArray != null)
-                    gateway = string.Join(empty, strArray);
+                    gateway = string.Join(separator, strArray);
             }
             catch
             {
@@ -1019,7 +1019,7 @@ internal class HyperVInstanceQueries
 
     private string EmptyText() => "";
 
-    private static string EnabledStateText(ushort value1) => value1 switch
+    private static string EnabledStateText(ushort value) => value switch
     {
         0 => "Unknown",
         1 => "Other",
@@ -1040,7 +1040,7 @@ internal class HyperVInstanceQueries
         32774 => "Starting",
         32776 => "Resuming",
         32777 => "Saving",
-        _ => value1.ToString()
+        _ => value.ToString()
     };
 
     private static string HealthStateText(ushort value) => value switch
@@ -1110,8 +1110,8 @@ internal class HyperVInstanceQueries
     {
         if (value == null)
             return System.DateTime.MinValue;
-        System.DateTime? nullable = value as System.DateTime?;
-        return !nullable.HasValue ? System.DateTime.MinValue : nullable.Value.ToLocalTime();
+        System.DateTime? dateTime = value as System.DateTime?;
+        return !dateTime.HasValue ? System.DateTime.MinValue : dateTime.Value.ToLocalTime();
     }
 
     private static System.DateTime ParseDmtfDateTime(object value)
@@ -1146,8 +1146,7 @@ internal class HyperVInstanceQueries
         timeElement = input.Substring(15, 3);
         if ("000".Equals(timeElement) == false)
             ms = int.Parse(timeElement);
-        System.DateTime currentTime = new System.DateTime(year, month, day, hour, minute, second, ms);
-        return currentTime.ToLocalTime();
+        return new System.DateTime(year, month, day, hour, minute, second, ms).ToLocalTime();
     }
 
     private static ManagementObject GetVirtualSystemSettingData(
