@@ -350,7 +350,7 @@ internal class HyperVInstanceQueries
                                 summary.GetHealthState = long.Parse(information["HealthState"]?.ToString() ?? "");
                                 break;
                             case "CreationTime":
-                                summary.StateLastChangeTime = new DateTime?(ParseDmtfDateTime(information["CreationTime"]));
+                                summary.StateLastChangeTime = ParseDmtfDateTime(information["CreationTime"]);
                                 break;
                             case "GuestOperatingSystem":
                                 summary.ElementName = information["GuestOperatingSystem"]?.ToString() ?? "";
@@ -445,7 +445,7 @@ internal class HyperVInstanceQueries
                         try
                         {
                             if (managementObject.Properties["TimeOfLastStateChange"].Value != null)
-                                stateLastChangeTime = new DateTime?(ParseDmtfDateTime(managementObject.Properties["TimeOfLastStateChange"].Value));
+                                stateLastChangeTime = ParseDmtfDateTime(managementObject.Properties["TimeOfLastStateChange"].Value);
                         }
                         catch
                         {
