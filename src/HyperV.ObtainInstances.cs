@@ -31,9 +31,9 @@ internal class HyperV_ObtainInstances
                 RalteBexModuleCIMCommandProvider.EnumInstances(_session, _namespaceName,
                     "Msvm_ComputerSystem",
                     default);
-            CimInstance _ssvc = null;
+            CimInstance _computerSystem = null;
             foreach (CimInstance _i in _result_enum)
-                _ssvc = _i;
+                _computerSystem = _i;
 
             string _escapedVmId = (_vmId ?? "").Replace("\\", "\\\\").Replace("'", "\\'");
             IEnumerable<CimInstance> _result_enum_systemSettingData =
@@ -74,9 +74,9 @@ internal class HyperV_ObtainInstances
                     RalteBexModuleCIMCommandProvider.OutParameter(_rmeth), "SummaryInformation"));
                 string rt = outputData(_data, _width, _height);
 
-                if (_ssvc != null)
+                if (_computerSystem != null)
                 {
-                    _ssvc.Dispose();
+                    _computerSystem.Dispose();
                 }
 
                 return rt;
@@ -99,22 +99,22 @@ internal class HyperV_ObtainInstances
         System.Management.ManagementScope _sc =
             _request.BuildManagementScope(
                 _hyperVData.vmNamespaceVersion == HyperVData.NamespaceVersions.V2 ? NamespaceV2 : NamespaceV1);
-        System.Management.ManagementObject _m = _sc.GetFirstInstance("Msvm_VirtualSystemManagementService");
+        System.Management.ManagementObject _service = _sc.GetFirstInstance("Msvm_VirtualSystemManagementService");
         System.Management.ManagementObject _vm = _vmId.GetVirtualMachine(_sc);
-        System.Management.ManagementObjectCollection _class_s = _vm.GetRelated("Msvm_VirtualSystemSettingData", null, null, null, null, null, false, null);
-        System.Management.ManagementObject? _class = null;
-        foreach (System.Management.ManagementObject _obj in _class_s)
+        System.Management.ManagementObjectCollection _settings = _vm.GetRelated("Msvm_VirtualSystemSettingData", null, null, null, null, null, false, null);
+        System.Management.ManagementObject? _setting = null;
+        foreach (System.Management.ManagementObject _obj in _settings)
         {
-            _class = _obj;
+            _setting = _obj;
             break;
         }
 
-        System.Management.ManagementBaseObject _params =  _m.GetMethodParameters("GetSummaryInformation");
+        System.Management.ManagementBaseObject _params =  _service.GetMethodParameters("GetSummaryInformation");
         _params.SetPropertyValue("PageSize", _height);
         _params.SetPropertyValue("PageNumber", _width);
-        _params.SetPropertyValue("TargetSystem", _class.Path.Path);
+        _params.SetPropertyValue("TargetSystem", _setting.Path.Path);
 
-        System.Management.ManagementBaseObject _sysinfo_param =  _m.InvokeMethod("GetSummaryInformation", _params, null);
+        System.Management.ManagementBaseObject _sysinfo_param =  _service.InvokeMethod("GetSummaryInformation", _params, null);
         byte[] _data = null;
 
         if ((uint)_sysinfo_param.GetPropertyValue("ReturnValue") == ReturnCode.Started)
@@ -134,9 +134,9 @@ internal class HyperV_ObtainInstances
 
         _params.Dispose();
         _sysinfo_param.Dispose();
-        _class.Dispose();
+        _setting.Dispose();
         _vm.Dispose();
-        _m.Dispose();
+        _service.Dispose();
         return outputData(_data, _width, _height);
     }
 
