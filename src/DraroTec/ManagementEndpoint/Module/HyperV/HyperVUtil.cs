@@ -312,7 +312,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     string heartbeat = "";
                     try
                     {
-                        heartbeat = GetOperationalStatus(Convert.ToInt32(virtualSystem.CimInstanceProperties["Heartbeat"].Value?.ToString() ?? ""));
+                        heartbeat = GetHeartbeatStatus(Convert.ToInt32(virtualSystem.CimInstanceProperties["Heartbeat"].Value?.ToString() ?? ""));
                     }
                     catch
                     {
@@ -440,7 +440,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                     summary.SetGuestOperatingSystem(obj[@"GuestOperatingSystem"]?.ToString() ?? "");
                                     break;
                                 case @"Heartbeat":
-                                    string heartbeat = GetOperationalStatus(Convert.ToInt32(obj[@"Heartbeat"]?.ToString() ?? ""));
+                                    string heartbeat = GetHeartbeatStatus(Convert.ToInt32(obj[@"Heartbeat"]?.ToString() ?? ""));
                                     summary.SetHeartBeatStatus(heartbeat);
                                     break;
                                 case @"MemoryAvailable":
@@ -605,7 +605,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             string heartbeat = "";
                             try
                             {
-                                heartbeat = GetOperationalStatus(Convert.ToInt32(system["Heartbeat"]?.ToString() ?? ""));
+                                heartbeat = GetHeartbeatStatus(Convert.ToInt32(system["Heartbeat"]?.ToString() ?? ""));
                             }
                             catch
                             {
@@ -689,7 +689,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             return summaryList;
         }
 
-        static string GetOperationalStatus(int status)
+        static string GetHeartbeatStatus(int status)
         {
             switch(status)
             {
