@@ -11,16 +11,16 @@ internal class HyperV_ObtainInstances
     private static readonly string NamespaceV1 = "root\\virtualization";
     private static readonly string NamespaceV2 = "root\\virtualization\\v2";
 
-    public static string ObtainWmiInformationFromVM(HyperVData _hyperVData, CytaTro.Server.DraroTec.DraroTecRequest _request, string _vmId, string _namespaceVersion, int _pageSize, int _pageNumber)
+    public static string ObtainWmiInformationFromVM(HyperVData _hyperVData, CytaTro.Server.DraroTec.DraroTecRequest _request, string _vmId, string _namespaceVersion, int _height, int _width)
     {
         if (_namespaceVersion == "V2" || SelvaRia.Diagnostics.Debugger.isDebug())
         {
-            return ObtainWmiInformationFromVMV2(_hyperVData, _request, _vmId, _pageSize, _pageNumber);
+            return ObtainWmiInformationFromVMV2(_hyperVData, _request, _vmId, _height, _width);
         }
-        return ObtainWmiInformationFromVMV1(_hyperVData, _request, _vmId, _pageSize, _pageNumber);
+        return ObtainWmiInformationFromVMV1(_hyperVData, _request, _vmId, _height, _width);
     }
 
-    public static string ObtainWmiInformationFromVMV2(HyperVData _hyperVData, CytaTro.Server.DraroTec.DraroTecRequest _request, string _vmId, int _pageSize, int _pageNumber)
+    public static string ObtainWmiInformationFromVMV2(HyperVData _hyperVData, CytaTro.Server.DraroTec.DraroTecRequest _request, string _vmId, int _height, int _width)
     {
         string _namespaceName = _hyperVData.vmNamespaceVersion == HyperVData.NamespaceVersions.V2 ? NamespaceV2 : NamespaceV1;
         
@@ -31,9 +31,9 @@ internal class HyperV_ObtainInstances
                 RalteBexModuleCIMCommandProvider.EnumInstances(_session, _namespaceName,
                     "Msvm_ComputerSystem",
                     default);
-            CimInstance _ssvc = null;
+            CimInstance _computerSystem = null;
             foreach (CimInstance _i in _result_enum)
-                _ssvc = _i;
+                _computerSystem = _i;
 
             string _escapedVmId = (_vmId ?? "").Replace("\\", "\\\\").Replace("'", "\\'");
             IEnumerable<CimInstance> _result_enum_systemSettingData =
@@ -55,8 +55,8 @@ internal class HyperV_ObtainInstances
             }
 
             CimMethodParametersCollection _parms = RalteBexModuleCIMCommandProvider.NewCimMethodParametersCollection();
-            CimMethodParameter _p1 = RalteBexModuleCIMCommandProvider.NewParam("PageSize", (ushort)_pageSize, 0);
-            CimMethodParameter _p2 = RalteBexModuleCIMCommandProvider.NewParam("PageNumber", (ushort)_pageNumber, 0);
+            CimMethodParameter _p1 = RalteBexModuleCIMCommandProvider.NewParam("PageSize", (ushort)_height, 0);
+            CimMethodParameter _p2 = RalteBexModuleCIMCommandProvider.NewParam("PageNumber", (ushort)_width, 0);
             CimMethodParameter _p3 = RalteBexModuleCIMCommandProvider.NewParam("TargetSystem", _ssdi, Microsoft.Management.Infrastructure.CimType.Reference);
             RalteBexModuleCIMCommandProvider.AddParam(_parms, _p1);
             RalteBexModuleCIMCommandProvider.AddParam(_parms, _p2);
@@ -64,7 +64,7 @@ internal class HyperV_ObtainInstances
             CimMethodResult? _rmeth =
                 RalteBexModuleCIMCommandProvider.InvokeMethod(_session, _svc_instance, "GetSummaryInformation", _parms);
             uint rv = (uint)RalteBexModuleCIMCommandProvider.ReturnValue(_rmeth);
-            if (rv != 0)
+            if (rv != ReturnCode.Completed)
             {
                 throw new Exception($"No cim method for Getting the wbem class data found ('{rv}') ...");
             }
@@ -72,11 +72,11 @@ internal class HyperV_ObtainInstances
             {
                 var _data = ((byte[])RalteBexModuleCIMCommandProvider.Value(
                     RalteBexModuleCIMCommandProvider.OutParameter(_rmeth), "SummaryInformation"));
-                string rt = outputData(_data, _pageNumber, _pageSize);
+                string rt = outputData(_data, _width, _height);
 
-                if (_ssvc != null)
+                if (_computerSystem != null)
                 {
-                    _ssvc.Dispose();
+                    _computerSystem.Dispose();
                 }
 
                 return rt;
@@ -91,7 +91,7 @@ internal class HyperV_ObtainInstances
         }
     }
     
-    public static string ObtainWmiInformationFromVMV1(HyperVData _hyperVData, CytaTro.Server.DraroTec.DraroTecRequest _request, string _vmId, int _pageSize, int _pageNumber)
+    public static string ObtainWmiInformationFromVMV1(HyperVData _hyperVData, CytaTro.Server.DraroTec.DraroTecRequest _request, string _vmId, int _height, int _width)
     {
         if (!OperatingSystem.IsWindows())
             throw new PlatformNotSupportedException();
@@ -99,30 +99,30 @@ internal class HyperV_ObtainInstances
         System.Management.ManagementScope _sc =
             _request.BuildManagementScope(
                 _hyperVData.vmNamespaceVersion == HyperVData.NamespaceVersions.V2 ? NamespaceV2 : NamespaceV1);
-        System.Management.ManagementObject _m = _sc.GetFirstInstance("Msvm_VirtualSystemManagementService");
+        System.Management.ManagementObject _service = _sc.GetFirstInstance("Msvm_VirtualSystemManagementService");
         System.Management.ManagementObject _vm = _vmId.GetVirtualMachine(_sc);
-        System.Management.ManagementObjectCollection _class_s = _vm.GetRelated("Msvm_VirtualSystemSettingData", null, null, null, null, null, false, null);
-        System.Management.ManagementObject? _class = null;
-        foreach (System.Management.ManagementObject _obj in _class_s)
+        System.Management.ManagementObjectCollection _settings = _vm.GetRelated("Msvm_VirtualSystemSettingData", null, null, null, null, null, false, null);
+        System.Management.ManagementObject? _setting = null;
+        foreach (System.Management.ManagementObject _obj in _settings)
         {
-            _class = _obj;
+            _setting = _obj;
             break;
         }
 
-        System.Management.ManagementBaseObject _params =  _m.GetMethodParameters("GetSummaryInformation");
-        _params.SetPropertyValue("PageSize", _pageSize);
-        _params.SetPropertyValue("PageNumber", _pageNumber);
-        _params.SetPropertyValue("TargetSystem", _class.Path.Path);
+        System.Management.ManagementBaseObject _params =  _service.GetMethodParameters("GetSummaryInformation");
+        _params.SetPropertyValue("PageSize", _height);
+        _params.SetPropertyValue("PageNumber", _width);
+        _params.SetPropertyValue("TargetSystem", _setting.Path.Path);
 
-        System.Management.ManagementBaseObject _sysinfo_param =  _m.InvokeMethod("GetSummaryInformation", _params, null);
+        System.Management.ManagementBaseObject _sysinfo_param =  _service.InvokeMethod("GetSummaryInformation", _params, null);
         byte[] _data = null;
 
-        if ((uint)_sysinfo_param.GetPropertyValue("ReturnValue") == 4096)
+        if ((uint)_sysinfo_param.GetPropertyValue("ReturnValue") == ReturnCode.Started)
         {
             if (_sysinfo_param.WaitForJob(_sc))
                 _data = (byte[])_sysinfo_param.GetPropertyValue("SummaryInformation");
         }
-        else if ((uint)_sysinfo_param.GetPropertyValue("ReturnValue") == 0)
+        else if ((uint)_sysinfo_param.GetPropertyValue("ReturnValue") == ReturnCode.Completed)
         {
             _data = (byte[])_sysinfo_param.GetPropertyValue("SummaryInformation");
         }
@@ -134,10 +134,10 @@ internal class HyperV_ObtainInstances
 
         _params.Dispose();
         _sysinfo_param.Dispose();
-        _class.Dispose();
+        _setting.Dispose();
         _vm.Dispose();
-        _m.Dispose();
-        return outputData(_data, _pageNumber, _pageSize);
+        _service.Dispose();
+        return outputData(_data, _width, _height);
     }
 
     private static string outputData(byte[] data, int _width, int _height)
@@ -148,7 +148,7 @@ internal class HyperV_ObtainInstances
         System.Runtime.InteropServices.Marshal.Copy(data, 0, _bmpData.Scan0, _width * _height * 2);
         _bitmap.UnlockBits(_bmpData);
 
-        string _base64bmpDstr2 = "";
+        string _base64Png = "";
         using (System.IO.Stream _stream = Image2Stream(_bitmap, System.Drawing.Imaging.ImageFormat.Png))
         {
             byte[] bytes;
@@ -157,10 +157,10 @@ internal class HyperV_ObtainInstances
                 _stream.CopyTo(memory);
                 bytes = memory.ToArray();
             }
-            _base64bmpDstr2 = Convert.ToBase64String(bytes);
+            _base64Png = Convert.ToBase64String(bytes);
         }
 
-        return _base64bmpDstr2;
+        return _base64Png;
     }
     
     public static System.IO.Stream Image2Stream(System.Drawing.Image image, System.Drawing.Imaging.ImageFormat format)

@@ -76,49 +76,49 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             // surface during the loop and leave the method after some entries were already added
             // to data.Entries.
             IEnumerable<CimInstance> enumerable = cimSession.QueryInstances(namespaceName, "WQL", HyperVCommands.InstanceQuery);
-            int num = 0;
-            int num2 = 0;
-            string text = string.Empty;
+            int added = 0;
+            int position = 0;
+            string elementName = string.Empty;
             foreach (CimInstance cimInstance in enumerable)
             {
-                // While num2 is below the index, a row only advances the counter. Once num2
-                // reaches the index this branch is never taken again, because num2 only grows.
-                if (request.GetIndex() != 0L && num2 < request.GetIndex())
+                // While position is below the index, a row only advances the counter. Once position
+                // reaches the index this branch is never taken again, because position only grows.
+                if (request.GetIndex() != 0L && position < request.GetIndex())
                 {
-                    num2++;
+                    position++;
                 }
                 else
                 {
                     // The limit is checked before the row is read, so the loop stops as soon as
                     // size entries have been added, without reading the next row.
-                    if (size != 0 && num >= size)
+                    if (size != 0 && added >= size)
                         break;
                     // The name is lowercased here and stored lowercased in the entry's
                     // ElementName; a null ElementName becomes an empty string.
-                    text = cimInstance.CimInstanceProperties["ElementName"].Value == null ? string.Empty : cimInstance.CimInstanceProperties["ElementName"].Value.ToString().ToLower();
+                    elementName = cimInstance.CimInstanceProperties["ElementName"].Value == null ? string.Empty : cimInstance.CimInstanceProperties["ElementName"].Value.ToString().ToLower();
                     // Rows whose lowercased name equals the text of their ConfigurationID are left
                     // out and advance neither counter.
-                    if (text != cimInstance.CimInstanceProperties["ConfigurationID"].Value.ToString())
+                    if (elementName != cimInstance.CimInstanceProperties["ConfigurationID"].Value.ToString())
                     {
                         // An empty or whitespace filter keeps every row. Otherwise the whole name
                         // must match, ignoring case under the current culture and without
                         // trimming, so a filter of "VM1" matches a row named "vm1" but " vm1" does
                         // not.
-                        if (string.IsNullOrWhiteSpace(filter) || string.Equals(filter.ToLower(), text, StringComparison.CurrentCultureIgnoreCase))
+                        if (string.IsNullOrWhiteSpace(filter) || string.Equals(filter.ToLower(), elementName, StringComparison.CurrentCultureIgnoreCase))
                         {
-                            string text3 = cimInstance.CimInstanceProperties["ConfigurationID"].Value.ToString();
+                            string instanceId = cimInstance.CimInstanceProperties["ConfigurationID"].Value.ToString();
                             // EnabledState is parsed twice: once into text through getEnabledState
                             // and once as the raw number kept in State. A missing or non-numeric
                             // EnabledState throws out of the method.
-                            string text4 = HyperVCommands.getEnabledState(ushort.Parse(cimInstance.CimInstanceProperties["EnabledState"].Value.ToString()));
+                            string enabledStateText = HyperVCommands.getEnabledState(ushort.Parse(cimInstance.CimInstanceProperties["EnabledState"].Value.ToString()));
                             ushort state = ushort.Parse(cimInstance.CimInstanceProperties["EnabledState"].Value.ToString());
                             // HealthState goes through getStatus, which names only the codes 5, 20
                             // and 25 and returns any other code as its decimal text.
-                            string text5 = HyperVCommands.getStatus(ushort.Parse(cimInstance.CimInstanceProperties["HealthState"].Value.ToString()));
+                            string status = HyperVCommands.getStatus(ushort.Parse(cimInstance.CimInstanceProperties["HealthState"].Value.ToString()));
                             // OperationalStatus has to arrive as a ushort array; getHealthState
                             // reads only its first one or two codes.
                             string health = HyperVCommands.getHealthState((ushort[])cimInstance.CimInstanceProperties["OperationalStatus"].Value);
-                            string text6;
+                            string processId;
                             // A missing or zero ProcessID leaves the text empty. Any other value
                             // is read as a count of 100-nanosecond ticks: 36,000,000,000 ticks is
                             // one hour and formats as "00h 01h 00min 00sek", with the first field
@@ -126,80 +126,80 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             if (cimInstance.CimInstanceProperties["ProcessID"].Value != null && ulong.Parse(cimInstance.CimInstanceProperties["ProcessID"].Value.ToString()) != 0UL)
                             {
                                 TimeSpan timeSpan = new TimeSpan((long)ulong.Parse(cimInstance.CimInstanceProperties["ProcessID"].Value.ToString()));
-                                text6 = timeSpan.ToString("dd'h 'hh'h 'mm'min 'ss'sek'");
+                                processId = timeSpan.ToString("dd'h 'hh'h 'mm'min 'ss'sek'");
                             }
                             else
                             {
-                                text6 = string.Empty;
+                                processId = string.Empty;
                             }
-                            DateTime? dateTime;
+                            DateTime? startTime;
                             // CIM delivers these properties as DateTime values, so ToLocalDate
                             // converts them to local time. A value of any other type becomes
                             // DateTime.MinValue rather than null.
                             if (cimInstance.CimInstanceProperties["InstallDate"].Value != null)
                             {
-                                dateTime = new DateTime?(HyperVCommands.ToLocalDate(cimInstance.CimInstanceProperties["InstallDate"].Value));
+                                startTime = HyperVCommands.ToLocalDate(cimInstance.CimInstanceProperties["InstallDate"].Value);
                             }
                             else
                             {
-                                dateTime = null;
+                                startTime = null;
                             }
-                            DateTime? dateTime2;
+                            DateTime? changedTime;
                             if (cimInstance.CimInstanceProperties["CreationTime"].Value != null)
                             {
-                                dateTime2 = new DateTime?(HyperVCommands.ToLocalDate(cimInstance.CimInstanceProperties["CreationTime"].Value));
+                                changedTime = HyperVCommands.ToLocalDate(cimInstance.CimInstanceProperties["CreationTime"].Value);
                             }
                             else
                             {
-                                dateTime2 = null;
+                                changedTime = null;
                             }
-                            DateTime? dateTime3;
+                            DateTime? updateTime;
                             if (cimInstance.CimInstanceProperties["StatusDescriptions"].Value != null)
                             {
-                                dateTime3 = new DateTime?(HyperVCommands.ToLocalDate(cimInstance.CimInstanceProperties["StatusDescriptions"].Value));
+                                updateTime = HyperVCommands.ToLocalDate(cimInstance.CimInstanceProperties["StatusDescriptions"].Value);
                             }
                             else
                             {
-                                dateTime3 = null;
+                                updateTime = null;
                             }
-                            int? num3;
+                            int? generation;
                             // A null or zero Generation gives null. Any other value is parsed
                             // again as int, which throws once the number exceeds int.MaxValue,
                             // even though ulong.Parse accepted it.
                             if (cimInstance.CimInstanceProperties["Generation"].Value == null || ulong.Parse(cimInstance.CimInstanceProperties["Generation"].Value.ToString()) == 0UL)
                             {
-                                num3 = null;
+                                generation = null;
                             }
                             else
                             {
-                                num3 = new int?(int.Parse(cimInstance.CimInstanceProperties["Generation"].Value.ToString()));
+                                generation = int.Parse(cimInstance.CimInstanceProperties["Generation"].Value.ToString());
                             }
                             data.Entries.Add(new HyperVInstanceEntry
                             {
-                                InstanceID = text3,
-                                ConfigurationID = text4,
+                                InstanceID = instanceId,
+                                ConfigurationID = enabledStateText,
                                 State = state,
-                                Status = text5,
+                                Status = status,
                                 HealthState = health,
-                                ProcessID = text6,
-                                StartTime = dateTime,
-                                ChangedTime = dateTime2,
-                                UpdateTime = dateTime3,
-                                Generation = num3,
-                                ElementName = text
+                                ProcessID = processId,
+                                StartTime = startTime,
+                                ChangedTime = changedTime,
+                                UpdateTime = updateTime,
+                                Generation = generation,
+                                ElementName = elementName
                             });
-                            // After the skip phase both counters move together: num counts entries
-                            // added by this call and num2 tracks the position in the overall row
+                            // After the skip phase both counters move together: added counts entries
+                            // added by this call and position tracks the position in the overall row
                             // list.
-                            num++;
-                            num2++;
+                            added++;
+                            position++;
                         }
                     }
                 }
             }
             // This is the skipped count plus the added count, not the number of entries added by
             // this call.
-            return num2;
+            return position;
         }
 
         /// <summary>
@@ -215,7 +215,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 throw new PlatformNotSupportedException();
             }
-            int num = 0;
+            int added = 0;
             ManagementScope managementScope = request.GetScope(data.Namespace == HyperVData.NamespaceVersions.V2 ? HyperVCommands.NamespaceV2 : HyperVCommands.NamespaceV1);
             ObjectQuery objectQuery = new ObjectQuery(HyperVCommands.InstanceQuery);
             ManagementObjectSearcher managementObjectSearcher = request.GetSearcher(data.Namespace == HyperVData.NamespaceVersions.V2 ? HyperVCommands.NamespaceV2 : HyperVCommands.NamespaceV1, managementScope, objectQuery);
@@ -224,94 +224,94 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get();
                 try
                 {
-                    string text = string.Empty;
+                    string elementName = string.Empty;
                     foreach (ManagementObject managementObject in managementObjectCollection)
                     {
                         // The name is lowercased the same way as in the CIM path, and a null
                         // ElementName becomes empty before the comparison below.
-                        text = managementObject.GetPropertyValue("ElementName") == null ? string.Empty : managementObject.GetPropertyValue("ElementName").ToString().ToLower();
-                        if (text != managementObject.GetPropertyValue("ConfigurationID").ToString())
+                        elementName = managementObject.GetPropertyValue("ElementName") == null ? string.Empty : managementObject.GetPropertyValue("ElementName").ToString().ToLower();
+                        if (elementName != managementObject.GetPropertyValue("ConfigurationID").ToString())
                         {
                             // Unlike the CIM path, both sides are trimmed and compared ordinally
                             // after the filter is lowercased, so a filter of " VM1 " matches a row
                             // named "vm1".
-                            if (string.IsNullOrWhiteSpace(filter) || filter.ToLower().Trim() == text.Trim())
+                            if (string.IsNullOrWhiteSpace(filter) || filter.ToLower().Trim() == elementName.Trim())
                             {
-                                string text2 = managementObject.GetPropertyValue("ConfigurationID").ToString();
-                                string text3 = HyperVCommands.getEnabledState(ushort.Parse(managementObject.GetPropertyValue("EnabledState").ToString()));
-                                ushort num2 = ushort.Parse(managementObject.GetPropertyValue("EnabledState").ToString());
-                                string text4 = HyperVCommands.getStatus(ushort.Parse(managementObject.GetPropertyValue("HealthState").ToString()));
+                                string instanceId = managementObject.GetPropertyValue("ConfigurationID").ToString();
+                                string enabledStateText = HyperVCommands.getEnabledState(ushort.Parse(managementObject.GetPropertyValue("EnabledState").ToString()));
+                                ushort state = ushort.Parse(managementObject.GetPropertyValue("EnabledState").ToString());
+                                string status = HyperVCommands.getStatus(ushort.Parse(managementObject.GetPropertyValue("HealthState").ToString()));
                                 string health = HyperVCommands.getHealthState((ushort[])managementObject.GetPropertyValue("OperationalStatus"));
-                                string text5;
+                                string processId;
                                 // Same tick conversion as the CIM path: zero or missing gives
                                 // empty text, and any other value is formatted as days, hours,
                                 // minutes and seconds.
                                 if (managementObject.GetPropertyValue("ProcessID") != null && ulong.Parse(managementObject.GetPropertyValue("ProcessID").ToString()) != 0UL)
                                 {
                                     TimeSpan timeSpan = new TimeSpan((long)ulong.Parse(managementObject.GetPropertyValue("ProcessID").ToString()));
-                                    text5 = timeSpan.ToString("dd'h 'hh'h 'mm'min 'ss'sek'");
+                                    processId = timeSpan.ToString("dd'h 'hh'h 'mm'min 'ss'sek'");
                                 }
                                 else
                                 {
-                                    text5 = string.Empty;
+                                    processId = string.Empty;
                                 }
-                                DateTime? dateTime;
+                                DateTime? startTime;
                                 if (managementObject.GetPropertyValue("InstallDate") != null)
                                 {
                                     // WMI delivers dates as DMTF strings, so ParseWmiDate is used
                                     // here instead of ToLocalDate. A string that is not exactly 25
                                     // characters long becomes DateTime.MinValue wrapped in a
                                     // non-null value.
-                                    dateTime = new DateTime?(HyperVCommands.ParseWmiDate(managementObject.GetPropertyValue("InstallDate")));
+                                    startTime = HyperVCommands.ParseWmiDate(managementObject.GetPropertyValue("InstallDate"));
                                 }
                                 else
                                 {
-                                    dateTime = null;
+                                    startTime = null;
                                 }
-                                DateTime? dateTime2;
+                                DateTime? changedTime;
                                 if (managementObject.GetPropertyValue("CreationTime") != null)
                                 {
-                                    dateTime2 = new DateTime?(HyperVCommands.ParseWmiDate(managementObject.GetPropertyValue("CreationTime")));
+                                    changedTime = HyperVCommands.ParseWmiDate(managementObject.GetPropertyValue("CreationTime"));
                                 }
                                 else
                                 {
-                                    dateTime2 = null;
+                                    changedTime = null;
                                 }
-                                DateTime? dateTime3;
+                                DateTime? updateTime;
                                 if (managementObject.GetPropertyValue("StatusDescriptions") != null)
                                 {
-                                    dateTime3 = new DateTime?(HyperVCommands.ParseWmiDate(managementObject.GetPropertyValue("StatusDescriptions")));
+                                    updateTime = HyperVCommands.ParseWmiDate(managementObject.GetPropertyValue("StatusDescriptions"));
                                 }
                                 else
                                 {
-                                    dateTime3 = null;
+                                    updateTime = null;
                                 }
-                                int? num3;
+                                int? generation;
                                 // Same Generation rule as the CIM path, with the test inverted:
                                 // null or zero gives null, anything else is parsed as int.
                                 if (managementObject.GetPropertyValue("Generation") != null && ulong.Parse(managementObject.GetPropertyValue("Generation").ToString()) != 0UL)
                                 {
-                                    num3 = new int?(int.Parse(managementObject.GetPropertyValue("Generation").ToString()));
+                                    generation = int.Parse(managementObject.GetPropertyValue("Generation").ToString());
                                 }
                                 else
                                 {
-                                    num3 = null;
+                                    generation = null;
                                 }
                                 data.Entries.Add(new HyperVInstanceEntry
                                 {
-                                    InstanceID = text2,
-                                    ConfigurationID = text3,
-                                    State = num2,
-                                    Status = text4,
+                                    InstanceID = instanceId,
+                                    ConfigurationID = enabledStateText,
+                                    State = state,
+                                    Status = status,
                                     HealthState = health,
-                                    ProcessID = text5,
-                                    StartTime = dateTime,
-                                    ChangedTime = dateTime2,
-                                    UpdateTime = dateTime3,
-                                    Generation = num3,
-                                    ElementName = text
+                                    ProcessID = processId,
+                                    StartTime = startTime,
+                                    ChangedTime = changedTime,
+                                    UpdateTime = updateTime,
+                                    Generation = generation,
+                                    ElementName = elementName
                                 });
-                                num++;
+                                added++;
                             }
                         }
                     }
@@ -353,7 +353,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     managementObjectSearcher.Dispose();
                 }
             }
-            return num;
+            return added;
         }
 
         /// <summary>
@@ -580,39 +580,39 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 ManagementScope scope = request.GetScope(data.Namespace == HyperVData.NamespaceVersions.V2 ? NamespaceV2 : NamespaceV1);
 
                 ManagementObject managementService = WmiUtilities.GetServiceObject(scope, "Msvm_VirtualSystemManagementService");
-                // GetSingleVMByID returns null when the VM has no related setting data; the
-                // Path read below then throws into the outer catch.
-                ManagementObject managementObject = HyperVCommands.GetSingleVMByID(instance, scope);
+                // GetVirtualSystemSettingData returns null when the VM has no related setting
+                // data; the Path read below then throws into the outer catch.
+                ManagementObject settingData = HyperVCommands.GetVirtualSystemSettingData(instance, scope);
                 ManagementObject[] items = new ManagementObject[]
                 {
-                    managementObject
+                    settingData
                 };
                 ManagementBaseObject methodParams = managementService.GetMethodParameters("GetSummaryInformation");
                 // The service method takes object paths rather than objects, so the path string of
-                // each VM object is copied into the array.
-                string[] array = new string[items.Length];
-                for (int i = 0; i < array.Length; i++)
+                // each settings object is copied into the array.
+                string[] settingDataPaths = new string[items.Length];
+                for (int i = 0; i < settingDataPaths.Length; i++)
                 {
-                    array[i] = items[i].Path.Path;
+                    settingDataPaths[i] = items[i].Path.Path;
                 }
 
                 // This is the list of requested fields:
-                uint[] array2 = new uint[200];
+                uint[] requestedInformation = new uint[200];
                 // Slot j requests id j for 0 through 199. Slots 5, 6 and 7 keep the default 0, so
                 // those three ids are never requested and id 0 appears four times in the array.
                 for (int j = 0; j < 200; j++)
                 {
                     if (j != 5 && j != 6 && j != 7)
                     {
-                        array2[j] = (ushort)j;
+                        requestedInformation[j] = (ushort)j;
                     }
                 }
 
                 // Append the arguments for the call to GetSummaryInformation method
-                methodParams.SetPropertyValue("SettingData", array);
+                methodParams.SetPropertyValue("SettingData", settingDataPaths);
                 // Both parameters have to be set on methodParams before InvokeMethod, because the
                 // service reads them from that object.
-                methodParams.SetPropertyValue("RequestedInformation", array2);
+                methodParams.SetPropertyValue("RequestedInformation", requestedInformation);
 
                 // Invoke method
                 ManagementBaseObject methodResult = managementService.InvokeMethod("GetSummaryInformation", methodParams, null);
@@ -648,7 +648,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                     // ParseWmiDate turns a missing or malformed date into
                                     // DateTime.MinValue, not null, so CreationTime is always set
                                     // when this property is present.
-                                    smi.CreationTime = new DateTime?(HyperVCommands.ParseWmiDate(entry.GetPropertyValue("CreationTime")));
+                                    smi.CreationTime = HyperVCommands.ParseWmiDate(entry.GetPropertyValue("CreationTime"));
                                     break;
                                 case "GuestOperatingSystem":
                                     smi.GuestOperatingSystem = entry.GetPropertyValue("GuestOperatingSystem")?.ToString() ?? "";
@@ -1214,11 +1214,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         /// when none matches. The query-based summary methods store lowercased names, so only
         /// lowercased names find those entries.
         /// </summary>
-        private static VM_SummaryInformation GetVMS(List<VM_SummaryInformation> VMs, string vmid)
+        private static VM_SummaryInformation GetVMS(List<VM_SummaryInformation> VMs, string vmName)
         {
             foreach (VM_SummaryInformation summaryInformation in VMs)
             {
-                if (string.Equals(summaryInformation.Name, vmid))
+                if (string.Equals(summaryInformation.Name, vmName))
                 {
                     return summaryInformation;
                 }
@@ -1627,8 +1627,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 return text;
             }
-            ushort num = statusCodes[0];
-            switch (num)
+            switch (statusCodes[0])
             {
                 case 2:
                     text = "Healthy";
@@ -1697,10 +1696,9 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 return DateTime.MinValue;
             }
-            DateTime result = dateTime.GetValueOrDefault();
             // ToLocalTime converts a value of kind Utc or Unspecified as if it were UTC and leaves
             // a value of kind Local unchanged.
-            return result.ToLocalTime();
+            return dateTime.GetValueOrDefault().ToLocalTime();
         }
 
         /// <summary>
@@ -1727,51 +1725,51 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
             // The as-cast returns null for non-string values, so any other type becomes
             // DateTime.MinValue in the check below.
-            string text = value as string;
-            if (string.Empty.Equals(text) || text == null)
+            string dmtf = value as string;
+            if (string.Empty.Equals(dmtf) || dmtf == null)
             {
                 return DateTime.MinValue;
             }
-            if (text.Length != 25)
+            if (dmtf.Length != 25)
             {
                 return DateTime.MinValue;
             }
-            string text2 = text.Substring(0, 4);
-            if ("****" != text2)
+            string part = dmtf.Substring(0, 4);
+            if ("****" != part)
             {
-                year = int.Parse(text2);
+                year = int.Parse(part);
             }
-            text2 = text.Substring(4, 2);
-            if ("**" != text2)
+            part = dmtf.Substring(4, 2);
+            if ("**" != part)
             {
-                month = int.Parse(text2);
+                month = int.Parse(part);
             }
-            text2 = text.Substring(6, 2);
-            if ("**" != text2)
+            part = dmtf.Substring(6, 2);
+            if ("**" != part)
             {
-                day = int.Parse(text2);
+                day = int.Parse(part);
             }
-            text2 = text.Substring(8, 2);
-            if ("**" != text2)
+            part = dmtf.Substring(8, 2);
+            if ("**" != part)
             {
-                hour = int.Parse(text2);
+                hour = int.Parse(part);
             }
-            text2 = text.Substring(10, 2);
-            if ("**" != text2)
+            part = dmtf.Substring(10, 2);
+            if ("**" != part)
             {
-                minute = int.Parse(text2);
+                minute = int.Parse(part);
             }
-            text2 = text.Substring(12, 2);
-            if ("**" != text2)
+            part = dmtf.Substring(12, 2);
+            if ("**" != part)
             {
-                second = int.Parse(text2);
+                second = int.Parse(part);
             }
             // Only three of the six fraction digits are read, so microseconds are dropped rather
             // than rounded.
-            text2 = text.Substring(15, 3);
-            if ("***" != text2)
+            part = dmtf.Substring(15, 3);
+            if ("***" != part)
             {
-                millisecond = int.Parse(text2);
+                millisecond = int.Parse(part);
             }
             DateTime dateTime = new DateTime(year, month, day, hour, minute, second, millisecond);
             // The constructor gives kind Unspecified, so ToLocalTime treats the parsed fields as
@@ -1784,7 +1782,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         /// ManagedElement role to the SettingData role for Msvm_VirtualSystemSettingData, and
         /// returns the first related object. It returns null when there is none.
         /// </summary>
-        private static ManagementObject GetSingleVMByID(string vmName, ManagementScope scope)
+        private static ManagementObject GetVirtualSystemSettingData(string vmName, ManagementScope scope)
         {
             if (!OperatingSystem.IsWindows())
             {
@@ -1795,9 +1793,9 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
             ManagementObjectCollection managementObjectCollection = virtualMachine.GetRelated("Msvm_VirtualSystemSettingData", "Msvm_SettingsDefineState", null, null, "SettingData", "ManagedElement", false, null);
             ManagementObject result = null;
-            foreach (ManagementObject managementObject2 in managementObjectCollection)
+            foreach (ManagementObject settingData in managementObjectCollection)
             {
-                result = managementObject2;
+                result = settingData;
                 // The loop stops at the first related object, so extra settings objects are
                 // ignored and the order of the collection decides which one is used.
                 break;

@@ -26,8 +26,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 return GetHostProcessorInfoList_winrm(data, wmiContext, fieldInHost, topNumber);
             }
-            int processNum = GetHostProcessorInfoList_wmi(data, wmiContext, fieldInHost, topNumber);
-            return processNum;
+            return GetHostProcessorInfoList_wmi(data, wmiContext, fieldInHost, topNumber);
         }
 
         public static int GetHostProcessorInfoList_winrm(HyperVData data, DraroTecRequest wmiContext, string fieldInHost, int topNumber)
@@ -36,7 +35,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             CimSession cimSession = GetRemoteCimSession(wmiContext);
             IEnumerable<CimInstance> queryInstance = QueryCimInstances(cimSession, resourceUri, Win32_Processor_query);
 
-            int procID = 0;
+            int added = 0;
             int counter = 0;
             string vmName = string.Empty;
             foreach(CimInstance instance in queryInstance)
@@ -46,7 +45,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     counter++;
                     continue;
                 }
-                else if(topNumber != 0 && procID >= topNumber)
+                else if(topNumber != 0 && added >= topNumber)
                 {
                     break;
                 }
@@ -110,7 +109,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         entries.Add(hyperVHostProcessorEntry);
 
                         counter++;
-                        procID++;
+                        added++;
                     }
                 }
             }
@@ -124,7 +123,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 throw new PlatformNotSupportedException();
             }
-            int procID = 0;
+            int added = 0;
             string wmiNamespace = data.NSVersion == HyperVData.NamespaceVersions.V2 ? NamespaceV2 : NamespaceV1;
             ManagementScope scope = CreateManagementScope(wmiContext, wmiNamespace);
             ObjectQuery query = new ObjectQuery(Win32_Processor_query);
@@ -133,44 +132,44 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 using(ManagementObjectCollection processors = searcher.Get())
                 {
                     string vmName = string.Empty;
-                    foreach(ManagementObject process in processors)
+                    foreach(ManagementObject processor in processors)
                     {
-                        vmName = process["SystemName"] == null ? string.Empty : process["SystemName"].ToString()!.Trim();
+                        vmName = processor["SystemName"] == null ? string.Empty : processor["SystemName"].ToString()!.Trim();
 
-                        if(vmName != process["DeviceID"].ToString())
+                        if(vmName != processor["DeviceID"].ToString())
                         {
                             if(Common.IsStringEmptyOrNull(fieldInHost) || !(fieldInHost.Trim().ToLower() != vmName.ToLower()))
                             {
-                                string name = process["DeviceID"].ToString()!;
-                                string procArhitecture = GetProcessorArhitectureString(Convert.ToUInt16(process["Architecture"].ToString()));
-                                ushort architecture = Convert.ToUInt16(process["Architecture"].ToString());
-                                string status = GetProcessorStatusString(Convert.ToUInt16(process["EnabledState"].ToString()));
-                                string processorType = GetProcessorTypeString(new ushort[] { Convert.ToUInt16(process["Availability"]) });
+                                string name = processor["DeviceID"].ToString()!;
+                                string procArhitecture = GetProcessorArhitectureString(Convert.ToUInt16(processor["Architecture"].ToString()));
+                                ushort architecture = Convert.ToUInt16(processor["Architecture"].ToString());
+                                string status = GetProcessorStatusString(Convert.ToUInt16(processor["EnabledState"].ToString()));
+                                string processorType = GetProcessorTypeString(new ushort[] { Convert.ToUInt16(processor["Availability"]) });
 
                                 string clockSpeed;
-                                if(process["MaxClockSpeed"] != null && Convert.ToUInt64(process["MaxClockSpeed"].ToString()) != 0UL)
+                                if(processor["MaxClockSpeed"] != null && Convert.ToUInt64(processor["MaxClockSpeed"].ToString()) != 0UL)
                                 {
-                                    clockSpeed = Convert.ToUInt64(process["MaxClockSpeed"].ToString()) + " MHz";
+                                    clockSpeed = Convert.ToUInt64(processor["MaxClockSpeed"].ToString()) + " MHz";
                                 }
                                 else
                                 {
                                     clockSpeed = string.Empty;
                                 }
 
-                                DateTime? creationDateTime = process["CreationDateTime"] != null
-                                    ? new DateTime?(WMIDateStringToDateTime(process["CreationDateTime"]))
+                                DateTime? creationDateTime = processor["CreationDateTime"] != null
+                                    ? new DateTime?(WMIDateStringToDateTime(processor["CreationDateTime"]))
                                     : null;
-                                DateTime? configurationChangeDate = process["TimeOfLastConfigurationChange"] != null
-                                    ? new DateTime?(WMIDateStringToDateTime(process["TimeOfLastConfigurationChange"]))
+                                DateTime? configurationChangeDate = processor["TimeOfLastConfigurationChange"] != null
+                                    ? new DateTime?(WMIDateStringToDateTime(processor["TimeOfLastConfigurationChange"]))
                                     : null;
-                                DateTime? stateChangeDate = process["TimeOfLastStateChange"] != null
-                                    ? new DateTime?(WMIDateStringToDateTime(process["TimeOfLastStateChange"]))
+                                DateTime? stateChangeDate = processor["TimeOfLastStateChange"] != null
+                                    ? new DateTime?(WMIDateStringToDateTime(processor["TimeOfLastStateChange"]))
                                     : null;
 
                                 int? loadPercentage;
-                                if(process["LoadPercentage"] != null && Convert.ToUInt64(process["LoadPercentage"].ToString()) != 0UL)
+                                if(processor["LoadPercentage"] != null && Convert.ToUInt64(processor["LoadPercentage"].ToString()) != 0UL)
                                 {
-                                    loadPercentage = Convert.ToInt32(process["LoadPercentage"].ToString());
+                                    loadPercentage = Convert.ToInt32(processor["LoadPercentage"].ToString());
                                 }
                                 else
                                 {
@@ -192,7 +191,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                 hyperVHostProcessorEntry.SetVMName(vmName);
                                 entries.Add(hyperVHostProcessorEntry);
 
-                                procID++;
+                                added++;
                             }
                         }
                     }
@@ -212,7 +211,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 {
                 }
             }
-            return procID;
+            return added;
         }
 
         public static List<VM_SummaryInformation> GetSummaryInformationList(string ClusterName, HyperVData context, DraroTecRequest wmiContext, string vmName, out string sResult)
@@ -221,8 +220,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 return GetSummaryInformationList_winrm(context, wmiContext, vmName, out sResult);
             }
-            List<VM_SummaryInformation> cimSummaryInformation = GetSummaryInformationList_wmi(context, wmiContext, vmName, out sResult);
-            return cimSummaryInformation;
+            return GetSummaryInformationList_wmi(context, wmiContext, vmName, out sResult);
         }
 
         public static List<VM_SummaryInformation> GetSummaryInformationList_winrm(HyperVData context, DraroTecRequest wmiContext, string vmName, out string sResult)
@@ -314,7 +312,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     string heartbeat = "";
                     try
                     {
-                        heartbeat = GetOperationalStatus(Convert.ToInt32(virtualSystem.CimInstanceProperties["Heartbeat"].Value?.ToString() ?? ""));
+                        heartbeat = GetHeartbeatStatus(Convert.ToInt32(virtualSystem.CimInstanceProperties["Heartbeat"].Value?.ToString() ?? ""));
                     }
                     catch
                     {
@@ -348,7 +346,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     try
                     {
                         long memAvailable = Convert.ToInt32(virtualSystem.CimInstanceProperties["MemoryAvailable"].Value?.ToString() ?? "");
-                        if(memAvailable != 2147483647L)
+                        if(memAvailable != int.MaxValue)
                         {
                             memoryDemand = memUsage * (100L - memAvailable) / 100L;
                         }
@@ -396,26 +394,26 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 ManagementScope scope = CreateManagementScope(wmiContext, context.NSVersion == HyperVData.NamespaceVersions.V2 ? NamespaceV2 : NamespaceV1);
                 ManagementObject managementService = GetServiceObject(scope, @"Msvm_VirtualSystemManagementService");
-                ManagementObject virtualSystem = GetRecoveryServiceSetting(VMCimPath, scope);
-                ManagementObject[] virtualSystems = new ManagementObject[1];
-                virtualSystems[0] = virtualSystem;
+                ManagementObject settingData = GetVirtualSystemSettingData(VMCimPath, scope);
+                ManagementObject[] settings = new ManagementObject[1];
+                settings[0] = settingData;
 
                 ManagementBaseObject parameters = managementService.GetMethodParameters(@"GetSummaryInformation");
-                string[] requestedState = new string[virtualSystems.Length];
-                for(int i = 0; i < requestedState.Length; i++)
+                string[] settingDataPaths = new string[settings.Length];
+                for(int i = 0; i < settingDataPaths.Length; i++)
                 {
-                    requestedState[i] = virtualSystems[i].Path.Path;
+                    settingDataPaths[i] = settings[i].Path.Path;
                 }
-                uint[] sys = new uint[200];
+                uint[] requestedInformation = new uint[200];
                 for(uint i = 0; i < 200; i++)
                 {
                     if(i != 5 && i != 6 && i != 7)
                     {
-                        sys[i] = (UInt16)i;
+                        requestedInformation[i] = i;
                     }
                 }
-                parameters.SetPropertyValue(@"SettingData", requestedState);
-                parameters.SetPropertyValue(@"RequestedInformation", sys);
+                parameters.SetPropertyValue(@"SettingData", settingDataPaths);
+                parameters.SetPropertyValue(@"RequestedInformation", requestedInformation);
 
                 ManagementBaseObject outParams = managementService.InvokeMethod(@"GetSummaryInformation", parameters, null);
 
@@ -435,14 +433,14 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                     summary.SetAvailableMemoryBuffer(Convert.ToInt64(obj[@"AvailableMemoryBuffer"]?.ToString() ?? ""));
                                     break;
                                 case @"CreationTime":
-                                    DateTime? creationTime = new DateTime?(WMIDateStringToDateTime(obj[@"CreationTime"]));
+                                    DateTime? creationTime = WMIDateStringToDateTime(obj[@"CreationTime"]);
                                     summary.SetCreationTime(creationTime);
                                     break;
                                 case @"GuestOperatingSystem":
                                     summary.SetGuestOperatingSystem(obj[@"GuestOperatingSystem"]?.ToString() ?? "");
                                     break;
                                 case @"Heartbeat":
-                                    string heartbeat = GetOperationalStatus(Convert.ToInt32(obj[@"Heartbeat"]?.ToString() ?? ""));
+                                    string heartbeat = GetHeartbeatStatus(Convert.ToInt32(obj[@"Heartbeat"]?.ToString() ?? ""));
                                     summary.SetHeartBeatStatus(heartbeat);
                                     break;
                                 case @"MemoryAvailable":
@@ -451,7 +449,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                     {
                                         long usage = Convert.ToInt64(obj[@"MemoryUsage"]?.ToString() ?? "");
                                         long memAvailable = Convert.ToInt64(obj[@"MemoryAvailable"]?.ToString() ?? "");
-                                        if(memAvailable != 2147483647L)
+                                        if(memAvailable != int.MaxValue)
                                         {
                                             memoryDemand = usage * (100L - memAvailable) / 100L;
                                         }
@@ -466,8 +464,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                     summary.SetMemorySpansPhysicalNumaNodes(spansNumaNodes);
                                     break;
                                 case @"MemoryUsage":
-                                    long memUsage = 0L;
-                                    memUsage = Convert.ToInt64(obj[@"MemoryUsage"]?.ToString() ?? "");
+                                    long memUsage = Convert.ToInt64(obj[@"MemoryUsage"]?.ToString() ?? "");
                                     summary.SetMemoryUsage(memUsage);
                                     break;
                                 case @"Notes":
@@ -476,13 +473,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                     summary.SetNotes(noteStr);
                                     break;
                                 case @"ProcessorLoad":
-                                    ushort processorLoad = 0;
-                                    processorLoad = Convert.ToUInt16(obj[@"ProcessorLoad"]?.ToString() ?? "");
+                                    ushort processorLoad = Convert.ToUInt16(obj[@"ProcessorLoad"]?.ToString() ?? "");
                                     summary.SetProcessorLoad(processorLoad);
                                     break;
                                 case @"ProcessorLoadHistory":
-                                    ushort[]? processorLoadHistory = null;
-                                    processorLoadHistory = (ushort[])obj[@"ProcessorLoadHistory"];
+                                    ushort[]? processorLoadHistory = (ushort[])obj[@"ProcessorLoadHistory"];
                                     summary.SetProcessorLoadHistory(processorLoadHistory);
                                     break;
                                 case @"Version":
@@ -610,7 +605,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             string heartbeat = "";
                             try
                             {
-                                heartbeat = GetOperationalStatus(Convert.ToInt32(system["Heartbeat"]?.ToString() ?? ""));
+                                heartbeat = GetHeartbeatStatus(Convert.ToInt32(system["Heartbeat"]?.ToString() ?? ""));
                             }
                             catch
                             {
@@ -644,7 +639,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             try
                             {
                                 long memAvailable = Convert.ToInt32(system["MemoryAvailable"]?.ToString() ?? "");
-                                if(memAvailable != 2147483647L)
+                                if(memAvailable != int.MaxValue)
                                 {
                                     memoryDemand = memUsage * (100L - memAvailable) / 100L;
                                 }
@@ -694,7 +689,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             return summaryList;
         }
 
-        static string GetOperationalStatus(int status)
+        static string GetHeartbeatStatus(int status)
         {
             switch(status)
             {
@@ -717,8 +712,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 return GetVMNetworkAdapterList_winrm(context, wmiContext, VMCimPath);
             }
-            List<VM_NetworkInformation> vmNetworkInformation = GetVMNetworkAdapterList_wmi(context, wmiContext, VMCimPath);
-            return vmNetworkInformation;
+            return GetVMNetworkAdapterList_wmi(context, wmiContext, VMCimPath);
         }
 
         public static List<VM_NetworkInformation> GetVMNetworkAdapterList_wmi(HyperVData context, DraroTecRequest wmiContext, string VMCimPath)
@@ -755,14 +749,14 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             continue;
                         }
 
-                        string f = "%c";
+                        string separator = "%c";
                         string ipAddress = "";
                         try
                         {
                             string[] ipAddresses = (string[])system["IPAddresses"];
                             if(ipAddresses != null)
                             {
-                                ipAddress = String.Join(f, ipAddresses);
+                                ipAddress = String.Join(separator, ipAddresses);
                             }
                         }
                         catch
@@ -775,7 +769,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             string[] subnets = (string[])system["Subnets"];
                             if(subnets != null)
                             {
-                                subnet = String.Join(f, subnets);
+                                subnet = String.Join(separator, subnets);
                             }
                         }
                         catch
@@ -788,7 +782,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             string[] addresses = (string[])system["Address"];
                             if(addresses != null)
                             {
-                                macAddress = String.Join(f, addresses);
+                                macAddress = String.Join(separator, addresses);
                             }
                         }
                         catch
@@ -801,7 +795,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                             string[] captions = (string[])system["Caption"];
                             if(captions != null)
                             {
-                                caption = String.Join(f, captions);
+                                caption = String.Join(separator, captions);
                             }
                         }
                         catch
@@ -817,14 +811,14 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         {
                         }
 
-                        VM_NetworkInformation summary = new VM_NetworkInformation();
-                        summary.SetVmIPAddress(ipAddress);
-                        summary.SetEnabled(enabled);
-                        summary.SetSubnet(subnet);
-                        summary.SetVmCimPath(computerName);
-                        summary.SetVmMACAddress(macAddress);
-                        summary.SetCaption(caption);
-                        networkInfoList.Add(summary);
+                        VM_NetworkInformation networkInfo = new VM_NetworkInformation();
+                        networkInfo.SetVmIPAddress(ipAddress);
+                        networkInfo.SetEnabled(enabled);
+                        networkInfo.SetSubnet(subnet);
+                        networkInfo.SetVmCimPath(computerName);
+                        networkInfo.SetVmMACAddress(macAddress);
+                        networkInfo.SetCaption(caption);
+                        networkInfoList.Add(networkInfo);
                     }
                     try
                     {
@@ -871,14 +865,14 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     continue;
                 }
 
-                string f = "%c";
+                string separator = "%c";
                 string ipAddress = "";
                 try
                 {
                     string[] ipAddresses = (string[])instance.CimInstanceProperties["IPAddresses"].Value;
                     if(ipAddresses != null)
                     {
-                        ipAddress = String.Join(f, ipAddresses);
+                        ipAddress = String.Join(separator, ipAddresses);
                     }
                 }
                 catch
@@ -891,7 +885,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     string[] subnets = (string[])instance.CimInstanceProperties["Subnets"].Value;
                     if(subnets != null)
                     {
-                        subnet = String.Join(f, subnets);
+                        subnet = String.Join(separator, subnets);
                     }
                 }
                 catch
@@ -904,7 +898,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     string[] addresses = (string[])instance.CimInstanceProperties["Address"].Value;
                     if(addresses != null)
                     {
-                        macAddress = String.Join(f, addresses);
+                        macAddress = String.Join(separator, addresses);
                     }
                 }
                 catch
@@ -917,7 +911,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                     string[] captions = (string[])instance.CimInstanceProperties["Caption"].Value;
                     if(captions != null)
                     {
-                        caption = String.Join(f, captions);
+                        caption = String.Join(separator, captions);
                     }
                 }
                 catch
@@ -933,14 +927,14 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 {
                 }
 
-                VM_NetworkInformation summary = new VM_NetworkInformation();
-                summary.SetVmIPAddress(ipAddress);
-                summary.SetEnabled(enabled);
-                summary.SetSubnet(subnet);
-                summary.SetVmCimPath(computerName);
-                summary.SetVmMACAddress(macAddress);
-                summary.SetCaption(caption);
-                networkInfoList.Add(summary);
+                VM_NetworkInformation networkInfo = new VM_NetworkInformation();
+                networkInfo.SetVmIPAddress(ipAddress);
+                networkInfo.SetEnabled(enabled);
+                networkInfo.SetSubnet(subnet);
+                networkInfo.SetVmCimPath(computerName);
+                networkInfo.SetVmMACAddress(macAddress);
+                networkInfo.SetCaption(caption);
+                networkInfoList.Add(networkInfo);
             }
             return networkInfoList;
         }
@@ -1023,11 +1017,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         {
                         }
 
-                        long tempVal = 0;
+                        long heartbeatValue = 0;
                         try
                         {
-                            tempVal = Convert.ToInt64(system["Heartbeat"] == null ? string.Empty : system["Heartbeat"].ToString()!.Trim());
-                            summary.SetHeartBeatValue(tempVal);
+                            heartbeatValue = Convert.ToInt64(system["Heartbeat"] == null ? string.Empty : system["Heartbeat"].ToString()!.Trim());
+                            summary.SetHeartBeatValue(heartbeatValue);
                         }
                         catch
                         {
@@ -1056,7 +1050,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                                 else if(summary != null)
                                 {
                                     long hBeatValue = summary.GetHeartBeatValue();
-                                    if(hBeatValue != 2147483647L)
+                                    if(hBeatValue != int.MaxValue)
                                     {
                                         csHealth = hBeatValue < 0 ? "No Communication" : hBeatValue > 80 ? "Error" : "OK";
                                     }
@@ -1139,11 +1133,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                 {
                 }
 
-                long tempVal = 0;
+                long heartbeatValue = 0;
                 try
                 {
-                    tempVal = Convert.ToInt64(instance.CimInstanceProperties["Heartbeat"].Value == null ? string.Empty : instance.CimInstanceProperties["Heartbeat"].Value.ToString()!.Trim());
-                    summary.SetHeartBeatValue(tempVal);
+                    heartbeatValue = Convert.ToInt64(instance.CimInstanceProperties["Heartbeat"].Value == null ? string.Empty : instance.CimInstanceProperties["Heartbeat"].Value.ToString()!.Trim());
+                    summary.SetHeartBeatValue(heartbeatValue);
                 }
                 catch
                 {
@@ -1172,7 +1166,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         else if(summary != null)
                         {
                             long hBeatValue = summary.GetHeartBeatValue();
-                            if(hBeatValue != 2147483647L)
+                            if(hBeatValue != int.MaxValue)
                             {
                                 csHealth = hBeatValue < 0 ? "No Communication" : hBeatValue > 80 ? "Error" : "OK";
                             }
@@ -1394,8 +1388,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             {
                 return DateTime.MinValue;
             }
-            DateTime dtDateTime = d.Value;
-            return dtDateTime.ToLocalTime();
+            return d.Value.ToLocalTime();
         }
 
         static DateTime WMIDateStringToDateTime(System.Object WMIDateTime)
@@ -1447,25 +1440,24 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             if(Common.IsDecimalString(str))
                 millisec = Convert.ToInt32(str);
 
-            DateTime d = new DateTime(year, month, day, hour, minute, second, millisec);
-            return d.ToLocalTime();
+            return new DateTime(year, month, day, hour, minute, second, millisec).ToLocalTime();
         }
 
-        static ManagementObject GetRecoveryServiceSetting(string wmiNamespace, ManagementScope scope)
+        static ManagementObject GetVirtualSystemSettingData(string vmName, ManagementScope scope)
         {
             if(!OperatingSystem.IsWindows())
             {
                 throw new PlatformNotSupportedException();
             }
-            ManagementObject setting = GetManagementObject(wmiNamespace, scope);
-            ManagementObjectCollection balanceConfigurations = setting.GetRelated("Msvm_VirtualSystemSettingData", "Msvm_SettingsDefineState", null, null, "SettingData", "ManagedElement", false, null);
-            ManagementObject balanceConfiguration = null!;
-            foreach(ManagementObject mo in balanceConfigurations)
+            ManagementObject virtualMachine = GetManagementObject(vmName, scope);
+            ManagementObjectCollection settings = virtualMachine.GetRelated("Msvm_VirtualSystemSettingData", "Msvm_SettingsDefineState", null, null, "SettingData", "ManagedElement", false, null);
+            ManagementObject settingData = null!;
+            foreach(ManagementObject mo in settings)
             {
-                balanceConfiguration = mo;
+                settingData = mo;
                 break;
             }
-            return balanceConfiguration;
+            return settingData;
         }
     }
 }
