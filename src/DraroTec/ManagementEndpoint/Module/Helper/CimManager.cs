@@ -57,8 +57,7 @@ namespace DraroTec.ManagementEndpoint.Module.Helper
 
         public static IEnumerable<CimInstance> QueryInstanceSync(CimSession cimSession, string nameSpace, string wqlString)
         {
-            var instances = cimSession.QueryInstances(nameSpace, queryDialect, wqlString);
-            return instances;
+            return cimSession.QueryInstances(nameSpace, queryDialect, wqlString);
         }
 
         public static void InvokeStaticMethod(string cimClassName, string nameSpace, string cimMethodName, DraroTecRequest arg, ResponseBuilder response, CimMethodParametersCollection cimMethodParams = null)
