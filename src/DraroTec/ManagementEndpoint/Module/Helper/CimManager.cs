@@ -16,18 +16,18 @@ namespace DraroTec.ManagementEndpoint.Module.Helper
 
         private static string queryDialect = "WQL";
 
-        public static CimSession CreateCimSession(DraroTecRequest arg)
+        public static CimSession CreateCimSession(DraroTecRequest request)
         {
-            string ipAddress = arg.TargetDevice;
-            if (arg.UserName != string.Empty && arg.Password != string.Empty)
+            string ipAddress = request.TargetDevice;
+            if (request.UserName != string.Empty && request.Password != string.Empty)
             {
-                string userName = arg.UserName;
+                string userName = request.UserName;
                 if (string.IsNullOrEmpty(global::IPUtil.GetDomainNameFromUserName(userName)))
                 {
                     userName = @"Domain\" + userName;
                 }
                 string domainName = global::IPUtil.GetDomainNameFromUserName(userName);
-                string password = arg.Password;
+                string password = request.Password;
                 System.Security.SecureString securePassword = new System.Security.SecureString();
                 foreach (char p in password)
                 {
@@ -60,12 +60,12 @@ namespace DraroTec.ManagementEndpoint.Module.Helper
             return cimSession.QueryInstances(nameSpace, queryDialect, wqlString);
         }
 
-        public static void InvokeStaticMethod(string cimClassName, string nameSpace, string cimMethodName, DraroTecRequest arg, ResponseBuilder response, CimMethodParametersCollection cimMethodParams = null)
+        public static void InvokeStaticMethod(string cimClassName, string nameSpace, string cimMethodName, DraroTecRequest request, ResponseBuilder response, CimMethodParametersCollection cimMethodParams = null)
         {
             try
             {
                 //do the main job
-                using CimSession cimSession = CreateCimSession(arg);
+                using CimSession cimSession = CreateCimSession(request);
                 CimMethodResult cimMethodResult = cimSession.InvokeMethod(nameSpace, cimClassName, cimMethodName, cimMethodParams);
                 int returnValue = int.Parse(cimMethodResult.ReturnValue.Value.ToString());
                 response.AddData(returnValue);
@@ -76,11 +76,11 @@ namespace DraroTec.ManagementEndpoint.Module.Helper
             }
         }
 
-        public static void InvokeMethod(string cimInstanceString, string nameSpace, string cimMethodName, DraroTecRequest arg, ResponseBuilder response, CimMethodParametersCollection cimMethodParams = null, CimMethodParametersCollection cimInputParams = null)
+        public static void InvokeMethod(string cimInstanceString, string nameSpace, string cimMethodName, DraroTecRequest request, ResponseBuilder response, CimMethodParametersCollection cimMethodParams = null, CimMethodParametersCollection cimInputParams = null)
         {
             try
             {
-                using CimSession cimSession = CreateCimSession(arg);
+                using CimSession cimSession = CreateCimSession(request);
                 CimInstance cimInstance = CimConversion.ConvertStringToCimInstance(cimInstanceString);
                 if (cimMethodParams != null)
                 {
@@ -89,7 +89,7 @@ namespace DraroTec.ManagementEndpoint.Module.Helper
                         cimInstance.CimInstanceProperties.Add(CimProperty.Create(cimMethodParam.Name, cimMethodParam.Value, CimFlags.Key));
                     }
                 }
-                var myInstance = cimSession.GetInstance(string.Format(nameSpace, arg.TargetDevice), cimInstance);
+                var myInstance = cimSession.GetInstance(string.Format(nameSpace, request.TargetDevice), cimInstance);
                 CimMethodResult cimMethodResult = cimSession.InvokeMethod(myInstance, cimMethodName, cimInputParams);
                 int returnValue = int.Parse(cimMethodResult.ReturnValue.Value.ToString());
                 response.AddData(returnValue);
@@ -100,12 +100,12 @@ namespace DraroTec.ManagementEndpoint.Module.Helper
             }
         }
 
-        public static void InvokeMethodAsync(string cimInstanceString, string nameSpace, string cimMethodName, DraroTecRequest arg,  CimMethodParametersCollection cimMethodParams = null, CimMethodParametersCollection cimInputParams = null)
+        public static void InvokeMethodAsync(string cimInstanceString, string nameSpace, string cimMethodName, DraroTecRequest request,  CimMethodParametersCollection cimMethodParams = null, CimMethodParametersCollection cimInputParams = null)
         {
             try
             {
                 //do the main job
-                using CimSession cimSession = CreateCimSession(arg);
+                using CimSession cimSession = CreateCimSession(request);
                 CimInstance cimInstance = CimConversion.ConvertStringToCimInstance(cimInstanceString);
                 if (cimMethodParams != null)
                 {
@@ -114,7 +114,7 @@ namespace DraroTec.ManagementEndpoint.Module.Helper
                         cimInstance.CimInstanceProperties.Add(CimProperty.Create(cimMethodParam.Name, cimMethodParam.Value, CimFlags.Key));
                     }
                 }
-                var myInstance = cimSession.GetInstance(string.Format(nameSpace, arg.TargetDevice), cimInstance);
+                var myInstance = cimSession.GetInstance(string.Format(nameSpace, request.TargetDevice), cimInstance);
                 CimOperationOptions cimOperationOptions = new CimOperationOptions();
                 cimOperationOptions.EnableMethodResultStreaming = true;
 
