@@ -183,26 +183,26 @@ namespace DraroTec.ManagementEndpoint.Module.Helper
         {
             public static CimInstance CreateRequestGuid()
             {
-                Guid grequestGuid = Guid.NewGuid();
-                byte[] guidB = grequestGuid.ToByteArray();
+                Guid requestGuid = Guid.NewGuid();
+                byte[] guidB = requestGuid.ToByteArray();
 
                 ulong lowUlong = 0;
-                ulong hightUlong = 0;
+                ulong highUlong = 0;
 
                 for (int i = (guidB.Length / 2) - 1; i >= 0; i--)
                 {
                     if (i < 7)
                     {
                         lowUlong <<= 8;
-                        hightUlong <<= 8;
+                        highUlong <<= 8;
                     }
 
                     lowUlong |= guidB[i];
-                    hightUlong |= guidB[i + 8];
+                    highUlong |= guidB[i + 8];
                 }
 
                 CimInstance cimInstance = new CimInstance("Msvm_KvpExchangeDataItem", "root/virtualization/v2");
-                cimInstance.CimInstanceProperties.Add(CimProperty.Create("Name", hightUlong, CimType.UInt64, CimFlags.None));
+                cimInstance.CimInstanceProperties.Add(CimProperty.Create("Name", highUlong, CimType.UInt64, CimFlags.None));
                 cimInstance.CimInstanceProperties.Add(CimProperty.Create("Data", lowUlong, CimType.UInt64, CimFlags.None));
                 return cimInstance;
             }
