@@ -33,8 +33,7 @@ public class ManagementObjectFactory
         var scope = CreateScope(request, managementNamespace);
         var query = new ObjectQuery(wqlString);
 
-        var searcher = ManagementObjectSearcherCache.GetSearcher(request, managementNamespace, scope, query);
-        return searcher;
+        return ManagementObjectSearcherCache.GetSearcher(request, managementNamespace, scope, query);
 
     }
 
@@ -47,8 +46,7 @@ public class ManagementObjectFactory
 
         var scope = CreateScope(request, managementNamespace);
         scope.Connect();
-        var @object = new ManagementObject(scope, new ManagementPath(pathToObject), new ObjectGetOptions());
-        return @object;
+        return new ManagementObject(scope, new ManagementPath(pathToObject), new ObjectGetOptions());
     }
 
     public static ManagementScope CreateScope(DraroTecRequest request, string managementNamespace)
