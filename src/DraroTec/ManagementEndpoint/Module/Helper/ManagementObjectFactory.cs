@@ -75,7 +75,7 @@ public class ManagementObjectFactory
         doImpersonation = serverNames.Contains(request.TargetDevice);
         request.TargetDevice = doImpersonation ? "." : request.TargetDevice;
 
-        var computerName = string.Format(managementNamespace, request.TargetDevice);
+        var namespacePath = string.Format(managementNamespace, request.TargetDevice);
 
         var (userName, domainName, useCredSSP) = global::IPUtil.GetUserNameAndDomainNameWithUserName(request.UserName);
 
@@ -89,7 +89,7 @@ public class ManagementObjectFactory
             }
         }
 
-        ManagementScope scope = new ManagementScope(computerName);
+        ManagementScope scope = new ManagementScope(namespacePath);
         if (request.UserName != string.Empty && request.Password != string.Empty && !doImpersonation)
         {
             scope.Options.Username = userName;
