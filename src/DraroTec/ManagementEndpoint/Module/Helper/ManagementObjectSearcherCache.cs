@@ -14,8 +14,8 @@ public static class ManagementObjectSearcherCache
     #region Fields
 
     private static bool enableCache = true;
-    private static int cacheClearingInvervalmMilliseconds = 60000;
-    private static System.Threading.Timer timer = new(TimerProc, null, cacheClearingInvervalmMilliseconds, -1);
+    private static int cacheClearingIntervalMilliseconds = 60000;
+    private static System.Threading.Timer timer = new(TimerProc, null, cacheClearingIntervalMilliseconds, -1);
     private static object cacheAccessLock = new object();
     private static Dictionary<string, ManagementObjectSearcherCacheItem> cache = new();
 
@@ -23,7 +23,7 @@ public static class ManagementObjectSearcherCache
 
     #region Public Methods
 
-    public static ManagementObjectSearcher GetSearcher(DraroTecRequest request, string managementNamespace, ManagementScope scpoe, ObjectQuery query)
+    public static ManagementObjectSearcher GetSearcher(DraroTecRequest request, string managementNamespace, ManagementScope scope, ObjectQuery query)
     {
         if (!OperatingSystem.IsWindows())
         {
@@ -41,7 +41,7 @@ public static class ManagementObjectSearcherCache
                 return cache[key].Searcher;
             }
 
-            var searcher = new ManagementObjectSearcher(scpoe, query);
+            var searcher = new ManagementObjectSearcher(scope, query);
             ManagementObjectSearcherCacheItem cacheItem = new()
             {
                 Searcher = searcher,
@@ -80,7 +80,7 @@ public static class ManagementObjectSearcherCache
             {
                 cache.Remove(keyToDelete);
             }
-            timer.Change(cacheClearingInvervalmMilliseconds, -1);
+            timer.Change(cacheClearingIntervalMilliseconds, -1);
         }
     }
 
