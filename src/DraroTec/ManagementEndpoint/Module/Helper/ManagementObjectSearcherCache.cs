@@ -97,21 +97,21 @@ public static class ManagementObjectSearcherCache
 
         if (request.UserName != string.Empty && request.Password != string.Empty)
         {
-            string domain = request.UserName;
-            if (string.IsNullOrEmpty(global::IPUtil.GetDomainNameFromUserName(domain)))
+            string qualifiedUserName = request.UserName;
+            if (string.IsNullOrEmpty(global::IPUtil.GetDomainNameFromUserName(qualifiedUserName)))
             {
-                domain = @"Domain\" + domain;
+                qualifiedUserName = @"Domain\" + qualifiedUserName;
             }
 
-            string username = global::IPUtil.GetPureUserNameFromUserName(domain);
+            string username = global::IPUtil.GetPureUserNameFromUserName(qualifiedUserName);
 
             resultKey = resultKey + keyDelimiter + username;
 
             resultKey = resultKey + keyDelimiter + Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(request.Password ?? string.Empty)));
 
-            if (!string.IsNullOrEmpty(global::IPUtil.GetDomainNameFromUserName(domain)))
+            if (!string.IsNullOrEmpty(global::IPUtil.GetDomainNameFromUserName(qualifiedUserName)))
             {
-                resultKey = resultKey + keyDelimiter + string.Format("Domain={0}", global::IPUtil.GetDomainNameFromUserName(domain));
+                resultKey = resultKey + keyDelimiter + string.Format("Domain={0}", global::IPUtil.GetDomainNameFromUserName(qualifiedUserName));
             }
         }
 
