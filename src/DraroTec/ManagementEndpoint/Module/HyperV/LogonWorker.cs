@@ -6,8 +6,8 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
     class LogonWorker
     {
-        const int ID = 2; // LOGON32_LOGON_INTERACTIVE
-        const int ZERO = 0; // LOGON32_PROVIDER_DEFAULT
+        const int LOGON32_LOGON_INTERACTIVE = 2;
+        const int LOGON32_PROVIDER_DEFAULT = 0;
 
         [DllImport("advapi32.dll", EntryPoint = "LogonUser", SetLastError = true)]
         static extern bool LogonUser(string pszUserName, string pszDomain, string pszPassword, int dwLogonType, int dwLogonProvider, out IntPtr phToken);
@@ -19,7 +19,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
         {
             try
             {
-                bool result = LogonUser(userName, domain, password, ID, ZERO, out var handle);
+                bool result = LogonUser(userName, domain, password, LOGON32_LOGON_INTERACTIVE, LOGON32_PROVIDER_DEFAULT, out var handle);
                 if (result)
                 {
                     CloseHandle(handle);
