@@ -27,10 +27,8 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             nint safeAccessTokenHandle = default;
             try
             {
-                bool LogonResult = LogonUser(HyperVServersUserName, HyperVServersHostName, HyperVServersPassword,
+                return LogonUser(HyperVServersUserName, HyperVServersHostName, HyperVServersPassword,
                     _LOGON32_LOGON_INTERACTIVE, _LOGON32_PROVIDER_DEFAULT, out safeAccessTokenHandle);
-
-                return LogonResult;
             }
             catch
             {
