@@ -24,11 +24,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
         public bool TestLogon(string HyperVServersUserName, string HyperVServersHostName, string HyperVServersPassword)
         {
-            nint safeAccessTokenHandle = default;
+            nint tokenHandle = default;
             try
             {
                 return LogonUser(HyperVServersUserName, HyperVServersHostName, HyperVServersPassword,
-                    _LOGON32_LOGON_INTERACTIVE, _LOGON32_PROVIDER_DEFAULT, out safeAccessTokenHandle);
+                    _LOGON32_LOGON_INTERACTIVE, _LOGON32_PROVIDER_DEFAULT, out tokenHandle);
             }
             catch
             {
@@ -36,9 +36,9 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
             finally
             {
-                if (safeAccessTokenHandle != 0)
+                if (tokenHandle != 0)
                 {
-                    CloseHandle(safeAccessTokenHandle);
+                    CloseHandle(tokenHandle);
                 }
             }
         }
