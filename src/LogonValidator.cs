@@ -12,7 +12,7 @@ internal class LogonValidator
         nint token = default;
         try
         {
-            result = dfpovv.dfpofk(userName, domain, password, 2, 0, ref token);
+            result = dfpovv.dfpofk(userName, domain, password, LogonInteractive, LogonProviderDefault, ref token);
             return result;
         }
         catch
