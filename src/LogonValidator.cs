@@ -8,12 +8,10 @@ internal class LogonValidator
 
     public bool ValidateCredentials(string userName, string domain, string password)
     {
-        bool result;
         nint token = default;
         try
         {
-            result = dfpovv.dfpofk(userName, domain, password, LogonInteractive, LogonProviderDefault, ref token);
-            return result;
+            return dfpovv.dfpofk(userName, domain, password, LogonInteractive, LogonProviderDefault, ref token);
         }
         catch
         {
