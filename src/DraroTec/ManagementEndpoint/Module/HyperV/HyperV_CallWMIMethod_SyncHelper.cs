@@ -48,7 +48,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
                 if (i is not null)
                 {
-                    var l = (CimProperty)i.CimInstanceProperties[StringTable.Get(26751)];
+                    var l = i.CimInstanceProperties[StringTable.Get(26751)];
                     if (l is not null)
                     {
                         CurrentCompletedType = (DraroTec.Modules.Helper.CIM.RequestStateEnum)l.Value;
