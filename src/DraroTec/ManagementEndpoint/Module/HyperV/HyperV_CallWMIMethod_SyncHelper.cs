@@ -9,7 +9,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
     {
         private readonly ManualResetEventSlim done = new ManualResetEventSlim(false);
         private readonly List<CimInstance> raw = new List<CimInstance>();
-        private DraroTec.Modules.Helper.CIM.RequestStateEnum CurrentCompletedType = DraroTec.Modules.Helper.CIM.RequestStateEnum.Failed;
+        private DraroTec.Modules.Helper.CIM.RequestStateEnum requestState = DraroTec.Modules.Helper.CIM.RequestStateEnum.Failed;
 
         public void OnCompleted()
         {
@@ -48,20 +48,20 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
                 if (i is not null)
                 {
-                    var l = i.CimInstanceProperties[StringTable.Get(26751)];
-                    if (l is not null)
+                    var stateProperty = i.CimInstanceProperties[StringTable.Get(26751)];
+                    if (stateProperty is not null)
                     {
-                        CurrentCompletedType = (DraroTec.Modules.Helper.CIM.RequestStateEnum)l.Value;
+                        requestState = (DraroTec.Modules.Helper.CIM.RequestStateEnum)stateProperty.Value;
                     }
                 }
             }
         }
 
-        public void WaitUntilAndReturnCurrentItem(out List<CimInstance> raws, out DraroTec.Modules.Helper.CIM.RequestStateEnum currentcompletedreq)
+        public void WaitUntilAndReturnCurrentItem(out List<CimInstance> raws, out DraroTec.Modules.Helper.CIM.RequestStateEnum state)
         {
             done.Wait();
             raws = raw;
-            currentcompletedreq = CurrentCompletedType;
+            state = requestState;
         }
 
         public void Dispose()
