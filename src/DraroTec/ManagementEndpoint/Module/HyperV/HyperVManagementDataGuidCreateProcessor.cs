@@ -28,7 +28,7 @@ internal class HyperVManagementDataGuidCreateProcessor {
 
         return CimResponseType.Yes;
     }
-    public static CimResponseType ShowPromptStringResult(string responseMessage, CimPromptType promptTypeType) {
+    public static CimResponseType ShowPromptStringResult(string responseMessage, CimPromptType promptType) {
         Logger.Message("HyperVManagementDataProcessor.ConfirmProcessing {");
         Logger.Error("HyperVManagementDataProcessor.ConfirmProcessing", responseMessage);
 
