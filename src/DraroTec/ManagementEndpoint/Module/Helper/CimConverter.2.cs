@@ -130,7 +130,6 @@ public static class CimConverter
         string dText = cimDateTime[..21];
         string uText = cimDateTime.Substring(21, 4);
 
-        DateTime cimDate = DateTime.ParseExact(dText, "yyyyMMddHHmmss.ffffff", null);
-        return cimDate;
+        return DateTime.ParseExact(dText, "yyyyMMddHHmmss.ffffff", null);
     }
 }
