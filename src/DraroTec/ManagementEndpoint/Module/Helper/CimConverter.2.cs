@@ -9,7 +9,7 @@ namespace DraroTec.ManagementEndpoint.Module.Helper;
 public static class CimConverter
 {
     //Map for CimType to .NET types
-    private static readonly IDictionary<CimType, Type> cimTypeFromSystemTypeMap;
+    private static readonly IDictionary<CimType, Type> systemTypeFromCimTypeMap;
 
     /// <summary>
     /// Static constructor for the CimConvertor class. This constructor 
@@ -39,7 +39,7 @@ public static class CimConverter
         typeMap.Add(CimType.UInt16, typeof(ushort));
         typeMap.Add(CimType.UInt32, typeof(uint));
         typeMap.Add(CimType.UInt64, typeof(ulong));
-        cimTypeFromSystemTypeMap = typeMap;
+        systemTypeFromCimTypeMap = typeMap;
     }
 
     /// <summary>
@@ -53,7 +53,7 @@ public static class CimConverter
             throw new PlatformNotSupportedException();
         }
 
-        Type type = cimTypeFromSystemTypeMap[propertyData.Type];
+        Type type = systemTypeFromCimTypeMap[propertyData.Type];
 
         if (propertyData.IsArray)
         {
