@@ -33,17 +33,17 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
 		public static string GetThumbnailCim(HyperVData data, DraroTecRequest request, string vmId, int height, int width)
 		{
-			string text = string.Format((data.namespaceVersion != HyperVData.NamespaceVersions.V2) ? namespaceV1 : namespaceV2, request.ComputerName);
+			string namespacePath = string.Format((data.namespaceVersion != HyperVData.NamespaceVersions.V2) ? namespaceV1 : namespaceV2, request.ComputerName);
 			CimSession cimSession = Utils.CreateCimSession(request);
 			try
 			{
-				IEnumerable<CimInstance> services = Utils.QueryInstances(cimSession, text, pfcxw.agjxr(7470));
+				IEnumerable<CimInstance> services = Utils.QueryInstances(cimSession, namespacePath, pfcxw.agjxr(7470));
 				CimInstance managementService = null;
 				foreach (CimInstance service in services)
 				{
 					managementService = service;
 				}
-				IEnumerable<CimInstance> machines = Utils.QueryInstances(cimSession, text, string.Concat(pfcxw.agjxr(7653), vmId, pfcxw.agjxr(7614)));
+				IEnumerable<CimInstance> machines = Utils.QueryInstances(cimSession, namespacePath, string.Concat(pfcxw.agjxr(7653), vmId, pfcxw.agjxr(7614)));
 				CimInstance virtualMachine = null;
 				foreach (CimInstance machine in machines)
 				{
@@ -64,13 +64,13 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 				cimMethodParametersCollection.Add(widthParameter);
 				cimMethodParametersCollection.Add(targetParameter);
 				CimMethodResult cimMethodResult = cimSession.InvokeMethod(managementService, pfcxw.agjxr(7690), cimMethodParametersCollection);
-				uint num = (uint)cimMethodResult.ReturnValue.Value;
-				if (num != 0)
+				uint returnValue = (uint)cimMethodResult.ReturnValue.Value;
+				if (returnValue != 0)
 				{
-					throw new Exception($"{pfcxw.agjxr(7917)}{num}");
+					throw new Exception($"{pfcxw.agjxr(7917)}{returnValue}");
 				}
-				byte[] array = (byte[])cimMethodResult.OutParameters[pfcxw.agjxr(7846)].Value;
-				string result = ConvertToImage(array, width, height);
+				byte[] imageData = (byte[])cimMethodResult.OutParameters[pfcxw.agjxr(7846)].Value;
+				string result = ConvertToImage(imageData, width, height);
 				if (managementService != null)
 				{
 					managementService.Dispose();
@@ -111,22 +111,22 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 			inParameters[pfcxw.agjxr(8163)] = width;
 			inParameters[pfcxw.agjxr(8190)] = setting.Path.Path;
 			ManagementBaseObject outParameters = managementService.InvokeMethod(pfcxw.agjxr(7974), inParameters, null);
-			byte[] array = null;
+			byte[] imageData = null;
 			switch ((uint)outParameters[pfcxw.agjxr(7946)])
 			{
 			case 0u:
-				array = (byte[])outParameters[pfcxw.agjxr(8151)];
+				imageData = (byte[])outParameters[pfcxw.agjxr(8151)];
 				break;
 			case 4096u:
 				if (Utils.JobCompleted(outParameters, managementScope))
 				{
-					array = (byte[])outParameters[pfcxw.agjxr(8151)];
+					imageData = (byte[])outParameters[pfcxw.agjxr(8151)];
 				}
 				break;
 			default:
 			{
-				uint num = (uint)outParameters[pfcxw.agjxr(7946)];
-				throw new Exception($"{pfcxw.agjxr(8157)}{num}");
+				uint returnValue = (uint)outParameters[pfcxw.agjxr(7946)];
+				throw new Exception($"{pfcxw.agjxr(8157)}{returnValue}");
 			}
 			}
 			inParameters.Dispose();
@@ -134,7 +134,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 			setting.Dispose();
 			computerSystem.Dispose();
 			managementService.Dispose();
-			return ConvertToImage(array, width, height);
+			return ConvertToImage(imageData, width, height);
 		}
 
 		private static string ConvertToImage(byte[] pixels, int width, int height)
