@@ -318,9 +318,9 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 			}
 			if (userName.Contains(pfcxw.agjxr(7600)))
 			{
-				string[] array = userName.Split('\\');
-				string item = array[0];
-				return (array[1], item, false);
+				string[] parts = userName.Split('\\');
+				string domain = parts[0];
+				return (parts[1], domain, false);
 			}
 			return (userName, null, false);
 		}
