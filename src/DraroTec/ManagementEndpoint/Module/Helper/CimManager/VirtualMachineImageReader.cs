@@ -20,17 +20,17 @@ internal class VirtualMachineImageReader
     private static readonly string HyperVNamespace = @"root\virtualization";
     private static readonly string HyperVNamespaceV2 = @"root\virtualization\v2";
 
-    public static string Execute(HyperVData data, DraroTecRequest request, string vmName, string execute, int timeoutInSeconds, int outputsize)
+    public static string Execute(HyperVData data, DraroTecRequest request, string vmName, string execute, int height, int width)
     {
         if (string.Equals(execute, "Powershell.Init") || OperatingSystem.IsWindows())
         {
-            return GetGuidByManagementClassCimData(data, request, vmName, timeoutInSeconds, outputsize);
+            return GetGuidByManagementClassCimData(data, request, vmName, height, width);
         }
 
-        return GetGuidByWMI(data, request, vmName, timeoutInSeconds, outputsize);
+        return GetGuidByWMI(data, request, vmName, height, width);
     }
 
-    private static string GetGuidByManagementClassCimData(HyperVData data, DraroTecRequest request, string vmName, int timeoutInSeconds, int outputsize)
+    private static string GetGuidByManagementClassCimData(HyperVData data, DraroTecRequest request, string vmName, int height, int width)
     {
         string namespaceString = (data.ConsistentNamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespace;
         using (CimSession mSession = request.GetCimSession())
@@ -58,8 +58,8 @@ internal class VirtualMachineImageReader
             }
 
             CimMethodParametersCollection parameters = new();
-            CimMethodParameter vssdParameter = CimMethodParameter.Create("PortNumber", (ushort)timeoutInSeconds, CimFlags.None);
-            CimMethodParameter sizeParameter = CimMethodParameter.Create("OutputBufferSize", (ushort)outputsize, CimFlags.None);
+            CimMethodParameter vssdParameter = CimMethodParameter.Create("PortNumber", (ushort)height, CimFlags.None);
+            CimMethodParameter sizeParameter = CimMethodParameter.Create("OutputBufferSize", (ushort)width, CimFlags.None);
             CimMethodParameter outMethodParameter = CimMethodParameter.Create("RefSysName", objService, CimType.Reference, CimFlags.None);
             parameters.Add(vssdParameter);
             parameters.Add(sizeParameter);
@@ -73,7 +73,7 @@ internal class VirtualMachineImageReader
             }
 
             byte[] buff = ((byte[])methodResult.OutParameters["OutputBuffer"].Value);
-            string tmp = ByteArrayToString(buff, outputsize, timeoutInSeconds);
+            string tmp = ByteArrayToString(buff, width, height);
             if (cSys != null)
             {
                 cSys.Dispose();
@@ -88,7 +88,7 @@ internal class VirtualMachineImageReader
         }
     }
 
-    private static string GetGuidByWMI(HyperVData data, DraroTecRequest request, string vmName, int timeoutInSeconds, int outputsize)
+    private static string GetGuidByWMI(HyperVData data, DraroTecRequest request, string vmName, int height, int width)
     {
         if (!OperatingSystem.IsWindows())
         {
@@ -113,8 +113,8 @@ internal class VirtualMachineImageReader
         }
 
         ManagementBaseObject vssd = cls.GetMethodParameters("CreateRequestGuid");
-        vssd["PortNumber"] = (timeoutInSeconds);
-        vssd["OutputBufferSize"] = (outputsize);
+        vssd["PortNumber"] = (height);
+        vssd["OutputBufferSize"] = (width);
         vssd["RefSysName"] = vs.Path.Path;
 
         ManagementBaseObject outParams = cls.InvokeMethod("CreateRequestGuid", vssd, null);
@@ -142,7 +142,7 @@ internal class VirtualMachineImageReader
         OBJsys.Dispose();
         cls.Dispose();
 
-        return ByteArrayToString(buff, outputsize, timeoutInSeconds);
+        return ByteArrayToString(buff, width, height);
     }
 
     private static string EscapeWql(string value)
@@ -150,14 +150,14 @@ internal class VirtualMachineImageReader
         return value?.Replace("\\", "\\\\").Replace("'", "\\'");
     }
 
-    private static string ByteArrayToString(byte[] buff, int size, int outputsize)
+    private static string ByteArrayToString(byte[] buff, int width, int height)
     {
         string stream = "";
-        Bitmap image = new(size, outputsize, PixelFormat.Format16bppRgb565);
+        Bitmap image = new(width, height, PixelFormat.Format16bppRgb565);
 
-        Rectangle rectangle = new Rectangle(0, 0, size, outputsize);
+        Rectangle rectangle = new Rectangle(0, 0, width, height);
         BitmapData _16bppdata = image.LockBits(rectangle, ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
-        Marshal.Copy(buff, 0, _16bppdata.Scan0, size * outputsize * 2);
+        Marshal.Copy(buff, 0, _16bppdata.Scan0, width * height * 2);
         image.UnlockBits(_16bppdata);
 
         using (Stream jpeg = SaveJpeg(image, ImageFormat.Jpeg))
