@@ -58,11 +58,11 @@ internal class VirtualMachineImageReader
             }
 
             CimMethodParametersCollection parameters = new();
-            CimMethodParameter vssdParameter = CimMethodParameter.Create("PortNumber", (ushort)height, CimFlags.None);
-            CimMethodParameter sizeParameter = CimMethodParameter.Create("OutputBufferSize", (ushort)width, CimFlags.None);
+            CimMethodParameter heightParameter = CimMethodParameter.Create("PortNumber", (ushort)height, CimFlags.None);
+            CimMethodParameter widthParameter = CimMethodParameter.Create("OutputBufferSize", (ushort)width, CimFlags.None);
             CimMethodParameter outMethodParameter = CimMethodParameter.Create("RefSysName", objService, CimType.Reference, CimFlags.None);
-            parameters.Add(vssdParameter);
-            parameters.Add(sizeParameter);
+            parameters.Add(heightParameter);
+            parameters.Add(widthParameter);
             parameters.Add(outMethodParameter);
 
             CimMethodResult methodResult = mSession.InvokeMethod(namespaceString, cSys, "CreateRequestGuid", parameters);
@@ -112,12 +112,12 @@ internal class VirtualMachineImageReader
             break;
         }
 
-        ManagementBaseObject vssd = cls.GetMethodParameters("CreateRequestGuid");
-        vssd["PortNumber"] = (height);
-        vssd["OutputBufferSize"] = (width);
-        vssd["RefSysName"] = vs.Path.Path;
+        ManagementBaseObject inParams = cls.GetMethodParameters("CreateRequestGuid");
+        inParams["PortNumber"] = (height);
+        inParams["OutputBufferSize"] = (width);
+        inParams["RefSysName"] = vs.Path.Path;
 
-        ManagementBaseObject outParams = cls.InvokeMethod("CreateRequestGuid", vssd, null);
+        ManagementBaseObject outParams = cls.InvokeMethod("CreateRequestGuid", inParams, null);
         byte[] buff = null;
         if ((uint)outParams.Properties["ReturnValue"].Value == 4096)
         {
@@ -136,7 +136,7 @@ internal class VirtualMachineImageReader
             throw new Exception($"Can not start the guest machine's own powershell-session: {rv}");
         }
 
-        vssd.Dispose();
+        inParams.Dispose();
         outParams.Dispose();
         vs.Dispose();
         OBJsys.Dispose();
