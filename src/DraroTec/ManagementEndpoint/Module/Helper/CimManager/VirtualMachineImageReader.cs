@@ -152,7 +152,7 @@ internal class VirtualMachineImageReader
 
     private static string ByteArrayToString(byte[] buff, int width, int height)
     {
-        string stream = "";
+        string base64Image = "";
         Bitmap image = new(width, height, PixelFormat.Format16bppRgb565);
 
         Rectangle rectangle = new Rectangle(0, 0, width, height);
@@ -169,10 +169,10 @@ internal class VirtualMachineImageReader
                 toBase64 = ms.ToArray();
             }
 
-            stream = Convert.ToBase64String(toBase64);
+            base64Image = Convert.ToBase64String(toBase64);
         }
 
-        return stream;
+        return base64Image;
     }
 
     public static Stream SaveJpeg(Image img, ImageFormat format)
