@@ -33,8 +33,7 @@ public class ManagementObjectFactory
         var scope = CreateScope(request, managementNamespace);
         var query = new ObjectQuery(wqlString);
 
-        var searcher = ManagementObjectSearcherCache.GetSearcher(request, managementNamespace, scope, query);
-        return searcher;
+        return ManagementObjectSearcherCache.GetSearcher(request, managementNamespace, scope, query);
 
     }
 
@@ -47,8 +46,7 @@ public class ManagementObjectFactory
 
         var scope = CreateScope(request, managementNamespace);
         scope.Connect();
-        var @object = new ManagementObject(scope, new ManagementPath(pathToObject), new ObjectGetOptions());
-        return @object;
+        return new ManagementObject(scope, new ManagementPath(pathToObject), new ObjectGetOptions());
     }
 
     public static ManagementScope CreateScope(DraroTecRequest request, string managementNamespace)
@@ -77,7 +75,7 @@ public class ManagementObjectFactory
         doImpersonation = serverNames.Contains(request.TargetDevice);
         request.TargetDevice = doImpersonation ? "." : request.TargetDevice;
 
-        var computerName = string.Format(managementNamespace, request.TargetDevice);
+        var namespacePath = string.Format(managementNamespace, request.TargetDevice);
 
         var (userName, domainName, useCredSSP) = global::IPUtil.GetUserNameAndDomainNameWithUserName(request.UserName);
 
@@ -91,7 +89,7 @@ public class ManagementObjectFactory
             }
         }
 
-        ManagementScope scope = new ManagementScope(computerName);
+        ManagementScope scope = new ManagementScope(namespacePath);
         if (request.UserName != string.Empty && request.Password != string.Empty && !doImpersonation)
         {
             scope.Options.Username = userName;

@@ -14,8 +14,8 @@ public static class ManagementObjectSearcherCache
     #region Fields
 
     private static bool enableCache = true;
-    private static int cacheClearingInvervalmMilliseconds = 60000;
-    private static System.Threading.Timer timer = new(TimerProc, null, cacheClearingInvervalmMilliseconds, -1);
+    private static int cacheClearingIntervalMilliseconds = 60000;
+    private static System.Threading.Timer timer = new(TimerProc, null, cacheClearingIntervalMilliseconds, -1);
     private static object cacheAccessLock = new object();
     private static Dictionary<string, ManagementObjectSearcherCacheItem> cache = new();
 
@@ -23,7 +23,7 @@ public static class ManagementObjectSearcherCache
 
     #region Public Methods
 
-    public static ManagementObjectSearcher GetSearcher(DraroTecRequest request, string managementNamespace, ManagementScope scpoe, ObjectQuery query)
+    public static ManagementObjectSearcher GetSearcher(DraroTecRequest request, string managementNamespace, ManagementScope scope, ObjectQuery query)
     {
         if (!OperatingSystem.IsWindows())
         {
@@ -41,7 +41,7 @@ public static class ManagementObjectSearcherCache
                 return cache[key].Searcher;
             }
 
-            var searcher = new ManagementObjectSearcher(scpoe, query);
+            var searcher = new ManagementObjectSearcher(scope, query);
             ManagementObjectSearcherCacheItem cacheItem = new()
             {
                 Searcher = searcher,
@@ -80,7 +80,7 @@ public static class ManagementObjectSearcherCache
             {
                 cache.Remove(keyToDelete);
             }
-            timer.Change(cacheClearingInvervalmMilliseconds, -1);
+            timer.Change(cacheClearingIntervalMilliseconds, -1);
         }
     }
 
@@ -97,21 +97,21 @@ public static class ManagementObjectSearcherCache
 
         if (request.UserName != string.Empty && request.Password != string.Empty)
         {
-            string domain = request.UserName;
-            if (string.IsNullOrEmpty(global::IPUtil.GetDomainNameFromUserName(domain)))
+            string qualifiedUserName = request.UserName;
+            if (string.IsNullOrEmpty(global::IPUtil.GetDomainNameFromUserName(qualifiedUserName)))
             {
-                domain = @"Domain\" + domain;
+                qualifiedUserName = @"Domain\" + qualifiedUserName;
             }
 
-            string username = global::IPUtil.GetPureUserNameFromUserName(domain);
+            string username = global::IPUtil.GetPureUserNameFromUserName(qualifiedUserName);
 
             resultKey = resultKey + keyDelimiter + username;
 
             resultKey = resultKey + keyDelimiter + Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(request.Password ?? string.Empty)));
 
-            if (!string.IsNullOrEmpty(global::IPUtil.GetDomainNameFromUserName(domain)))
+            if (!string.IsNullOrEmpty(global::IPUtil.GetDomainNameFromUserName(qualifiedUserName)))
             {
-                resultKey = resultKey + keyDelimiter + string.Format("Domain={0}", global::IPUtil.GetDomainNameFromUserName(domain));
+                resultKey = resultKey + keyDelimiter + string.Format("Domain={0}", global::IPUtil.GetDomainNameFromUserName(qualifiedUserName));
             }
         }
 

@@ -24,13 +24,11 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
         public bool TestLogon(string HyperVServersUserName, string HyperVServersHostName, string HyperVServersPassword)
         {
-            nint safeAccessTokenHandle = default;
+            nint tokenHandle = default;
             try
             {
-                bool LogonResult = LogonUser(HyperVServersUserName, HyperVServersHostName, HyperVServersPassword,
-                    _LOGON32_LOGON_INTERACTIVE, _LOGON32_PROVIDER_DEFAULT, out safeAccessTokenHandle);
-
-                return LogonResult;
+                return LogonUser(HyperVServersUserName, HyperVServersHostName, HyperVServersPassword,
+                    _LOGON32_LOGON_INTERACTIVE, _LOGON32_PROVIDER_DEFAULT, out tokenHandle);
             }
             catch
             {
@@ -38,9 +36,9 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
             finally
             {
-                if (safeAccessTokenHandle != 0)
+                if (tokenHandle != 0)
                 {
-                    CloseHandle(safeAccessTokenHandle);
+                    CloseHandle(tokenHandle);
                 }
             }
         }

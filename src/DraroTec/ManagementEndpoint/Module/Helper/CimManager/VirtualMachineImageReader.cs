@@ -20,17 +20,17 @@ internal class VirtualMachineImageReader
     private static readonly string HyperVNamespace = @"root\virtualization";
     private static readonly string HyperVNamespaceV2 = @"root\virtualization\v2";
 
-    public static string Execute(HyperVData data, DraroTecRequest request, string vmName, string execute, int timeoutInSeconds, int outputsize)
+    public static string Execute(HyperVData data, DraroTecRequest request, string vmName, string execute, int height, int width)
     {
         if (string.Equals(execute, "Powershell.Init") || OperatingSystem.IsWindows())
         {
-            return GetGuidByManagementClassCimData(data, request, vmName, timeoutInSeconds, outputsize);
+            return GetGuidByManagementClassCimData(data, request, vmName, height, width);
         }
 
-        return GetGuidByWMI(data, request, vmName, timeoutInSeconds, outputsize);
+        return GetGuidByWMI(data, request, vmName, height, width);
     }
 
-    private static string GetGuidByManagementClassCimData(HyperVData data, DraroTecRequest request, string vmName, int timeoutInSeconds, int outputsize)
+    private static string GetGuidByManagementClassCimData(HyperVData data, DraroTecRequest request, string vmName, int height, int width)
     {
         string namespaceString = (data.ConsistentNamespaceVersion == HyperVData.NamespaceVersions.V2) ? HyperVNamespaceV2 : HyperVNamespace;
         using (CimSession mSession = request.GetCimSession())
@@ -58,11 +58,11 @@ internal class VirtualMachineImageReader
             }
 
             CimMethodParametersCollection parameters = new();
-            CimMethodParameter vssdParameter = CimMethodParameter.Create("PortNumber", (ushort)timeoutInSeconds, CimFlags.None);
-            CimMethodParameter sizeParameter = CimMethodParameter.Create("OutputBufferSize", (ushort)outputsize, CimFlags.None);
+            CimMethodParameter heightParameter = CimMethodParameter.Create("PortNumber", (ushort)height, CimFlags.None);
+            CimMethodParameter widthParameter = CimMethodParameter.Create("OutputBufferSize", (ushort)width, CimFlags.None);
             CimMethodParameter outMethodParameter = CimMethodParameter.Create("RefSysName", objService, CimType.Reference, CimFlags.None);
-            parameters.Add(vssdParameter);
-            parameters.Add(sizeParameter);
+            parameters.Add(heightParameter);
+            parameters.Add(widthParameter);
             parameters.Add(outMethodParameter);
 
             CimMethodResult methodResult = mSession.InvokeMethod(namespaceString, cSys, "CreateRequestGuid", parameters);
@@ -73,7 +73,7 @@ internal class VirtualMachineImageReader
             }
 
             byte[] buff = ((byte[])methodResult.OutParameters["OutputBuffer"].Value);
-            string tmp = ByteArrayToString(buff, outputsize, timeoutInSeconds);
+            string tmp = ByteArrayToString(buff, width, height);
             if (cSys != null)
             {
                 cSys.Dispose();
@@ -88,7 +88,7 @@ internal class VirtualMachineImageReader
         }
     }
 
-    private static string GetGuidByWMI(HyperVData data, DraroTecRequest request, string vmName, int timeoutInSeconds, int outputsize)
+    private static string GetGuidByWMI(HyperVData data, DraroTecRequest request, string vmName, int height, int width)
     {
         if (!OperatingSystem.IsWindows())
         {
@@ -112,12 +112,12 @@ internal class VirtualMachineImageReader
             break;
         }
 
-        ManagementBaseObject vssd = cls.GetMethodParameters("CreateRequestGuid");
-        vssd["PortNumber"] = (timeoutInSeconds);
-        vssd["OutputBufferSize"] = (outputsize);
-        vssd["RefSysName"] = vs.Path.Path;
+        ManagementBaseObject inParams = cls.GetMethodParameters("CreateRequestGuid");
+        inParams["PortNumber"] = (height);
+        inParams["OutputBufferSize"] = (width);
+        inParams["RefSysName"] = vs.Path.Path;
 
-        ManagementBaseObject outParams = cls.InvokeMethod("CreateRequestGuid", vssd, null);
+        ManagementBaseObject outParams = cls.InvokeMethod("CreateRequestGuid", inParams, null);
         byte[] buff = null;
         if ((uint)outParams.Properties["ReturnValue"].Value == 4096)
         {
@@ -136,13 +136,13 @@ internal class VirtualMachineImageReader
             throw new Exception($"Can not start the guest machine's own powershell-session: {rv}");
         }
 
-        vssd.Dispose();
+        inParams.Dispose();
         outParams.Dispose();
         vs.Dispose();
         OBJsys.Dispose();
         cls.Dispose();
 
-        return ByteArrayToString(buff, outputsize, timeoutInSeconds);
+        return ByteArrayToString(buff, width, height);
     }
 
     private static string EscapeWql(string value)
@@ -150,14 +150,14 @@ internal class VirtualMachineImageReader
         return value?.Replace("\\", "\\\\").Replace("'", "\\'");
     }
 
-    private static string ByteArrayToString(byte[] buff, int size, int outputsize)
+    private static string ByteArrayToString(byte[] buff, int width, int height)
     {
-        string stream = "";
-        Bitmap image = new(size, outputsize, PixelFormat.Format16bppRgb565);
+        string base64Image = "";
+        Bitmap image = new(width, height, PixelFormat.Format16bppRgb565);
 
-        Rectangle rectangle = new Rectangle(0, 0, size, outputsize);
+        Rectangle rectangle = new Rectangle(0, 0, width, height);
         BitmapData _16bppdata = image.LockBits(rectangle, ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
-        Marshal.Copy(buff, 0, _16bppdata.Scan0, size * outputsize * 2);
+        Marshal.Copy(buff, 0, _16bppdata.Scan0, width * height * 2);
         image.UnlockBits(_16bppdata);
 
         using (Stream jpeg = SaveJpeg(image, ImageFormat.Jpeg))
@@ -169,10 +169,10 @@ internal class VirtualMachineImageReader
                 toBase64 = ms.ToArray();
             }
 
-            stream = Convert.ToBase64String(toBase64);
+            base64Image = Convert.ToBase64String(toBase64);
         }
 
-        return stream;
+        return base64Image;
     }
 
     public static Stream SaveJpeg(Image img, ImageFormat format)
