@@ -195,7 +195,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             string instanceName = null;
             string elementName = null;
             string computerName = null;
-            string guestOperatingSystem = null;
+            string notes = null;
             ushort state = 0;
             ushort[] status = null;
             string version = null;
@@ -298,10 +298,10 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
 
                         }
 
-                        guestOperatingSystem = "";
+                        notes = "";
                         try
                         {
-                            guestOperatingSystem = ProjectFileToken.IncreaseReference(ViewEditorFileToken.IncreaseReference(PropertyValue(instance, WindowSerializerFileToken.IncreaseReference(2894))), WindowSerializerFileToken.IncreaseReference(2905), WindowSerializerFileToken.IncreaseReference(2910));
+                            notes = ProjectFileToken.IncreaseReference(ViewEditorFileToken.IncreaseReference(PropertyValue(instance, WindowSerializerFileToken.IncreaseReference(2894))), WindowSerializerFileToken.IncreaseReference(2905), WindowSerializerFileToken.IncreaseReference(2910));
                         }
                         catch (Exception)
                         {
@@ -392,7 +392,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
                         DatabaseLoaderFileToken.IncreaseReference(newEntry, instanceName);
                         DialogResolverFileToken.IncreaseReference(newEntry, elementName);
                         TextFileFileToken.IncreaseReference(newEntry, computerName);
-                        PcitureTableFileToken.IncreaseReference(newEntry, guestOperatingSystem);
+                        PcitureTableFileToken.IncreaseReference(newEntry, notes);
                         SymbolResolverFileToken.IncreaseReference(newEntry, state);
                         ProcessProviderFileToken.IncreaseReference(newEntry, status);
                         ContextQueueFileToken.IncreaseReference(newEntry, version);
@@ -417,7 +417,7 @@ namespace DraroTec.ManagementEndpoint.Module.HyperV
             }
             catch (Exception exception)
             {
-                ProcessLoaderFileToken.IncreaseReference(exception, new object[] { data, request, filter, query, summaryInformations, scope, cimSession, instances, hasFilter, enumerator, instance, summaryText, creationTime, instanceName, elementName, computerName, guestOperatingSystem, state, status, version, numberValue, flagValue, memoryAmount, percentage, entry, rawText, emptyDate, value, hasValue, result }); throw;
+                ProcessLoaderFileToken.IncreaseReference(exception, new object[] { data, request, filter, query, summaryInformations, scope, cimSession, instances, hasFilter, enumerator, instance, summaryText, creationTime, instanceName, elementName, computerName, notes, state, status, version, numberValue, flagValue, memoryAmount, percentage, entry, rawText, emptyDate, value, hasValue, result }); throw;
             }
         }
 
